@@ -1,0 +1,10 @@
+namespace Dalmelor.Expert.ManualEntry
+{
+    /// <summary>
+    /// Opens manual formula entry.
+    /// </summary>
+    public interface IManualEntryExpertViewLauncher
+    {
+        void LaunchManualEntry();
+    }
+}

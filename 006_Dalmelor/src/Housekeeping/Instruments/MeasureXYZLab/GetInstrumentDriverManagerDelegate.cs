@@ -1,0 +1,6 @@
+using InstrumentDrivers;
+
+namespace Dalmelor.Housekeeping.Instruments.MeasureXYZLab
+{
+	public delegate IInstrumentDriverManager GetInstrumentDriverManagerDelegate();
+}

@@ -1,0 +1,6 @@
+using Dalmelor.Measurement;
+
+namespace Dalmelor.Housekeeping.Instruments.MeasureXYZLab
+{
+	public delegate IMeasurementModel GetMeasurementModelDelegate();
+}

@@ -1,0 +1,7 @@
+namespace Dalmelor.LookupColor
+{
+	public interface IChoicesViewModel
+	{
+		void OnSelectedChoiceChanged();
+	}
+}

@@ -1,0 +1,12 @@
+using SoldaTix.Utility;
+
+namespace Dalmelor.ManualEntry
+{
+	/// <summary>
+	/// Raised to ask the hosting window to close.
+	/// </summary>
+	public interface IFormulaEditorWindowViewModel
+	{
+		event GenericEventHandler CloseWindow;
+	}
+}

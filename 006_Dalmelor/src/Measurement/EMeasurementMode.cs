@@ -1,0 +1,13 @@
+namespace Dalmelor.Measurement
+{
+	/// <summary>
+	/// None means no measurement is wanted.
+	/// </summary>
+	public enum EMeasurementMode
+	{
+		None,
+		CustomMatch,
+		Mistint,
+		Target
+	}
+}

@@ -1,0 +1,7 @@
+namespace Dalmelor.Tinter.TinterSelection
+{
+    /// <summary>
+    /// Creates the tinter selection view.
+    /// </summary>
+    public delegate ITinterSelectionView CreateViewDelegate();
+}

@@ -1,0 +1,7 @@
+namespace Dalmelor.Tinter.TinterSelection
+{
+    /// <summary>
+    /// Event handler that takes no arguments.
+    /// </summary>
+    public delegate void NoArgs();
+}

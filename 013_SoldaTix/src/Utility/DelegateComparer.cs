@@ -1,0 +1,35 @@
+using System;
+using System.Collections.Generic;
+
+namespace SoldaTix.Utility {
+	/// <summary>
+	/// This adapts delegates to IEqualityComparer for LINQ Distinct and similar uses.
+	/// </summary>
+	public class DelegateComparer<T> : IEqualityComparer<T> {
+        private readonly Func<T, T, bool> _equals;
+        private readonly Func<T, int> _getHashCode;
+
+        public DelegateComparer(Func<T, T, bool> equals) {
+            _equals = equals;
+        }
+
+        public DelegateComparer(Func<T, T, bool> equals, Func<T,int> getHashCode) {
+            _equals = equals;
+            _getHashCode = getHashCode;
+        }
+
+        public bool Equals(T a, T b) {
+            return _equals(a, b);
+        }
+
+        /// <summary>
+        /// A null item with no hash delegate throws here.
+        /// </summary>
+        public int GetHashCode(T a) {
+            if (_getHashCode == null) {
+                return a.GetHashCode();
+            }
+            return _getHashCode(a);
+        }
+    }
+}

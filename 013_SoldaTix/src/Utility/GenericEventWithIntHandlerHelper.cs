@@ -1,0 +1,11 @@
+namespace SoldaTix.Utility {
+    public class GenericEventWithIntHandlerHelper {
+        public static void FireEvent(GenericEventWithIntHandler eventHandler, int i) {
+            GenericEventWithIntHandler local = eventHandler;
+            // Copying to a local keeps a concurrent unsubscribe from causing a null call.
+            if (local != null) {
+                local(i);
+            }
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace SoldaTix.Utility {
+    public class GenericEventWithStringHandlerHelper {
+        public static void FireEvent(GenericEventWithStringHandler eventHandler, string str) {
+            GenericEventWithStringHandler local = eventHandler;
+            // Copying to a local keeps a concurrent unsubscribe from causing a null call.
+            if (local != null) {
+                local(str);
+            }
+        }
+    }
+}
