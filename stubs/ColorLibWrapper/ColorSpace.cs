@@ -1,0 +1,240 @@
+// Stand-in for the outside ColorLibWrapper colour library (namespace ColorLibWrapper.ColorSpace): colour values and
+// the illuminant/observer, geometry and colour-difference enums, written from the calls the project makes.
+namespace ColorLibWrapper.ColorSpace
+{
+    public class XYZ
+    {
+        public XYZ(double x, double y, double z)
+        {
+            X = x;
+            Y = y;
+            Z = z;
+        }
+
+        public double X { get; }
+        public double Y { get; }
+        public double Z { get; }
+
+        /// <summary>White point (Y = 100) the values were computed under; null when the caller built them.</summary>
+        internal double[] White { get; set; }
+    }
+
+    public class Lab
+    {
+        public Lab(double l, double a, double b)
+        {
+            L = l;
+            A = a;
+            B = b;
+        }
+
+        public double L { get; }
+        public double A { get; }
+        public double B { get; }
+    }
+
+    public class LCh
+    {
+        public LCh(double l, double c, double h)
+        {
+            L = l;
+            C = c;
+            H = h;
+        }
+
+        public double L { get; }
+        public double C { get; }
+        /// <summary>Hue angle in degrees, 0 to 360.</summary>
+        public double H { get; }
+    }
+
+    public class XYZLAB
+    {
+        public XYZLAB() : this(0, 0, 0, 0, 0, 0)
+        {
+        }
+
+        public XYZLAB(XYZ xyz, Lab lab)
+        {
+            XYZ = xyz;
+            LAB = lab;
+        }
+
+        public XYZLAB(double x, double y, double z, double l, double a, double b) : this(new XYZ(x, y, z), new Lab(l, a, b))
+        {
+        }
+
+        public XYZ XYZ { get; }
+        public Lab LAB { get; }
+    }
+
+    /// <summary>
+    /// Colour-difference formulas. The order matches the palette-search setting that is cast to it
+    /// (DE, DEcmc, DE94).
+    /// </summary>
+    public enum EDeltaEType
+    {
+        DE = 0,
+        DEcmc = 1,
+        DE94 = 2,
+        DE2000 = 3
+    }
+
+    /// <summary>
+    /// Illuminant and observer (2° = CIE 1931, 10° = CIE 1964). D50_2 is 7, the number the drivers cast
+    /// ("Observer 2 == D50, EIllumObs == 7"). Further members are the other spellings the code uses.
+    /// </summary>
+    public enum EIllumObs
+    {
+        A2 = 0,
+        A10 = 1,
+        C2 = 2,
+        C10 = 3,
+        D65_2 = 4,
+        D65_10 = 5,
+        D50_10 = 6,
+        D50_2 = 7,
+        D55_2 = 8,
+        D55_10 = 9,
+        D75_2 = 10,
+        D75_10 = 11,
+        F2_2 = 12,
+        F2_10 = 13,
+        F7_2 = 14,
+        F7_10 = 15,
+        F10_2 = 16,
+        F10_10 = 17,
+        F11_2 = 18,
+        F11_10 = 19,
+        F12_2 = 20,
+        F12_10 = 21,
+
+        A_2Deg = A2,
+        CIE2_on_D65 = D65_2,
+        E2_D65 = D65_2,
+        D65_10Deg = D65_10,
+        e10Deg_65 = D65_10,
+        D50 = D50_2,
+        D50Deg2 = D50_2,
+        ILLUM_D50__OBS_2 = D50_2,
+        IO_D50_CIE_2_Degree = D50_2,
+        Illum_D50_Obs_2 = D50_2,
+        Illum_D50_10deg = D50_10,
+        F2_2Deg = F2_2,
+        EIllumObs_D50_2 = D50_2,
+        EIllumObs_D50_10 = D50_10,
+        EIllumObs_D55_2 = D55_2,
+        EIllumObs_D55_10 = D55_10,
+        EIllumObs_D65_2 = D65_2,
+        EIllumObs_D65_10 = D65_10,
+        EIllumObs_D75_2 = D75_2,
+        EIllumObs_D75_10 = D75_10,
+        EIllumObs_F2_2 = F2_2,
+        EIllumObs_F2_10 = F2_10,
+        EIllumObs_F7_2 = F7_2,
+        EIllumObs_F7_10 = F7_10,
+        EIllumObs_F10_2 = F10_2,
+        EIllumObs_F10_10 = F10_10,
+        EIllumObs_F11_2 = F11_2,
+        EIllumObs_F11_10 = F11_10,
+        EIllumObs_F12_2 = F12_2,
+        EIllumObs_F12_10 = F12_10
+    }
+
+    /// <summary>
+    /// Measuring geometry. The values are the stored customer-file reflectance type codes (0 none, 1 X-Rite
+    /// sphere included, 2 0/45, 3 Colorgen sphere included, 4 DataColor sphere, 5 X-Rite sphere excluded,
+    /// 6 Colorgen sphere excluded). Each file spells them its own way; every spelling is a member here
+    /// with the value its file means.
+    /// </summary>
+    public enum EGeometry
+    {
+        None = 0,
+        GeometrySphereIncluded = 1,
+        Geometry045 = 2,
+        GeometrySphereColorgen = 3,
+        GeometryDataColor = 4,
+        GeometrySphereExcluded = 5,
+        GeometrySphereColorgenExcluded = 6,
+
+        NoGeometry = None,
+        Unknown = None,
+        EGeometry_none = None,
+        e45x = None,
+
+        eXRite = GeometrySphereIncluded,
+        SpherePlusDirect = GeometrySphereIncluded,
+        geo_sphere_specular_included = GeometrySphereIncluded,
+        SPHERE_SPECULAR_INCLUDED = GeometrySphereIncluded,
+        reflective_di_8 = GeometrySphereIncluded,
+        eGeoSciSpin = GeometrySphereIncluded,
+        D8SCIEX = GeometrySphereIncluded,
+        eSphereSpin = GeometrySphereIncluded,
+        EGeometry_d65xt = GeometrySphereIncluded,
+        d8Spin = GeometrySphereIncluded,
+        GeneralSphere = GeometrySphereIncluded,
+        e8di = GeometrySphereIncluded,
+        D65_10 = GeometrySphereIncluded,
+        D65 = GeometrySphereIncluded,
+        Specular = GeometrySphereIncluded,
+        Diffuse = GeometrySphereIncluded,
+        INEX_EXCLUDED = GeometrySphereIncluded,
+        Geometry45_0 = GeometrySphereIncluded,
+        Spec_8_d = GeometrySphereIncluded,
+
+        Geometry0_45 = Geometry045,
+        e0_45 = Geometry045,
+        G45Component = Geometry045,
+        geo_45_0_Ring = Geometry045,
+        reflective_0d_45ax = Geometry045,
+        eGeo045 = Geometry045,
+        D45_0 = Geometry045,
+        D45a_0 = Geometry045,
+        E45_0 = Geometry045,
+        e45Spot = Geometry045,
+        EGeometry_d45x = Geometry045,
+        d45X = Geometry045,
+        Mode0Deg45 = Geometry045,
+        M45X = Geometry045,
+        Spec_45_0 = Geometry045,
+        Normal = Geometry045,
+        ZeroDOrGloss = Geometry045,
+        DIRECTIONAL = Geometry045,
+        e8d = Geometry045,
+
+        eColorGen = GeometrySphereColorgen,
+        D8SCIEX_Colorgen = GeometrySphereColorgen,
+        eSphereSCE = GeometrySphereColorgen,
+        EGeometry_d65ct = GeometrySphereColorgen,
+        ColorGenSphere = GeometrySphereColorgen,
+        SphereMinusDirect = GeometrySphereColorgen,
+        A_10 = GeometrySphereColorgen,
+        A = GeometrySphereColorgen,
+        Mode45Deg0 = GeometrySphereColorgen,
+        D65_10X = GeometrySphereColorgen,
+        reflective_di_d = GeometrySphereColorgen,
+        eGeoColSPIN = GeometrySphereColorgen,
+        Geometry45_0OPS = GeometrySphereColorgen,
+        d8Excl = GeometrySphereColorgen,
+        de60 = GeometrySphereColorgen,
+
+        CWF_10 = GeometryDataColor,
+        D50_2 = GeometryDataColor,
+        Nimbus = GeometryDataColor,
+
+        reflective_de_8 = GeometrySphereExcluded,
+        eGeoSciSPEX = GeometrySphereExcluded,
+        M45S = GeometrySphereExcluded,
+        AvgdiffStar = GeometrySphereExcluded,
+        D65_10_Reported = GeometrySphereExcluded,
+        Spec_45_45 = GeometrySphereExcluded,
+        d8 = GeometrySphereExcluded,
+
+        M45CSD = GeometrySphereColorgenExcluded,
+        AvgdiffPlus = GeometrySphereColorgenExcluded,
+        D65_10X_Reported = GeometrySphereColorgenExcluded,
+        reflective_de_d = GeometrySphereColorgenExcluded,
+        eGeoColSPEX = GeometrySphereColorgenExcluded,
+        CgField = GeometrySphereColorgenExcluded
+    }
+}
