@@ -181,6 +181,14 @@ namespace SoldaTix
             }
         }
 
+        /// <summary>
+        /// True while the database folder exists on disk.
+        /// </summary>
+        public bool IsDatabaseInstalled
+        {
+            get { return Path != null && GetFileUtils().DirectoryExist(Path); }
+        }
+
         public bool HasLinkedDatabases
         {
             get { return LinkedDatabasePartNumbers.Count > 0; }

@@ -5,7 +5,24 @@ namespace SoldaTix
 	public enum EApplicationType
 	{
 		ColorDesignerPlus,
-		MRDC
+		MRDC,
+
+		// Other names the callers use for the same two programs: the main program (its SQL
+		// instance, activation product and paint-line writer) and the database converter.
+		WCP = ColorDesignerPlus,
+		ESportsSystem = ColorDesignerPlus,
+		MelbeZa = ColorDesignerPlus,
+		MRCE = ColorDesignerPlus,
+		PaintLine = ColorDesignerPlus,
+		VALNEVIKPlus = ColorDesignerPlus,
+		Wombat = ColorDesignerPlus,
+		ColorPortal = ColorDesignerPlus,
+		LDC = MRDC,
+		Server = MRDC,
+		WB = MRDC,
+		FormulaBookWriterWpf = MRDC,
+		WombatLab = MRDC,
+		ColorPortalLab = MRDC
 	}
 
 	/// <summary>
@@ -21,11 +38,85 @@ namespace SoldaTix
 		[Description("Customer File")] CustomerFile,
 		[Description("Configuration")] Configuration,
 		[Description("Paint Line")] PaintLine,
-		[Description("Unknown")] Unknown
+		[Description("Unknown")] Unknown,
+
+		// Other names the callers use for the same types.
+		Paint = ColorMatchingDB,
+		Drn = ColorMatchingDB,
+		Standard = ColorMatchingDB,
+		Enterprise = ColorMatchingDB,
+		PaintDatabase = ColorMatchingDB,
+		ColorMatchingDatabase = ColorMatchingDB,
+		EFandeck = ColorMatchingDB,
+		PigmentLine = ColorMatchingDB,
+		Legacy = ColorMatchingDB,
+		ColorLink = ColorMatchingDB,
+		Interior = ColorMatchingDB,
+		BasePaint = ColorMatchingDB,
+		MeasuredColor = ColorMatchingDB,
+		TestColors = ColorMatchingDB,
+		None = ColorMatchingDB,
+		Generic = ColorMatchingDB,
+		NotApplicable = ColorMatchingDB,
+		Formula = FormulaBook,
+		Basic = FormulaBook,
+		ColorFormulaBook = FormulaBook,
+		FormulaBookDB = FormulaBook,
+		Formulabook = FormulaBook,
+		eFormulaBook = FormulaBook,
+		ColorDesigner = FormulaBook,
+		FanDeck = Fandeck,
+		Basic00 = Fandeck,
+		ColorFandeck = Fandeck,
+		FandeckDB = Fandeck,
+		FandeckBook = Fandeck,
+		FormulaFandeck = Fandeck,
+		ColorCollection = Fandeck,
+		Wombat = Fandeck,
+		WaterDB = Fandeck,
+		Drarebex = Fandeck,
+		DATABASE_TYPE_903 = PaintLine,
+		ProductLineDatabase = PaintLine,
+		SqlServerPaintLine = PaintLine,
+		Development = PaintLine,
+		Instrument = PaintLine,
+		PaintLineMulti = PaintLine,
+		Formulator = PaintLine,
+		Formulate = PaintLine,
+		BaseFandeck = PaintLine,
+		Exterior = PaintLine,
+		TintBase = PaintLine,
+		Tint = PaintLine,
+		Dispenser = PaintLine,
+		Custom = CustomerFile,
+		CustomerFiles = CustomerFile,
+		CustomerFormula = CustomerFile,
+		T2Database = CustomerFile,
+		ColorFormulation = CustomerFile,
+		LogoDatabase = Logo,
+		ScreenSaverDatabase = ScreenSaver,
+		Config = Configuration,
+		// The seven kinds without formulas in one lookup switch, each a distinct type.
+		ColorGenFandeck = PaintLine,
+		CustomMatches = CustomerFile,
+		ManualEntry = Unknown,
+		Nearest5 = Configuration,
+		FloatingLib = ScreenSaver,
+		PccItems = Logo
 	}
 
 	public enum EUnitOfMeasurement
-	{ Ounces, Milliliters }
+	{
+		Ounces,
+		Milliliters,
+		FluidOunce = Ounces,
+		US_Oz = Ounces,
+		USCustomary = Ounces,
+		USQuart = Ounces,
+		Milliliter = Milliliters,
+		Metric_Ml = Milliliters,
+		Metric = Milliliters
+	}
 
 	/// <summary>
 	/// How a formula was produced.
@@ -38,6 +129,22 @@ namespace SoldaTix
 
 		Edited,
 
-		Correction
+		Correction,
+
+		// Other names the callers use for the same kinds.
+		NotAssigned = Lookup,
+		FormulaBook = Lookup,
+		BookFormula = Lookup,
+		iMatch = Lookup,
+		Match = Formulation,
+		FandeckOrPaintLine = Formulation,
+		BaseSearchBasedFormulation = Formulation,
+		EGeneratedFormulaType_New = Formulation,
+		ManualEntry = Edited,
+		Manual = Edited,
+		Adjusted = Edited,
+		CustomFormula = Edited,
+		CorrectMatch = Correction,
+		EGeneratedFormulaType_Correction = Correction
 	}
 }

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 
-namespace SoldaTix {
+namespace SoldaTix.Utility {
     public interface IFileUtils {
         bool CanCreateFile(string fileName);
 

@@ -1,4 +1,4 @@
-namespace SoldaTix
+namespace SoldaTix.Utility
 {
     /// <summary>
     /// These parameter-less-sender delegates are raised through the matching FireEvent helpers,

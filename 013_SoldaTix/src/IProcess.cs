@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using SoldaTix.Utility;
 
 namespace SoldaTix {
     public interface IProcess {

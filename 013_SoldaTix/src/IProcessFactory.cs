@@ -1,6 +1,6 @@
 using System.Diagnostics;
 
-namespace SoldaTix {
+namespace SoldaTix.Utility {
     public interface IProcessFactory : IFactory<IProcess> {
         /// <summary>
         /// This only builds start info. Attach it to an IProcess from Create to run it.

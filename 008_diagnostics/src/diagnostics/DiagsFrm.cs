@@ -8,6 +8,7 @@ using System.Threading;
 using System.Windows.Forms;
 using diagnostics.Properties;
 using InstrumentDrivers.VS3100;
+using Corporate.Diagnostics;
 using NLog;
 
 namespace diagnostics

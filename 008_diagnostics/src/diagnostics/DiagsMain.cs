@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using diagnostics.Properties;
+using Corporate.Diagnostics;
+using SoldaTix.Utility;
 using NLog;
 using BELVINOR.Corporate.Diagnostics.WebServices;
 using System;

@@ -1,3 +1,4 @@
+using Corporate.Diagnostics;
 using NLog;
 
 namespace diagnostics

@@ -31,7 +31,7 @@ namespace SoldaTix.DatabaseUtils
                 // and closing brackets are doubled inside the [] identifier.
                 var sqlCommand = String.Format("IF  EXISTS (SELECT name FROM sys.databases WHERE name = N'{0}') DROP DATABASE [{1}]", name.Replace("'", "''"), name.Replace("]", "]]"));
 
-                var server = new Server(new ServerConnection(connection));
+                var server = new Server(new ServerConnection(new Microsoft.Data.SqlClient.SqlConnection(connection.ConnectionString)));
 
                 // Failures are only logged, so callers cannot tell whether the drop happened.
                 try
@@ -57,7 +57,7 @@ namespace SoldaTix.DatabaseUtils
                 ServerConnection serverConnection = null;
                 try
                 {
-                    serverConnection = new ServerConnection(connection);
+                    serverConnection = new ServerConnection(new Microsoft.Data.SqlClient.SqlConnection(connection.ConnectionString));
                     var server = new Server(serverConnection);
                     
                     //Ignore the return value.  It is unimportant.  The kill throws exceptions when we try to kill the super process.  Which we can never do, so ignore it.
@@ -110,7 +110,7 @@ namespace SoldaTix.DatabaseUtils
             
             using (var conn = new SqlConnection(connectionString))
             {
-                var serverConn = new ServerConnection(conn);
+                var serverConn = new ServerConnection(new Microsoft.Data.SqlClient.SqlConnection(conn.ConnectionString));
                 var server = new Server(serverConn);
                 try
                 {
@@ -263,7 +263,7 @@ namespace SoldaTix.DatabaseUtils
                 ServerConnection serverConn = null;
                 try
                 {
-                    serverConn = new ServerConnection(conn);
+                    serverConn = new ServerConnection(new Microsoft.Data.SqlClient.SqlConnection(conn.ConnectionString));
                     var server = new Server(serverConn);
                     foreach (var database in GetListOfDatabasesToRemove(server))
                     {
@@ -289,11 +289,11 @@ namespace SoldaTix.DatabaseUtils
             }
         }
 
-        private static IEnumerable<Database> GetListOfDatabasesToRemove(Server server)
+        private static IEnumerable<Microsoft.SqlServer.Management.Smo.Database> GetListOfDatabasesToRemove(Server server)
         {
             // Materialized with ToList so dropping databases during the loop does not change the
             // collection being enumerated.
-            return server.Databases.Cast<Database>().Where(database => !database.IsSystemObject && !database.Name.Equals("CUSTOMER") && !database.Name.Equals("MelbeZa")).ToList();
+            return server.Databases.Cast<Microsoft.SqlServer.Management.Smo.Database>().Where(database => !database.IsSystemObject && !database.Name.Equals("CUSTOMER") && !database.Name.Equals("MelbeZa")).ToList();
         }
 
 

@@ -17,7 +17,7 @@ namespace SoldaTix.DynamicSplashScreen
         public static readonly DependencyProperty MessageProperty =
             DependencyProperty.Register("Message", typeof(string), typeof(MessageListener), new UIPropertyMetadata(null));
         public static readonly DependencyProperty CurrentProgressProperty =
-            DependencyProperty.Register("CurrentProgress", typeof(int), typeof(MessageListener), new UIPropertyMetadata(null));
+            DependencyProperty.Register("CurrentProgress", typeof(int), typeof(MessageListener), new UIPropertyMetadata(0));
         public static readonly DependencyProperty IndeterminateProgressProperty =
             DependencyProperty.Register("IndeterminateProgress", typeof(bool), typeof(MessageListener), new UIPropertyMetadata(false));
         

@@ -15,6 +15,8 @@ namespace SoldaTix.Formulation
         /// <summary>
         ///     The cost
         /// </summary>
-        Cost
+        Cost,
+
+        BalanceDefault = MatchRating
     }
 }

@@ -1,6 +1,6 @@
 namespace SoldaTix.Formulation
 {
-    public interface IFormulaScaler
+    public interface IFormulaScaler : SoldaTix.IFormulaScaler
     {
         float MajorUnit { get; set; }
 

@@ -21,7 +21,7 @@ namespace SoldaTix.Linking
         /// Each repeated Fandeck element goes straight into this list, with no wrapping element.
         /// </summary>
         [XmlElement(ElementName = "Fandeck")]
-        public List<Fandeck> FandeckList { get; set; }
+        public List<Core.Fandeck> FandeckList { get; set; }
     }
 
 

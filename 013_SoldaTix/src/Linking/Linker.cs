@@ -4,7 +4,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
-using Database;
+using static SoldaTix.Database;
 using log4net;
 using SoldaTix.ProductLinks;
 using SoldaTix.Utility;

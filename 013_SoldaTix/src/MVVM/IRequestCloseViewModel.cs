@@ -1,3 +1,5 @@
+using SoldaTix.Utility;
+
 namespace SoldaTix.MVVM
 {
     using Utility;

@@ -32,7 +32,14 @@ namespace SoldaTix.MessageBox
         /// <summary>
         ///     The dlgMsg box returns a value of Close.
         /// </summary>
-        Close
+        Close,
+
+        // Other names the callers use for the same results.
+        OK = Ok,
+        Custom1 = Ok,
+        None = Close,
+        Custom2 = Close,
+        No_To_All = Close
     } ;
 
     #endregion
@@ -82,7 +89,9 @@ namespace SoldaTix.MessageBox
         /// <summary>
         ///     The dialog box contains no buttons
         /// </summary>
-        None
+        None,
+
+        OK = Ok
     }
 
     #endregion

@@ -11,6 +11,11 @@ namespace SoldaTix.MessageDialogs
         Information,
         Question,
         Error,
-        Warning
+        Warning,
+
+        // Other names the callers use for the same graphics.
+        SimpleOkMessageBox = Information,
+        MultiButtonDialog = Question,
+        CancelMessageBox = Warning
     }
 }

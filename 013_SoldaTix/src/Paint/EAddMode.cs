@@ -7,6 +7,8 @@ namespace SoldaTix.Paint
         /// </summary>
         Minimum,
 
-        Fixed
+        Fixed,
+
+        AddMode_Automatic = Minimum
     }
 }

@@ -26,6 +26,10 @@ namespace SoldaTix.Paint
 
         FlOz,
 
-        Pints
+        Pints,
+
+        Milliliters,
+
+        FluidOunces = FlOz
     }
 }

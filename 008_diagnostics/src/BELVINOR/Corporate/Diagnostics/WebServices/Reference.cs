@@ -157,6 +157,7 @@ namespace BELVINOR.Corporate.Diagnostics.WebServices
     }
 }
 
+namespace Corporate.Diagnostics {
 [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
 [System.ServiceModel.ServiceContractAttribute(ConfigurationName="IDiagnostics")]
 public interface IDiagnostics
@@ -191,4 +192,5 @@ public interface diagToolSoap
     // CODEGEN: Generating message contract since the wrapper name (SendDiagToolData) of message SendDiagToolDataRequest does not match the default value (SendDiagToolData)
     [System.ServiceModel.OperationContractAttribute(Action="http://www.vendor.example/webservices/SendDiagToolData", ReplyAction="*")]
     System.Threading.Tasks.Task<SendDiagToolDataResponse> SendDiagToolDataAsync(SendDiagToolDataRequest request);
+}
 }

@@ -1,0 +1,7 @@
+namespace SoldaTix
+{
+    public interface IFactory<out T>
+    {
+        T Create();
+    }
+}
