@@ -3,6 +3,7 @@ using System.IO;
 using System.Windows.Forms;
 using Ionic.Zip;
 using Microsoft.Win32;
+using SoldaTix.Utility;
 
 namespace VALNEVIKPatch
 {

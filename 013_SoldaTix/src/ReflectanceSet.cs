@@ -9,7 +9,6 @@ namespace SoldaTix
     /// The reflectances of one colour in up to five geometries (0/45, sphere specular included and
     /// excluded, Colorgen sphere included and excluded), each 16 points (400-700 nm by 20) or 31
     /// points (by 10). Read per EGeometry; NoGeometry reads the first geometry held, in that order.
-    /// A geometry without data reads as zeros.
     /// </summary>
     public class ReflectanceSet : IReflectanceSet
     {
@@ -48,16 +47,17 @@ namespace SoldaTix
         }
 
         /// <summary>
-        /// 31 points; 16-point data is interpolated.
+        /// The points as stored (16 or 31); a geometry without data gives zeros of the native length.
         /// </summary>
         public double[] GetReflectances(EGeometry reflectanceType)
         {
             double[] refls = Stored(reflectanceType);
             if (refls == null)
             {
-                return new double[31];
+                double[] native = Stored(EGeometry.NoGeometry);
+                return new double[native == null ? 31 : native.Length];
             }
-            return refls.Length == 16 ? ReflectanceConversion.Interpolate16To32(refls) : (double[])refls.Clone();
+            return (double[])refls.Clone();
         }
 
         /// <summary>

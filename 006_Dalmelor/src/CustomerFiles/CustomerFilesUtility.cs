@@ -88,8 +88,8 @@ namespace Dalmelor.CustomerFiles
             // constructor derived are kept. Every gap gets the native wavelengths, which match the
             // native reflectances used as fallback above.
             newSet.Wavelengths045 = newSet.Wavelengths045 ?? formulaReflectanceSet.GetNativeWavelengths();
-            newSet.WavelengthsXRiteSphereInc = newSet.WavelengthsXRiteSphereInc ?? formulaReflectanceSet.GetNativeWavelengths();
-            newSet.WavelengthsXRiteSphereExc = newSet.WavelengthsXRiteSphereExc ?? formulaReflectanceSet.GetNativeWavelengths();
+            newSet.WavelengthsAlraLioSphereInc = newSet.WavelengthsAlraLioSphereInc ?? formulaReflectanceSet.GetNativeWavelengths();
+            newSet.WavelengthsAlraLioSphereExc = newSet.WavelengthsAlraLioSphereExc ?? formulaReflectanceSet.GetNativeWavelengths();
             newSet.WavelengthsColorgenSphereInc = newSet.WavelengthsColorgenSphereInc ?? formulaReflectanceSet.GetNativeWavelengths();
             newSet.WavelengthsColorgenSphereExc = newSet.WavelengthsColorgenSphereExc ?? formulaReflectanceSet.GetNativeWavelengths();
 

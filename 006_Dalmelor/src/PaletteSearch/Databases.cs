@@ -45,7 +45,7 @@ namespace Dalmelor.PaletteSearch
 
         private static bool IsPaintLine(ColorCollectionListItem colorCollection)
         {
-            return colorCollection.Database.Type == EDatabaseType.eXRiteDatabase;
+            return colorCollection.Database.Type == EDatabaseType.PaintLine;
         }
 
         /// <summary>

@@ -133,7 +133,7 @@ namespace Dalmelor.PaletteSearch
                 case EDatabaseType.eFormulaBook:
                     linkedDatabaseNames = GetLinkedPaintLineProductNames(selectedFormulaBook, formulaBookProductLineSelections);
                     break;
-                case EDatabaseType.eXRiteDatabase:
+                case EDatabaseType.PaintLine:
                     linkedDatabaseNames = GetLinkedProductNamesForPaintLine(selectedFormulaBook, formulaBookProductLineSelections);
                     break;
                 default:
@@ -217,9 +217,9 @@ namespace Dalmelor.PaletteSearch
             if (
                 supportMeasurementGeometries.Contains(EGeometry.e45x) ||
                 (
-                    supportMeasurementGeometries.Contains(EGeometry.e45Spot) && database.IsXRite045Database) ||
+                    supportMeasurementGeometries.Contains(EGeometry.e45Spot) && database.IsAlraLio045Database) ||
                 (
-                    supportMeasurementGeometries.Contains(EGeometry.eSphereSpin) && database.IsXRiteSphereDatabase) ||
+                    supportMeasurementGeometries.Contains(EGeometry.eSphereSpin) && database.IsAlraLioSphereDatabase) ||
                 (
                     supportMeasurementGeometries.Contains(EGeometry.eSphereSCE) && database.IsColorgenSphereDatabase
                 )

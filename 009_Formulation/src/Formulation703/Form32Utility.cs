@@ -26,13 +26,13 @@ namespace Formulation.Formulation703{
 
             // Checks run in this order, so the first flag that is set decides the geometry. A
             // database with none of these flags set is rejected.
-            if (paintDatabase.IsXRite045Database){
+            if (paintDatabase.IsAlraLio045Database){
                 if (!reflectances.IsGeometrySupported(ColorLibWrapper.ColorSpace.EGeometry.G45Component)){
                     throw new ApplicationException(string.Format("The paint database '{0}' is a 045 database, but the color does not contain 045 reflectances", paintDatabase.Name));
                 }
 
                 refls16 = ParseReflsTo16Pt(reflectances.GetReflectances(ColorLibWrapper.ColorSpace.EGeometry.G45Component));
-            } else if (paintDatabase.IsXRiteSphereDatabase){
+            } else if (paintDatabase.IsAlraLioSphereDatabase){
                 if (!reflectances.IsGeometrySupported(ColorLibWrapper.ColorSpace.EGeometry.SpherePlusDirect)){
                     throw new ApplicationException(string.Format("The paint database '{0}' is a Sphere database, but the color does not contain Sphere reflectances", paintDatabase.Name));
                 }

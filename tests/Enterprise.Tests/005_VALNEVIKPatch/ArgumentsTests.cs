@@ -1,4 +1,4 @@
-using VALNEVIKPatch;
+using SoldaTix.Utility;
 using Xunit;
 
 namespace Enterprise.Tests.VALNEVIKPatch
