@@ -24,39 +24,15 @@ using InstrumentDrivers.RM61;
 using InstrumentDrivers.SP52;
 using InstrumentDrivers.SP6x;
 using InstrumentDrivers.SpecialDeviceServices;
-using InstrumentDrivers.Tse;
 using InstrumentDrivers.Utility;
 using InstrumentDrivers.VS205;
 using InstrumentDrivers.VS3100;
 using InstrumentDrivers.Virtual;
 using InstrumentDrivers.WebServiceDrivers;
-using Analytics;
 using InstrumentDrivers.MimeNex;
 
 namespace InstrumentDrivers
 {
-    public delegate IWebServiceDriver CreateWebServiceDriverDelegate(ICalibrationWaitTimer calibrationWaitTimer);
-
-    public delegate ISupportedDriver CreateEyeOneProDriverDelegate();
-    public delegate ISupportedDriver CreateCi5XDriverDelegate();
-    public delegate ISupportedDriver CreateVS205DriverDelegate();
-    internal delegate ISupportedDriver CreateVS3100DriverDelegate();
-    internal delegate ISupportedDriver CreateNoInstrumentDriverDelegate();
-    public delegate ISupportedDriver CreateVirtualDriverDelegate();
-    public delegate ISupportedDriver CreateVirtualSPDriverDelegate();
-    
-    public delegate ISupportedDriver CreateCi4X00DriverDelegate();
-    public delegate ISupportedDriver CreateCi6XDriverDelegate();
-    public delegate ISupportedDriver CreateRM400DriverDelegate(IInstrumentDriverSettings settings);
-    public delegate ISupportedDriver CreateRM425DriverDelegate(IInstrumentDriverSettings settings);
-    public delegate ISupportedDriver CreateRM61DriverDelegate(IInstrumentDriverSettings settings);
-    public delegate ISupportedDriver CreateCF57DriverDelegate(IInstrumentDriverSettings settings);
-    public delegate ISupportedDriver CreateCFS57DriverDelegate(IInstrumentDriverSettings settings);
-    internal delegate ISupportedDriver CreateMR552DriverDelegate(IInstrumentDriverSettings settings);
-    internal delegate ISupportedDriver CreateSP52DriverDelegate(IInstrumentDriverSettings settings);
-    internal delegate ISupportedDriver CreateSP6XDriverDelegate(IInstrumentDriverSettings settings);
-    public delegate ISupportedDriver Create96xDriverDelegate(IInstrumentDriverSettings settings);
-
     /// <summary>
     /// Provides measurements and transaction based 
     /// interaction with currently supported

@@ -1,5 +1,4 @@
 using System;
-using Analytics;
 using ColorLibWrapper.ColorSpace;
 using InstrumentDrivers.InstrumentDriverService;
 using log4net;
@@ -18,6 +17,12 @@ namespace InstrumentDrivers
     /// LastInstrumentError.
     /// </summary>
     public delegate void CalibrationError(ECalibrationType calibrationType, Exception exception);
+
+    public delegate void MeasurementSuccess(Measurement.IMeasurement measurement);
+
+    public delegate void MeasurementError(Exception exception);
+
+    public delegate void VerifyComplete(EVerifyCalResult result);
 
     /// <summary>
     /// Factory signatures differ: some drivers take persisted settings, for example to store the
@@ -62,13 +67,49 @@ namespace InstrumentDrivers
         ForceFOVSS
     }
 
-    public enum EInstrumentActivationType { Direct, User, UserAndDirect, UserOrDirect, InstrumentDisplay }
+    /// <summary>
+    /// Software is the web-service name for Direct (the software starts the action); the e..
+    /// names are the application's spellings of the same values.
+    /// </summary>
+    public enum EInstrumentActivationType
+    {
+        Direct, User, UserAndDirect, UserOrDirect, InstrumentDisplay,
+        Software = Direct, eDirect = Direct, eUser = User, eUserAndDirect = UserAndDirect, eUserOrDirect = UserOrDirect
+    }
 
-    public enum EInstrumentSupportedGeometry { All, Zero45, XRiteSphere, ColorgenSphere, AllSphere }
+    /// <summary>
+    /// AlraLioSphere is another name for XRiteSphere; None (no limit), XRite045 and
+    /// XRiteSphereAndColorgenSphere are the application's names for All, Zero45 and AllSphere.
+    /// </summary>
+    public enum EInstrumentSupportedGeometry
+    {
+        All, Zero45, XRiteSphere, ColorgenSphere, AllSphere,
+        AlraLioSphere = XRiteSphere, None = All, XRite045 = Zero45, XRiteSphereAndColorgenSphere = AllSphere
+    }
 
-    public enum ESpotSize { Large, Small };
+    /// <summary>
+    /// Member names are persisted and sent to the instrument service (ToString), so each value has
+    /// exactly one name.
+    /// </summary>
+    public enum InstrumentType
+    {
+        None, Virtual, VirtualSP, EyeOne, CF57, CFS57, Ci4x00, Ci5x, Ci6x, MR552, SP52, SP6x,
+        RM400, RM425, RM4x, RM61, VS205, VS3100, MimeNex, MA_T6
+    }
 
-    public enum EVerifyCalResult { Pass, MissingCalPlaque, DirtyCalPlaque, NotSupported }
+    /// <summary>
+    /// Kind of spectral set a VS3100 returns (its first set name SIMPLE, SMART or DCE).
+    /// </summary>
+    public enum EMeasurementType { Simple, Smart, DCE }
+
+    /// <summary>
+    /// Calibration plaque slider of the VS3100 (MEAS, CAL, OTHER).
+    /// </summary>
+    public enum ESliderPosition { Measure, Calibrate, Other }
+
+    public enum ESpotSize { Large, Small, LARGE = Large, SMALL = Small, eLargeSpot = Large, eSmallSpot = Small };
+
+    public enum EVerifyCalResult { Pass, MissingCalPlaque, DirtyCalPlaque, NotSupported, Clean = Pass, Dirty = DirtyCalPlaque }
 
     public interface ICalibrationWaitTimer
     {
@@ -89,11 +130,5 @@ namespace InstrumentDrivers
         /// </summary>
         /// <returns>Remaining wait seconds before we can calibrate, if negative then we can calibrate now.</returns>
         int GetRemainingWaitSeconds();
-    }
-
-    public interface IDiagnosticResult
-    {
-        string DiagnosticName { get; }
-        DiagnosticResultDTO ResultDto { get; }
     }
 }

@@ -1,16 +1,17 @@
 /*
- * Stand-in for the native XDS4 instrument libraries (VS3x00.dll, the VS3100 spectrophotometer SDK):
- * a simulated instrument. Built by build.sh (gcc) as libxds4instrument.so; a project that imports
+ * Stand-in for the native XDS4 instrument libraries (VS3x00.dll, the VS3100 spectrophotometer SDK, and
+ * the other instrument DLLs InstrumentDrivers imports) and for the i1Pro library: a simulated instrument. Built by build.sh (gcc) as libxds4instrument.so; a project that imports
  * Instruments.targets builds it and copies it to its output. Mono loads it through a
  * <dllmap dll="<DLL name>" target="libxds4instrument.so" os="!windows"/> line per DLL name that a
- * driver imports (008: VS3x00.dll in diagnostics' app.config).
+ * driver imports (008: VS3x00.dll in diagnostics' app.config; 010: InstrumentDrivers.dll.config).
  *
  * ABI: the 38 XDS4 exports below, cdecl, BOOL = 4-byte int, strings in ANSI/UTF-8. Returned strings
  * belong to the library and stay valid until the same thread's next call.
  *
  * The device is a data folder named by the environment variable XDS4_INSTRUMENT_DIR. Connect fails
  * (error 1, "No instrument connected") while it is unset or not a folder; connecting to another
- * folder is connecting another instrument, which starts with no test loaded or run. The serial
+ * folder is connecting another instrument, which starts with no test loaded or run (and, for the
+ * spot instrument below, uncalibrated and at the first reading). The serial
  * number is XDS4_SERIAL (default SIM000001).
  * The tests stored on the device are the *.dast files in that folder (read anew on every command).
  * A .dast file is text holding one or more tests:
@@ -43,8 +44,34 @@
  *   SelfTestImage <path> | AnalyticsImage <path>    the built-in tests have no picture: writes nothing
  * Errors answer "<01>" (or "" when not connected) and set GetLastErrorCode/GetLastErrorString;
  * an unknown command answers "<99>".
- * Measurement, calibration and scanning exports fail with "Not supported" until a driver needs them:
- * to simulate more, extend execute() and the exports, and add a <dllmap> line per DLL name.
+ *
+ * Spot instrument (the InstrumentDrivers drivers): every DLL name is this one device, the model
+ * XDS4_MODEL (default VS3100). Its one spectral set is named "SIMPLE" (VS3100), "SPIN" (Ci.. and SP6..
+ * models) or "45" (the 0/45 models). CalibrateStep accepts the steps of GetCalSteps ("White;Black");
+ * GetCalStatus is 1 until a calibration. Measure reads the next line of the file XDS4_MEASUREMENTS,
+ * wrapping to the first after the last: 31 comma-separated reflectances in percent, 400-700 nm every
+ * 10 nm, optionally a 32nd value, the gloss. A line "ERROR <code> <text>" (code decimal or 0x..) makes
+ * that measurement fail with GetLastErrorCode() = code and GetLastErrorString() = text.
+ * SetOption stores any setting, GetOption reads it back; GetSettingOptions("Connection_Method") is "SIM".
+ * Execute answers, besides the diagnostics protocol:
+ *   version | version get | SV | BV        "XDS4SIM <model> 1.00 0001"
+ *   v                                      "<model> 1.00";   sv | 04gi: "v1.00"
+ *   calplaque get serial | serialnum get WHITE | 12XD | 01cg     "CP<serial>"
+ *   calplaque get white                    31 white tile reflectances, space-separated
+ *   meas get gloss                         gloss of the last measurement
+ *   meas get simple                        reflectances of the last measurement, space-separated
+ *   slider get: "MEAS";  IsButtonPressed: "0";  00qp: "1";  transform get names: ""
+ *   Odometer get measurements|calibrations  counts since the library was loaded; other odometers "0"
+ *   CalWhite Run force | calsidesensor run [force]   calibrates: "<00>"
+ *   Preview ON|OFF, 0101sm, GUI set main|measure, FACTORYPW, USERPW   "<00>"
+ * ExecuteBinary("CaptureImage ...") returns no image (0 bytes). Scanning and stored samples are not
+ * simulated.
+ *
+ * i1Pro (I1_* exports): one device, present while XDS4_INSTRUMENT_DIR is a folder, serial XDS4_SERIAL.
+ * I1_TriggerMeasurement reads the next XDS4_MEASUREMENTS line like Measure; I1_GetSpectrum gives the
+ * 36 values 380-730 nm as fractions (the 400-700 nm values, the ends repeated). The measure button
+ * reads pressed, so a waiting measurement starts at once. TimeUntilCalibrationExpire is -1 until
+ * I1_Calibrate.
  */
 #include <dirent.h>
 #include <pthread.h>
@@ -79,6 +106,12 @@ static int stepsRun;
 static double stepEnd;               /* monotonic end time of the running step, 0 when none */
 static double selfTestEnd, analyticsEnd;
 static time_t selfTestAt, analyticsAt;
+
+#define WAVELENGTHS 31
+static int calibrated, dataReady, measurementCount, calibrationCount, nextReading;
+static float reading[WAVELENGTHS], readingGloss;
+static char optionKeys[16][64], optionValues[16][256];
+static int optionCount;
 static int diagnosticsRuns, selfTestRuns, analyticsRuns;
 
 static double now(void)
@@ -374,10 +407,101 @@ static const char *diagnostics_image(const char *test, int step, const char *pat
     return copy_file(from, path) ? answer("<00>") : fail(9, "Cannot copy picture %s", image);
 }
 
+static const char *model(void)
+{
+    const char *m = getenv("XDS4_MODEL");
+    return m && *m ? m : "VS3100";
+}
+
+static const char *set_name(void)
+{
+    if (strcmp(model(), "VS3100") == 0) return "SIMPLE";
+    return strncmp(model(), "Ci", 2) == 0 || strncmp(model(), "SP6", 3) == 0 ? "SPIN" : "45";
+}
+
+static const char *spaced(const float *values, int count, float scale)
+{
+    int i;
+    reply[0] = 0;
+    for (i = 0; i < count; i++)
+        snprintf(reply + strlen(reply), sizeof reply - strlen(reply), "%s%.2f", i ? " " : "", values[i] * scale);
+    return reply;
+}
+
+/* The next line of XDS4_MEASUREMENTS into reading; 0 (with the error set) for an ERROR line or no data. */
+static int measure(void)
+{
+    const char *path = getenv("XDS4_MEASUREMENTS");
+    char line[4096], first[4096] = "", text[512] = "", *p, *end;
+    int i = 0, found = 0, code = 0;
+    FILE *f;
+    dataReady = 0;
+    if (!path || !(f = fopen(path, "r"))) { fail(30, "No measurement data (XDS4_MEASUREMENTS)"); return 0; }
+    while (fgets(line, sizeof line, f)) {
+        trim(line);
+        if (!line[0]) continue;
+        if (i == 0) snprintf(first, sizeof first, "%s", line);
+        if (i++ == nextReading) { found = 1; break; }
+    }
+    fclose(f);
+    if (!first[0]) { fail(30, "No measurement data in %s", path); return 0; }
+    if (found) nextReading++;
+    else { snprintf(line, sizeof line, "%s", first); nextReading = 1; }
+    if (strncmp(line, "ERROR", 5) == 0) {
+        sscanf(line + 5, "%i %511[^\n]", &code, text);
+        fail(code, "%s", text);
+        return 0;
+    }
+    for (i = 0, p = line; i <= WAVELENGTHS && *p; i++) {
+        float v = strtof(p, &end);
+        if (end == p) break;
+        if (i < WAVELENGTHS) reading[i] = v; else readingGloss = v;
+        for (p = end; *p == ',' || *p == ' '; p++) {}
+    }
+    if (i < WAVELENGTHS) { fail(31, "Bad measurement line in %s", path); return 0; }
+    if (i == WAVELENGTHS) readingGloss = 0;
+    lastError = 0;
+    lastErrorText[0] = 0;
+    measurementCount++;
+    return dataReady = 1;
+}
+
+static const char *spot_command(const char *command)
+{
+    static const float whiteTile[WAVELENGTHS] = { 91.2f, 92.0f, 92.6f, 93.0f, 93.3f, 93.5f, 93.7f, 93.8f, 93.9f, 94.0f, 94.0f,
+        94.1f, 94.1f, 94.2f, 94.2f, 94.2f, 94.3f, 94.3f, 94.3f, 94.3f, 94.4f, 94.4f, 94.4f, 94.4f, 94.4f, 94.5f, 94.5f, 94.5f, 94.5f, 94.5f, 94.5f };
+    static const char *const done[] = { "Preview ON", "Preview OFF", "0101sm", "GUI set main", "GUI set measure", "FACTORYPW", "USERPW" };
+    unsigned i;
+    if (!strcmp(command, "version") || !strcmp(command, "version get") || !strcmp(command, "SV") || !strcmp(command, "BV"))
+        return answer("XDS4SIM %s 1.00 0001", model());
+    if (!strcmp(command, "v")) return answer("%s 1.00", model());
+    if (!strcmp(command, "sv") || !strcmp(command, "04gi")) return answer("v1.00");
+    if (!strcmp(command, "calplaque get serial") || !strcmp(command, "serialnum get WHITE") || !strcmp(command, "12XD") || !strcmp(command, "01cg"))
+        return answer("CP%s", serial());
+    if (!strcmp(command, "calplaque get white")) return spaced(whiteTile, WAVELENGTHS, 1);
+    if (!strcmp(command, "meas get gloss")) return answer("%.2f", readingGloss);
+    if (!strcmp(command, "meas get simple")) return dataReady ? spaced(reading, WAVELENGTHS, 1) : fail(32, "No measurement");
+    if (!strcmp(command, "slider get")) return answer("MEAS");
+    if (!strcmp(command, "IsButtonPressed")) return answer("0");
+    if (!strcmp(command, "00qp")) return answer("1");
+    if (!strcmp(command, "transform get names")) return answer("");
+    if (!strcmp(command, "Odometer get measurements")) return answer("%d", measurementCount);
+    if (!strcmp(command, "Odometer get calibrations")) return answer("%d", calibrationCount);
+    if (!strncmp(command, "Odometer get ", 13)) return answer("0");
+    if (!strcmp(command, "CalWhite Run force") || !strncmp(command, "calsidesensor run", 17)) {
+        calibrated = 1;
+        calibrationCount++;
+        return answer("<00>");
+    }
+    for (i = 0; i < sizeof done / sizeof *done; i++)
+        if (!strcmp(command, done[i])) return answer("<00>");
+    return NULL;
+}
+
 static const char *execute(const char *command)
 {
     char a[8][256] = {{0}};
-    const char *rest[8], *p = command;
+    const char *rest[8], *p = command, *r;
     int n = 0;
     while (n < 8) {   /* a[i]: the i-th word; rest[i]: the text from the i-th word on (paths may hold spaces) */
         while (*p == ' ') p++;
@@ -447,6 +571,7 @@ static const char *execute(const char *command)
     if (strcmp(a[0], "Analytics") == 0 && strcmp(a[1], "Translate") == 0)
         return answer("Reads the serial number and usage counters of the instrument.");
     if (strcmp(a[0], "SelfTestImage") == 0 || strcmp(a[0], "AnalyticsImage") == 0) return answer("<00>");
+    if ((r = spot_command(command))) return r;
     return fail(99, "Unknown command %s", command);
 }
 
@@ -472,6 +597,7 @@ EXPORT BOOL Connect(void)
         stepsRun = diagnosticsRuns = selfTestRuns = analyticsRuns = 0;
         stepEnd = selfTestEnd = analyticsEnd = 0;
         selfTestAt = analyticsAt = 0;
+        calibrated = dataReady = nextReading = measurementCount = calibrationCount = 0;
     }
     pthread_mutex_unlock(&lock);
     return connected;
@@ -491,32 +617,68 @@ static BOOL unsupported(const char *what)
     return 0;
 }
 
-EXPORT BOOL AbortCalibration(void) { return unsupported("AbortCalibration"); }
-EXPORT BOOL Calibrate(void) { return unsupported("Calibrate"); }
-EXPORT BOOL CalibrateStep(const char *step) { (void)step; return unsupported("CalibrateStep"); }
+static BOOL calibrate(const char *step)
+{
+    BOOL ok;
+    pthread_mutex_lock(&lock);
+    ok = connected && (!step || !strcmp(step, "White") || !strcmp(step, "Black"));
+    if (!connected) fail(1, "No instrument connected");
+    else if (!ok) fail(21, "Unknown calibration step %s", step);
+    else { calibrated = 1; calibrationCount++; }
+    pthread_mutex_unlock(&lock);
+    return ok;
+}
+
+EXPORT BOOL AbortCalibration(void) { return 1; }
+EXPORT BOOL Calibrate(void) { return calibrate(NULL); }
+EXPORT BOOL CalibrateStep(const char *step) { return calibrate(step ? step : ""); }
 EXPORT BOOL ClearSamples(void) { return unsupported("ClearSamples"); }
 EXPORT BOOL Configure(void) { return unsupported("Configure"); }
 EXPORT int ExecuteBinary(const uint8_t *in, uint32_t inLength, uint32_t timeout, uint8_t *out, uint32_t outSize)
 {
-    (void)in; (void)inLength; (void)timeout; (void)out; (void)outSize;
+    (void)timeout; (void)out; (void)outSize;
+    if (in && inLength >= 12 && memcmp(in, "CaptureImage", 12) == 0) return 0;
     return unsupported("ExecuteBinary") - 1;
 }
 EXPORT const char *GetAvailableSettings(void) { return answer(""); }
 EXPORT const char *GetCalMode(void) { return answer(""); }
 EXPORT int GetCalProgress(void) { return 0; }
-EXPORT int GetCalStatus(void) { return 0; }
-EXPORT const char *GetCalSteps(void) { return answer(""); }
-EXPORT const char *GetOption(const char *setting) { (void)setting; return answer(""); }
+EXPORT int GetCalStatus(void) { return !calibrated; }
+EXPORT const char *GetCalSteps(void) { return answer("White;Black"); }
+
+static int option_index(const char *setting)
+{
+    int i;
+    for (i = 0; i < optionCount; i++)
+        if (strcmp(optionKeys[i], setting) == 0) return i;
+    return -1;
+}
+
+EXPORT const char *GetOption(const char *setting)
+{
+    int i = setting ? option_index(setting) : -1;
+    return answer("%s", i < 0 ? "" : optionValues[i]);
+}
 EXPORT int GetSampleCount(void) { return 0; }
 EXPORT float GetSampleData(int set, int wl) { (void)set; (void)wl; return 0; }
-EXPORT const char *GetSettingOptions(const char *setting) { (void)setting; return answer(""); }
-EXPORT float GetSpectralData(int set, int wl) { (void)set; (void)wl; return 0; }
-EXPORT int GetSpectralSetCount(void) { return 0; }
-EXPORT const char *GetSpectralSetName(int index) { (void)index; return answer(""); }
-EXPORT int GetWavelengthCount(void) { return 0; }
-EXPORT int GetWavelengthValue(int index) { (void)index; return 0; }
-EXPORT BOOL IsDataReady(void) { return 0; }
-EXPORT BOOL Measure(void) { return unsupported("Measure"); }
+EXPORT const char *GetSettingOptions(const char *setting)
+{
+    return answer("%s", setting && strcmp(setting, "Connection_Method") == 0 ? "SIM" : "");
+}
+EXPORT float GetSpectralData(int set, int wl) { return set == 0 && wl >= 0 && wl < WAVELENGTHS ? reading[wl] : 0; }
+EXPORT int GetSpectralSetCount(void) { return 1; }
+EXPORT const char *GetSpectralSetName(int index) { return answer("%s", index == 0 ? set_name() : ""); }
+EXPORT int GetWavelengthCount(void) { return WAVELENGTHS; }
+EXPORT int GetWavelengthValue(int index) { return 400 + 10 * index; }
+EXPORT BOOL IsDataReady(void) { return dataReady; }
+EXPORT BOOL Measure(void)
+{
+    int ok;
+    pthread_mutex_lock(&lock);
+    ok = connected ? measure() : (fail(1, "No instrument connected"), 0);
+    pthread_mutex_unlock(&lock);
+    return ok;
+}
 EXPORT BOOL ScanAbort(void) { return unsupported("ScanAbort"); }
 EXPORT BOOL ScanConfig(int patches, float width) { (void)patches; (void)width; return unsupported("ScanConfig"); }
 EXPORT int ScanGetCount(void) { return 0; }
@@ -525,4 +687,92 @@ EXPORT int ScanGetStatus(void) { return 0; }
 EXPORT BOOL ScanIsSupported(void) { return 0; }
 EXPORT BOOL ScanStart(void) { return unsupported("ScanStart"); }
 EXPORT BOOL SetCurrentSample(int sample) { (void)sample; return unsupported("SetCurrentSample"); }
-EXPORT BOOL SetOption(const char *setting, const char *option) { (void)setting; (void)option; return unsupported("SetOption"); }
+EXPORT BOOL SetOption(const char *setting, const char *option)
+{
+    int i;
+    if (!setting || !option) return 0;
+    pthread_mutex_lock(&lock);
+    if ((i = option_index(setting)) < 0 && optionCount < 16) i = optionCount++;
+    if (i >= 0) {
+        snprintf(optionKeys[i], sizeof optionKeys[i], "%s", setting);
+        snprintf(optionValues[i], sizeof optionValues[i], "%s", option);
+    }
+    pthread_mutex_unlock(&lock);
+    return i >= 0;
+}
+
+/* ---- i1Pro exports (results: 0 no error, 5 device not open, 6 not connected, 8 no data, 2 bad buffer, 4 bad argument) ---- */
+
+static int i1Device, i1Open, i1Calibrated;
+
+static int i1_handle_ok(void *handle) { return handle == &i1Device && data_dir() != NULL; }
+
+static int i1_text(const char *text, char *buffer, uint32_t *size)
+{
+    if (!buffer || !size) return 4;
+    if (strlen(text) + 1 > *size) { *size = strlen(text) + 1; return 2; }
+    strcpy(buffer, text);
+    *size = strlen(text) + 1;
+    return 0;
+}
+
+EXPORT int I1_GetDevices(void ***devices, uint64_t *count)
+{
+    if (!devices || !count) return 4;
+    if (data_dir() && *count > 0 && *devices) { (*devices)[0] = &i1Device; *count = 1; }
+    else *count = 0;
+    return 0;
+}
+EXPORT int I1_OpenDevice(void *handle) { if (!i1_handle_ok(handle)) return 6; i1Open = 1; return 0; }
+EXPORT int I1_CloseDevice(void *handle) { if (!i1_handle_ok(handle)) return 6; i1Open = 0; return 0; }
+EXPORT int I1_GetConnectionStatus(void *handle) { return i1_handle_ok(handle) ? (i1Open ? 3 : 1) : 0; }
+EXPORT int I1_GetGlobalOption(const char *key, char *buffer, uint32_t *size) { (void)key; return i1_text("", buffer, size); }
+EXPORT int I1_SetGlobalOption(const char *key, const char *value) { return key && value ? 0 : 4; }
+EXPORT int I1_SetOption(void *handle, const char *key, const char *value)
+{
+    if (!i1_handle_ok(handle)) return 6;
+    if (!i1Open) return 5;
+    return key && value ? 0 : 4;
+}
+EXPORT int I1_GetOption(void *handle, const char *key, char *buffer, uint32_t *size)
+{
+    if (!i1_handle_ok(handle)) return 6;
+    if (!i1Open) return 5;
+    if (!key) return 4;
+    if (!strcmp(key, "DeviceTypeKey")) return i1_text("i1Pro2", buffer, size);
+    if (!strcmp(key, "SDKVersion")) return i1_text("1.00", buffer, size);
+    if (!strcmp(key, "SerialNumber")) return i1_text(serial(), buffer, size);
+    if (!strcmp(key, "LastError")) return i1_text("0", buffer, size);
+    if (!strcmp(key, "AvailableMeasurementModes")) return i1_text("ReflectanceSpot", buffer, size);
+    if (!strcmp(key, "HasLowResolution")) return i1_text("0", buffer, size);
+    if (!strcmp(key, "TimeUntilCalibrationExpire")) return i1_text(i1Calibrated ? "86400" : "-1", buffer, size);
+    return i1_text("", buffer, size);
+}
+EXPORT int I1_Calibrate(void *handle)
+{
+    if (!i1_handle_ok(handle)) return 6;
+    if (!i1Open) return 5;
+    i1Calibrated = 1;
+    return 0;
+}
+EXPORT int I1_TriggerMeasurement(void *handle)
+{
+    int ok;
+    if (!i1_handle_ok(handle)) return 6;
+    if (!i1Open) return 5;
+    pthread_mutex_lock(&lock);
+    ok = measure();
+    pthread_mutex_unlock(&lock);
+    return ok ? 0 : 8;
+}
+EXPORT int32_t I1_GetNumberOfAvailableSamples(void *handle) { return i1_handle_ok(handle) && dataReady ? 1 : 0; }
+EXPORT int I1_GetSpectrum(void *handle, float *spectrum, int32_t index)
+{
+    int i;
+    if (!i1_handle_ok(handle)) return 6;
+    if (!spectrum || index != 0) return 4;
+    if (!dataReady) return 8;
+    for (i = 0; i < 36; i++) spectrum[i] = reading[i < 2 ? 0 : i - 2 >= WAVELENGTHS ? WAVELENGTHS - 1 : i - 2] / 100;
+    return 0;
+}
+EXPORT int I1_GetButtonStatusD(void *handle) { return i1_handle_ok(handle) && i1Open ? 1 : 0; }

@@ -7,7 +7,6 @@ using InstrumentDrivers.Ci6x;
 using InstrumentDrivers.Measurement;
 using log4net;
 using SoldaTix;
-using SoldaTix.Swig;
 using SoldaTix.Utility;
 using EIllumObs = ColorLibWrapper.ColorSpace.EIllumObs;
 

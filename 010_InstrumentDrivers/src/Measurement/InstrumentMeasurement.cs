@@ -51,7 +51,7 @@ namespace InstrumentDrivers.Measurement
         /// </summary>
         public string HexColor => _hexColor ?? (_hexColor = ColorTranslator.ToHtml(Color));
 
-        public InstrumentMeasurement(IList<ISpectralCurve> spectralCurves, DateTime dateOfMeasurement, GlossValue gloss, float textureDE, Lab lab, XYZ xyz, string instrumentType, string serialNumber, string cAlPlaqueSerialNumber, string bootVersion, string softwareVersion, EIllumObs illumObs, Color color, bool isFromPortable, byte[] sampleImage = null, byte[] colorAccurateImage = null)
+        public InstrumentMeasurement(IList<ISpectralCurve> spectralCurves, DateTime dateOfMeasurement, GlossValue gloss, float textureDE, Lab lab, XYZ xyz, string instrumentType, string serialNumber, string cAlPlaqueSerialNumber, string bootVersion, string softwareVersion, EIllumObs illumObs, Color color, bool isFromPortable = false, byte[] sampleImage = null, byte[] colorAccurateImage = null)
         {
             IlluminantObserver = illumObs;
             SpectralCurves = spectralCurves;

@@ -445,7 +445,12 @@ namespace InstrumentDrivers.MimeNex
         {
             return false;
         }
-       
+
+        public InstrumentOdometers GetOdometers()
+        {
+            throw new NotSupportedException("Odometers are not supported for this device");
+        }
+
         public bool IsOdometerSupported()
         {
             return false;
@@ -899,7 +904,7 @@ namespace InstrumentDrivers.MimeNex
             if (curves.Count > 1)
             {
                 _colorLib.ReflToGloss60(curves[0].Reflectance, curves[1].Reflectance, CalibrationPlaqueIlluminantObserver,
-                    _pCoeffs, out gloss);
+                    _pCoeffs, ref gloss);
             }
             var gv = new GlossValue(60.0f, (float)gloss);
             Log.Info($"Measure Completed with Gloss Value: [{gv}].");

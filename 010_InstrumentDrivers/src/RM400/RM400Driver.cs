@@ -9,7 +9,7 @@ using InstrumentDrivers.Measurement;
 using log4net;
 using SoldaTix;
 using SoldaTix.Utility;
-using static ColorLibWrapper.ColorSpace;
+using ColorLibWrapper.ColorSpace;
 using ISleep = SoldaTix.Utility.ISleep;
 
 namespace InstrumentDrivers.RM400

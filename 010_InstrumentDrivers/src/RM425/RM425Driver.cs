@@ -6,7 +6,6 @@ using ColorLibWrapper;
 using ColorLibWrapper.ColorSpace;
 using InstrumentDrivers.Cfs57;
 using InstrumentDrivers.Measurement;
-using InstrumentDrivers.DalmeTor.Ci64;
 using log4net;
 using SoldaTix;
 using SoldaTix.Utility;

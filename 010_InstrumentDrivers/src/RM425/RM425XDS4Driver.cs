@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using InstrumentDrivers.DalmeTor.Ci64;
 
 namespace InstrumentDrivers.RM425
 {

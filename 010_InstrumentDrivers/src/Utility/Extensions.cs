@@ -73,8 +73,7 @@ namespace InstrumentDrivers.Utility
         }
 
         /// <summary>
-        /// Zero45 maps to eGeoSciSpin and not to eGeo045. Included, and anything unlisted, falls
-        /// through to eGeo045.
+        /// Included maps to eGeoSciSpin; Zero45, and anything unlisted, falls through to eGeo045.
         /// </summary>
         public static EGeometry ToEGeometry(this SpectralGeometry spectralGeometry)
         {
@@ -83,7 +82,7 @@ namespace InstrumentDrivers.Utility
                 return EGeometry.eGeoSciSPEX;
             }
 
-            if (spectralGeometry == SpectralGeometry.Zero45)
+            if (spectralGeometry == SpectralGeometry.Included)
             {
                 return EGeometry.eGeoSciSpin;
             }

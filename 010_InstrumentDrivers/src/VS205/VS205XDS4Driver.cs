@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using SoldaTix.Exceptions;
 using SoldaTix.ProductOptions;
 
 namespace InstrumentDrivers.VS205

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using ColorLibWrapper;
+using ColorSpace = ColorLibWrapper.ColorSpace;
 using InstrumentDrivers.Measurement;
 using SoldaTix.Utility;
 

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using InstrumentDrivers.Measurement;
 using SoldaTix.ProductOptions;
+using SoldaTix;
 using SoldaTix.Utility;
 
 namespace InstrumentDrivers.Virtual

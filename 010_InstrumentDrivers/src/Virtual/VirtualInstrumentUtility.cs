@@ -1,5 +1,6 @@
 using System.IO;
 using ColorLibWrapper.ColorSpace;
+using SoldaTix;
 using SoldaTix.Utility;
 
 namespace InstrumentDrivers.Virtual

@@ -5,7 +5,6 @@ using ColorLibWrapper.ColorSpace;
 using InstrumentDrivers.InstrumentDriverService;
 using log4net;
 using SoldaTix;
-using SoldaTix.Monitoring.Instruments;
 using SoldaTix.Utility;
 
 namespace InstrumentDrivers.WebServiceDrivers

@@ -1,13 +1,11 @@
-extern alias DiagnosticsTool;
-
 using System;
 using System.IO;
 using System.Linq;
 using System.ServiceModel;
 using System.Threading;
-using DiagnosticsTool::Corporate.Diagnostics;
-using DiagnosticsTool::diagnostics;
-using DiagnosticsTool::InstrumentDrivers.VS3100;
+using Corporate.Diagnostics;
+using diagnostics;
+using InstrumentDrivers.VS3100;
 using Xunit;
 
 namespace Enterprise.Tests.Diagnostics

@@ -1,9 +1,7 @@
-extern alias DiagnosticsTool;
-
 using System;
 using System.IO;
-using DiagnosticsTool::diagnostics;
-using DiagnosticsTool::InstrumentDrivers.VS3100;
+using diagnostics;
+using InstrumentDrivers.VS3100;
 using Xunit;
 
 namespace Enterprise.Tests.Diagnostics

@@ -1,14 +1,12 @@
-extern alias DiagnosticsTool;
-
 using System;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.ServiceModel;
-using DiagnosticsTool::Corporate.Diagnostics;
-using DiagnosticsTool::diagnostics;
-using DiagnosticsTool::InstrumentDrivers.VS3100;
+using Corporate.Diagnostics;
+using diagnostics;
+using InstrumentDrivers.VS3100;
 
 namespace Enterprise.Tests.Diagnostics
 {

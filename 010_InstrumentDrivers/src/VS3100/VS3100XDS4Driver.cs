@@ -295,6 +295,14 @@ namespace InstrumentDrivers.VS3100
             return VS3100XDS4Driver.SetOption(setting, option);
         }
 
+        /// <summary>
+        /// VS3100Driver offers no transforms (its transform list is empty), so this is false.
+        /// </summary>
+        bool IXDS4Driver.IsTransformSupported()
+        {
+            return false;
+        }
+
         #endregion
 
 

@@ -94,5 +94,7 @@ namespace InstrumentDrivers
         bool SetCurrentSample(int sample);
 
         bool SetOption(string setting, string option);
+
+        bool IsTransformSupported();
     }
 }

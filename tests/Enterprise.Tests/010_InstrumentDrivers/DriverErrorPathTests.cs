@@ -1,0 +1,92 @@
+using System;
+using ColorLibWrapper;
+using InstrumentDrivers;
+using InstrumentDrivers.Measurement;
+using InstrumentDrivers.Utility;
+using InstrumentDrivers.Virtual;
+using InstrumentDrivers.VS3100;
+using SoldaTix;
+using SoldaTix.Utility;
+using Xunit;
+
+namespace Enterprise.Tests.InstrumentDrivers
+{
+    /// <summary>
+    /// The error paths of a spot driver (VS3100) behind the manager, on a scripted device.
+    /// </summary>
+    public class DriverErrorPathTests
+    {
+        private readonly FakeXds4Driver _device = new FakeXds4Driver();
+
+        private InstrumentDriverManager CreateManager()
+        {
+            var none = new NoInstrumentDriver();
+            var vs3100 = new VS3100Driver(_device, new ColorLib(), new ThreadSleep(), new SpectralWriter());
+            return new InstrumentDriverManager(none, none, none, none, none, none, new VirtualInstrumentUtility(),
+                none, none, none, none, none, none, none, none, none, none, none, vs3100, none,
+                new DelegateHelper(), new TestInstrumentSettings());
+        }
+
+        [Fact]
+        public void ConnectionThatFailsLeavesNoInstrumentSelected()
+        {
+            var manager = CreateManager();
+            _device.ConnectResult = false;
+
+            var error = Assert.Throws<ConnectionFailedException>(() => manager.GetSpotDeviceAutoConnection(InstrumentType.VS3100));
+
+            Assert.Equal(InstrumentType.None, manager.CurrentInstrumentType);
+            Assert.Equal("Instrument error driver create connection failure", error.GetInstrumentDriverMessage());
+            Assert.Throws<ApplicationException>(() => manager.ConnectForSpotMeasurement());
+        }
+
+        [Fact]
+        public void FailedCalibrationStepRaisesCalibrateFailWithTheDeviceError()
+        {
+            var manager = CreateManager();
+            manager.GetSpotDeviceAutoConnection(InstrumentType.VS3100);
+            _device.CalibrateStepResult = false;
+            _device.LastErrorCode = 5;
+            _device.LastErrorString = "INSTRUMENT_ERROR_PARSE_CALIBRATION_STATUS_ERROR";
+            var failed = new Awaited<ECalibrationType>();
+            manager.CalibrateFail += failed.Set;
+
+            manager.PerformSpotCalibration(ECalibrationType.White);
+
+            Assert.Equal(ECalibrationType.White, failed.Wait());
+            Assert.Equal("Parsing the calibration status failed.", manager.GetLastInstrumentErrorCode().GetInstrumentDriverMessage());
+        }
+
+        [Fact]
+        public void CalibrationTypeTheDeviceDoesNotListRaisesCalibrateError()
+        {
+            var manager = CreateManager();
+            manager.GetSpotDeviceAutoConnection(InstrumentType.VS3100);
+            var error = new Awaited<Exception>();
+            manager.CalibrateError += (type, exception) => error.Set(exception);
+
+            manager.PerformSpotCalibration(ECalibrationType.Gray);
+
+            Assert.Equal("Calibration type [Gray] not supported", error.Wait().Message);
+        }
+
+        [Fact]
+        public void FailedMeasurementRaisesMeasurementErrorWithMessageAndHexCode()
+        {
+            var manager = CreateManager();
+            manager.GetSpotDeviceAutoConnection(InstrumentType.VS3100);
+            manager.ConnectForSpotMeasurement();
+            _device.MeasureResult = false;
+            _device.LastErrorCode = 0x1A;
+            _device.LastErrorString = "INSTRUMENT_ERROR_LAMP_WEAK";
+            var error = new Awaited<Exception>();
+            manager.MeasurementError += error.Set;
+
+            manager.PerformSpotMeasurement();
+
+            var exception = error.Wait();
+            Assert.Equal("Lamp is weak and measurements may be inaccurate.", exception.GetInstrumentDriverMessage());
+            Assert.Equal("0x1A", exception.GetInstrumentErrorNumber());
+        }
+    }
+}
