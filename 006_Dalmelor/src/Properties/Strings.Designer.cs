@@ -224,6 +224,12 @@ namespace Dalmelor.Properties {
             }
         }
         
+        public static string CalibrationReference {
+            get {
+                return ResourceManager.GetString("CalibrationReference", resourceCulture);
+            }
+        }
+        
         public static string CalibrationRequired {
             get {
                 return ResourceManager.GetString("CalibrationRequired", resourceCulture);
@@ -359,6 +365,12 @@ namespace Dalmelor.Properties {
         public static string ClearAllCustomerFilesMessage {
             get {
                 return ResourceManager.GetString("ClearAllCustomerFilesMessage", resourceCulture);
+            }
+        }
+        
+        public static string Close {
+            get {
+                return ResourceManager.GetString("Close", resourceCulture);
             }
         }
         
@@ -584,9 +596,9 @@ namespace Dalmelor.Properties {
             }
         }
         
-        public static string RENDARENDriverNotInstalled {
+        public static string CPSDriverNotInstalled {
             get {
-                return ResourceManager.GetString("RENDARENDriverNotInstalled", resourceCulture);
+                return ResourceManager.GetString("CPSDriverNotInstalled", resourceCulture);
             }
         }
         
@@ -728,6 +740,12 @@ namespace Dalmelor.Properties {
             }
         }
         
+        public static string DE2000Value {
+            get {
+                return ResourceManager.GetString("DE2000Value", resourceCulture);
+            }
+        }
+        
         public static string Default {
             get {
                 return ResourceManager.GetString("Default", resourceCulture);
@@ -761,6 +779,12 @@ namespace Dalmelor.Properties {
         public static string DeltaELabel {
             get {
                 return ResourceManager.GetString("DeltaELabel", resourceCulture);
+            }
+        }
+        
+        public static string DirectActivationInstructions {
+            get {
+                return ResourceManager.GetString("DirectActivationInstructions", resourceCulture);
             }
         }
         
@@ -1553,6 +1577,12 @@ namespace Dalmelor.Properties {
         public static string LastDiskPrompt {
             get {
                 return ResourceManager.GetString("LastDiskPrompt", resourceCulture);
+            }
+        }
+        
+        public static string LastMeasurement {
+            get {
+                return ResourceManager.GetString("LastMeasurement", resourceCulture);
             }
         }
         
