@@ -172,7 +172,7 @@ namespace RaimaNet.Dao
 
                 // Items are written in reverse input order. Order of insertion is the only thing
                 // that changes here, since every record is self-contained.
-                foreach (MelbezaDatabaseConverterDataItem melbezaDatabaseConverterDataStatus in melbezaDatabaseConverterData.MelbezaDatabaseColors.Reverse())
+                foreach (MelbezaDatabaseConverterDataItem melbezaDatabaseConverterDataStatus in melbezaDatabaseConverterData.MelbezaDatabaseColors.AsEnumerable().Reverse())
                 {
                     using (CUniversalRecord formulaBookColor = new CUniversalRecord())
                     {

@@ -1,6 +1,6 @@
 namespace SoldaTix.Utility {
-    public class GenericEventWithStringHandlerHelper {
-        public static void FireEvent(GenericEventWithStringHandler eventHandler, string str) {
+    public static class GenericEventWithStringHandlerHelper {
+        public static void FireEvent(this GenericEventWithStringHandler eventHandler, string str) {
             GenericEventWithStringHandler local = eventHandler;
             // Copying to a local keeps a concurrent unsubscribe from causing a null call.
             if (local != null) {

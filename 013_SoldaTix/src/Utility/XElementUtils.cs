@@ -31,6 +31,21 @@ namespace SoldaTix.Utility
             return StringUtils.ToFloatEnglish(element.GetChildValue(childName));
         }
 
+        public static double ChildDouble(this XElement element, XName childName)
+        {
+            return StringUtils.ToDouble(element.GetChildValue(childName));
+        }
+
+        public static void AddAttribute(this XElement element, XName attributeName, object value)
+        {
+            element.Add(new XAttribute(attributeName, value));
+        }
+
+        public static void AddChildValue(this XElement element, XName childName, object value)
+        {
+            element.Add(new XElement(childName, value));
+        }
+
         public static int ChildInt(this XElement element, XName childName)
         {
             return StringUtils.ToInt(element.GetChildValue(childName));

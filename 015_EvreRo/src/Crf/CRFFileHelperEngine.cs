@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using FileHelpers;
-using SoldaTix.DymoFramework;
 using SoldaTix.Formulation;
 
 namespace EvreRo.Crf

@@ -4,9 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Xml.Linq;
-using SoldaTix.ExtensionMethods;
 using SoldaTix.Formulation;
-using SoldaTix.UserControls.DataGrid;
 
 namespace EvreRo.Cxf3
 {

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Text;
+using SoldaTix;
 using SoldaTix.Utility;
 
 namespace EvreRo.Dao

@@ -9,11 +9,11 @@ namespace EvreRo.Formulation
 {
     public class ColorCombinationsSorter
     {
-        private readonly ColorantCombinationsFactory _colorantCombinationsFactory;
+        private readonly CombinationRules.ColorantCombinationsFactory _colorantCombinationsFactory;
 
         public ColorCombinationsSorter()
         {
-            _colorantCombinationsFactory = new ColorantCombinationsFactory();
+            _colorantCombinationsFactory = new CombinationRules.ColorantCombinationsFactory();
         }
 
         public virtual List<FormulationResult> SortFormulationResults(string databasePath, string colorantFile, List<FormulationResult> results)

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using EvreRo.ColorDesignerLegacyFormulationWrapper;
 
 namespace EvreRo.Formulation
 {

@@ -4,7 +4,6 @@ namespace MR_TINTERLib
     /// Embedded COM interop type: the type identifier and event-interface attributes bind it to the
     /// type library by GUID and name, so editing either detaches it from the COM events.
     /// </summary>
-    [global::System.Runtime.InteropServices.ComImport()]
     [global::System.Runtime.InteropServices.TypeIdentifierAttribute("b504bafa-c0a0-41f6-b5ad-8c0deecb2b72", "MR_TINTERLib._IXRite_MR_TinterEvents_Event")]
     [global::System.Runtime.InteropServices.ComEventInterfaceAttribute(typeof(global::MR_TINTERLib._IXRite_MR_TinterEvents), typeof(global::MR_TINTERLib._IXRite_MR_TinterEvents))]
     public interface _IXRite_MR_TinterEvents_Event

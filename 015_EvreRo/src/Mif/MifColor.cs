@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ColorLibWrapper;
+using ColorSpace = ColorLibWrapper.ColorSpace;
 using SoldaTix.Utility;
 
 namespace EvreRo.Mif

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using ColorLibWrapper;
+using ColorSpace = ColorLibWrapper.ColorSpace;
 using SoldaTix;
 using SoldaTix.Fandeck;
 using SoldaTix.Utility;

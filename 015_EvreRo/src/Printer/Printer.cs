@@ -286,11 +286,11 @@ namespace EvreRo.Printer
                 switch (formulaColorItem.FormulaFormulationInfo.Illuminant)
                 {
                     case EMelbezaIlluminant.A:
-                        return Daylight;
+                        return Incandescent;
                     case EMelbezaIlluminant.CWF:
                         return Fluorescent;
                     case EMelbezaIlluminant.TL83:
-                        return Incandescent;
+                        return Daylight;
                 }
             }
             return "";

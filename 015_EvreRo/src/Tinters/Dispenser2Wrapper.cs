@@ -150,6 +150,12 @@ namespace EvreRo.Tinters
 
         public int CanisterCount => _dispenser2.CanisterCount;
 
+        public int LocaleID
+        {
+            get => _dispenser2.LocaleID;
+            set => _dispenser2.LocaleID = value;
+        }
+
 		#region Events
 
 		/// <summary>

@@ -63,16 +63,16 @@ namespace EvreRo.Tinters
             }
         }
 
-        public bool MixMireno()
+        public bool MixClariant()
         {
             // Any non-zero engine result counts as success.
-            return _tinterWrapper.Mix_Mireno() != 0;
+            return _tinterWrapper.Mix_Clariant() != 0;
         }
 
-        public bool PurgeMireno()
+        public bool PurgeClariant()
         {
             // Any non-zero engine result counts as success.
-            return _tinterWrapper.Purge_Mireno() != 0;
+            return _tinterWrapper.Purge_Clariant() != 0;
         }
 
         public int MaxNumberPigments

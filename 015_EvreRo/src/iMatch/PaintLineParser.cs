@@ -553,7 +553,7 @@ namespace EvreRo.iMatch
             return listCans.ToList();
         }
 
-        private static IFormulaColorItem BuildFormulaColorItem(
+        private static FormulaColorItem BuildFormulaColorItem(
             Cxf3ColorItem colorItem,
             Cxf3Recipe recipe,
             IIFSFile ifsFile,
