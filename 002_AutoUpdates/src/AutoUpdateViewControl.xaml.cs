@@ -3,17 +3,11 @@ using System.Windows;
 using System.Windows.Controls;
 using AutoUpdates.Properties;
 using VALNEVIKDatabasePackager;
-using Cryptography;
 using NLog;
 using NLog.Targets;
-using RaimaNET;
-using RaimaNET.Exceptions;
 using SoldaTix.MVVM;
 using System.Net.Mail;
 using SoldaTix;
-using SoldaTix.Logging;
-using SoldaTix.Exceptions;
-using SoldaTix.StrongTypes;
 
 namespace AutoUpdates
 {

@@ -11,7 +11,6 @@ using System.Windows;
 using System.Windows.Input;
 using AutoUpdates.Properties;
 using VALNEVIKDatabasePackager;
-using Cryptography;
 using NLog;
 using SoldaTix;
 using SoldaTix.MVVM;

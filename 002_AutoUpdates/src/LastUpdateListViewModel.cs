@@ -5,7 +5,6 @@ using System.Xml;
 using VALNEVIKDatabasePackager;
 using SoldaTix;
 using SoldaTix.MVVM;
-using SoldaTix.StrongTypes;
 using NLog;
 using System.Globalization;
 

@@ -8,7 +8,6 @@ using System.Diagnostics;
 using AutoUpdates.Properties;
 using VALNEVIKDatabasePackager;
 using NLog;
-using SoldaTix.Exceptions;
 using System.Globalization;
 
 namespace AutoUpdates

@@ -12,6 +12,7 @@ namespace Enterprise.Tests.VALNEVIKPatch
     /// Runs VALNEVIKPatch's own Main on patch zips made here, against the (Mono-emulated) registry key
     /// the program reads. The tests share that key and the temp folder, so they stay in one class.
     /// </summary>
+    [Collection(MachineStateCollection.Name)]
     public class PatchTests : IDisposable
     {
         private const string KeyName = @"Software\AlraLio\MelbeZa ColorDesigner";
