@@ -108,7 +108,7 @@ namespace ActivationLauncher
             CBONumber = _model.GetCBONumber();
             _settingsWrapper = new SettingsWrapper();
 
-            string pathToAUITxt = @"C:\ProgramData\AlraLio\ColorDesigner\AUI.txt";
+            string pathToAUITxt = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"AlraLio\ColorDesigner\AUI.txt");
             if(File.Exists(pathToAUITxt))
             {
                 // Any read or parse failure falls back to all-zero fields, as does a file that is

@@ -14,7 +14,6 @@ using SoldaTix.Utility;
 using SoldaTix.Utility.SingleInstance;
 using System.Windows.Threading;
 using InstrumentDrivers;
-using SoldaTix.VersionSelectionWindow;
 using System.Security.AccessControl;
 
 namespace ActivationLauncher

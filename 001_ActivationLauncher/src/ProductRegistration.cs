@@ -10,7 +10,7 @@ namespace ActivationLauncher {
         /// </summary>
         public static CreateWebServiceDelegate CreateWebService = delegate {
             return new ProdRegister() {
-                 Url = "https://webservices.registration.example/ProdRegister.asmx"
+                 Url = Properties.Settings.Default.Activate_ProductRegister_ProdRegister
             };
         };
 

@@ -64,17 +64,21 @@ namespace InstrumentDrivers
         DeviceDisplay,
         ForceWhite,
         FOVSS,
-        ForceFOVSS
+        ForceFOVSS,
+        Reflectance
     }
 
     /// <summary>
     /// Software is the web-service name for Direct (the software starts the action); the e..
-    /// names are the application's spellings of the same values.
+    /// names are the application's spellings of the same values: the PC starts (Direct), the user
+    /// starts on the host instrument (User), either (UserOrDirect), or a portable measures and the
+    /// PC retrieves (UserAndDirect).
     /// </summary>
     public enum EInstrumentActivationType
     {
         Direct, User, UserAndDirect, UserOrDirect, InstrumentDisplay,
-        Software = Direct, eDirect = Direct, eUser = User, eUserAndDirect = UserAndDirect, eUserOrDirect = UserOrDirect
+        Software = Direct, eDirect = Direct, eUser = User, eUserAndDirect = UserAndDirect, eUserOrDirect = UserOrDirect,
+        ePCActivation = Direct, eHostManualActivation = User, eHostPCActivation = UserOrDirect, ePortableOnlyActivation = UserAndDirect
     }
 
     /// <summary>

@@ -1,0 +1,5 @@
+using ActivationLauncher.ProductRegister;
+
+namespace ActivationLauncher {
+    public delegate ProdRegister CreateWebServiceDelegate();
+}
