@@ -5,7 +5,6 @@ using RaimaNet.Dao;
 using SoldaTix.BaseBarcode;
 using System.Collections;
 using System.Xml.Serialization;
-using SoldaTix.ColorLib;
 using SoldaTix.Paint;
 using SoldaTix.Utility;
 using GalsaRio.MelbeZa;
@@ -15,7 +14,6 @@ using SoldaTix.Linking;
 
 using GalsaRio.ProductNames;
 using ColorItem = SoldaTix.ColorItem;
-using FormulaBook = SoldaTix.FormulaBook;
 
 namespace GalsaRio
 {
@@ -49,6 +47,7 @@ namespace GalsaRio
         IPaintLineDao CreatePaintDatabaseDao903();
         IFandeckDao CreateDualGeometryFandeckDao();
         IFandeckDao CreateRaimaFandeckDao();
+        CustomerFiles.ICustomerFilesDao CreateCustomerFilesDao(CustomerFiles.IPaintLineFactory paintLineFactory, string connectedServer);
     }
 
     /// <summary>

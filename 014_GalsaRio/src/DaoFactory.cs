@@ -10,6 +10,7 @@ using SoldaTix.Paint;
 using SoldaTix.ProductNames;
 using SoldaTix.Utility;
 
+using GalsaRio.CustomerFiles;
 using GalsaRio.MelbeZa;
 using GalsaRio.ProductNames;
 
@@ -178,6 +179,15 @@ namespace GalsaRio
         public virtual IPaintLineDao CreatePaintDatabaseDao903()
         {
             return _paintDatabaseDao903 ?? (_paintDatabaseDao903 = new SQLSchema2Dao(_applicationType, CreateInstalledDatabasesDao(), new ProductNamesSqlFactory(), _formulaRoundingSettings, CreateInstalledDatabasesDao().GetFandeckDatabases(), _fandeckColorFactory));
+        }
+
+        /// <summary>
+        /// The customer files DAO, on the CUSTOMER database of the connected server (null or empty
+        /// for the configured one).
+        /// </summary>
+        public ICustomerFilesDao CreateCustomerFilesDao(IPaintLineFactory paintLineFactory, string connectedServer)
+        {
+            return new CustomerFilesDao(CreateGalsaRio(), paintLineFactory, connectedServer);
         }
 
         public IFandeckDao CreateDualGeometryFandeckDao()

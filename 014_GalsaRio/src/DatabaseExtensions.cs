@@ -60,7 +60,7 @@ namespace GalsaRio
 
             using (var conn = new SqlConnection(connStr))
             {
-                var serverConnection = new ServerConnection(conn);
+                var serverConnection = new ServerConnection(new Microsoft.Data.SqlClient.SqlConnection(conn.ConnectionString));
                 var server = new Server(serverConnection);
                 try
                 {
@@ -137,7 +137,7 @@ namespace GalsaRio
                 ServerConnection serverConnection = null;
                 try
                 {
-                    serverConnection = new ServerConnection(conn);
+                    serverConnection = new ServerConnection(new Microsoft.Data.SqlClient.SqlConnection(conn.ConnectionString));
                     var server = new Server(serverConnection);
 
                     try
@@ -204,7 +204,7 @@ namespace GalsaRio
                 ServerConnection serverConnection = null;
                 try
                 {
-                    serverConnection = new ServerConnection(conn);
+                    serverConnection = new ServerConnection(new Microsoft.Data.SqlClient.SqlConnection(conn.ConnectionString));
                     server = new Server(serverConnection);
 
                     try
@@ -264,7 +264,7 @@ namespace GalsaRio
                 ServerConnection serverConnection = null;
                 try
                 {
-                    serverConnection = new ServerConnection(conn);
+                    serverConnection = new ServerConnection(new Microsoft.Data.SqlClient.SqlConnection(conn.ConnectionString));
                     server = new Server(serverConnection);
 
                     try
@@ -326,7 +326,7 @@ namespace GalsaRio
             using (var connection = input.CreateNewSqlConnection(applicationType))
             {
 
-                var server = new Server(new ServerConnection(connection));
+                var server = new Server(new ServerConnection(new Microsoft.Data.SqlClient.SqlConnection(connection.ConnectionString)));
 
                 // Shrinks the database, leaving 1 percent free space. An indexer result of null
                 // throws if the database is not attached.
@@ -375,7 +375,7 @@ namespace GalsaRio
             }
         }
 
-        public static string GetMDFFileName( EDatabaseType databaseType)
+        public static string GetMDFFileName(this EDatabaseType databaseType)
         {
             switch (databaseType)
             {

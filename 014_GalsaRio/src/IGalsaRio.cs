@@ -6,7 +6,6 @@ using RaimaNet.Dao;
 using SoldaTix;
 using SoldaTix.BaseBarcode;
 using SoldaTix.CanSizes;
-using SoldaTix.ColorLib;
 using SoldaTix.Formulation;
 using SoldaTix.Paint;
 using GalsaRio.MelbeZa;

@@ -5,9 +5,9 @@ using System.Runtime.CompilerServices;
 namespace GalsaRio
 {
     /// <summary>
-    /// Has no settings; the two handlers are empty and do nothing.
+    /// The user part of the settings class; the two handlers are empty and do nothing.
     /// </summary>
-    public sealed class Settings
+    public sealed partial class Settings
     {
         public Settings()
         {

@@ -118,6 +118,15 @@ namespace SoldaTix.Utility
             return toAdd + source + toAdd;
         }
 
+        /// <summary>
+        /// True when value stands both at the start and, separately, at the end (as a scanner wraps
+        /// a barcode in "?"); a lone value is not both.
+        /// </summary>
+        public static bool StartsAndEndsWith(this string source, string value)
+        {
+            return source.Length >= 2 * value.Length && source.StartsWith(value, StringComparison.Ordinal) && source.EndsWith(value, StringComparison.Ordinal);
+        }
+
         public static string AppendToEndIfNotLastCharacter(this string source, string toAppend)
         {
             return source.EndsWith(toAppend, StringComparison.Ordinal) ? source : source + toAppend;
@@ -177,7 +186,8 @@ namespace SoldaTix.Utility
         }
 
         /// <summary>
-        /// "true" (any case) and "1" are true; "false" and "0" are false; anything else throws.
+        /// "true" (any case), "1" and "Y" are true; "false", "0" and "N" are false; anything else
+        /// throws.
         /// </summary>
         public static bool ToBool(this string source)
         {
@@ -189,8 +199,10 @@ namespace SoldaTix.Utility
             switch (source?.Trim())
             {
                 case "1":
+                case "Y":
                     return true;
                 case "0":
+                case "N":
                     return false;
                 default:
                     throw NotConvertible(source, "bool");

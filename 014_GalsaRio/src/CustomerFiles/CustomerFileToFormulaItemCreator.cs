@@ -54,9 +54,9 @@ namespace GalsaRio.CustomerFiles
 			var units = GetUnits(conStr, formulaRow.UNITID);
 
 			var majorDelimiterUnit = new DelimiterUnit(units.MAJORTITLE, units.MAJORUNIT, units.MAJORPREFIX, units.MAJORSUFFIX);
-			var minorDelimiterUnit = new DelimiterUnit(units.MINORTITLE, units.MINORUNIT, units.MINORPREFIX, units.MINORSUFFIX);
-			var subminorDelimiterUnit = new DelimiterUnit(units.SUBMINORTITLE, units.SUBMINORUNIT, units.SUBMINORPREFIX, units.SUBMINORSUFFIX);
-			var subSubMinorDelimiterUnit = new DelimiterUnit(units.SUBSUBMINORTITLE, units.SUBSUBMINORUNIT, units.SUBSUBMINORPREFIX, units.SUBSUBMINORSUFFIX);
+			var minorDelimiterUnit = new DelimiterUnit(units.MINORTITLE, (float)units.MINORUNIT, units.MINORPREFIX, units.MINORSUFFIX);
+			var subminorDelimiterUnit = new DelimiterUnit(units.SUBMINORTITLE, (float)units.SUBMINORUNIT, units.SUBMINORPREFIX, units.SUBMINORSUFFIX);
+			var subSubMinorDelimiterUnit = new DelimiterUnit(units.SUBSUBMINORTITLE, (float)units.SUBSUBMINORUNIT, units.SUBSUBMINORPREFIX, units.SUBSUBMINORSUFFIX);
 
 			//for backwards compatibility with 6.6 customer files: we now use columns 45 and 46 to cache the database part number and version number for the formula. As such, values of these columns take precedence when creating the delimiters for formulas, if those values exist.
 			//otherwise, fall back to the legacy method of trying to deduce the development database and version from the delimiters.
@@ -541,8 +541,8 @@ namespace GalsaRio.CustomerFiles
 				nativeGeometry)
 				{
 					Wavelengths045 = reflectanceM45Wavelengths,
-					WavelengthsXRiteSphereInc = reflectanceD65Wavelengths,
-					WavelengthsXRiteSphereExc = reflectanceM45SWavelengths,
+					WavelengthsAlraLioSphereInc = reflectanceD65Wavelengths,
+					WavelengthsAlraLioSphereExc = reflectanceM45SWavelengths,
 					WavelengthsColorgenSphereInc = reflectanceA10Wavelengths,
 					WavelengthsColorgenSphereExc = reflectanceM45CSDWavelengths
 				};

@@ -9,7 +9,6 @@ using Dalmelor.CustomerFiles;
 using SoldaTix;
 using SoldaTix.CanSizes;
 using EvreRo.Printer;
-using SoldaTix.ColorLib;
 using GalsaRio.MelbeZa;
 using GalsaRio.ProductNames;
 
@@ -33,8 +32,8 @@ namespace GalsaRio.CustomerFiles
         /// automatically rather than entered by hand.
         /// </summary>
         CustomerFiles.FORMULARow AddFormula(IFormulaColorItem formulaColorItem, IAvailableCanSizes availableCanSizes, Guid customerID, bool autoFormula, string partNumber, string version);
-        CustomerFiles.CUSTOMERRow AddNewCustomer(string lastName, string firstName, string phoneNumber, bool marketDataConsentGranted);
-        CustomerFiles.CUSTOMERRow AddNewCustomer(string lastName, string firstName, string phoneNumber, string contractor, string citystatezip, string street, string email, string recordindex, bool marketDataConsentGranted);
+        CustomerFiles.CUSTOMERRow AddNewCustomer(string lastName, string firstName, string phoneNumber, bool marketDataConsentGranted = false);
+        CustomerFiles.CUSTOMERRow AddNewCustomer(string lastName, string firstName, string phoneNumber, string contractor, string citystatezip, string street, string email, string recordindex, bool marketDataConsentGranted = false);
         /// <summary>
         /// Copies an existing formula but substitutes the given pigment quantities; formulaName is
         /// optional and may be omitted.
@@ -61,6 +60,7 @@ namespace GalsaRio.CustomerFiles
         CustomerFiles.FORMULADataTable FindFormulaCodesLike(string formulaCode);
         CustomerFiles.AVAILABLECANSIZESDataTable GetAllAvailableCansForProductID(Guid productID);
         CustomerFiles.FORMULAWithCustomerIDDataTable GetAllFormulas();
+        CustomerFiles.CUSTOMERDataTable GetAllCustomers();
         IList<FormulaCodeSearchResult> GetAllFormulasWithFormulaCode(string formulaCode);
       
         /// <summary>

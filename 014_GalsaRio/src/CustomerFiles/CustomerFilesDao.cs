@@ -774,6 +774,8 @@ namespace GalsaRio.CustomerFiles
             return customerDataTable;
         }
 
+        public CustomerFiles.CUSTOMERDataTable GetAllCustomers() => GetCustomers(null, null, null, null, null, null, null, null, null, null, null);
+
         public Guid GetCustomerIDForCustomer(ICustomer customer)
         {
             var customers = GetCustomers(customer.Guid, null, null, null, null, null, null, null, null, null, null);

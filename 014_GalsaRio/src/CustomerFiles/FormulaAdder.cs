@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using ColorLibWrapper.ColorSpace;
 using log4net;
 using SoldaTix;
@@ -622,7 +623,7 @@ namespace GalsaRio.CustomerFiles
             if (_formulaColorItem.FormulaFormulationInfo != null)
             {
                 //add reflectances for any possible geometry
-                foreach (EGeometry geometry in Enum.GetValues(typeof(EGeometry)))
+                foreach (EGeometry geometry in Enum.GetValues(typeof(EGeometry)).Cast<EGeometry>().Distinct())
                 {
                     AddReflectanceForGeometry(newColorID, geometry);
                 }
@@ -637,7 +638,7 @@ namespace GalsaRio.CustomerFiles
 
             // The swatch RGB is stored only when the swatch is visible. Otherwise the columns are
             // set to null so readers can tell there is no swatch.
-            if (_formulaColorItem.ColorCollectionItem.ColorSwatchVisible == ColorCollectionItem.swatchvisibility.visible)
+            if (_formulaColorItem.ColorCollectionItem.ColorSwatchVisible == System.Windows.Visibility.Visible)
             {
                 row.R = _formulaColorItem.ColorCollectionItem.Color.R;
                 row.G = _formulaColorItem.ColorCollectionItem.Color.G;

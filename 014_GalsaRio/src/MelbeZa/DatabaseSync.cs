@@ -152,7 +152,7 @@ namespace GalsaRio.MelbeZa
             {
                 conn.Open();
 
-                var server = new Server(new ServerConnection(conn));
+                var server = new Server(new ServerConnection(new Microsoft.Data.SqlClient.SqlConnection(conn.ConnectionString)));
 
                 // An existing database is dropped before its files are deleted; deleting the files
                 // while they are attached would fail because the server keeps them open.
@@ -331,8 +331,8 @@ namespace GalsaRio.MelbeZa
         {
             using (var conn = new SqlConnection(SqlConnectionProvider.GetConnectionString(applicationType)))
             {
-                var serverConnection = new ServerConnection(conn);
-                var server = new Server(new ServerConnection(conn));
+                var serverConnection = new ServerConnection(new Microsoft.Data.SqlClient.SqlConnection(conn.ConnectionString));
+                var server = new Server(new ServerConnection(new Microsoft.Data.SqlClient.SqlConnection(conn.ConnectionString)));
 
                 try
                 {
@@ -401,10 +401,10 @@ namespace GalsaRio.MelbeZa
             // check database to see if it is exist
             using (var conn = new SqlConnection(connectionString))
             {
-                var server = new Server(new ServerConnection(conn));
+                var server = new Server(new ServerConnection(new Microsoft.Data.SqlClient.SqlConnection(conn.ConnectionString)));
 
                 // Each drop failure is caught so the loop goes on to the remaining candidates.
-                foreach (Database database in server.Databases)
+                foreach (Microsoft.SqlServer.Management.Smo.Database database in server.Databases)
                 {
                     // Only server databases whose name contains "705" and that match no formula
                     // book are dropped, so databases outside this naming are never touched.

@@ -86,7 +86,7 @@ namespace GalsaRio.MelbeZa
                  using (var sqlConnection = new SqlConnection(connectionString))
                     {
                         sqlConnection.Open();
-                        var serverConnection = new ServerConnection(sqlConnection);
+                        var serverConnection = new ServerConnection(new Microsoft.Data.SqlClient.SqlConnection(sqlConnection.ConnectionString));
                         try
                         {
                         
@@ -358,7 +358,7 @@ namespace GalsaRio.MelbeZa
                 using (var sqlConnection = new SqlConnection(connectionString))
                     {
                         sqlConnection.Open();
-                        var serverConnection = new ServerConnection(sqlConnection);
+                        var serverConnection = new ServerConnection(new Microsoft.Data.SqlClient.SqlConnection(sqlConnection.ConnectionString));
                         try
                         {
                         

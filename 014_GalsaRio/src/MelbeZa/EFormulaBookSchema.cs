@@ -8,5 +8,7 @@ namespace GalsaRio.MelbeZa
         Raima = 0,
         Version1 = 1,
         Version2 = 2,
+        Schema1 = Version1,
+        Schema2 = Version2,
     }
 }

@@ -595,6 +595,8 @@ namespace GalsaRio.MelbeZa
             }
         }
 
+        public string GetProductNameForOptions(IDatabase database, IList<string> options) => GetProductNameForSelections(database, options);
+
         /// <summary>
         /// Returns the non-null options, in order, of the first row found for the product name. An
         /// empty list means the options were all null.

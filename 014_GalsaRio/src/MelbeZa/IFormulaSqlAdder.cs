@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using log4net;
 using RaimaNet.Dao;
 using SoldaTix;
-using SoldaTix.ColorLib;
 using SoldaTix.ProductNames;
 using GalsaRio.MelbeZa;
 using GalsaRio.ProductNames;

@@ -3,7 +3,6 @@ using log4net;
 using RaimaNet.Dao;
 using SoldaTix;
 using SoldaTix.CanSizes;
-using SoldaTix.ColorLib;
 using SoldaTix.ProductNames;
 using GalsaRio.ProductNames;
 

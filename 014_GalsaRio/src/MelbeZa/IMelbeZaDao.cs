@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using SoldaTix;
-using SoldaTix.ColorLib;
 
 namespace GalsaRio.MelbeZa
 {

@@ -8,7 +8,6 @@ using System.Linq;
 using log4net;
 using SoldaTix;
 using SoldaTix.CanSizes;
-using SoldaTix.ColorItemSource;
 using SoldaTix.DatabaseUtils;
 using SoldaTix.Fandeck;
 using SoldaTix.ProductNames;
@@ -18,7 +17,6 @@ using Microsoft.SqlServer.Management.Common;
 using Microsoft.SqlServer.Management.Smo;
 using SoldaTix.Utility;
 using GalsaRio.ProductNames;
-using SoldaTix.Barcodes;
 using GalsaRio.Properties;
 
 namespace GalsaRio.MelbeZa
@@ -63,7 +61,7 @@ namespace GalsaRio.MelbeZa
             // The detach result is ignored so that the copy is still attempted when the database
             // was not attached. The copy can only overwrite the MDF while SQL Server no longer
             // holds the file open.
-            _ = db.Detach(applicationType);
+            db.Detach(applicationType);
             string backupFile = db.MDFName() + ".bak";
             string mdfFile = db.MDFName();
             // With no backup file this returns quietly and leaves the database detached.
@@ -103,7 +101,7 @@ namespace GalsaRio.MelbeZa
                 List<FandeckColor> colorList = ListUtils.AsList(_raimaFandeckDao.GetFandeckColorsForFandeck(db, null, SaveProgressPercentChanged, BusyTextChanged, Strings.AnalyzingDatabaseForConversion, Strings.PreparingToConvertRecords, Strings.ReadingRecordXofY));
                 // create a new fandeck (do not worry about pre-existing one since we only get here when the DB is not
                 // already in SQL server format)
-                _ = _sqlFandeckDao.CreateFandeck(db.Path, db.Name, db.Part, db.Version);
+                _sqlFandeckDao.CreateFandeck(db.Path, db.Name, db.Part, db.Version);
                 // add color data to the new fandeck
                 _sqlFandeckDao.AddFandeckColors(db.Path, colorList, null, SaveProgressPercentChanged, BusyTextChanged);
             }
@@ -158,7 +156,7 @@ namespace GalsaRio.MelbeZa
                 }
                 // Shrinking runs before the index rebuild. RecreateIndexes shrinks once more at
                 // its end, so the file is compacted after the rebuilds have grown it.
-                _ = databaseToConvert.ShrinkDatabase(applicationType);
+                databaseToConvert.ShrinkDatabase(applicationType);
                 Stopwatch stopwatch = Stopwatch.StartNew();
                 Log.Info("Rebuilding table indexes");
                 RecreateIndexes(databaseToConvert, applicationType);
@@ -167,7 +165,7 @@ namespace GalsaRio.MelbeZa
 
                 if (applicationType == EApplicationType.MelbeZa) // DISPENSER
                 {
-                    _ = databaseToConvert.Detach(applicationType);
+                    databaseToConvert.Detach(applicationType);
                 }
                 
             }
@@ -278,7 +276,7 @@ namespace GalsaRio.MelbeZa
             using (SqlConnection connection = new SqlConnection(connectionString))
             {
                 connection.Open();
-                Server server = new Server(new ServerConnection(connection));
+                Server server = new Server(new ServerConnection(new Microsoft.Data.SqlClient.SqlConnection(connection.ConnectionString)));
                 string dropTablesSql = string.Format(_databaseFactory.GetDropTablesSqlScript(), databaseName);
                 _ = server.ConnectionContext.ExecuteNonQuery(dropTablesSql);
             }
@@ -291,7 +289,7 @@ namespace GalsaRio.MelbeZa
             using (SqlConnection connection = new SqlConnection(connectionString))
             {
                 connection.Open();
-                Server server = new Server(new ServerConnection(connection));
+                Server server = new Server(new ServerConnection(new Microsoft.Data.SqlClient.SqlConnection(connection.ConnectionString)));
 
                 // A missing database is only logged. The method returns without creating tables
                 // and without raising an error, so the later population step fails on its own.
@@ -344,7 +342,7 @@ namespace GalsaRio.MelbeZa
             bool result = DatabaseExtensions.SqlTableExists("MELBEZADATABASE", connectionString);
             if (applicationType == EApplicationType.MelbeZa) // Dispenser
             {
-                _ = db.Detach(applicationType);
+                db.Detach(applicationType);
             }
             return result;
         }
@@ -363,7 +361,7 @@ namespace GalsaRio.MelbeZa
             using (SqlConnection connection = new SqlConnection(connectionString))
             {
                 connection.Open();
-                Server server = new Server(new ServerConnection(connection));
+                Server server = new Server(new ServerConnection(new Microsoft.Data.SqlClient.SqlConnection(connection.ConnectionString)));
 
                 // Drop also removes the database files. When it fails, the utility removal is the
                 // fallback, and the file checks below delete whatever files remain.
@@ -506,7 +504,7 @@ namespace GalsaRio.MelbeZa
                     command.CommandTimeout = 15 * 60;
                     _ = command.ExecuteNonQuery();
                 }
-                ServerConnection serverConnection = new ServerConnection(connection);
+                ServerConnection serverConnection = new ServerConnection(new Microsoft.Data.SqlClient.SqlConnection(connection.ConnectionString));
 
                 Server server = new Server(serverConnection);
 
@@ -541,7 +539,7 @@ namespace GalsaRio.MelbeZa
                 using (SqlConnection connection = new SqlConnection(connectionString))
                 {
                     connection.Open();
-                    Server server = new Server(new ServerConnection(connection));
+                    Server server = new Server(new ServerConnection(new Microsoft.Data.SqlClient.SqlConnection(connection.ConnectionString)));
                     // The database is looked up by the name derived from the part number. If the
                     // table is missing, the indexer gives null and the next line throws.
                     Table table = server.Databases[DatabaseUtility.GetDatabaseNameFromPartNumber(database.Part)].Tables["FORMULATIONINFOFILES"];

@@ -7,7 +7,6 @@ using Microsoft.SqlServer.Management.Smo;
 using Newtonsoft.Json;
 using SoldaTix;
 using SoldaTix.DatabaseUtils;
-using SoldaTix.FormulaBook;
 using SoldaTix.ProductNames;
 using SoldaTix.Utility;
 using GalsaRio.MelbeZa;
@@ -148,7 +147,7 @@ namespace GalsaRio.PaintLine
             using (var sqlConnection = new SqlConnection(connectionString))
             {
                 sqlConnection.Open();
-                var server = new Server(new ServerConnection(sqlConnection));
+                var server = new Server(new ServerConnection(new Microsoft.Data.SqlClient.SqlConnection(sqlConnection.ConnectionString)));
 
                 RemovePreexistingDatabase(connectionString, mdfName, ldfName, server, databaseName);
 

@@ -1,0 +1,148 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using EvreRo.Formulation;
+using GalsaRio;
+using GalsaRio.MelbeZa;
+using GalsaRio.ProductNames;
+using RaimaNet.Dao;
+using SoldaTix;
+using SoldaTix.CanSizes;
+using SoldaTix.DatabaseUtils;
+using SoldaTix.ProductNames;
+using SoldaTix.ProductOptions;
+using Xunit;
+
+namespace Enterprise.Tests.GalsaRio
+{
+    /// <summary>
+    /// Formula books of both SQL layouts, written by the program's writers (from a book's color
+    /// items and formulas, as a Raima book is converted) and read back through the DAOs that
+    /// DaoFactory makes.
+    /// </summary>
+    [Collection("SqlServer")]
+    public class FormulaBookTests : IDisposable
+    {
+        private static readonly ICanSize Quart = new CanSize("Quart", "QT", 32, 0);
+        private static readonly ICanSize Gallon = new CanSize("Gallon", "GAL", 128, 1);
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "galsario-book-" + Guid.NewGuid().ToString("N"));
+        private readonly string _part = "705-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+        public FormulaBookTests()
+        {
+            TestDatabases.UseServer();
+        }
+
+        public void Dispose()
+        {
+            TestDatabases.Execute(SqlConnectionProvider.GetConnectionString(TestDatabases.Application), $"DROP DATABASE IF EXISTS [{DatabaseUtility.GetDatabaseNameFromPartNumber(_part)}]");
+            Directory.Delete(_folder, true);
+        }
+
+        private static Formula NewFormula(string option1, string option2, string baseName, params (string Colorant, int Major)[] colorants)
+        {
+            var delimiters = new Delimiters(new DelimiterUnit("oz", 1, "", "Y"), new DelimiterUnit("shot", 48, "", ""), null, null, "", "", "", "");
+            var pigments = colorants.Select(c => (IPigmentQuantity)new PigmentQuantity { PigmentName = c.Colorant, MajorAmount = c.Major, MinorAmount = 12, RGB = Color.FromArgb(10, 20, 30), IsColorSquareVisible = true, Delimiters = delimiters }).ToList();
+            return new Formula(option2, new float[0], 3, pigments, Gallon, baseName, delimiters, 0, option1, option2, null);
+        }
+
+        /// <summary>
+        /// Two colors: Ocean Blue in Flat and Gloss, Sand in Flat; each formula made for a gallon and
+        /// allowed in quarts and gallons.
+        /// </summary>
+        private static (IList<IColorItem>, IDictionary<IColorItem, IList<Formula>>) BookContents(IDatabase database)
+        {
+            var ocean = new ColorItem("Ocean Blue", "OB-1", database.Name, database.Part, EDatabaseType.FormulaBook);
+            var sand = new ColorItem("Sand", "SA-2", database.Name, database.Part, EDatabaseType.FormulaBook);
+            var formulas = new Dictionary<IColorItem, IList<Formula>>
+            {
+                [ocean] = new List<Formula> { NewFormula("Interior", "Flat", "Base A", ("KX", 2), ("YE", 1)), NewFormula("Interior", "Gloss", "Base B", ("KX", 3)) },
+                [sand] = new List<Formula> { NewFormula("Interior", "Flat", "Base A", ("YE", 4)) }
+            };
+            return (new List<IColorItem> { ocean, sand }, formulas);
+        }
+
+        private IDatabase WriteSchema2Book()
+        {
+            var database = TestDatabases.CreateFormulaBook(_folder, "Book " + _part, _part, EFormulaBookSchema.Schema2);
+            var writer = new MelbezaDatabaseWriterFactory().CreateVersion2DatabaseWriter(database.GetSqlServerConnectionString(TestDatabases.Application));
+            var (colors, formulas) = BookContents(database);
+            writer.AddDatabase(database);
+            writer.AddCansizes(new List<ICanSize> { Quart, Gallon }, 1);
+            writer.ResetDatabaseIDs();
+            writer.AddFormulas(colors, formulas, new List<ProductOptions>(), new ProductNameFactory(null).CreateEmptyProductNames(), database, 3);
+            return database;
+        }
+
+        private IDatabase WriteSchema1Book()
+        {
+            var database = TestDatabases.CreateFormulaBook(_folder, "Book " + _part, _part, EFormulaBookSchema.Schema1);
+            File.WriteAllText(Path.Combine(_folder, "Cansizes.ini"), "[Can Names]\r\n0=Quart\r\n1=Gallon\r\n[Can Volumes]\r\n0=32\r\n1=128\r\n[Short Can Names]\r\n0=QT\r\n1=GAL\r\n[Settings]\r\ndefault can sizes=1\r\n");
+            var writer = new MelbezaDatabaseWriterFactory().CreateVersion1DatabaseWriter(database.GetSqlServerConnectionString(TestDatabases.Application));
+            var (colors, formulas) = BookContents(database);
+            var formulaBookId = writer.AddFormulaBook(database);
+            writer.AddCansizesForDatabase(database, formulaBookId);
+            writer.AddFormulas(formulaBookId, colors, formulas, new List<ProductOptions>(), new ProductNameFactory(null).CreateEmptyProductNames());
+            writer.AddDelimitersToFormulaBook(formulaBookId, new FormulaDisplaySettings { MajorValue = "1", MajorTitle = "oz", MinorValue = "48", MinorTitle = "shot" });
+            return database;
+        }
+
+        [Theory]
+        [InlineData(EFormulaBookSchema.Schema1)]
+        [InlineData(EFormulaBookSchema.Schema2)]
+        public void WrittenBookReadsBackItsColorsFormulasProductsAndCanSizes(EFormulaBookSchema schema)
+        {
+            var database = schema == EFormulaBookSchema.Schema1 ? WriteSchema1Book() : WriteSchema2Book();
+            var dao = TestDatabases.CreateDaoFactory(schema).CreateFormulaBookDao();
+
+            Assert.Equal(new[] { "Ocean Blue", "Sand" }, dao.GetColorsItemsForFormulaBook(database, "").Select(c => c.Name));
+            var formulas = dao.GetFormulasForFormulaBookColorAndNumber(database, "Ocean Blue", "OB-1");
+            Assert.Equal(new[] { "Flat Quart", "Flat Gallon", "Gloss Quart", "Gloss Gallon" }, formulas.Select(f => f.ProductLine + " " + f.CanSize.Name));
+            var flatGallon = formulas[1];
+            Assert.Equal(("Base A", "KX 2 12, YE 1 12"), (flatGallon.BaseName, string.Join(", ", flatGallon.PigmentQuantities.Select(p => $"{p.PigmentName} {p.MajorAmount} {p.MinorAmount}"))));
+            Assert.Equal(new[] { "Quart", "Gallon" }, dao.GetCanSizesForFormulaBook(database).Select(c => c.Name));
+            Assert.Equal(new[] { "Flat", "Gloss" }, dao.GetProductLinesForFormulaBook(database).GetAllProductNames());
+            Assert.Equal(new[] { "Interior", "Flat" }, dao.GetSelectionsForProductName(database, "Flat"));
+            Assert.Equal("oz", dao.GetDelimiters(database).MajorTitle);
+        }
+
+        [Fact]
+        public void Schema2BookAnswersTheLookupFacade()
+        {
+            var database = WriteSchema2Book();
+            var galsaRio = TestDatabases.CreateDaoFactory(EFormulaBookSchema.Schema2).CreateGalsaRio(false);
+
+            Assert.Equal(new[] { "Flat", "Gloss" }, galsaRio.GetListofProductsFor(database));
+            Assert.Equal(new[] { "Gloss" }, galsaRio.GetListofProductsFor(database, new[] { "Flat" }));
+            Assert.Equal(new[] { "Quart", "Gallon" }, galsaRio.GetCanSizesFor(database, "Gloss").Select(c => c.Name));
+            Assert.Equal(new[] { "Base A", "Base B" }, galsaRio.GetBasesForDatabase(database).Select(b => b.Name));
+            Assert.Equal(new[] { "KX", "YE" }, galsaRio.GetColorantsForDatabase(database).Select(c => c.ID));
+            Assert.Equal(new[] { "Sand" }, galsaRio.GetColorsItemsForColorCollection(database, "").Where(c => c.Number == "SA-2").Select(c => c.Name));
+            Assert.Equal("Gloss", galsaRio.GetProductNameForSelections(database, new[] { "Interior", "Gloss" }));
+            Assert.True(galsaRio.HasProductLine(database, "Flat"));
+            Assert.Equal(new[] { "Ocean Blue Gloss Quart", "Ocean Blue Gloss Gallon" },
+                galsaRio.LookupFormulaDesignatorsFor(database, null, "ocean", "Gloss", null, null, null, null, new List<string>()).Select(d => $"{d.Name} {d.ProductLine} {d.CanSize.Name}"));
+        }
+
+        [Fact]
+        public void ProductNamesFileIsMadeFromTheBooksProductLines()
+        {
+            var database = WriteSchema2Book();
+
+            var productNames = new ProductNameFactory(new ProductNameGenerator(EFormulaBookSchema.Schema2, TestDatabases.Application)).LoadProductNames(database);
+
+            Assert.True(File.Exists(Path.Combine(_folder, ProductNamesIO.ProductNamesXML)));
+            Assert.Equal("Gloss", productNames.GetProductNameFor(new[] { "Interior", "Gloss" }));
+        }
+
+        [Fact]
+        public void UnknownColorHasNoFormulas()
+        {
+            var database = WriteSchema2Book();
+
+            Assert.Empty(TestDatabases.CreateDaoFactory(EFormulaBookSchema.Schema2).CreateFormulaBookDao().GetFormulasForFormulaBookColorAndNumber(database, "Nope", "0"));
+        }
+    }
+}
