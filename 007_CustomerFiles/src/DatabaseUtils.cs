@@ -46,7 +46,7 @@ namespace CustomerFiles
             using (var conn = new SqlConnection(_connectionString))
             {
                 conn.Open();
-                var serverConnection = new ServerConnection(conn);
+                var serverConnection = new ServerConnection(new Microsoft.Data.SqlClient.SqlConnection(conn.ConnectionString));
 
                 try
                 {
@@ -83,7 +83,7 @@ namespace CustomerFiles
             using (var conn = new SqlConnection(_connectionString))
             {
                 conn.Open();
-                var serverConnection = new ServerConnection(conn);
+                var serverConnection = new ServerConnection(new Microsoft.Data.SqlClient.SqlConnection(conn.ConnectionString));
 
                 var wombatServer = new Microsoft.SqlServer.Management.Smo.Server(serverConnection);
                 // The 20 is the percentage of free space left in the files after shrinking.

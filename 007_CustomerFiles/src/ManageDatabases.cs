@@ -18,6 +18,7 @@ using GalsaRio;
 using GalsaRio.CustomerFiles;
 using EvreRo;
 using Restore = Microsoft.SqlServer.Management.Smo.Restore;
+using Database = Microsoft.SqlServer.Management.Smo.Database;
 
 namespace CustomerFiles
 {

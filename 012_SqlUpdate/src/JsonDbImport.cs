@@ -6,7 +6,7 @@ using ColorLibWrapper.ColorMath16;
 using Ionic.Zip;
 using Newtonsoft.Json;
 using RaimaNet.Dao;
-using UpdateDb;
+using static SqlUpdate.UpdateDb;
 using SoldaTix;
 using SoldaTix.Fandeck;
 using SoldaTix.Utility;
@@ -22,7 +22,7 @@ namespace SqlUpdate
         public static void ConvertFormulabookJsonToSQL(IDatabase database)
         {
             MelbezaDatabaseConverterData deserializedData = DeserializeMRDCDataJson(System.IO.Path.Combine(database.Path, "fb.json.zip"));
-            IDaoFactory daoFactory = new DaoFactory(new FandeckColorFactory(new ColorLib(), new ColorMath(), EColorMath16Illuminant.D50), new DefaultFormulaRoundingSettings(), EApplicationType.WB, EFormulaBookSchema.Schema2, new Cancelable());
+            IDaoFactory daoFactory = new DaoFactory(new FandeckColorFactory(new ColorLib(), new ColorMath(), EColorMath16Illuminant.D50), new DefaultFormulaRoundingSettings(), EApplicationType.WB, EFormulaBookSchema.Schema2, new Cancelable(), null);
             SqlCreate sqlCreate = new SqlCreate(database.Path, daoFactory, false);
             sqlCreate.Create(deserializedData, false, EApplicationType.WB);
             string mdfFileName = database.Type.GetMDFFileName();
@@ -32,9 +32,9 @@ namespace SqlUpdate
         public static void ConvertFandeckJsonToSQL(IDatabase database)
         {
             var fandeck = DeserializeFandeckJson(System.IO.Path.Combine(database.Path, "fd.json.zip"));
-            var fandeckDao = new DaoFactory(new FandeckColorFactory(new ColorLib(), new ColorMath(), EColorMath16Illuminant.D50), new DefaultFormulaRoundingSettings(), EApplicationType.WB, EFormulaBookSchema.Schema2, new Cancelable()).CreateDualGeometryFandeckDao();
+            var fandeckDao = new DaoFactory(new FandeckColorFactory(new ColorLib(), new ColorMath(), EColorMath16Illuminant.D50), new DefaultFormulaRoundingSettings(), EApplicationType.WB, EFormulaBookSchema.Schema2, new Cancelable(), null).CreateDualGeometryFandeckDao();
             fandeckDao.CreateFandeck(database.Path, database.Name, database.Part, database.Version);
-            fandeckDao.AddFandeckColors(database.Path, fandeck);
+            fandeckDao.AddFandeckColors(database.Path, fandeck, null);
         }
 
         public static void ConvertPaintlineJsonToSQL(IDatabase database)

@@ -111,7 +111,7 @@ namespace Formulation.Formulation703
                     colorantFile, canSelectionIndex, illuminantSelectionIndex, effectiveShotSize,
                     refls16Pt, formResultBuilder, withProhibitedCombinations, new List<int>());
             }
-            return sortedResults.RemoveDuplicatePigmentLists();
+            return FormulaResultUtility.RemoveDuplicatePigmentLists(sortedResults);
         }
 
         /// <summary>
@@ -287,7 +287,7 @@ namespace Formulation.Formulation703
             var altBaseNames = new BaseTblFactory().LoadAlternateBaseNames(paintDatabase.Path, canSizes);
             var formResultBuilder = new FormulationResultsBuilder(GetDelimitersForPaintDatabase(paintDatabase), altBaseNames, _paintDatabaseDao, paintDatabase, colorantFile);
             var results = formResultBuilder.BuildFormulationResults(formulaResults, canSize);
-            return _colorCombinationsSorter.SortFormulationResults(paintDatabase.Path, colorantFile, results).RemoveDuplicatePigmentLists();
+            return FormulaResultUtility.RemoveDuplicatePigmentLists(_colorCombinationsSorter.SortFormulationResults(paintDatabase.Path, colorantFile, results));
         }
 
         private List<ICanSize> LoadCanSizesIni(string databasePath)
