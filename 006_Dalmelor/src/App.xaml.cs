@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Linq;
 using System.Management;
 using System.Threading;
 using System.Windows;
@@ -55,10 +56,10 @@ namespace Dalmelor
             XmlConfigurator.Configure();
             // Upgrade copies user settings from a previous install once; the flag stops it running
             // on every start.
-            if (!Properties.Settings.Default.IsUpgraded)
+            if (!Dalmelor.Properties.Settings.Default.IsUpgraded)
             {
-                Properties.Settings.Default.Upgrade();
-                Properties.Settings.Default.IsUpgraded = true;
+                Dalmelor.Properties.Settings.Default.Upgrade();
+                Dalmelor.Properties.Settings.Default.IsUpgraded = true;
             }
             InitializeCulture();
 
@@ -93,7 +94,7 @@ namespace Dalmelor
                 Environment.Exit(0);
             }
 
-            // Handed to the loader together with a shutdown callback; it is reset after the main
+            // Handed to the loader together with a shutdown callback; it is set once the main
             // window is shown.
             ManualResetEvent loadComplete = new ManualResetEvent(false);
             var mainWindow = loader.LoadWombatApplication(Splasher.ProgressModel, exitCode => Application.Current.Shutdown(exitCode), loadComplete, Current);
@@ -106,7 +107,7 @@ namespace Dalmelor
             if (mainWindow != null)
             {
                 mainWindow.Show();
-                loadComplete.Reset();
+                loadComplete.Set();
             }
             else
                 Application.Current.Shutdown(-1);
@@ -125,7 +126,7 @@ namespace Dalmelor
             Log.Info("Native Culture is: " + nativeCulture);
             // The detected culture is only used when no culture has been saved yet; a saved choice
             // always wins.
-            if (String.IsNullOrEmpty(Properties.Settings.Default.CURRENT_CULTURE))
+            if (String.IsNullOrEmpty(Dalmelor.Properties.Settings.Default.CURRENT_CULTURE))
             {
                 if (IsChineseSimplifiedCulture(nativeCulture))
                 {
@@ -138,11 +139,11 @@ namespace Dalmelor
                     nativeCulture = "zh-TW";
                 }
 
-                Properties.Settings.Default.CURRENT_CULTURE = nativeCulture;
+                Dalmelor.Properties.Settings.Default.CURRENT_CULTURE = nativeCulture;
             }
 
             // Throws if the saved name is not a valid culture name.
-            var appCulture = new CultureInfo(Properties.Settings.Default.CURRENT_CULTURE);
+            var appCulture = new CultureInfo(Dalmelor.Properties.Settings.Default.CURRENT_CULTURE);
             Log.Info("Setting Culture to:  " + appCulture.Name);
             UpdateMRConfigLanguage(appCulture);
             Thread.CurrentThread.CurrentCulture = appCulture;
@@ -217,7 +218,7 @@ namespace Dalmelor
         {
             try
             {
-                MessageBox.Show(string.Format(Properties.Strings.NonRecoverableError, msg));
+                MessageBox.Show(string.Format(Dalmelor.Properties.Strings.NonRecoverableError, msg));
             }
             catch (Exception e)
             {
@@ -234,7 +235,7 @@ namespace Dalmelor
             Log.Error(string.Format("There was an error loading resource files while using Culture {0}.  Setting culture back to English", currentCulture));
             try
             {
-                MessageBox.Show(string.Format(Properties.Strings.NonRecoverableCultureError, currentCulture));
+                MessageBox.Show(string.Format(Dalmelor.Properties.Strings.NonRecoverableCultureError, currentCulture));
             }
             catch (Exception e)
             {
@@ -245,8 +246,8 @@ namespace Dalmelor
             {
                 // The culture is reset to English even if the message box throws, so the next
                 // start can load resources.
-                Properties.Settings.Default.CURRENT_CULTURE = "en";
-                Properties.Settings.Default.Save();
+                Dalmelor.Properties.Settings.Default.CURRENT_CULTURE = "en";
+                Dalmelor.Properties.Settings.Default.Save();
             }
         }
 

@@ -12,12 +12,10 @@ using Activation;
 using ColorLibWrapper;
 using ColorLibWrapper.ColorMath16;
 using CustomerFiles;
-using Wombat.AppConfigAccess;
 using Dalmelor.CustomerFiles;
 using Dalmelor.CustomerFiles.CustomerFilesCorrection;
 using Dalmelor.ColorHarmony;
 using Dalmelor.ColorHarmony.ColorHarmonyEngine;
-using Dalmelor.ColorHarmony.ColorManipulation;
 using Dalmelor.Correction;
 using Dalmelor.Correction.Formula;
 using Dalmelor.Dispensers;
@@ -38,6 +36,21 @@ using Dalmelor.Housekeeping.Dispenser;
 using Dalmelor.Housekeeping.Instruments;
 using Dalmelor.Housekeeping.Instruments.Diagnostics;
 using Dalmelor.Housekeeping.Instruments.MeasureXYZLab;
+using Dalmelor.Housekeeping.BarCodes;
+using Dalmelor.Housekeeping.ColorMatch;
+using Dalmelor.Housekeeping.Configuration;
+using Dalmelor.Housekeeping.CustomerFiles;
+using Dalmelor.Housekeeping.FormulaCost;
+using Dalmelor.Housekeeping.Printer;
+using Dalmelor.Housekeeping.SetupOptions;
+using Dalmelor.Housekeeping.WorkingOptions;
+using Dalmelor.Expert.ManualEntry;
+using Dalmelor.Expert.ManualEntry.Save;
+using Dalmelor.Help;
+using Dalmelor.Novice;
+using Dalmelor.Rematch;
+using Formulation.Formulation703;
+using SoldaTix.NetworkUpdates;
 using Dalmelor.ManualEntry;
 using Dalmelor.LabelPrinter;
 using Dalmelor.LookupColor;
@@ -46,7 +59,6 @@ using Dalmelor.Measurement;
 using Dalmelor.Navigation;
 using Dalmelor.PaintTips;
 using Dalmelor.PaletteSearch;
-using Dalmelor.Expert.Tinter;
 using Dalmelor.Capsure;
 using log4net;
 using InstrumentDrivers;
@@ -63,13 +75,11 @@ using SoldaTix.Utility;
 using GalsaRio;
 using GalsaRio.CustomerFiles;
 using Dalmelor.Properties;
-using GalsaRio.FormulaBook;
 using GalsaRio.MelbeZa;
 using GalsaRio.ProductNames;
 using EvreRo;
 using EvreRo.Printer;
 using EvreRo.Tinters;
-using EvreRo.Tinters.TinterParsers;
 using Dalmelor.Tinter;
 using Dalmelor.Tinter.TinterSelection;
 
@@ -373,7 +383,7 @@ namespace Dalmelor
             formulaResultsModel.SelectedFormulaChanged += formulaModel.OnSelectedFormulaChanged;
             formulaModel.CostCanSizeChanged += formulaResultsModel.OnCanSizeChange;
 
-            var paletteSearch = new PaletteSearch(daoFactory, linker, colorLib, colorMath16, settingsWrapper, paletteSearchHelper);
+            var paletteSearch = new PaletteSearch.PaletteSearch(daoFactory, linker, colorLib, colorMath16, settingsWrapper, paletteSearchHelper);
             var expertModel = new ExpertModel(daoFactory, colorCollectionFactory, paintLineFactory, formulatorFactory,
                 formulaResultsModel, settingsWrapper, paletteSearch, linker);
             var measurementAverager = new MeasurementAveragerLauncher(spotSizeModel, settingsWrapper, 
@@ -831,7 +841,7 @@ namespace Dalmelor
             foreach (IPAddress address in hostEntry)
             {
                 var endPoint = new IPEndPoint(address, port);
-                var tempSocket = new Socket(endPoint.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
+                var tempSocket = new Socket(endPoint.AddressFamily, SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
                 tempSocket.Connect(endPoint);
 
                 if (tempSocket.Connected)
@@ -1157,6 +1167,255 @@ namespace Dalmelor
         {
             var str = string.Format(Strings.ConvertingFandeckXofY, m_currentFandeck, m_totalFandecks, msg);
             m_progressUpdater.UpdateProgress(str, -1);
+        }
+
+        /// <summary>
+        /// Builds the whole program: the DAOs and the database conversion (with progress on the
+        /// splash), the instrument web service and driver, the main window and every screen's
+        /// model and view model, and the navigation between them. Returns null when a database
+        /// cannot be converted. A thread started here finishes the start once the window is shown.
+        /// </summary>
+        public MainWindow LoadWombatApplication(IProgress progressUpdater, Action<int> shutdownAction, ManualResetEvent waitOnWindowShowEvent, Application application)
+        {
+            Log.Info("Loading application");
+            var fileUtils = new FileUtils();
+            var colorLib = new ColorLib();
+            var colorMath = new ColorMath();
+            var settingsWrapper = new SettingsWrapper();
+            var cancelable = new Cancelable();
+            var daoFactory = new DaoFactory(new FandeckColorFactory(colorLib, colorMath, EColorMath16Illuminant.D65),
+                settingsWrapper, EApplicationType.WCP, GetFormulaBookSchema(), cancelable, settingsWrapper.SelectedBarCodeSetForDatabase);
+            var installedDatabasesDao = daoFactory.CreateInstalledDatabasesDao();
+
+            // The formula books and fandecks are brought to the current schema before anything
+            // reads them; the conversion is logged to its own file beside the program's log.
+            var startupShower = new MessageBoxShower(null);
+            string converterLogDirectory = Path.Combine(fileUtils.CommonAppDataPath, @"AlraLio\ColorDesigner\log");
+            Directory.CreateDirectory(converterLogDirectory);
+            using (TextWriter converterLogFile = new StreamWriter(Path.Combine(converterLogDirectory, "DatabaseConverter.log"), true))
+            {
+                if (!VerifyVersion2Schema(installedDatabasesDao, progressUpdater, startupShower, daoFactory, converterLogFile) ||
+                    !VerifyFandecksUpdated(installedDatabasesDao, progressUpdater, startupShower, daoFactory, converterLogFile))
+                {
+                    return null;
+                }
+            }
+            CheckForColoRx(settingsWrapper);
+            var raimaDao = daoFactory.CreateRaimaDao();
+            UpdateForFormulaRounding(settingsWrapper, raimaDao);
+            SetLabelBmp(installedDatabasesDao.GetLogoDatabases(), fileUtils);
+
+            var calibrationWaitTimer = new CalibrationWaitTimer();
+            var driverManager = new InstrumentDriverManager(calibrationWaitTimer, settingsWrapper);
+            if (!LaunchWebService(driverManager, 3))
+            {
+                Log.Error("The instrument web service did not respond");
+            }
+            var spotSizeModel = new SpotSizeModel(driverManager);
+
+            var window = new MainWindow();
+            var messageBoxShower = new MessageBoxShower(window);
+            var messageShowerFactory = new MessageBoxShowerFactory();
+            var busyIndicatorViewModel = new BusyIndicatorViewModel();
+            window.BusyUserControl.DataContext = busyIndicatorViewModel;
+
+            var galsaRio = daoFactory.CreateGalsaRio(true);
+            var melbeZaDao = MelbeZaDaoFactory.CreateMelbeZaDao();
+            var linker = new Linker();
+            var colorCollectionFactory = new ColorCollectionFactory(installedDatabasesDao, settingsWrapper, galsaRio);
+            var paintLineFactory = new PaintLineFactory(installedDatabasesDao, settingsWrapper);
+            var paintLineGeometryFilter = new PaintLineGeometryFilter(daoFactory.CreatePaintLineDao());
+            var formulaCostCalc = new FormulaCostCalc(melbeZaDao);
+            var form32 = new Form32();
+            var formulatorFactory = new Formulation.FormulatorFactory(daoFactory, settingsWrapper,
+                new FormulationSettings(fileUtils), new Form32Engine(form32, new Form32Factory(form32), new Form32ResultsParser()));
+            var customerFilesDao = daoFactory.CreateCustomerFilesDao(paintLineFactory, settingsWrapper.ConnectedServer);
+            var manageDatabases = new global::CustomerFiles.ManageDatabases(fileUtils);
+            var activationStatus = new ActivationStatus();
+            var activationChangedNotifier = new ActivationChangedNotifier(settingsWrapper, activationStatus);
+            var tinter = new EvreRo.Tinters.Tinter();
+            var canisterSettings = new CanisterSettings(settingsWrapper);
+            var tinterUtility = new TinterUtility(settingsWrapper, canisterSettings);
+            var tinterSelection = new TinterSelection(window, new TinterSelectionViewModel(settingsWrapper, tinterUtility));
+            var printer = new Printer(customerFilesDao);
+            var labelPrinterLauncher = new LabelPrinterLauncher(printer, messageBoxShower, settingsWrapper);
+            var harmonyPrinterLauncher = new HarmonyLabelPrinterLauncher(printer, messageBoxShower, settingsWrapper);
+            var calibrationLauncher = new CalibrationLauncher(new CalibrateInstrumentModel(driverManager, settingsWrapper, calibrationWaitTimer),
+                busyIndicatorViewModel, settingsWrapper, messageBoxShower);
+            var linkedColorCollections = new Databases(colorCollectionFactory, linker);
+            var measurementConditionsValidator = new MeasurementConditionsValidator(settingsWrapper, linkedColorCollections,
+                paintLineFactory, paintLineGeometryFilter, colorCollectionFactory);
+            var dispenserSetupModel = new DispenserSetupModel(tinter, daoFactory, paintLineFactory, canisterSettings);
+            var colorantSets = new ColorantSets(dispenserSetupModel, settingsWrapper);
+
+            // Navigation, and the launchers it needs.
+            var editColorantsModel = new ExpertEditColorantsModel(colorantSets, galsaRio, paintLineFactory);
+            var manualEntryExpertModel = new ManualEntryExpertModel(paintLineFactory, galsaRio, editColorantsModel, formulaCostCalc,
+                settingsWrapper, customerFilesDao, tinterUtility);
+            var manualEntryExpertViewLauncher = new ManualEntryExpertViewLauncher(manualEntryExpertModel, editColorantsModel,
+                new DispenseModel(tinterUtility, settingsWrapper, manualEntryExpertModel), messageShowerFactory, labelPrinterLauncher,
+                tinterSelection, new SaveFormulaToCustomerFileModel(customerFilesDao, paintLineFactory, galsaRio), colorantSets);
+            var expertCorrectionLauncher = new ExpertCorrectionLauncher(CreateExpertCorrectionModel(driverManager, settingsWrapper,
+                spotSizeModel, paintLineFactory, galsaRio, daoFactory.CreatePaintLineDao(), measurementConditionsValidator),
+                messageShowerFactory, calibrationLauncher);
+            var navigationModel = new NavigationModel(settingsWrapper, expertCorrectionLauncher, driverManager, paintLineFactory,
+                manualEntryExpertViewLauncher, paintLineGeometryFilter, installedDatabasesDao);
+
+            // The formula screen, the formula results every novice screen shares, and the
+            // formula editor and mistint measurement the results open.
+            var formulaResultsHolder = FormulaResultsVisiblityHolder.Instance;
+            var formulaModel = new FormulaModel(daoFactory, paintLineFactory, settingsWrapper, customerFilesDao, formulaCostCalc);
+            var formulaViewModel = new FormulaViewModel(formulaModel, messageBoxShower, labelPrinterLauncher, formulaResultsHolder);
+            window.FormulaView.DataContext = formulaViewModel;
+            var formulaResultsModel = new FormulaResultsModel(formulatorFactory, settingsWrapper, paintLineFactory, driverManager, formulaCostCalc);
+            formulaResultsModel.SelectedFormulaChanged += formulaModel.OnSelectedFormulaChanged;
+            formulaModel.CostCanSizeChanged += formulaResultsModel.OnCanSizeChange;
+            var formulaEditorModel = new FormulaEditorModel(daoFactory);
+            var formulaEditorControlViewModel = new FormulaEditorControlViewModel(formulaEditorModel, messageBoxShower, colorantSets);
+            var formulaEditorLauncher = new FormulaEditorLauncher(formulaEditorModel, messageBoxShower, paintLineFactory,
+                new FormulaEditorWindowViewModel(formulaEditorModel, messageBoxShower, formulaEditorControlViewModel), formulaEditorControlViewModel, formulaModel);
+            var correctFormulaModel = new MeasureMistintModel();
+            var mistintMeasurementModel = new MeasurementModel(spotSizeModel, settingsWrapper, driverManager, measurementConditionsValidator);
+            var measureMistintLauncher = new MeasureMistintLauncher(correctFormulaModel, mistintMeasurementModel,
+                new MeasurementViewModel(mistintMeasurementModel, messageBoxShower, calibrationLauncher, busyIndicatorViewModel), messageBoxShower);
+
+            // Customer files, shown on their own and inside the expert and novice screens.
+            var expertConnectionContainer = new ExpertMeasurementConnectionContainer();
+            var expertModelRematchContainer = new ExpertModelRematchContainer();
+            var measureColorRematchConsumer = new RematchConsumerContainer();
+            var paletteSearchRematchConsumer = new RematchConsumerContainer();
+            var customerFilesModel = new CustomerFilesModel(customerFilesDao, formulaModel, formulaResultsModel, navigationModel,
+                paintLineFactory, daoFactory, settingsWrapper);
+            var customerFilesFormulaEditorModel = new CustomerFilesFormulaEditorModel(new PigmentQuantityComparer(), galsaRio);
+            var customerFilesFormulaEditorControlViewModel = new FormulaEditorControlViewModel(customerFilesFormulaEditorModel, messageBoxShower, colorantSets);
+            var customerFilesViewModel = new CustomerFilesViewModel(customerFilesModel, messageBoxShower,
+                new FormulaEditorLauncher(customerFilesFormulaEditorModel, messageBoxShower, paintLineFactory,
+                    new FormulaEditorWindowViewModel(customerFilesFormulaEditorModel, messageBoxShower, customerFilesFormulaEditorControlViewModel),
+                    customerFilesFormulaEditorControlViewModel, formulaModel),
+                InitializeCustomerFilesCorrectionLauncher(driverManager, settingsWrapper, messageBoxShower, busyIndicatorViewModel, spotSizeModel,
+                    calibrationLauncher, correctFormulaModel, formulatorFactory, customerFilesModel, formulaCostCalc, installedDatabasesDao,
+                    measurementConditionsValidator),
+                new RematchLauncher(navigationModel, expertModelRematchContainer, measureColorRematchConsumer, paletteSearchRematchConsumer, settingsWrapper),
+                busyIndicatorViewModel);
+            window.CustomerView.DataContext = customerFilesViewModel;
+            window.ExpertView.CustomerFilesView.DataContext = customerFilesViewModel;
+            window.NoviceView.CustomerFilesView.DataContext = customerFilesViewModel;
+            var customerFilesViewModelHelper = new CustomerFilesViewModelHelper(customerFilesViewModel);
+
+            // The screens.
+            var capsureRetrieverLauncher = new CapsureRetrieverLauncher(new CapsureMVVMFactory(settingsWrapper, linkedColorCollections), messageBoxShower);
+            var paintTipsLauncher = new PaintTipsLauncher(messageBoxShower);
+            var colorHarmonyModel = new ColorHarmonyModel(colorCollectionFactory, settingsWrapper,
+                new ColorHarmony.ColorHarmonyEngine.ColorHarmony(new ColorLibWrapper.ColorHarmonyMath.ColorHarmony()),
+                daoFactory.CreateFandeckDao(), melbeZaDao, false);
+            var colorHarmonyLauncher = new ColorHarmonyLauncher(new ColorHarmonyModel(colorCollectionFactory, settingsWrapper,
+                new ColorHarmony.ColorHarmonyEngine.ColorHarmony(new ColorLibWrapper.ColorHarmonyMath.ColorHarmony()),
+                daoFactory.CreateFandeckDao(), melbeZaDao, true), messageBoxShower, harmonyPrinterLauncher);
+            var colorHarmonyWithGetSourceLauncher = InitializeColorHarmonyWithGetSourceLauncher(spotSizeModel, settingsWrapper, driverManager,
+                colorCollectionFactory, galsaRio, calibrationLauncher, colorLib,
+                new ColorHarmony.ColorHarmonyEngine.ColorHarmony(new ColorLibWrapper.ColorHarmonyMath.ColorHarmony()),
+                daoFactory.CreateFandeckDao(), harmonyPrinterLauncher, melbeZaDao, measurementConditionsValidator);
+            var fandeckModelHelper = new LookupColorModelHelper(daoFactory, paintLineFactory, linker, formulatorFactory, settingsWrapper, new FandeckLookupModelConstants());
+            var paletteSearchModelHelper = new LookupColorModelHelper(daoFactory, paintLineFactory, linker, formulatorFactory, settingsWrapper, new PaletteSearchModelConstants());
+
+            var homeMenuModel = InitializeHomeMenuMVVM(window, navigationModel, driverManager, settingsWrapper, colorCollectionFactory,
+                paintLineFactory, raimaDao, calibrationLauncher, spotSizeModel, busyIndicatorViewModel, messageBoxShower, activationStatus,
+                activationChangedNotifier, installedDatabasesDao, shutdownAction, measurementConditionsValidator);
+            var lookupColorModel = InitializeLookupColorMVVM(window, messageBoxShower, settingsWrapper, busyIndicatorViewModel, formulaModel,
+                formulaViewModel, formulaResultsModel, daoFactory, colorCollectionFactory, fandeckModelHelper, customerFilesViewModelHelper, paintLineFactory);
+            var measureColorModel = InitializeMeasureColorMVVM(window, messageBoxShower, settingsWrapper, colorLib, busyIndicatorViewModel,
+                formulaModel, fandeckModelHelper, spotSizeModel, calibrationLauncher, customerFilesViewModelHelper, formulaViewModel,
+                formulaResultsModel, driverManager, measurementConditionsValidator);
+            PaletteSearchViewModel paletteSearchViewModel;
+            var paletteSearchModel = InitializePaletteSearchMVVM(window, messageBoxShower, settingsWrapper, spotSizeModel, calibrationLauncher,
+                busyIndicatorViewModel, daoFactory, colorCollectionFactory, linker, colorMath, colorLib,
+                new PaletteSearchLookupFormulaModelHelper(daoFactory.CreateFormulaBookDao()), fandeckModelHelper, paletteSearchModelHelper,
+                formulaResultsModel, customerFilesViewModelHelper, formulaViewModel, formulaModel, paintLineFactory, out paletteSearchViewModel,
+                driverManager, measurementConditionsValidator);
+            var correctionModel = InitializeFormulaCorrectionMVVM(window, messageBoxShower, settingsWrapper, colorLib, daoFactory,
+                busyIndicatorViewModel, paintLineFactory, formulaModel, formulatorFactory, spotSizeModel, calibrationLauncher,
+                formulaResultsModel, customerFilesViewModelHelper, driverManager, measurementConditionsValidator);
+            var manualEntryModel = InitializeManualEntryMVVM(window, paintLineFactory, daoFactory, formulatorFactory, settingsWrapper,
+                messageBoxShower, formulaModel, navigationModel, busyIndicatorViewModel, formulaResultsModel, customerFilesViewModelHelper, colorantSets);
+            var colorHarmonyNoviceModel = InitializeNoviceColorHarmonyMVVM(window, messageBoxShower, spotSizeModel, settingsWrapper,
+                driverManager, calibrationLauncher, busyIndicatorViewModel, colorCollectionFactory, galsaRio, colorLib, colorHarmonyModel,
+                harmonyPrinterLauncher, melbeZaDao, measurementConditionsValidator);
+            var expertModel = InitializeExpertMVVM(window, daoFactory, colorCollectionFactory, paintLineFactory, formulatorFactory,
+                messageBoxShower, busyIndicatorViewModel, formulaModel, settingsWrapper, driverManager, formulaEditorLauncher,
+                measureMistintLauncher, calibrationLauncher, formulaResultsHolder, spotSizeModel, capsureRetrieverLauncher, linker, colorLib,
+                colorMath, new PaletteSearchHelper(colorMath, colorLib, settingsWrapper), paintTipsLauncher, formulaViewModel,
+                customerFilesViewModelHelper, formulaCostCalc, navigationModel, expertConnectionContainer, expertModelRematchContainer,
+                navigationModel, colorHarmonyLauncher, colorHarmonyWithGetSourceLauncher, cancelable, customerFilesModel,
+                measurementConditionsValidator);
+            InitializeFlyinMenusMVVM(window, navigationModel, driverManager, settingsWrapper, tinterSelection, tinterUtility, raimaDao,
+                new LoginLauncher(settingsWrapper, messageBoxShower), new MeasureXYZViewLauncher(driverManager, messageBoxShower),
+                calibrationLauncher, new InstrumentDiagnosticsLauncher(driverManager, messageBoxShower, settingsWrapper),
+                busyIndicatorViewModel, tinter, activationStatus, activationChangedNotifier, canisterSettings, messageBoxShower,
+                paintLineFactory, expertConnectionContainer, customerFilesDao, installedDatabasesDao, shutdownAction);
+            measureColorRematchConsumer.SetRematchConsumer(measureColorModel);
+            paletteSearchRematchConsumer.SetRematchConsumer(paletteSearchModel);
+
+            var noviceModel = new NoviceModel();
+            navigationModel.CurrentModeChanged += noviceModel.OnCurrentModeChanged;
+            window.NoviceView.DataContext = new NoviceViewModel(noviceModel);
+
+            // Housekeeping and its tabs.
+            var housekeepingViewModel = new HousekeepingViewModel(settingsWrapper);
+            navigationModel.CurrentModeChanged += housekeepingViewModel.OnCurrentModeChanged;
+            window.HousekeepingView.DataContext = housekeepingViewModel;
+            var housekeepingView = window.HousekeepingView;
+            housekeepingView.SetupOptionsView.DataContext = new SetupOptionsViewModel(new SetupOptionsModel(settingsWrapper, activationStatus));
+            housekeepingView.WorkingOptionsView.DataContext = new WorkingOptionsViewModel(new WorkingOptionsModel(settingsWrapper, activationStatus), messageBoxShower);
+            housekeepingView.InstrumentView.DataContext = new InstrumentViewModel(new InstrumentModel(driverManager), settingsWrapper, messageBoxShower, busyIndicatorViewModel);
+            var dispenserSetupViewModel = new DispenserSetupViewModel(dispenserSetupModel, messageBoxShower, settingsWrapper);
+            housekeepingView.DispenserSetupView.DataContext = dispenserSetupViewModel;
+            housekeepingView.PrinterSetupView.DataContext = new PrinterSetupViewModel(new PrinterSetupModel(new PrinterInfo(), settingsWrapper),
+                messageBoxShower, settingsWrapper, tinterUtility, new LabelTemplateUtility());
+            housekeepingView.ColorMatchSetupView.DataContext = new ColorMatchSetupViewModel(new ColorMatchSetupModel(settingsWrapper, activationStatus), messageBoxShower);
+            housekeepingView.ColorHarmonySetupView.DataContext = new Housekeeping.ColorHarmony.ColorHarmonySetupViewModel(new Housekeeping.ColorHarmony.ColorHarmonySetupModel(colorCollectionFactory,
+                settingsWrapper, melbeZaDao), messageBoxShower, settingsWrapper);
+            housekeepingView.BarcodesSetupView.DataContext = new BarCodesSetupViewModel(new BarCodesSetupModel(settingsWrapper, paintLineFactory, galsaRio), messageBoxShower);
+            housekeepingView.FormulaCostView.DataContext = new FormulaCostViewModel(dispenserSetupModel, melbeZaDao, messageBoxShower, settingsWrapper);
+            housekeepingView.CustomerFilesMaintenanceView.DataContext = new CustomerFilesMaintenanceViewModel(new CustomerFilesMaintenanceModel(customerFilesDao),
+                manageDatabases, messageBoxShower, busyIndicatorViewModel, settingsWrapper);
+            housekeepingView.BackupRestoreView.DataContext = new BackupRestoreViewModel(new BackupRestoreModel(), manageDatabases, settingsWrapper,
+                messageBoxShower, busyIndicatorViewModel);
+            var importExportModel = new ImportExportModel();
+            var importMessageBoxViewModel = new ImportMessageBoxViewModel(importExportModel);
+            housekeepingView.ImportExportView.DataContext = new ImportExportViewModel(importExportModel, importMessageBoxViewModel,
+                new ImportMessageBoxLauncher(importMessageBoxViewModel, importExportModel, settingsWrapper, messageBoxShower), settingsWrapper,
+                messageBoxShower, busyIndicatorViewModel);
+            housekeepingView.CustomerFilesOptionsView.DataContext = new CustomerFilesOptionsViewModel(new CustomerFilesOptionsModel(manageDatabases,
+                customerFilesDao), manageDatabases, settingsWrapper, messageBoxShower, busyIndicatorViewModel);
+            housekeepingView.UpdateConfigurationView.DataContext = new UpdatesConfigurationViewModel(NetworkUpdatesModel.Load(), messageBoxShower, fileUtils);
+            housekeepingView.ColorCollectionSetupView.DataContext = new ColorCollectionSetupViewModel(new ColorCollectionSetupModel(colorCollectionFactory,
+                paintLineFactory, settingsWrapper));
+
+            // Navigation between the screens.
+            navigationModel.AddNavigationModeInitializer(ENavigationMode.HomeMenu, homeMenuModel);
+            navigationModel.AddNavigationModeInitializer(ENavigationMode.LookupColor, lookupColorModel);
+            navigationModel.AddNavigationModeInitializer(ENavigationMode.MeasureColor, measureColorModel);
+            navigationModel.AddNavigationModeInitializer(ENavigationMode.PaletteSearch, paletteSearchModel);
+            navigationModel.AddNavigationModeInitializer(ENavigationMode.FormulaCorrection, correctionModel);
+            navigationModel.AddNavigationModeInitializer(ENavigationMode.ManualEntry, manualEntryModel);
+            navigationModel.AddNavigationModeInitializer(ENavigationMode.ColorHarmony, colorHarmonyNoviceModel);
+            navigationModel.AddNavigationModeInitializer(ENavigationMode.Expert, expertModel);
+            navigationModel.AddNavigationModeInitializer(ENavigationMode.CustomerFiles, customerFilesModel);
+            navigationModel.AddNavigationModeInitializer(ENavigationMode.Housekeeping, new HousekeepingModel());
+            navigationModel.AddCustomerFileConsumer(ENavigationMode.LookupColor, lookupColorModel);
+            navigationModel.AddCustomerFileConsumer(ENavigationMode.MeasureColor, measureColorModel);
+            navigationModel.AddCustomerFileConsumer(ENavigationMode.PaletteSearch, paletteSearchModel);
+            navigationModel.AddCustomerFileConsumer(ENavigationMode.FormulaCorrection, correctionModel);
+            navigationModel.AddCustomerFileConsumer(ENavigationMode.ManualEntry, manualEntryModel);
+            window.DataContext = new NavigationViewModel(navigationModel, capsureRetrieverLauncher, paintTipsLauncher,
+                new NoviceModeCapsureListener(navigationModel, lookupColorModel, paletteSearchModel), messageBoxShower, calibrationLauncher,
+                expertConnectionContainer, new HelpLauncher(navigationModel));
+
+            UpdateForKioskMode(settingsWrapper, new ShutdownKeyInterceptor());
+
+            new Thread(() => DoPostWindowShowActions(settingsWrapper, manageDatabases, dispenserSetupViewModel, dispenserSetupModel,
+                melbeZaDao, messageBoxShower, waitOnWindowShowEvent)) { IsBackground = true }.Start();
+            return window;
         }
 
         /// <summary>

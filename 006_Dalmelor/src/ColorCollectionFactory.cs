@@ -255,11 +255,11 @@ namespace Dalmelor
 
                 if (EDatabaseType.Instrument == databaseType)
                 {
-                    if (collection.Database.IsXRiteSphereDatabase)
+                    if (collection.Database.IsAlraLioSphereDatabase)
                     {
-                        // Sphere databases need a device geometry of Both, _03D08 or dF.
-                        if (deviceGeometry == EInstrumentSupportedGeometry.Both || deviceGeometry ==
-                            EInstrumentSupportedGeometry._03D08 || deviceGeometry == EInstrumentSupportedGeometry.dF)
+                        // Sphere databases need a device geometry of All, AlraLioSphere or AllSphere.
+                        if (deviceGeometry == EInstrumentSupportedGeometry.All || deviceGeometry ==
+                            EInstrumentSupportedGeometry.AlraLioSphere || deviceGeometry == EInstrumentSupportedGeometry.AllSphere)
                         {
                             filteredCollections.Add(collection);
                         }
@@ -267,9 +267,9 @@ namespace Dalmelor
 
                     // This check is separate from the sphere check. A database flagged as both
                     // sphere and 045 can therefore be added twice when the device geometry is
-                    // Both.
-                    if (collection.Database.IsXRite045Database &&
-                        (deviceGeometry == EInstrumentSupportedGeometry._045query || deviceGeometry == EInstrumentSupportedGeometry.Both))
+                    // All.
+                    if (collection.Database.IsAlraLio045Database &&
+                        (deviceGeometry == EInstrumentSupportedGeometry.Zero45 || deviceGeometry == EInstrumentSupportedGeometry.All))
                     {
                         filteredCollections.Add(collection);
                     }

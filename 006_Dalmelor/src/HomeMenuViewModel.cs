@@ -14,7 +14,6 @@ using SoldaTix.Utility;
 using ICommand = System.Windows.Input.ICommand;
 using InstrumentDrivers;
 using System.ComponentModel;
-using Wombat.Utility;
 using InstrumentDrivers.Utility;
 
 namespace Dalmelor
@@ -321,8 +320,8 @@ namespace Dalmelor
 
         public ICommand ExternalAppButtonCommand
         {
-            // One command serves all three external app buttons. The CommandParameter ("1", "2" or
-            // "3" in the view) tells the model which app to start.
+            // One command serves all three external app buttons. The CommandParameter ("ExternalApp1",
+            // "ExternalApp2" or "ExternalApp3" in the view) tells the model which app to start.
             get { return _externalApp1ButtonCommand ?? (_externalApp1ButtonCommand = new RelayCommand(OnExternalAppButtonCommand)); }
         }
 
@@ -470,9 +469,9 @@ namespace Dalmelor
         private void SwitchToMeasureColor()
         {
             _spotSizeModel.SetDefaultSpotSize();
-            // With FormulaOnly search, measuring goes straight to the Formula screen rather than
-            // MeasureColor.
-            _model.SetCurrentMode(_settingsWrapper.FormulaSearchOption == EFormulaSearchOptions.FormulaOnly ? ENavigationMode.Formula : ENavigationMode.MeasureColor);
+            // With FormulaOnly search, measuring goes straight to formulation (MeasureColor) rather
+            // than to the palette search, as a rematch does.
+            _model.SetCurrentMode(_settingsWrapper.FormulaSearchOption == EFormulaSearchOptions.FormulaOnly ? ENavigationMode.MeasureColor : ENavigationMode.PaletteSearch);
         }
 
         private void SwitchToFormulaCorrection()

@@ -2,25 +2,19 @@ using System.Windows;
 using System.Windows.Controls;
 using log4net;
 using Dalmelor.ColorHarmony;
-using Dalmelor.ColorHarmony.Demonstration;
-using Wombat.Customer;
 using Dalmelor.CustomerFiles;
 using Dalmelor.Expert;
 using Dalmelor.FlyinMenus;
 using Dalmelor.Formula;
 using Dalmelor.Housekeeping.ColorMatch;
 using Dalmelor.Housekeeping.Instruments;
-using Dalmelor.Housekeeping.Paint;
 using Dalmelor.Navigation;
 using Dalmelor.Novice;
 using SoldaTix.BusyIndicator;
 using SoldaTix.MVVM;
 using Button = System.Windows.Controls.Button;
-using RelayCommand = Dalmelor.FlyinMenus.RelayCommand;
 using MessageBox = System.Windows.MessageBox;
-using Wombat.Customer.Actions;
 using SoldaTix;
-using Wombat.ActivityMonitoring;
 
 namespace Dalmelor 
 {    

@@ -37,11 +37,11 @@ namespace Dalmelor
                     return IsFormulationCapableDatabase(database);
                 case EInstrumentSupportedGeometry.XRiteSphereAndColorgenSphere:
                     // The combined geometry accepts a database flagged for either sphere type.
-                    return IsFormulationCapableDatabase(database) && (database.IsXRiteSphereDatabase || database.IsColorgenSphereDatabase);
+                    return IsFormulationCapableDatabase(database) && (database.IsAlraLioSphereDatabase || database.IsColorgenSphereDatabase);
                 case EInstrumentSupportedGeometry.XRite045:
-                    return IsFormulationCapableDatabase(database) && database.IsXRite045Database;
+                    return IsFormulationCapableDatabase(database) && database.IsAlraLio045Database;
                 case EInstrumentSupportedGeometry.XRiteSphere:
-                    return IsFormulationCapableDatabase(database) && database.IsXRiteSphereDatabase;
+                    return IsFormulationCapableDatabase(database) && database.IsAlraLioSphereDatabase;
                 case EInstrumentSupportedGeometry.ColorgenSphere:
                     return IsFormulationCapableDatabase(database) && database.IsColorgenSphereDatabase;
                 default:
@@ -94,9 +94,9 @@ namespace Dalmelor
                 case EGeometry.None:
                     return databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || IsFormulationCapableDatabase(database));
                 case EGeometry.Normal:
-                    return databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && database.IsXRite045Database));
+                    return databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && database.IsAlraLio045Database));
                 case EGeometry.GeneralSphere:
-                    return databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && database.IsXRiteSphereDatabase));
+                    return databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && database.IsAlraLioSphereDatabase));
                 case EGeometry.ColorGenSphere:
                     return databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && database.IsColorgenSphereDatabase));
                 default:
@@ -112,9 +112,9 @@ namespace Dalmelor
                 case EGeometry.None:
                     return IsFormulationCapableDatabase(database);
                 case EGeometry.Normal:
-                    return IsFormulationCapableDatabase(database) && database.IsXRite045Database;
+                    return IsFormulationCapableDatabase(database) && database.IsAlraLio045Database;
                 case EGeometry.GeneralSphere:
-                    return IsFormulationCapableDatabase(database) && database.IsXRiteSphereDatabase;
+                    return IsFormulationCapableDatabase(database) && database.IsAlraLioSphereDatabase;
                 case EGeometry.ColorGenSphere:
                     return IsFormulationCapableDatabase(database) && database.IsColorgenSphereDatabase;
                 default:
@@ -131,11 +131,11 @@ namespace Dalmelor
                     // each time the result is enumerated.
                     return databases.Where(IsFormulationCapableDatabase);
                 case EInstrumentSupportedGeometry.XRiteSphereAndColorgenSphere:
-                    return databases.Where(database => IsFormulationCapableDatabase(database) && (database.IsXRiteSphereDatabase || database.IsColorgenSphereDatabase));
+                    return databases.Where(database => IsFormulationCapableDatabase(database) && (database.IsAlraLioSphereDatabase || database.IsColorgenSphereDatabase));
                 case EInstrumentSupportedGeometry.XRite045:
-                    return databases.Where(database => IsFormulationCapableDatabase(database) && database.IsXRite045Database);
+                    return databases.Where(database => IsFormulationCapableDatabase(database) && database.IsAlraLio045Database);
                 case EInstrumentSupportedGeometry.XRiteSphere:
-                    return databases.Where(database => IsFormulationCapableDatabase(database) && database.IsXRiteSphereDatabase);
+                    return databases.Where(database => IsFormulationCapableDatabase(database) && database.IsAlraLioSphereDatabase);
                 case EInstrumentSupportedGeometry.ColorgenSphere:
                     return databases.Where(database => IsFormulationCapableDatabase(database) && database.IsColorgenSphereDatabase);
                 default:
@@ -157,11 +157,11 @@ namespace Dalmelor
                     // formulation-capable databases are checked against geometry.
                     return IsFormulaBook(database) || IsPaintLine(database) || IsFormulationCapableDatabase(database);
                 case EInstrumentSupportedGeometry.XRiteSphereAndColorgenSphere:
-                    return IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && (database.IsXRiteSphereDatabase || database.IsColorgenSphereDatabase));
+                    return IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && (database.IsAlraLioSphereDatabase || database.IsColorgenSphereDatabase));
                 case EInstrumentSupportedGeometry.XRite045:
-                    return IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && database.IsXRite045Database);
+                    return IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && database.IsAlraLio045Database);
                 case EInstrumentSupportedGeometry.XRiteSphere:
-                    return IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && database.IsXRiteSphereDatabase);
+                    return IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && database.IsAlraLioSphereDatabase);
                 case EInstrumentSupportedGeometry.ColorgenSphere:
                     return IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && database.IsColorgenSphereDatabase);
                 default:
@@ -176,11 +176,11 @@ namespace Dalmelor
                 case EInstrumentSupportedGeometry.None:
                     return databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || IsFormulationCapableDatabase(database));
                 case EInstrumentSupportedGeometry.XRiteSphereAndColorgenSphere:
-                    return databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && (database.IsXRiteSphereDatabase || database.IsColorgenSphereDatabase)));
+                    return databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && (database.IsAlraLioSphereDatabase || database.IsColorgenSphereDatabase)));
                 case EInstrumentSupportedGeometry.XRite045:
-                    return databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && database.IsXRite045Database));
+                    return databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && database.IsAlraLio045Database));
                 case EInstrumentSupportedGeometry.XRiteSphere:
-                    return databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && database.IsXRiteSphereDatabase));
+                    return databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && database.IsAlraLioSphereDatabase));
                 case EInstrumentSupportedGeometry.ColorgenSphere:
                     return databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && database.IsColorgenSphereDatabase));
                 default:
@@ -201,13 +201,13 @@ namespace Dalmelor
                     filteredDatabases = databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || IsFormulationCapableDatabase(database));
                     break;
                 case EInstrumentSupportedGeometry.XRiteSphereAndColorgenSphere:
-                    filteredDatabases = databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && (database.IsXRiteSphereDatabase || database.IsColorgenSphereDatabase)));
+                    filteredDatabases = databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && (database.IsAlraLioSphereDatabase || database.IsColorgenSphereDatabase)));
                     break;
                 case EInstrumentSupportedGeometry.XRite045:
-                    filteredDatabases = databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && database.IsXRite045Database));
+                    filteredDatabases = databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && database.IsAlraLio045Database));
                     break;
                 case EInstrumentSupportedGeometry.XRiteSphere:
-                    filteredDatabases = databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && database.IsXRiteSphereDatabase));
+                    filteredDatabases = databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && database.IsAlraLioSphereDatabase));
                     break;
                 case EInstrumentSupportedGeometry.ColorgenSphere:
                     filteredDatabases = databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && database.IsColorgenSphereDatabase));
@@ -233,7 +233,7 @@ namespace Dalmelor
 
         private IEnumerable<IDatabase> FilterAvailablePaintLinesForPortableDevice(IEnumerable<IDatabase> databases, InstrumentType portableDevice)
         {
-            if (portableDevice == InstrumentType.UNKNOWN)
+            if (portableDevice == InstrumentType.None)
             {
                 return new List<IDatabase>();
             }
@@ -246,11 +246,11 @@ namespace Dalmelor
                 case EInstrumentSupportedGeometry.None:
                     return databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || IsFormulationCapableDatabase(database));
                 case EInstrumentSupportedGeometry.XRiteSphereAndColorgenSphere:
-                    return databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && (database.IsXRiteSphereDatabase || database.IsColorgenSphereDatabase)));
+                    return databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && (database.IsAlraLioSphereDatabase || database.IsColorgenSphereDatabase)));
                 case EInstrumentSupportedGeometry.XRite045:
-                    return databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && database.IsXRite045Database));
+                    return databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && database.IsAlraLio045Database));
                 case EInstrumentSupportedGeometry.XRiteSphere:
-                    return databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && database.IsXRiteSphereDatabase));
+                    return databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && database.IsAlraLioSphereDatabase));
                 case EInstrumentSupportedGeometry.ColorgenSphere:
                     return databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && database.IsColorgenSphereDatabase));
                 default:

@@ -847,7 +847,7 @@ namespace Dalmelor
         }
 
         /// <summary>
-        /// An unparsable stored value reads as Up. The setter saves immediately.
+        /// An unparsable stored value reads as Traditional. The setter saves immediately.
         /// </summary>
         public EBaseSelectionMethod BaseSelectionMethod
         {
@@ -856,7 +856,7 @@ namespace Dalmelor
                 EBaseSelectionMethod selectionMethod;
                 if (Enum.TryParse(_settings.BASE_SELECTION_METHOD, out selectionMethod))
                     return selectionMethod;
-                return EBaseSelectionMethod.Up;
+                return EBaseSelectionMethod.Traditional;
             }
             set
             {
@@ -1159,7 +1159,7 @@ namespace Dalmelor
         #region iMatch FormulationSettings
 
         /// <summary>
-        /// An unparsable stored value reads as Standard.
+        /// An unparsable stored value reads as OpacityControlNone.
         /// </summary>
         public EOpacityControl OpacityControl
         {
@@ -1168,7 +1168,7 @@ namespace Dalmelor
                 EOpacityControl eOpacityControl;
                 if (Enum.TryParse(_settings.iMatchOpacityControl, out eOpacityControl))
                     return eOpacityControl;
-                return EOpacityControl.Standard;
+                return EOpacityControl.OpacityControlNone;
             }
             set
             {
@@ -1198,7 +1198,7 @@ namespace Dalmelor
         }
 
         /// <summary>
-        /// An unparsable stored value reads as LabRefl.
+        /// An unparsable stored value reads as InputModeWeight.
         /// </summary>
         public EInputMode InputMode
         {
@@ -1207,7 +1207,7 @@ namespace Dalmelor
                 EInputMode eInputMode;
                 if (Enum.TryParse(_settings.iMatchFormulationInputMode, out eInputMode))
                     return eInputMode;
-                return EInputMode.LabRefl; ;
+                return EInputMode.InputModeWeight; ;
             }
             set
             {
@@ -1252,7 +1252,7 @@ namespace Dalmelor
         }
 
         /// <summary>
-        /// An unparsable stored value reads as DE00.
+        /// An unparsable stored value reads as CIELAB.
         /// </summary>
         public EColorEquation ColorEquation
         {
@@ -1261,7 +1261,7 @@ namespace Dalmelor
                 EColorEquation eColorEquation;
                 if (Enum.TryParse(_settings.iMatchFormulationColorEquation, out eColorEquation))
                     return eColorEquation;
-                return EColorEquation.DE00;
+                return EColorEquation.CIELAB;
             }
             set
             {
@@ -1314,7 +1314,7 @@ namespace Dalmelor
                 }
                 catch (Exception)
                 {
-                    return new[] { EIlluminantID.D65, EIlluminantID.TL84, EIlluminantID.A };
+                    return new[] { EIlluminantID.ILLUMINANT_ID_D65, EIlluminantID.ILLUMINANT_ID_TL84, EIlluminantID.ILLUMINANT_ID_A };
                 }
             }
             set
@@ -1327,7 +1327,7 @@ namespace Dalmelor
         }
 
         /// <summary>
-        /// An unparsable stored value reads as Degree10.
+        /// An unparsable stored value reads as TenDegree.
         /// </summary>
         public EObserver Observer
         {
@@ -1336,7 +1336,7 @@ namespace Dalmelor
                 EObserver eObserver;
                 if (Enum.TryParse(_settings.iMatchFormulationObserver, out eObserver))
                     return eObserver;
-                return EObserver.Degree10;
+                return EObserver.TenDegree;
             }
             set
             {
@@ -1371,6 +1371,87 @@ namespace Dalmelor
             set
             {
                 _settings.ConnectionMethod552 = value;
+                _settings.Save();
+            }
+        }
+        public string ConnectionMethodSP52
+        {
+            get { return _settings.ConnectionMethodSP52; }
+            set
+            {
+                _settings.ConnectionMethodSP52 = value;
+                _settings.Save();
+            }
+        }
+        public string ConnectionMethodSp6x
+        {
+            get { return _settings.ConnectionMethodSp6x; }
+            set
+            {
+                _settings.ConnectionMethodSp6x = value;
+                _settings.Save();
+            }
+        }
+        public string ConnectionMethodCfs57
+        {
+            get { return _settings.ConnectionMethodCfs57; }
+            set
+            {
+                _settings.ConnectionMethodCfs57 = value;
+                _settings.Save();
+            }
+        }
+        public string ConnectionMethodCf57
+        {
+            get { return _settings.ConnectionMethodCf57; }
+            set
+            {
+                _settings.ConnectionMethodCf57 = value;
+                _settings.Save();
+            }
+        }
+        public string ConnectionMethodRM400
+        {
+            get { return _settings.ConnectionMethodRM400; }
+            set
+            {
+                _settings.ConnectionMethodRM400 = value;
+                _settings.Save();
+            }
+        }
+        public string ConnectionMethodRM425
+        {
+            get { return _settings.ConnectionMethodRM425; }
+            set
+            {
+                _settings.ConnectionMethodRM425 = value;
+                _settings.Save();
+            }
+        }
+        public string ConnectionMethodRM61
+        {
+            get { return _settings.ConnectionMethodRM61; }
+            set
+            {
+                _settings.ConnectionMethodRM61 = value;
+                _settings.Save();
+            }
+        }
+        public string ConnectionMethod96x
+        {
+            get { return _settings.ConnectionMethod96x; }
+            set
+            {
+                _settings.ConnectionMethod96x = value;
+                _settings.Save();
+            }
+        }
+        public string Sp6xInstrumentType
+        {
+            get { return _settings.Sp6xInstrumentType; }
+            set
+            {
+                _settings.Sp6xInstrumentType = value;
                 _settings.Save();
             }
         }

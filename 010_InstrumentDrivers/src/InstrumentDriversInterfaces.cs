@@ -93,12 +93,14 @@ namespace InstrumentDrivers
 
     /// <summary>
     /// Member names are persisted and sent to the instrument service (ToString), so each value has
-    /// exactly one name.
+    /// exactly one name. CA22, MiniScan, CiStyle, Colorimeter and MetaSensePlus_Serial are
+    /// instruments the application names but no driver here supports.
     /// </summary>
     public enum InstrumentType
     {
         None, Virtual, VirtualSP, EyeOne, CF57, CFS57, Ci4x00, Ci5x, Ci6x, MR552, SP52, SP6x,
-        RM400, RM425, RM4x, RM61, VS205, VS3100, MimeNex, MA_T6
+        RM400, RM425, RM4x, RM61, VS205, VS3100, MimeNex, MA_T6, CA22, MiniScan, CiStyle, Colorimeter,
+        MetaSensePlus_Serial
     }
 
     /// <summary>

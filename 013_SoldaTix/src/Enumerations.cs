@@ -39,6 +39,7 @@ namespace SoldaTix
 		[Description("Configuration")] Configuration,
 		[Description("Paint Line")] PaintLine,
 		[Description("Unknown")] Unknown,
+		[Description("Colorgen Fan Deck")] ColorGenFandeck,
 
 		// Other names the callers use for the same types.
 		Paint = ColorMatchingDB,
@@ -96,8 +97,7 @@ namespace SoldaTix
 		LogoDatabase = Logo,
 		ScreenSaverDatabase = ScreenSaver,
 		Config = Configuration,
-		// The seven kinds without formulas in one lookup switch, each a distinct type.
-		ColorGenFandeck = PaintLine,
+		// The kinds without formulas in one lookup switch, each a distinct type.
 		CustomMatches = CustomerFile,
 		ManualEntry = Unknown,
 		Nearest5 = Configuration,

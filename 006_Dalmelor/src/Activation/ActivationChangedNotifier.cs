@@ -40,7 +40,7 @@ namespace Dalmelor.Activation
                         _settingsWrapper.FormulaCorrection = false;
                         _settingsWrapper.ToolsTips = false;
                         _settingsWrapper.AllowCorrectFormulas = false;
-                        _settingsWrapper.CurrentlySelectedInstrument = InstrumentDrivers.InstrumentType.NoMeasuringInstrument;
+                        _settingsWrapper.CurrentlySelectedInstrument = InstrumentDrivers.InstrumentType.None;
                         _settingsWrapper.Save();
                         break;
                     case global::Activation.EInstalledPackageLevel.Basic:

@@ -5,7 +5,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Input;
 using ColorLibWrapper;
-using Dalmelor.ColorHarmony.EventArguments;
 using Dalmelor.LabelPrinter;
 using Dalmelor.Properties;
 using SoldaTix;

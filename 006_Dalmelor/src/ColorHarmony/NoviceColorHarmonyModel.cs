@@ -149,9 +149,9 @@ namespace Dalmelor.ColorHarmony
         {
             _availableColorSources.Clear();
 
-            // CFinetopCM5 instruments do not get the Measure option; collection lookup is always
+            // With no instrument there is no Measure option; collection lookup is always
             // offered.
-            if (_settingsWrapper.CurrentlySelectedInstrument != InstrumentDrivers.InstrumentType.CFinetopCM5)
+            if (_settingsWrapper.CurrentlySelectedInstrument != InstrumentDrivers.InstrumentType.None)
             {
                 _availableColorSources.Add(Strings.Measure);
             }

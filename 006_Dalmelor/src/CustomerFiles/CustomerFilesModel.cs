@@ -10,8 +10,6 @@ using log4net;
 using Dalmelor.FormulaResults;
 using Dalmelor.Novice;
 using SoldaTix;
-using SoldaTix.EyeOneApi;
-using SoldaTix.Status;
 using GalsaRio;
 using GalsaRio.CustomerFiles;
 using SoldaTix.Utility;
@@ -323,7 +321,7 @@ namespace Dalmelor.CustomerFiles
 
         private IEnumerable<CustomerFiles.CustomerFormulaViewRow> GetSortedList()
         {
-            IOrderedEnumerable<CustomerFiles.CustomerFormulaViewRow> sorted = null;
+            IEnumerable<CustomerFiles.CustomerFormulaViewRow> sorted = null;
 
             // Date is the default order and lists the newest first; every other order is
             // ascending.
@@ -936,7 +934,7 @@ namespace Dalmelor.CustomerFiles
                     return false;
                 }
 
-                if (Strings.None.Equals(Settings.Default.CURRENTLY_SELECTED_INSTRUMENT))
+                if (Strings.None.Equals(Properties.Settings.Default.CURRENTLY_SELECTED_INSTRUMENT))
                 {
                     return false; // No instrument connected, don't enable for correction.
                 }
@@ -944,7 +942,7 @@ namespace Dalmelor.CustomerFiles
                 InstrumentType instrument;
                 // An instrument setting that names no InstrumentType counts as not matching
                 // instead of throwing.
-                if (!Enum.TryParse(Settings.Default.CURRENTLY_SELECTED_INSTRUMENT, out instrument))
+                if (!Enum.TryParse(Properties.Settings.Default.CURRENTLY_SELECTED_INSTRUMENT, out instrument))
                 {
                     return false;
                 }
@@ -999,6 +997,11 @@ namespace Dalmelor.CustomerFiles
         }
 
         public string Path
+        {
+            get { throw new NotSupportedException(); }
+        }
+
+        public string MDFPath
         {
             get { throw new NotSupportedException(); }
         }

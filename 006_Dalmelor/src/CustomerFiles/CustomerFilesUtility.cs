@@ -1,4 +1,5 @@
 using ColorLibWrapper;
+using ColorSpace = ColorLibWrapper.ColorSpace;
 
 using SoldaTix;
 

@@ -746,7 +746,7 @@ namespace Dalmelor.CustomerFiles
                 _selectedFormulaSort = value;
                 _model.FormulaSortOrder = _selectedFormulaSort;
                 RefreshFormulaList();
-                FormulaListSorted.FireEvent();
+                GenericEventHandlerHelper.FireEvent(FormulaListSorted);
             }
         }
 
@@ -836,7 +836,7 @@ namespace Dalmelor.CustomerFiles
                 // the screen closes, so they do not keep showing a formula that has been removed.
                 if (_noFormulas)
                 {
-                    CustomerFilesSelectedFormulaChanged.FireEvent();
+                    GenericEventHandlerHelper.FireEvent(CustomerFilesSelectedFormulaChanged);
                     _model.OnCustomerFilesFormulaChanged();
                 }
 
@@ -862,7 +862,7 @@ namespace Dalmelor.CustomerFiles
                     return;
                 }
                 _model.CheckForReturnToHome();
-                Closed.FireEvent();
+                GenericEventHandlerHelper.FireEvent(Closed);
             }
         }
 
@@ -1373,7 +1373,7 @@ namespace Dalmelor.CustomerFiles
 
                 ReflectanceSet rematchReflectance;
 
-                Closed.FireEvent();
+                GenericEventHandlerHelper.FireEvent(Closed);
 
                 if (clonedItem.ColorCollectionItem.ColorCollectionDatabaseType == EDatabaseType.CustomerFiles)
                     rematchReflectance = CustomerFilesUtility.PopulateAllReflectanceSets(selectedFormulaReflectanceSet);

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using System.Xml.Linq;
 using Dalmelor.Properties;
-using Wombat.Utility;
 using SoldaTix.Utility;
 using EvreRo;
 

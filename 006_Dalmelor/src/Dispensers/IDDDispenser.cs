@@ -34,10 +34,37 @@ namespace Dalmelor.Dispensers {
 		private Action<int, string, string> _tintDoneCallback;
 		private Action _closeAbortTintMessage;
 		private DateTime _lastDispensed;
+		private readonly IIdexControllerWrapper _idxController;
 
 		#endregion
 
 		public static CreateIdexControllerWrapperHandler CreateIdexControllerWrapper = () => new IdexControllerWrapper();
+
+		/// <summary>
+		/// Opens the controller through the replaceable hook and routes every dispenser event to its
+		/// handler below. Built on the UI thread, whose dispatcher shows the dispenser's messages.
+		/// </summary>
+		public IDDDispenser(int dispenserIndex, IMessageShower messageShower) : base(dispenserIndex) {
+			_settings = Settings;
+			_messageShower = messageShower;
+			_dispatcher = Dispatcher.CurrentDispatcher;
+			_idxController = CreateIdexControllerWrapper();
+			_idxController.OnInitDone += DispenserInitDone;
+			_idxController.OnResetDone += DispenserResetDone;
+			_idxController.OnPurgeDone += DispenserPurgeDone;
+			_idxController.OnPurgeAllDone += DispenserPurgeAllDone;
+			_idxController.OnPurgeSmartDone += DispenserPurgeSmartDone;
+			_idxController.OnPurgeProgress += DispenserPurgeProgress;
+			_idxController.OnCleanNozzlesDone += DispenserCleanNozzlesDone;
+			_idxController.OnCanisterEmpty += DispenserCanisterEmpty;
+			_idxController.OnCanisterWarningLevel += DispenserCanisterWarningLevel;
+			_idxController.OnDispenseProgress += DispenserDispenseProgress;
+			_idxController.OnDispenseDone += DispenserDispenseDone;
+			_idxController.OnShutdownDone += DispenserShutdownDone;
+			_idxController.OnDialogShow += OnShowDialog;
+			_idxController.OnDialogClose += OnDialogClosed;
+			_instance = this;
+		}
 		public bool Initializing { get; private set; }
 
 		/// <summary>
@@ -168,7 +195,7 @@ namespace Dalmelor.Dispensers {
 		/// the dispense with 4001, the same code used for an abort.
 		/// </summary>
 		private void CheckForTimeout(object obj) {
-			if (_idxController.CanState == IDD.EPlacedCanState.epcsMissing) {
+			if (_idxController.CanState == IDD.TCanState.CanAbsent) {
 				Log.Error("Can removed. Dispense failed");
 				ShowError(Strings.CanRemovedError);
 				Invoke(() => DispenserDispenseDone(4001, Strings.CanRemovedError, "Dispense"));
@@ -304,7 +331,7 @@ namespace Dalmelor.Dispensers {
 			string[] messageButtonArray = buttons as string[];
 			if (messageButtonArray.Length == 0) {
 				var action = new Action(() => _messageShower.ShowMessageBoxWithCloseAction(msgtext, "", "",
-					SoldaTix.MessageDialogs.EMessageBoxType.SimpleOkMessageBox, null, ref _closeMessageAction));
+					SoldaTix.MessageDialogs.EMessageBoxType.SimpleOkMessageBox, null, out _closeMessageAction));
 				Invoke(action);
 				return;
 			}
@@ -330,7 +357,7 @@ namespace Dalmelor.Dispensers {
 			                                     }
                                                  _idxController.SetDialogButtonPressed(dialogID, buttonIndex);
 											 	};
-			_messageShower.ShowMessageBoxWithCloseAction(msgText, firstButton, secondButton, SoldaTix.MessageDialogs.EMessageBoxType.CancelMessageBox, action, ref _closeMessageAction);
+			_messageShower.ShowMessageBoxWithCloseAction(msgText, firstButton, secondButton, SoldaTix.MessageDialogs.EMessageBoxType.CancelMessageBox, action, out _closeMessageAction);
 		}
 
 		/// <summary>
@@ -413,7 +440,7 @@ namespace Dalmelor.Dispensers {
 
 			// Shown after dispensing starts; done events that arrive before this line find
 			// _closeAbortTintMessage unset or still holding the previous job's action.
-			_messageShower.ShowCancelMessageWithCloseAction(Strings.CancelDispenseJob, Strings.Cancel , abortAction, ref _closeAbortTintMessage);
+			_messageShower.ShowCancelMessageWithCloseAction(Strings.CancelDispenseJob, Strings.Cancel , abortAction, out _closeAbortTintMessage);
 		}
 
 		public override void Shutdown(Action<int, string> shutdownComplete) {

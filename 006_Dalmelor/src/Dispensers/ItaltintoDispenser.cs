@@ -30,7 +30,7 @@ namespace Dalmelor.Dispensers {
 		}
 
 		public override void PurgeAll(Action<int, string> purgeAction) {
-			if (_tinter.PurgeItaltinto()) {
+			if (_tinter.PurgeClariant()) {
 				purgeAction.Invoke(0, "OK");
 			}
 			else {
@@ -45,7 +45,7 @@ namespace Dalmelor.Dispensers {
 		}
 
 		public override void Agitate() {
-			_tinter.MixItaltinto();
+			_tinter.MixClariant();
 		}
 
 		public override void FillToMax(string canister, Action<int, string> callbackAction) {

@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Windows;
+using ColorLibWrapper;
 using ColorLibWrapper.ColorMath16;
 using ColorLibWrapper.ColorSpace;
 using InstrumentDrivers;
@@ -28,6 +29,7 @@ using SoldaTix.Utility;
 using GalsaRio;
 using GalsaRio.CustomerFiles;
 using EvreRo.Formulation;
+using Formulation;
 using Strings = Dalmelor.Properties.Strings;
 
 namespace Dalmelor.Expert
@@ -210,7 +212,7 @@ namespace Dalmelor.Expert
             // Lab is recomputed from the 16-point native geometry reflectances under the palette
             // search illuminant. This call must follow the field assignment on the previous line,
             // because it reads that field.
-            var xyzValues = _colorMath.CalculateXYZfromRefls16(_measurementReflectanceSet.GetReflectances16(_measurementReflectanceSet.NativeGeometry), GetIlluminantForPaletteSearch());
+            var xyzValues = _colorMath.CalculateXYZfromRefls16(_measurementReflectanceSet.GetReflectances16(_measurementReflectanceSet.NativeGeometry), PaletteSearchIlluminantConverter.Convert(GetIlluminantForPaletteSearch()));
             // The Lab conversion names D50/10° even though the XYZ above used the palette search
             // illuminant.
             _measurementLab = _colorLib.XYZtoCIELab(xyzValues, EIllumObs.Illum_D50_10deg);
@@ -859,7 +861,7 @@ namespace Dalmelor.Expert
             return null;
         }
 
-        private void UpdateAvailableCanSizes(IColorCollectionItem item, Formula selectedFormula, IFormulaColorItem formulaColorItem,
+        private void UpdateAvailableCanSizes(IColorCollectionItem item, RaimaNet.Dao.Formula selectedFormula, IFormulaColorItem formulaColorItem,
             IFormulaBookDao formulaBookDao)
         {
             // The can size list is keyed by the item's paint database part, not its colour
@@ -1411,7 +1413,7 @@ namespace Dalmelor.Expert
             _displayNameToPaintLineDatabases.Clear();
             // With no measurement, lines are filtered by the portable instrument setting only.
             var availablePaintLines =
-                _paintLineGeometryFilter.FilterAvailablePaintLines(sortedPaintLines, InstrumentType.Portable,
+                _paintLineGeometryFilter.FilterAvailablePaintLines(sortedPaintLines, InstrumentType.None,
                     _settingsWrapper.CurrentlySelectedPortableInstrument);
             foreach (var paintLine in availablePaintLines)
             {
@@ -2055,7 +2057,7 @@ namespace Dalmelor.Expert
         {
             if (AutoIlluminantSelect)
             {
-                return _settingsWrapper.PaletteSearchIlluminant;
+                return (EPaletteSearchIllumiantSelection)_settingsWrapper.PaletteSearchIlluminant;
             }
 
             EPaletteSearchIllumiantSelection illuminant;
@@ -2071,7 +2073,7 @@ namespace Dalmelor.Expert
                     illuminant = EPaletteSearchIllumiantSelection.Incadescent;
                     break;
                 default:
-                    illuminant = _settingsWrapper.PaletteSearchIlluminant;
+                    illuminant = (EPaletteSearchIllumiantSelection)_settingsWrapper.PaletteSearchIlluminant;
                     break;
             }
             return illuminant;

@@ -28,6 +28,8 @@ namespace Dalmelor.Expert
         private readonly string _customColorString;
         private readonly string _correctionString;
         private static readonly log4net.ILog Log = LogManager.GetLogger(typeof(FormulaDesignatorBuilder));
+        // No product line is disabled for expert searches: every product of a database is searched.
+        private static readonly IList<string> NoDisabledProducts = new List<string>();
 
         public FormulaDesignatorBuilder(ISettingsWrapper settingsWrapper, IPaletteSearch paletteSearch, IGalsaRio galsaRio, IPaintLineFactory paintLineFactory, ILinker linker, IPaintLineGeometryFilter paintLineGeometryFilter)
         {
@@ -192,13 +194,13 @@ namespace Dalmelor.Expert
         private IEnumerable<FormulaDesignator> SearchCustomColorsForPaintLine(Color measuredColor, SelectedExpertOptions selections, object sender)
         {
             return _galsaRio.GetCustomColorFormulaDesignatorsFor(_customColorString, "", measuredColor, selections.SelectedPaintLine,
-                selections.ProductLineSearchFilter, selections.CanSizeSearchFilter, selections.BaseSearchFilter, sender as BackgroundWorker);
+                selections.ProductLineSearchFilter, selections.CanSizeSearchFilter, selections.BaseSearchFilter, sender as BackgroundWorker, NoDisabledProducts);
         }
 
         private IEnumerable<FormulaDesignator> SearchCorrectionColorsForPaintLine(Color targetColor, SelectedExpertOptions selections, object sender)
         {
             return _galsaRio.GetCustomColorFormulaDesignatorsFor(_correctionString,
-                "", targetColor, selections.SelectedPaintLine, selections.ProductLineSearchFilter, selections.CanSizeSearchFilter, selections.BaseSearchFilter, sender as BackgroundWorker);
+                "", targetColor, selections.SelectedPaintLine, selections.ProductLineSearchFilter, selections.CanSizeSearchFilter, selections.BaseSearchFilter, sender as BackgroundWorker, NoDisabledProducts);
         }
 
         private List<FormulaDesignator> GetAllColorsForAvailableProducts(SelectedExpertOptions selectedOptions, object sender, IList<IDatabase> allFandecks)
@@ -239,7 +241,7 @@ namespace Dalmelor.Expert
             {
                 if (backgroundWorker.CancellationPending)
                     return searchResults;
-                searchResults.AddRange(_galsaRio.GetCustomColorFormulaDesignatorsFor(_correctionString, "", targetColor, paintLine, selections.ProductLineSearchFilter, selections.CanSizeSearchFilter, selections.BaseSearchFilter, sender as BackgroundWorker));
+                searchResults.AddRange(_galsaRio.GetCustomColorFormulaDesignatorsFor(_correctionString, "", targetColor, paintLine, selections.ProductLineSearchFilter, selections.CanSizeSearchFilter, selections.BaseSearchFilter, sender as BackgroundWorker, NoDisabledProducts));
             }
             return searchResults;
         }
@@ -254,7 +256,7 @@ namespace Dalmelor.Expert
                 if (backgroundWorker.CancellationPending)
                     return searchResults;
                 searchResults.AddRange(_galsaRio.GetCustomColorFormulaDesignatorsFor(_customColorString, "", measuredColor,
-                    paintLine, selections.ProductLineSearchFilter, selections.CanSizeSearchFilter, selections.BaseSearchFilter, sender as BackgroundWorker));
+                    paintLine, selections.ProductLineSearchFilter, selections.CanSizeSearchFilter, selections.BaseSearchFilter, sender as BackgroundWorker, NoDisabledProducts));
             }
             return searchResults;
         }
@@ -266,13 +268,13 @@ namespace Dalmelor.Expert
             // linked paint databases are formulated one by one.
             if (paintLine.Type == EDatabaseType.PaintLine)
             {
-                return _galsaRio.GetCustomColorFormulaDesignatorsFor(_customColorString, "", measuredColor, paintLine, selections.ProductLineSearchFilter, selections.CanSizeSearchFilter, selections.BaseSearchFilter, sender as BackgroundWorker);
+                return _galsaRio.GetCustomColorFormulaDesignatorsFor(_customColorString, "", measuredColor, paintLine, selections.ProductLineSearchFilter, selections.CanSizeSearchFilter, selections.BaseSearchFilter, sender as BackgroundWorker, NoDisabledProducts);
             }
             if (paintLine.Type == EDatabaseType.PaintLineMulti)
             {
                 if (!_galsaRio.PaintLineSupportsFormulation(paintLine))
                     return new List<FormulaDesignator>();
-                return _galsaRio.GetCustomColorFormulaDesignatorsFor(_customColorString, "", measuredColor, paintLine, selections.ProductLineSearchFilter, selections.CanSizeSearchFilter, selections.BaseSearchFilter, sender as BackgroundWorker);
+                return _galsaRio.GetCustomColorFormulaDesignatorsFor(_customColorString, "", measuredColor, paintLine, selections.ProductLineSearchFilter, selections.CanSizeSearchFilter, selections.BaseSearchFilter, sender as BackgroundWorker, NoDisabledProducts);
             }
             var searchResults = new List<FormulaDesignator>();
             var backgroundWorker = sender as BackgroundWorker ?? new BackgroundWorker();
@@ -285,7 +287,7 @@ namespace Dalmelor.Expert
                 // With no product-line filter, each linked database is searched unfiltered, and
                 // the outer paint line is passed along as the owning book. With a filter, the
                 // filter is translated through the linker first.
-                searchResults.AddRange(StringUtils.IsEmpty(selections.ProductLineSearchFilter) ? _galsaRio.GetCustomColorFormulaDesignatorsFor(_customColorString, "", measuredColor, linkedPaintDatabase, "", selections.CanSizeSearchFilter, selections.BaseSearchFilter, paintLine, sender as BackgroundWorker) : BuildCustomColorDesignatorForLinkedProductLine(paintLine, linkedPaintDatabase, measuredColor, selections, sender));
+                searchResults.AddRange(StringUtils.IsEmpty(selections.ProductLineSearchFilter) ? _galsaRio.GetCustomColorFormulaDesignatorsFor(_customColorString, "", measuredColor, linkedPaintDatabase, "", selections.CanSizeSearchFilter, selections.BaseSearchFilter, paintLine, sender as BackgroundWorker, NoDisabledProducts) : BuildCustomColorDesignatorForLinkedProductLine(paintLine, linkedPaintDatabase, measuredColor, selections, sender));
             }
             return searchResults;
         }
@@ -297,9 +299,9 @@ namespace Dalmelor.Expert
             // to the formula book.
             var linkedProductLineName = _linker.GetLinkedProductLineName(formulaBookDatabase, linkedPaintDatabase, selections.ProductLineSearchFilter);
             if (StringUtils.IsEmpty(linkedProductLineName))
-                return _galsaRio.GetCustomColorFormulaDesignatorsFor(_customColorString, "", measurementColor, linkedPaintDatabase, selections.ProductLineSearchFilter, selections.CanSizeSearchFilter, selections.BaseSearchFilter, sender as BackgroundWorker);
+                return _galsaRio.GetCustomColorFormulaDesignatorsFor(_customColorString, "", measurementColor, linkedPaintDatabase, selections.ProductLineSearchFilter, selections.CanSizeSearchFilter, selections.BaseSearchFilter, sender as BackgroundWorker, NoDisabledProducts);
             
-            return _galsaRio.GetCustomColorFormulaDesignatorsFor(_customColorString, "", measurementColor, linkedPaintDatabase, linkedProductLineName, selections.CanSizeSearchFilter, selections.BaseSearchFilter, formulaBookDatabase, sender as BackgroundWorker);
+            return _galsaRio.GetCustomColorFormulaDesignatorsFor(_customColorString, "", measurementColor, linkedPaintDatabase, linkedProductLineName, selections.CanSizeSearchFilter, selections.BaseSearchFilter, formulaBookDatabase, sender as BackgroundWorker, NoDisabledProducts);
         }
 
         private IEnumerable<FormulaDesignator> BuildCustomColorDesignatorsForAllPaletteSearchPaintLines(Color measuredColor, SelectedExpertOptions selections, object sender)
@@ -403,7 +405,7 @@ namespace Dalmelor.Expert
                         return formulaDesignators;
                     formulaDesignators.AddRange(_galsaRio.LookupFormulaDesignatorsFor(colorCollectionItem.Database, paintLine,
                         searchFilter, selections.ProductLineSearchFilter, selections.CanSizeSearchFilter,
-                        selections.BaseSearchFilter, colorCollectionItem.CollectionName, sender));
+                        selections.BaseSearchFilter, colorCollectionItem.CollectionName, sender, NoDisabledProducts));
                 }
             }
             return formulaDesignators;
@@ -419,13 +421,13 @@ namespace Dalmelor.Expert
                 // natively. Every other qualifying paint line treats the collection as a fandeck.
                 if (paintLine == ccItem.Database)
                 {
-                    formulaDesignators.AddRange(_galsaRio.LookupFormulaDesignatorsForPaintLine(ccItem.Database, ccItem.CollectionName, paintLine, searchFilter, selections.ProductLineSearchFilter, selections.CanSizeSearchFilter, selections.BaseSearchFilter, sender));
+                    formulaDesignators.AddRange(_galsaRio.LookupFormulaDesignatorsForPaintLine(ccItem.Database, ccItem.CollectionName, paintLine, searchFilter, selections.ProductLineSearchFilter, selections.CanSizeSearchFilter, selections.BaseSearchFilter, sender, NoDisabledProducts));
                 }
                 else if (paintLine.Type == EDatabaseType.PaintLine && DoesProductLineExistsInDatabase(paintLine, selections.ProductLineSearchFilter))
                 {
                     if (backgroundWorker.CancellationPending)
                         return formulaDesignators;
-                    formulaDesignators.AddRange(_galsaRio.LookupFormulaDesignatorsForPaintLineAsFandeck(ccItem.Database, ccItem.CollectionName, paintLine, searchFilter, selections.ProductLineSearchFilter, selections.CanSizeSearchFilter, selections.BaseSearchFilter, sender));
+                    formulaDesignators.AddRange(_galsaRio.LookupFormulaDesignatorsForPaintLineAsFandeck(ccItem.Database, ccItem.CollectionName, paintLine, searchFilter, selections.ProductLineSearchFilter, selections.CanSizeSearchFilter, selections.BaseSearchFilter, sender, NoDisabledProducts));
                 }
             }
             return formulaDesignators;
@@ -445,7 +447,7 @@ namespace Dalmelor.Expert
                     formulaDesignators.AddRange(_galsaRio.LookupFormulaDesignatorsFor(database, database, searchFilter,
                                                                                        selections.ProductLineSearchFilter,
                                                                                        selections.CanSizeSearchFilter,
-                                                                                       null, database.Name, sender));
+                                                                                       null, database.Name, sender, NoDisabledProducts));
                 }
                 else if (paintLine.Type == EDatabaseType.PaintLine && DoesProductLineExistsInDatabase(paintLine, selections.ProductLineSearchFilter))
                 {
@@ -456,7 +458,7 @@ namespace Dalmelor.Expert
                                                                                                            selections.ProductLineSearchFilter,
                                                                                                            selections.CanSizeSearchFilter,
                                                                                                            selections.BaseSearchFilter,
-                                                                                                           sender, allFandecks));
+                                                                                                           sender, allFandecks, NoDisabledProducts));
                 }
             }
             return formulaDesignators;
@@ -478,10 +480,10 @@ namespace Dalmelor.Expert
             // chosen paint lines as if the book were a fandeck.
             if (!_settingsWrapper.IsCrossPaintLinesLookup || Equals(db, selections.SelectedPaintLine))
                 return _galsaRio.LookupFormulaDesignatorsFor(db, db, searchFilter, selections.ProductLineSearchFilter,
-                                                              selections.CanSizeSearchFilter, null, db.Name, sender);
+                                                              selections.CanSizeSearchFilter, null, db.Name, sender, NoDisabledProducts);
             return !selections.AllPaintLines ? _galsaRio.LookupFormulaDesignatorsForFormulaBookAsFandeck(db, selections.SelectedPaintLine, searchFilter,
                                                                                                          selections.ProductLineSearchFilter, selections.CanSizeSearchFilter,
-                                                                                                         selections.BaseSearchFilter, sender, allFandecks) :
+                                                                                                         selections.BaseSearchFilter, sender, allFandecks, NoDisabledProducts) :
                                            SearchFormulaBookForAllPaintLines(db, searchFilter, selections, sender, allFandecks);
         }
 
@@ -495,7 +497,7 @@ namespace Dalmelor.Expert
             {
                 return _galsaRio.LookupFormulaDesignatorsForPaintLine(ccItem.Database, ccItem.CollectionName, ccItem.Database, searchFilter,
                                                                        selections.ProductLineSearchFilter, selections.CanSizeSearchFilter, null,
-                                                                       sender);
+                                                                       sender, NoDisabledProducts);
             }
             if (!selections.AllPaintLines)
             {
@@ -503,7 +505,7 @@ namespace Dalmelor.Expert
                                                                                                     selections.SelectedPaintLine, searchFilter,
                                                                                                     selections.ProductLineSearchFilter,
                                                                                                     selections.CanSizeSearchFilter,
-                                                                                                    selections.BaseSearchFilter, sender);
+                                                                                                    selections.BaseSearchFilter, sender, NoDisabledProducts);
                 return paintLineDesignators;
             }
             return SearchPaintLineForAllPaintLines(ccItem, searchFilter, selections, sender);
@@ -518,7 +520,7 @@ namespace Dalmelor.Expert
                                                                                  selections.ProductLineSearchFilter,
                                                                                  selections.CanSizeSearchFilter,
                                                                                  selections.BaseSearchFilter, colorCollectionItem.CollectionName,
-                                                                                 sender);
+                                                                                 sender, NoDisabledProducts);
                 return fandeckDesignators;
             }
             return SearchFandeckForAllPaintLines(colorCollectionItem, searchFilter, selections, sender);

@@ -10,7 +10,6 @@ using System.Reflection;
 using System.Windows;
 using log4net;
 using DragDropListBox;
-using DragDropListBox.Filters;
 using InstrumentDrivers;
 using SoldaTix;
 using SoldaTix.Utility;
@@ -245,9 +244,9 @@ namespace Dalmelor.FlyinMenus
 
         public bool IsInstrumentDiagosticsAvailable()
         {
-            return _settingsWrapper.CurrentlySelectedInstrument == InstrumentType.ColorCare ||
-                            _settingsWrapper.CurrentlySelectedInstrument == InstrumentType.X_Rite_530 ||
-                            _settingsWrapper.CurrentlySelectedInstrument == InstrumentType.X_Rite_DataColor;
+            return _settingsWrapper.CurrentlySelectedInstrument == InstrumentType.CF57 ||
+                            _settingsWrapper.CurrentlySelectedInstrument == InstrumentType.CFS57 ||
+                            _settingsWrapper.CurrentlySelectedInstrument == InstrumentType.VS205;
         }
 
         public void SetCurrentMode(ENavigationMode mode)

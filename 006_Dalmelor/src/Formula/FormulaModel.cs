@@ -299,7 +299,7 @@ namespace Dalmelor.Formula
                             GetBaseBarcodeReader(_galsaRio, paintLine).GetBarcodeFor(productSelections,
                                                                                           DisplayedFormulaColorItem.
                                                                                               BaseIdentifierName,
-                                                                                          GetSelectedCanSizeIndex());
+                                                                                          GetSelectedCanSizeIndex(), false);
                         return DisplayedFormulaColorItem.BaseBarcode;
                     }
                     return string.Empty;
@@ -364,7 +364,7 @@ namespace Dalmelor.Formula
                     IList<string> productSelections = GetDisplayedProductSelections();
                     SelectedFormulaColorItem.BaseBarcode =
                         GetBaseBarcodeReader(_galsaRio, GetDisplayedPaintLine())
-                            .GetBarcodeFor(productSelections, DisplayedFormulaColorItem.BaseIdentifierName, GetSelectedCanSizeIndex());
+                            .GetBarcodeFor(productSelections, DisplayedFormulaColorItem.BaseIdentifierName, GetSelectedCanSizeIndex(), false);
                 }
                 // The base display name is refreshed only for formulas that have pigments.
                 if (HasFormula(DisplayedFormulaColorItem))
@@ -372,7 +372,7 @@ namespace Dalmelor.Formula
                     UpdateBaseDisplayNameForCanSize(DisplayedFormulaColorItem);
                 }
 
-                CanSizeChanged.FireEvent(_displayedCanSize);
+                GenericEventWithArgumentHandlerHelper.FireEvent(CanSizeChanged, _displayedCanSize);
             }
         }
 
@@ -493,7 +493,7 @@ namespace Dalmelor.Formula
             get { return DisplayedFormulaColorItem; }
         }
 
-        public List<ProductOptions.Category> GetCategories(string id)
+        public List<SoldaTix.ProductOptions.Category> GetCategories(string id)
         {
             IDatabase paintLine = GetDisplayedPaintLine();
             if (paintLine != null)
@@ -586,7 +586,7 @@ namespace Dalmelor.Formula
             }
 
             ScaleFormulaValuesForCansize(value, _displayedFormulaColorItem);
-            ReloadFormulaValuesInView.FireEvent(DisplayedFormulaColorItem);
+            GenericEventWithArgumentHandlerHelper.FireEvent(ReloadFormulaValuesInView, DisplayedFormulaColorItem);
             DisplayedCanSize = value;
         }
 
@@ -616,7 +616,7 @@ namespace Dalmelor.Formula
             scaleMe.CanSize = canSizeString;
             // The argument is the volume ratio, so going from a 1-quart can to a 4-quart can fires
             // 4.
-            CostCanSizeChanged.FireEvent(newCan / orginalCan);
+            GenericEventWithArgumentHandlerHelper.FireEvent(CostCanSizeChanged, newCan / orginalCan);
         }
 
 
@@ -635,8 +635,8 @@ namespace Dalmelor.Formula
             if (Math.Abs(ogCanVolume - newCanVolume) < .0001)
                 return true;
 
-            return SoldaTix.ScalingUtility.WillCanSizeScale(SelectedFormulaColorItem.PigmentQuantityList, ogCanVolume,
-                                                newCanVolume, _settingsWrapper.FormulaRounding);
+            return SoldaTix.ScalingUtility.WillCanSizeScale(SelectedFormulaColorItem.PigmentQuantityList, (float)ogCanVolume,
+                                                (float)newCanVolume, _settingsWrapper.FormulaRounding);
         }
 
         public bool DoesFormulaScaleForCustomCanSize(CustomCanSizeVolume customCanSize)
@@ -646,8 +646,8 @@ namespace Dalmelor.Formula
             if (Math.Abs(ogCanVolume - newCanVolume) < .0001)
                 return true;
 
-            return SoldaTix.ScalingUtility.WillCanSizeScale(SelectedFormulaColorItem.PigmentQuantityList, ogCanVolume,
-                                                newCanVolume, _settingsWrapper.FormulaRounding);
+            return SoldaTix.ScalingUtility.WillCanSizeScale(SelectedFormulaColorItem.PigmentQuantityList, (float)ogCanVolume,
+                                                (float)newCanVolume, _settingsWrapper.FormulaRounding);
         }
 
         public bool DoesFormulaScaleForCustomCanSize(ICanSize customCanSize)
@@ -657,8 +657,8 @@ namespace Dalmelor.Formula
             if (Math.Abs(ogCanVolume - newCanVolume) < .0001)
                 return true;
 
-            return SoldaTix.ScalingUtility.WillCanSizeScale(SelectedFormulaColorItem.PigmentQuantityList, ogCanVolume,
-                                                newCanVolume, _settingsWrapper.FormulaRounding);
+            return SoldaTix.ScalingUtility.WillCanSizeScale(SelectedFormulaColorItem.PigmentQuantityList, (float)ogCanVolume,
+                                                (float)newCanVolume, _settingsWrapper.FormulaRounding);
         }
 
         public event GenericEventWithArgumentHandler<string> CanSizeChanged;
@@ -818,7 +818,7 @@ namespace Dalmelor.Formula
                 }
             }
             // Fired on every non-null formula, including one without a can size.
-            SelectedColorChanged.FireEvent();
+            GenericEventHandlerHelper.FireEvent(SelectedColorChanged);
         }
 
         private static bool HasFormula(IFormulaColorItem colorItem)

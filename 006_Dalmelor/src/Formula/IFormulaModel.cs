@@ -2,23 +2,16 @@ using System;
 using ColorLibWrapper;
 using InstrumentDrivers.Ci6x;
 using InstrumentDrivers.Measurement;
-using InstrumentDrivers.Spectrophotometer.Data;
 using Dalmelor.Capsure;
 using Dalmelor.Expert;
 using Dalmelor.Formula;
 using Dalmelor.Housekeeping.Dispenser;
-using Dalmelor.Housekeeping.ManagePaint;
 using Dalmelor.Measurement;
-using Wombat.Printing;
 using Dalmelor.Tinter;
 using Dalmelor.Tinter.BaseBarcodeScan;
-using Dalmelor.Tinter.Communication;
 using SoldaTix;
 using SoldaTix.CanSizes;
-using SoldaTix.Check;
-using SoldaTix.Measurement;
 using SoldaTix.MVVM;
-using SoldaTix.Notification;
 using SoldaTix.Paint;
 using SoldaTix.Utility;
 using GalsaRio;
@@ -39,8 +32,6 @@ namespace Dalmelor.Formula
         Gallons,
         Liters
     }
-
-    public delegate void UpdateSelectedFormulaDelegate(IFormulaColorItem formulaColorItem);
 
     /// <summary>
     /// The formula being shown: titles, can size scaling, cost and barcode.

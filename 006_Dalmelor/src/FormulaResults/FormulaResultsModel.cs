@@ -6,10 +6,9 @@ using ColorLibWrapper.ColorSpace;
 using InstrumentDrivers;
 using InstrumentDrivers.Measurement;
 using Dalmelor.Formula;
-using Dalmelor.Formulation;
+using Formulation;
 using Dalmelor.MeasureColor;
 using Dalmelor.Properties;
-using Dalmelor.ViewModel;
 using SoldaTix;
 using SoldaTix.CanSizes;
 using SoldaTix.Formulation;
@@ -185,7 +184,7 @@ namespace Dalmelor.FormulaResults
             IlluminantSelection illuminantToUse = _illuminantSelectionFactory.CreateIlluminantSelection(SelectedFormulaColorItem.FormulaFormulationInfo.Illuminant);
 
             // The current pigment quantities are the starting point the correction works from.
-            List<FormulationResult> correctedFormulaResults = formulator.CorrectFromFormula(paintDatabase, mistintReflectanceSet, oldTargetReflectanceSet, GetProductSelections(SelectedFormulaColorItem), productLine,
+            List<FormulationResult> correctedFormulaResults = formulator.CorrectFromFormula(SelectedFormulaColorItem.ColorCollectionItem.Name, paintDatabase, mistintReflectanceSet, oldTargetReflectanceSet, GetProductSelections(SelectedFormulaColorItem), productLine,
                 colorantDataFileToUse, selectedCanSize, baseToUse, illuminantToUse, SelectedFormulaColorItem.PigmentQuantityList);
 
             var newFormulaColorItemList = new List<IFormulaColorItem>();
@@ -232,11 +231,11 @@ namespace Dalmelor.FormulaResults
         public void VerifyConnectionCreated()
         {
             // A connection is rebuilt only when none exists and an instrument other than
-            // NonSpectro is selected. With NonSpectro this does nothing.
+            // None is selected. With None this does nothing.
             if (!_instrumentDriverManager.IsConnectionCreated())
             {
                 InstrumentType instrumentType = _settingsWrapper.CurrentlySelectedInstrument;
-                if (instrumentType != InstrumentType.NonSpectro)
+                if (instrumentType != InstrumentType.None)
                 {
                     _instrumentDriverManager.RecreateInstrumentConnection(instrumentType);
                 }
@@ -685,7 +684,7 @@ namespace Dalmelor.FormulaResults
 
         private bool IsInstrumentSelected()
         {
-            return _settingsWrapper.CurrentlySelectedInstrument != InstrumentType.NonSpectro;
+            return _settingsWrapper.CurrentlySelectedInstrument != InstrumentType.None;
         }
 
         private IDatabase GetDisplayedPaintLine(string paintLinePartNumber)

@@ -12,7 +12,6 @@ using SoldaTix.MVVM;
 using SoldaTix.Utility;
 using Dalmelor.Housekeeping.Instruments;
 using InstrumentDrivers.Measurement;
-using SoldaTix.Utility.Extensions;
 using InstrumentDrivers.Utility;
 using Dalmelor.Correction;
 using System.Threading;

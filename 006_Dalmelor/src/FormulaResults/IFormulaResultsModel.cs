@@ -1,19 +1,14 @@
 using System.Collections.Generic;
 using InstrumentDrivers.Ci6x;
 using InstrumentDrivers.Measurement;
-using InstrumentDrivers.Spectrophotometer.Data;
 using Dalmelor.Capsure;
 using Dalmelor.Formula;
 using Dalmelor.Housekeeping.Dispenser;
-using Dalmelor.Housekeeping.ManagePaint;
-using Wombat.Instruments;
 using Dalmelor.Measurement;
 using Dalmelor.Tinter;
 using SoldaTix;
-using SoldaTix.Notification;
 using SoldaTix.Paint;
 using SoldaTix.Utility;
-using WombatCorrection;
 using GalsaRio;
 
 namespace Dalmelor.FormulaResults

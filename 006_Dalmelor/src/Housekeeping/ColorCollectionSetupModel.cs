@@ -147,11 +147,11 @@ namespace Dalmelor.Housekeeping
         }
 
         /// <summary>
-        /// Any type other than ColorCollection returns the paint lines.
+        /// Any type other than Color returns the paint lines.
         /// </summary>
         public ObservableCollection<ColorCollectionListItem> GetAllColorCollectionList(CollectionType dbType)
         {
-            if (dbType == CollectionType.ColorCollection)
+            if (dbType == CollectionType.Color)
             {
                 return GetAllColorCollectionList();
             }

@@ -1,4 +1,3 @@
-using Wombat.Messages;
 using SoldaTix;
 using SoldaTix.MessageBox;
 using EvreRo.Printer;

@@ -14,8 +14,8 @@ namespace Dalmelor.LabelPrinter
     /// </summary>
     internal class LabelPrinterViewModel : ViewModelBase, ILabelPrinterViewModel
     {
-        private SoldaTix.Utility.RelayCommand _printLabelCommand;
-        private SoldaTix.Utility.RelayCommand _printCustomLabelCommand;
+        private SoldaTix.MVVM.RelayCommand _printLabelCommand;
+        private SoldaTix.MVVM.RelayCommand _printCustomLabelCommand;
 
         private readonly MessageBoxShower _messageBoxShower;
         private readonly Printer _printer;
@@ -39,7 +39,7 @@ namespace Dalmelor.LabelPrinter
         /// </summary>
         public ICommand PrintLabelCommand
         {
-            get { return _printLabelCommand ?? (_printLabelCommand = new SoldaTix.Utility.RelayCommand(param => OnPrintLabel())); }
+            get { return _printLabelCommand ?? (_printLabelCommand = new SoldaTix.MVVM.RelayCommand(param => OnPrintLabel())); }
         }
 
         public bool PrintCustomLabelEnabled => !StringUtils.IsEmpty(_customLabelText);
@@ -88,7 +88,7 @@ namespace Dalmelor.LabelPrinter
         /// </summary>
         public ICommand PrintCustomLabelCommand
         {
-            get { return _printCustomLabelCommand ?? (_printCustomLabelCommand = new SoldaTix.Utility.RelayCommand(param => OnPrintCustomLabel())); }
+            get { return _printCustomLabelCommand ?? (_printCustomLabelCommand = new SoldaTix.MVVM.RelayCommand(param => OnPrintCustomLabel())); }
         }
 
         /// <summary>

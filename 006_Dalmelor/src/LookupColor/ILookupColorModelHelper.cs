@@ -5,6 +5,7 @@ using InstrumentDrivers;
 using InstrumentDrivers.Measurement;
 using SoldaTix;
 using SoldaTix.CanSizes;
+using SoldaTix.ProductOptions;
 
 namespace Dalmelor.LookupColor
 {

@@ -22,8 +22,6 @@ using GalsaRio;
 using GalsaRio.CustomerFiles;
 using EvreRo.Formulation;
 using MelbezaIlluminant = EvreRo.Formulation.MelbezaIlluminant;
-using GalsaRio.ColorCollection;
-using GalsaRio.ScoringSet;
 using log4net;
 using RaimaNet.Dao;
 using Dalmelor.ManualEntry;
@@ -37,7 +35,7 @@ namespace Dalmelor.LookupColor
         private readonly Linker _linker;
         private readonly IFormulaBookDao _formulaBookDao;
         private readonly ReflectanceSetFactory _reflectanceSetFactory;
-        private readonly Dalmelor.Formulation.FormulatorFactory _formulatorFactory;
+        private readonly Formulation.FormulatorFactory _formulatorFactory;
         private readonly IlluminantSelectionFactory _illuminantSelectionFactory;
         private readonly BaseSelectionFactory _baseSelectionFactory;
 
@@ -142,7 +140,7 @@ namespace Dalmelor.LookupColor
         }
 
         public LookupColorModelHelper(IDaoFactory daoFactory, PaintLineFactory paintLineFactory, Linker linker, ReflectanceSetFactory reflectanceSetFactory,
-            Dalmelor.Formulation.FormulatorFactory formulatorFactory, ISettingsWrapper settings, IFormulateOptionsModelConstants constants,
+            Formulation.FormulatorFactory formulatorFactory, ISettingsWrapper settings, IFormulateOptionsModelConstants constants,
             BaseSelectionFactory baseSelectionFactory, IlluminantSelectionFactory illuminantSelectionFactory,
             string autoSheenString, string autoBaseString, string autoIlluminantString)
         {
@@ -177,7 +175,7 @@ namespace Dalmelor.LookupColor
             InitIlluminantList();
         }
 
-        public LookupColorModelHelper(IDaoFactory daoFactory, PaintLineFactory paintLineFactory, Linker linker, Dalmelor.Formulation.FormulatorFactory formulatorFactory, ISettingsWrapper settings,
+        public LookupColorModelHelper(IDaoFactory daoFactory, PaintLineFactory paintLineFactory, Linker linker, Formulation.FormulatorFactory formulatorFactory, ISettingsWrapper settings,
             IFormulateOptionsModelConstants constants) :
                 this(daoFactory, paintLineFactory, linker, new ReflectanceSetFactory(), formulatorFactory, settings, constants,
             new BaseSelectionFactory(), new IlluminantSelectionFactory(),
@@ -267,12 +265,12 @@ namespace Dalmelor.LookupColor
 
         private bool IsADifferentPaintLine(IDatabase newColorCollection)
         {
-            if (newColorCollection.Type != EDatabaseType.PaintDatabase)
+            if (newColorCollection.Type != EDatabaseType.PaintLine)
             {
                 return false;
             }
 
-            if (_selectedColorCollection.Type != EDatabaseType.PaintDatabase)
+            if (_selectedColorCollection.Type != EDatabaseType.PaintLine)
             {
                 return false;
             }
@@ -641,7 +639,7 @@ namespace Dalmelor.LookupColor
                     case EDatabaseType.FormulaBook:
                         DoFormulaBookLookup(selectedColorCollection, selectedItem);
                         break;
-                    case EDatabaseType.PaintDatabase:
+                    case EDatabaseType.PaintLine:
                         DoPaintLineLookup(selectedColorCollection, selectedItem);
                         break;
                     default:
@@ -748,7 +746,7 @@ namespace Dalmelor.LookupColor
                 return orphanedFandeckColors;
             }
 
-            List<IDatabase> installedFandecks = _daoFactory.CreateInstalledDatabasesDao().GetFandeckDatabases();
+            IList<IDatabase> installedFandecks = _daoFactory.CreateInstalledDatabasesDao().GetFandeckDatabases();
             List<IDatabase> linkedFandecks = _linker.GetFandecksLinkedToFormulaBook(installedFandecks, database);
 
             IFandeckDao fandeckDao = _daoFactory.CreateFandeckDao();
@@ -797,7 +795,7 @@ namespace Dalmelor.LookupColor
                 return null;
             }
 
-            if (colorCollectionItem.ColorCollectionDatabaseType != EDatabaseType.PaintDatabase &&
+            if (colorCollectionItem.ColorCollectionDatabaseType != EDatabaseType.PaintLine &&
                 colorCollectionItem.ColorCollectionDatabaseType != EDatabaseType.FormulaBook)
             {
                 return null;
@@ -1136,7 +1134,7 @@ namespace Dalmelor.LookupColor
             var allPaintLines = _paintLineFactory.GetSortedPaintLines().Where(database => database.Type == EDatabaseType.Fandeck
                 || IsPaintLineThatSupportsFormulation(database)).ToList();
 
-            if (_selectedColorCollection.Type == EDatabaseType.PaintDatabase)
+            if (_selectedColorCollection.Type == EDatabaseType.PaintLine)
             {
                 allPaintLines = _selectedColorCollection.IsAlraLioSphereDatabase
                     ? FilterNonAlralioSpherePaintLines(allPaintLines)
@@ -1532,7 +1530,7 @@ namespace Dalmelor.LookupColor
             switch (selectedColorCollection.Type)
             {
                 case EDatabaseType.FormulaBook:
-                case EDatabaseType.PaintDatabase:
+                case EDatabaseType.PaintLine:
                     return true;
                 case EDatabaseType.Fandeck:
                 case EDatabaseType.ColorGenFandeck:
@@ -1554,7 +1552,7 @@ namespace Dalmelor.LookupColor
                 return false;
             }
 
-            if (selectedColorCollection.Type != EDatabaseType.PaintDatabase)
+            if (selectedColorCollection.Type != EDatabaseType.PaintLine)
             {
                 return false;
             }
@@ -1760,25 +1758,25 @@ namespace Dalmelor.LookupColor
             var selectedDatabase = GetSelectedPaintDatabase();
 
             if (selectedDatabase.Type == EDatabaseType.FormulaBook ||
-                selectedDatabase.Type == EDatabaseType.PaintDatabase && !IsFormulationPath)
+                selectedDatabase.Type == EDatabaseType.PaintLine && !IsFormulationPath)
             {
                 filteredOptions.AddRange(
                     _formulaBookDao.GetFilteredOptionsForFormulaBookCategory(GetSelectedPaintDatabase(),
                                                                              GetPaintLineSelections(categoryIndex),
-                                                                             _selectedColorItem));
+                                                                             _selectedColorItem, new List<string>()));
             }
             else
             {
                 filteredOptions.AddRange(
                     GetPaintDatabaseDao().GetFilteredOptionsForCategory(GetSelectedPaintDatabase(),
-                                                                             GetPaintLineSelections(categoryIndex)));
+                                                                             GetPaintLineSelections(categoryIndex), new List<string>()));
             }
             return filteredOptions;
         }
 
         private bool IsPaintLineThatSupportsFormulation(IDatabase database)
         {
-            return database.Type == EDatabaseType.PaintDatabase && PaintLineDao.SupportsFormulation(database);
+            return database.Type == EDatabaseType.PaintLine && PaintLineDao.SupportsFormulation(database);
         }
 
         private bool HasCanSize(string canSize)
@@ -1825,7 +1823,7 @@ namespace Dalmelor.LookupColor
         }
 
         private FormulaColorItem BuildFormulaColorItem(IColorCollectionItem colorCollectionItem, IFormulaBookDao formulaBookDao, 
-            Formula selectedFormula, FormulaFormulationInfo formulaFormulationInfo)
+            RaimaNet.Dao.Formula selectedFormula, FormulaFormulationInfo formulaFormulationInfo)
         {
             var pql = new ObservableCollection<IPigmentQuantity>();
             foreach (var pigmentQuantity in selectedFormula.PigmentQuantities)

@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
-using Wombat.MVVM;
 using Dalmelor.Novice;
 using Dalmelor.Properties;
 using Dalmelor.Sorting;

@@ -534,11 +534,11 @@ namespace Dalmelor.ManualEntry
         public bool WindowMode { get; set; }
 
         /// <summary>
-        /// Only touch navigation clears both sliders and refreshes every dependent binding.
+        /// Only navigating to Manual Entry clears both sliders and refreshes every dependent binding.
         /// </summary>
         public void ResetSliders(ENavigationMode navigationMode)
         {
-            if (navigationMode == ENavigationMode.Touch)
+            if (navigationMode == ENavigationMode.ManualEntry)
             {
                 _slideAmount = 0;
                 _percentageAmount = 0;

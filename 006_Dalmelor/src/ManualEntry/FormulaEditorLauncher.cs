@@ -6,11 +6,6 @@ using Dalmelor.Formula;
 
 namespace Dalmelor.ManualEntry
 {
-    /// <summary>
-    /// Factory for the editor window, swappable through the public static field below.
-    /// </summary>
-    public delegate IFormulaEditorWindow CreateFormulaEditorWindowDelegate(IFormulaEditorWindowViewModel viewModel, FormulaEditorControlViewModel formulaEditorControlViewModel);
-
     public class FormulaEditorLauncher : IFormulaEditorLauncher
     {
         private readonly IFormulaEditorModel _formulaEditorModel;

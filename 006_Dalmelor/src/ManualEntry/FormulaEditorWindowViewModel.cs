@@ -41,7 +41,7 @@ namespace Dalmelor.ManualEntry
                 // Saving goes through the control view model so it applies the same pigment values
                 // as its own apply action.
                 if (_messageBoxShower.ShowYesNoMessage(Strings.SaveFormulaChanges) ==
-                    MessageBox.MessageBoxResult.Yes)
+                    SoldaTix.MessageBox.MessageBoxResult.Yes)
                     _formulaEditorControlViewModel.OnApplyChanges();
             }
 

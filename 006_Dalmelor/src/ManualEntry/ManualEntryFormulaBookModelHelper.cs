@@ -637,7 +637,7 @@ namespace Dalmelor.ManualEntry
 
 		private void LoadAvailableMenuOptions(string databaseName)
 		{
-            _availableMenuOptions = _formulaBookDao.GetMenuAndBaseSelectionsForDatabase(GetDatabaseForDisplayName(databaseName));
+            _availableMenuOptions = _formulaBookDao.GetMenuAndBaseSelectionsForDatabase(GetDatabaseForDisplayName(databaseName), new List<string>());
 		}
 
         public bool IsCanSizeCategory(int categoryIndex)

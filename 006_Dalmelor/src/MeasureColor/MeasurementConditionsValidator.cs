@@ -36,17 +36,17 @@ namespace Dalmelor.MeasureColor
         {
             // Palette search needs at least one color collection loaded before the geometry is
             // worth checking.
-            if (_settingsWrapper.FormulaSearchOption == EFormulaSearchOptions.PaletteSearch && _paletteSearchDatabases.ColorCollections.Count < 1)
+            if (_settingsWrapper.FormulaSearchOption != EFormulaSearchOptions.FormulaOnly && _paletteSearchDatabases.ColorCollections.Count < 1)
             {
                 throw new ColorMatchConfigurationException(Strings.PaletteSearchDatabaseError, Strings.NoPalettesPaletteSearch);
             }
             // Any search option other than palette search relies on paint line databases, so it is
             // those that must match the instrument.
-            if (_settingsWrapper.FormulaSearchOption != EFormulaSearchOptions.PaletteSearch && !HasValidDatabaseGeometryForInstrument(instrumentType))
+            if (_settingsWrapper.FormulaSearchOption == EFormulaSearchOptions.FormulaOnly && !HasValidDatabaseGeometryForInstrument(instrumentType))
             {
                 throw new ColorMatchConfigurationException(Strings.ColorMatchDatabaseErrorBadGeometry, Strings.NoMatchingDatabaseGeometryDetails);
             }
-            if (_settingsWrapper.FormulaSearchOption == EFormulaSearchOptions.PaletteSearch && !HasValidColorCollectionGeometryForInstrument(instrumentType))
+            if (_settingsWrapper.FormulaSearchOption != EFormulaSearchOptions.FormulaOnly && !HasValidColorCollectionGeometryForInstrument(instrumentType))
             {
                 throw new ColorMatchConfigurationException(Strings.ColorMatchDatabaseErrorBadGeometry, Strings.NoMatchingDatabaseGeometryDetails);
             }
@@ -58,15 +58,15 @@ namespace Dalmelor.MeasureColor
         /// </summary>
         public bool IsColorMatchConfigurationValid(InstrumentType instrumentType)
         {
-            if (_settingsWrapper.FormulaSearchOption == EFormulaSearchOptions.PaletteSearch && _paletteSearchDatabases.ColorCollections.Count < 1)
+            if (_settingsWrapper.FormulaSearchOption != EFormulaSearchOptions.FormulaOnly && _paletteSearchDatabases.ColorCollections.Count < 1)
             {
                 return false;
             }
-            if (_settingsWrapper.FormulaSearchOption != EFormulaSearchOptions.PaletteSearch && !HasValidDatabaseGeometryForInstrument(instrumentType))
+            if (_settingsWrapper.FormulaSearchOption == EFormulaSearchOptions.FormulaOnly && !HasValidDatabaseGeometryForInstrument(instrumentType))
             {
                 return false;
             }
-            if (_settingsWrapper.FormulaSearchOption == EFormulaSearchOptions.PaletteSearch && !HasValidColorCollectionGeometryForInstrument(instrumentType))
+            if (_settingsWrapper.FormulaSearchOption != EFormulaSearchOptions.FormulaOnly && !HasValidColorCollectionGeometryForInstrument(instrumentType))
             {
                 return false;
             }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using ColorLibWrapper.ColorSpace;
 using InstrumentDrivers;
 using InstrumentDrivers.Measurement;
-using Wombat.Settings;
 using SoldaTix;
 
 namespace Dalmelor.MeasureColor

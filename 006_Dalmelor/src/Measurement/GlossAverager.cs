@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using InstrumentDrivers;
+using SoldaTix.ProductOptions;
 
 namespace Dalmelor.Measurement
 {

@@ -5,6 +5,7 @@ using ColorLibWrapper;
 using ColorLibWrapper.ColorSpace;
 using InstrumentDrivers;
 using InstrumentDrivers.Measurement;
+using SoldaTix.ProductOptions;
 
 namespace Dalmelor.Measurement
 {

@@ -75,7 +75,7 @@ namespace Dalmelor.Measurement
 
         public bool IsActivateMeasurementAvailable()
         {
-            return _settingsWrapper.CurrentlySelectedInstrument == InstrumentType.eMetaSensePlus_Serial;
+            return _settingsWrapper.CurrentlySelectedInstrument == InstrumentType.MetaSensePlus_Serial;
         }
 
         public bool IsMeasurementActivated()
@@ -104,7 +104,7 @@ namespace Dalmelor.Measurement
             {
                 InstrumentType instrumentSelected = _settingsWrapper.CurrentlySelectedInstrument;
 
-                if (instrumentSelected != InstrumentType.eNONE)
+                if (instrumentSelected != InstrumentType.None)
                 {
                     Instrument.RecreateInstrumentConnection(instrumentSelected);
                 }
@@ -266,7 +266,7 @@ namespace Dalmelor.Measurement
         /// </summary>
         public bool ArePortableMeasurementsEnabled()
         {
-            if (CurrentMeasurementMode == EMeasurementMode.CustomMatch  && _settingsWrapper.CurrentlySelectedPortableInstrument != InstrumentType.eNONE && _measurementConditionsValidator.IsColorMatchConfigurationValid(_settingsWrapper.CurrentlySelectedPortableInstrument))
+            if (CurrentMeasurementMode == EMeasurementMode.CustomMatch  && _settingsWrapper.CurrentlySelectedPortableInstrument != InstrumentType.None && _measurementConditionsValidator.IsColorMatchConfigurationValid(_settingsWrapper.CurrentlySelectedPortableInstrument))
             {
                 return true;
             }
@@ -414,7 +414,7 @@ namespace Dalmelor.Measurement
 
         public bool IsInstrumentSelected()
         {
-            return _settingsWrapper.CurrentlySelectedInstrument != InstrumentType.eNONE;
+            return _settingsWrapper.CurrentlySelectedInstrument != InstrumentType.None;
         }
 
         public void ConnectForCalibration()

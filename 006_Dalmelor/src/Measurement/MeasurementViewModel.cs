@@ -297,9 +297,9 @@ namespace Dalmelor.Measurement
 
                 // NONE gives an empty path so no image is shown; other types are upper-cased into
                 // the image file name.
-                return instrumentType == InstrumentType.NONE
+                return instrumentType == InstrumentType.None
                            ? ""
-                           : String.Format("pack://application:,,,/ColorDesignerPLUS;component/Images/{0}-ColorMatch.png",
+                           : String.Format("pack://application:,,,/Dalmelor;component/Images/{0}-ColorMatch.png",
                                            instrumentType.ToString().ToUpper());
             }
         }
@@ -862,9 +862,9 @@ namespace Dalmelor.Measurement
             { 
                 var instrumentType = _model.CurrentlyConnectedInstrument;
 
-                return instrumentType == InstrumentType.NONE
+                return instrumentType == InstrumentType.None
                            ? ""
-                           : String.Format("pack://application:,,,/ColorDesignerPLUS;component/Images/{0}-ColorMatch.png",
+                           : String.Format("pack://application:,,,/Dalmelor;component/Images/{0}-ColorMatch.png",
                                            instrumentType.ToString().ToUpper());
             }
         }

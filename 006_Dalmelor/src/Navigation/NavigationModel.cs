@@ -267,8 +267,8 @@ namespace Dalmelor.Navigation
         /// <returns>True if an instrument model was chosen</returns>
         public bool IsInstrumentSelected()
         {
-            // OtherProducts marks that no correction instrument is chosen.
-            return (_settingsWrapper.CurrentlySelectedInstrument != InstrumentType.OtherProducts);
+            // None marks that no correction instrument is chosen.
+            return (_settingsWrapper.CurrentlySelectedInstrument != InstrumentType.None);
         }
 
         /// <summary>
@@ -292,7 +292,7 @@ namespace Dalmelor.Navigation
                 var instrumentModel = _settingsWrapper.CurrentlySelectedInstrument;
 
                 // With no instrument chosen there is nothing to connect, so the call does nothing.
-                if (instrumentModel != InstrumentType.OtherProducts)
+                if (instrumentModel != InstrumentType.None)
                 {
                     _instrumentDriverManager.RecreateInstrumentConnection(instrumentModel);
                 }

@@ -59,113 +59,113 @@ namespace Dalmelor.PaintTips
             // Selecting row 0 shows blisteringint.jpg with the interior blistering text; row 21 is
             // the last interior tip.
             case 0:
-               paintTipsImage.UriSource = new Uri(@"pack://application:,,/Images/PaintTips/blisteringint.jpg");
+               paintTipsImage.UriSource = new Uri(@"pack://application:,,,/Images/PaintTips/blisteringint.jpg");
                SetDetails(Strings.PaintTipTitle_Blistering, Strings.PaintTipTextInterior_Blistering);
                break;
 
             case 1:
-               paintTipsImage.UriSource = new Uri(@"pack://application:,,/Images/PaintTips/blockingint.jpg");
+               paintTipsImage.UriSource = new Uri(@"pack://application:,,,/Images/PaintTips/blockingint.jpg");
                SetDetails(Strings.PaintTipTitle_Blocking, Strings.PaintTipTextInterior_Blocking);
                break;
 
             case 2:
-               paintTipsImage.UriSource = new Uri(@"pack://application:,,/Images/PaintTips/burnishingint.jpg");
+               paintTipsImage.UriSource = new Uri(@"pack://application:,,,/Images/PaintTips/burnishingint.jpg");
                SetDetails(Strings.PaintTipTitle_Burnishing, Strings.PaintTipTextInterior_Burnishing);
                break;
 
             case 3:
-               paintTipsImage.UriSource = new Uri(@"pack://application:,,/Images/PaintTips/caulkfailureint.jpg");
+               paintTipsImage.UriSource = new Uri(@"pack://application:,,,/Images/PaintTips/caulkfailureint.jpg");
                SetDetails(Strings.PaintTipTitle_CaulkFailure, Strings.PaintTipTextInterior_CaulkFailure);
                break;
 
             case 4:
-               paintTipsImage.UriSource = new Uri(@"pack://application:,,/Images/PaintTips/crackflakingint.jpg");
+               paintTipsImage.UriSource = new Uri(@"pack://application:,,,/Images/PaintTips/crackflakingint.jpg");
                SetDetails(Strings.PaintTipTitle_CrackingFlaking, Strings.PaintTipTextInterior_CrackingFlaking);
                break;
 
             case 5:
-               paintTipsImage.UriSource = new Uri(@"pack://application:,,/Images/PaintTips/foamcraterint.jpg");
+               paintTipsImage.UriSource = new Uri(@"pack://application:,,,/Images/PaintTips/foamcraterint.jpg");
                SetDetails(Strings.PaintTipTitle_FoamingCratering, Strings.PaintTipTextInterior_FoamingCratering);
                break;
 
             case 6:
-               paintTipsImage.UriSource = new Uri(@"pack://application:,,/Images/PaintTips/lappingint.jpg");
+               paintTipsImage.UriSource = new Uri(@"pack://application:,,,/Images/PaintTips/lappingint.jpg");
                SetDetails(Strings.PaintTipTitle_Lapping, Strings.PaintTipTextInterior_Lapping);
                break;
 
             case 7:
-               paintTipsImage.UriSource = new Uri(@"pack://application:,,/Images/PaintTips/mildewint.jpg");
+               paintTipsImage.UriSource = new Uri(@"pack://application:,,,/Images/PaintTips/mildewint.jpg");
                SetDetails(Strings.PaintTipTitle_Mildew, Strings.PaintTipTextInterior_Mildew);
                break;
 
             case 8:
-               paintTipsImage.UriSource = new Uri(@"pack://application:,,/Images/PaintTips/mudcrackingint.jpg");
+               paintTipsImage.UriSource = new Uri(@"pack://application:,,,/Images/PaintTips/mudcrackingint.jpg");
                SetDetails(Strings.PaintTipTitle_MudCracking, Strings.PaintTipTextInterior_MudCracking);
                break;
 
             case 9:
-               paintTipsImage.UriSource = new Uri(@"pack://application:,,/Images/PaintTips/pictureframingint.jpg");
+               paintTipsImage.UriSource = new Uri(@"pack://application:,,,/Images/PaintTips/pictureframingint.jpg");
                SetDetails(Strings.PaintTipTitle_PictureFraming, Strings.PaintTipTextInterior_PictureFraming);
                break;
 
             case 10:
-               paintTipsImage.UriSource = new Uri(@"pack://application:,,/Images/PaintTips/poorflowlevelint.jpg");
+               paintTipsImage.UriSource = new Uri(@"pack://application:,,,/Images/PaintTips/poorflowlevelint.jpg");
                SetDetails(Strings.PaintTipTitle_PoorFlow, Strings.PaintTipTextInterior_PoorFlow);
                break;
 
             case 11:
-               paintTipsImage.UriSource = new Uri(@"pack://application:,,/Images/PaintTips/poorhidingint.jpg");
+               paintTipsImage.UriSource = new Uri(@"pack://application:,,,/Images/PaintTips/poorhidingint.jpg");
                SetDetails(Strings.PaintTipTitle_PoorHiding, Strings.PaintTipTextInterior_PoorHiding);
                break;
 
             case 12:
-               paintTipsImage.UriSource = new Uri(@"pack://application:,,/Images/PaintTips/printresistanceint.jpg");
+               paintTipsImage.UriSource = new Uri(@"pack://application:,,,/Images/PaintTips/printresistanceint.jpg");
                SetDetails(Strings.PaintTipTitle_PoorPrintResistance, Strings.PaintTipTextInterior_PoorPrintResistance);
                break;
 
             case 13:
-               paintTipsImage.UriSource = new Uri(@"pack://application:,,/Images/PaintTips/scrubresistanceint.jpg");
+               paintTipsImage.UriSource = new Uri(@"pack://application:,,,/Images/PaintTips/scrubresistanceint.jpg");
                SetDetails(Strings.PaintTipTitle_PoorScrubResistance, Strings.PaintTipTextInterior_PoorScrubResistance);
                break;
 
             case 14:
-               paintTipsImage.UriSource = new Uri(@"pack://application:,,/Images/PaintTips/poorsheenint.jpg");
+               paintTipsImage.UriSource = new Uri(@"pack://application:,,,/Images/PaintTips/poorsheenint.jpg");
                SetDetails(Strings.PaintTipTitle_PoorSheenUniformity, Strings.PaintTipTextInterior_PoorSheenUniformity);
                break;
 
             case 15:
-               paintTipsImage.UriSource = new Uri(@"pack://application:,,/Images/PaintTips/poorstainresistint.jpg");
+               paintTipsImage.UriSource = new Uri(@"pack://application:,,,/Images/PaintTips/poorstainresistint.jpg");
                SetDetails(Strings.PaintTipTitle_PoorStainResistance,
                           Strings.PaintTipTextInterior_PoorStainResistance);
                break;
 
             case 16:
-               paintTipsImage.UriSource = new Uri(@"pack://application:,,/Images/PaintTips/rollermarksint.jpg");
+               paintTipsImage.UriSource = new Uri(@"pack://application:,,,/Images/PaintTips/rollermarksint.jpg");
                SetDetails(Strings.PaintTipTitle_RollerMarks, Strings.PaintTipTextInterior_RollerMarks);
                break;
 
             case 17:
-               paintTipsImage.UriSource = new Uri(@"pack://application:,,/Images/PaintTips/rollersplatteringint.jpg");
+               paintTipsImage.UriSource = new Uri(@"pack://application:,,,/Images/PaintTips/rollersplatteringint.jpg");
                SetDetails(Strings.PaintTipTitle_RollerSpattering, Strings.PaintTipTextInterior_RollerSpattering);
                break;
 
             case 18:
-               paintTipsImage.UriSource = new Uri(@"pack://application:,,/Images/PaintTips/saggingint.jpg");
+               paintTipsImage.UriSource = new Uri(@"pack://application:,,,/Images/PaintTips/saggingint.jpg");
                SetDetails(Strings.PaintTipTitle_Sagging, Strings.PaintTipTextInterior_Sagging);
                break;
 
             case 19:
-               paintTipsImage.UriSource = new Uri(@"pack://application:,,/Images/PaintTips/surfactleachingint.jpg");
+               paintTipsImage.UriSource = new Uri(@"pack://application:,,,/Images/PaintTips/surfactleachingint.jpg");
                SetDetails(Strings.PaintTipTitle_SurfactantLeaching, Strings.PaintTipTextInterior_Laeaching);
                break;
 
             case 20:
-               paintTipsImage.UriSource = new Uri(@"pack://application:,,/Images/PaintTips/wrinklingint.jpg");
+               paintTipsImage.UriSource = new Uri(@"pack://application:,,,/Images/PaintTips/wrinklingint.jpg");
                SetDetails(Strings.PaintTipTitle_Wrinkling, Strings.PaintTipTextInterior_Wrinkling);
                break;
 
             case 21:
-               paintTipsImage.UriSource = new Uri(@"pack://application:,,/Images/PaintTips/yellowingint.jpg");
+               paintTipsImage.UriSource = new Uri(@"pack://application:,,,/Images/PaintTips/yellowingint.jpg");
                SetDetails(Strings.PaintTipTitle_Yellowing, Strings.PaintTipTextInterior_Yellowing);
                break;
 
@@ -173,7 +173,7 @@ namespace Dalmelor.PaintTips
             // the last case. Only the visible title and text are cleared here, so the printable
             // copy keeps the previous tip's text.
             default:
-               paintTipsImage.UriSource = new Uri(@"pack://application:,,/Images/Users.png");
+               paintTipsImage.UriSource = new Uri(@"pack://application:,,,/Images/Users.png");
                PaintTipsDetailsTitle.Content = "";
                PaintTipsDetailsTextBlock.Text = "";
                break;
@@ -199,115 +199,115 @@ namespace Dalmelor.PaintTips
          switch (ExteriorTipsList.SelectedIndex)
          {
             case 0:
-               paintTipsImage.UriSource = new Uri(@"pack://application:,,/Images/PaintTips/alligatoringext.jpg");
+               paintTipsImage.UriSource = new Uri(@"pack://application:,,,/Images/PaintTips/alligatoringext.jpg");
                SetDetails(Strings.PaintTipTitle_Alligatoring, Strings.PaintTipTextExterior_Alligatoring);
                break;
 
             case 1:
-               paintTipsImage.UriSource = new Uri(@"pack://application:,,/Images/PaintTips/blisteringext.jpg");
+               paintTipsImage.UriSource = new Uri(@"pack://application:,,,/Images/PaintTips/blisteringext.jpg");
                SetDetails(Strings.PaintTipTitle_Blistering, Strings.PaintTipTextExterior_Blistering);
                break;
 
             case 2:
-               paintTipsImage.UriSource = new Uri(@"pack://application:,,/Images/PaintTips/chalkingext.jpg");
+               paintTipsImage.UriSource = new Uri(@"pack://application:,,,/Images/PaintTips/chalkingext.jpg");
                SetDetails(Strings.PaintTipTitle__Chalking, Strings.PaintTipTextExterior_Chalking);
                break;
 
             case 3:
-               paintTipsImage.UriSource = new Uri(@"pack://application:,,/Images/PaintTips/chalkrundownext.jpg");
+               paintTipsImage.UriSource = new Uri(@"pack://application:,,,/Images/PaintTips/chalkrundownext.jpg");
                SetDetails(Strings.PaintTipTitle_ChalkRunDown, Strings.PaintTipTextExterior_ChalkRunDown);
                break;
 
             case 4:
-               paintTipsImage.UriSource = new Uri(@"pack://application:,,/Images/PaintTips/crackflakingext.jpg");
+               paintTipsImage.UriSource = new Uri(@"pack://application:,,,/Images/PaintTips/crackflakingext.jpg");
                SetDetails(Strings.PaintTipTitle_CrackingFlaking, Strings.PaintTipTextExterior_CrackingFlaking);
                break;
 
             case 5:
-               paintTipsImage.UriSource = new Uri(@"pack://application:,,/Images/PaintTips/dirtpickupext.jpg");
+               paintTipsImage.UriSource = new Uri(@"pack://application:,,,/Images/PaintTips/dirtpickupext.jpg");
                SetDetails(Strings.PaintTipTitle_DirtPickup, Strings.PaintTipTextExterior_DirtPickup);
                break;
 
             case 6:
-               paintTipsImage.UriSource = new Uri(@"pack://application:,,/Images/PaintTips/efflorescenceext.jpg");
+               paintTipsImage.UriSource = new Uri(@"pack://application:,,,/Images/PaintTips/efflorescenceext.jpg");
                SetDetails(Strings.PaintTipTitle_EfflorescenseMottling, Strings.PaintTipTextExterior_EfflorescenceMottling);
                break;
 
             case 7:
-               paintTipsImage.UriSource = new Uri(@"pack://application:,,/Images/PaintTips/fadingext.jpg");
+               paintTipsImage.UriSource = new Uri(@"pack://application:,,,/Images/PaintTips/fadingext.jpg");
                SetDetails(Strings.PaintTipTitle_Fading, Strings.PaintTipTextExterior_Fading);
                break;
 
             case 8:
-               paintTipsImage.UriSource = new Uri(@"pack://application:,,/Images/PaintTips/frostingext.jpg");
+               paintTipsImage.UriSource = new Uri(@"pack://application:,,,/Images/PaintTips/frostingext.jpg");
                SetDetails(Strings.PaintTipTitle_Frosting, Strings.PaintTipTextExterior_Frosting);
                break;
 
             case 9:
-               paintTipsImage.UriSource = new Uri(@"pack://application:,,/Images/PaintTips/lappingext.jpg");
+               paintTipsImage.UriSource = new Uri(@"pack://application:,,,/Images/PaintTips/lappingext.jpg");
                SetDetails(Strings.PaintTipTitle_Lapping, Strings.PaintTipTextExterior_Lapping);
                break;
 
             case 10:
-               paintTipsImage.UriSource = new Uri(@"pack://application:,,/Images/PaintTips/mildewext.jpg");
+               paintTipsImage.UriSource = new Uri(@"pack://application:,,,/Images/PaintTips/mildewext.jpg");
                SetDetails(Strings.PaintTipTitle_Mildew, Strings.PaintTipTextExterior_Mildew);
                break;
 
             case 11:
-               paintTipsImage.UriSource = new Uri(@"pack://application:,,/Images/PaintTips/nailrustext.jpg");
+               paintTipsImage.UriSource = new Uri(@"pack://application:,,,/Images/PaintTips/nailrustext.jpg");
                SetDetails(Strings.PaintTipTitle_NailheadRusting, Strings.PaintTipTextExterior_NailheadRusting);
                break;
 
             case 12:
-               paintTipsImage.UriSource = new Uri(@"pack://application:,,/Images/PaintTips/paintincompatext.jpg");
+               paintTipsImage.UriSource = new Uri(@"pack://application:,,,/Images/PaintTips/paintincompatext.jpg");
                SetDetails(Strings.PaintTipTitle_PaintIncompatible,
                           Strings.PaintTipTextExterior_PaintIncompatibility);
                break;
 
             case 13:
-               paintTipsImage.UriSource = new Uri(@"pack://application:,,/Images/PaintTips/peelingext.jpg");
+               paintTipsImage.UriSource = new Uri(@"pack://application:,,,/Images/PaintTips/peelingext.jpg");
                SetDetails(Strings.PaintTipTitle_Peeling, Strings.PaintTipTextExterior_Peeling);
                break;
 
             case 14:
-               paintTipsImage.UriSource = new Uri(@"pack://application:,,/Images/PaintTips/pooralkaliresext.jpg");
+               paintTipsImage.UriSource = new Uri(@"pack://application:,,,/Images/PaintTips/pooralkaliresext.jpg");
                SetDetails(Strings.PaintTipTitle_AlkaliResistance, Strings.PaintTipTextExterior_AlkaliResistance);
                break;
 
             case 15:
-               paintTipsImage.UriSource = new Uri(@"pack://application:,,/Images/PaintTips/poorgalvanext.jpg");
+               paintTipsImage.UriSource = new Uri(@"pack://application:,,,/Images/PaintTips/poorgalvanext.jpg");
                SetDetails(Strings.PaintTipTitle_MetalAdhesion, Strings.PaintTipTextExterior_MetalAdhesion);
                break;
 
             case 16:
-               paintTipsImage.UriSource = new Uri(@"pack://application:,,/Images/PaintTips/poorglossext.jpg");
+               paintTipsImage.UriSource = new Uri(@"pack://application:,,,/Images/PaintTips/poorglossext.jpg");
                SetDetails(Strings.PaintTipTitle_GlossRetention, Strings.PaintTipTextExterior_GlossRetention);
                break;
 
             case 17:
-               paintTipsImage.UriSource = new Uri(@"pack://application:,,/Images/PaintTips/tanninstainext.jpg");
+               paintTipsImage.UriSource = new Uri(@"pack://application:,,,/Images/PaintTips/tanninstainext.jpg");
                SetDetails(Strings.PaintTipTitle_TanninStaining, Strings.PaintTipTextExterior_TanninStaining);
                break;
 
             case 18:
-               paintTipsImage.UriSource = new Uri(@"pack://application:,,/Images/PaintTips/vinylwarpext.jpg");
+               paintTipsImage.UriSource = new Uri(@"pack://application:,,,/Images/PaintTips/vinylwarpext.jpg");
                SetDetails(Strings.PaintTipTitle_VinylSidingWarp, Strings.PaintTipTextExterior_SidingWarp);
                break;
 
             case 19:
-               paintTipsImage.UriSource = new Uri(@"pack://application:,,/Images/PaintTips/waxbleedext.jpg");
+               paintTipsImage.UriSource = new Uri(@"pack://application:,,,/Images/PaintTips/waxbleedext.jpg");
                SetDetails(Strings.PaintTipTitle_WaxBleed, Strings.PaintTipTextExterior_WaxBleed);
                break;
 
             case 20:
-               paintTipsImage.UriSource = new Uri(@"pack://application:,,/Images/PaintTips/wrinklingext.jpg");
+               paintTipsImage.UriSource = new Uri(@"pack://application:,,,/Images/PaintTips/wrinklingext.jpg");
                SetDetails(Strings.PaintTipTitle_Wrinkling, Strings.PaintTipTextExterior_Wrinkling);
                break;
 
             // Covers the -1 index set when going back to the lists; the printable title and text
             // are left as they were.
             default:
-               paintTipsImage.UriSource = new Uri(@"pack://application:,,/Images/Users.png");
+               paintTipsImage.UriSource = new Uri(@"pack://application:,,,/Images/Users.png");
                PaintTipsDetailsTitle.Content = "";
                PaintTipsDetailsTextBlock.Text = "";
                break;

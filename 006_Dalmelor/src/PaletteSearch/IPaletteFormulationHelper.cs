@@ -5,6 +5,7 @@ using SoldaTix;
 using SoldaTix.CanSizes;
 using System.Collections.ObjectModel;
 using SoldaTix.ProductLinks;
+using SoldaTix.ProductOptions;
 
 namespace Dalmelor.PaletteSearch
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows;
 using ColorLibWrapper.ColorSpace;
 using InstrumentDrivers;
-using EvreRo.FaveColor;
 using Dalmelor.LookupColor;
 using SoldaTix;
 using SoldaTix.CanSizes;
@@ -12,6 +11,7 @@ using Dalmelor.Properties;
 using SoldaTix.ProductLinks;
 using GalsaRio;
 using GalsaRio.CustomerFiles;
+using SoldaTix.ProductOptions;
 
 namespace Dalmelor.PaletteSearch
 {

@@ -10,7 +10,6 @@ using SoldaTix;
 using Dalmelor.Housekeeping.ColorMatch;
 using SoldaTix.Fandeck;
 using SoldaTix.Linking;
-using SoldaTix.Reflectances;
 using SoldaTix.Utility;
 using GalsaRio;
 
@@ -199,7 +198,7 @@ namespace Dalmelor.PaletteSearch
         IEnumerable<ColorItemDEResult> GetFormulaBookPaletteSearchResults(IDatabase formulaBook, EPaletteSearchIllumiantSelection illuminantSelection, Lab measurement, EGeometry measurementGeometry)
         {
             // Get all colorItems on the book - fandeck results will be filtered down to the matching items
-            var colorItems = new List<IColorItem>(_daoFactory.CreateFormulaBookDao().GetColorsItemsForFormulaBook(formulaBook));
+            var colorItems = new List<IColorItem>(_daoFactory.CreateFormulaBookDao().GetColorsItemsForFormulaBook(formulaBook, ""));
             // The delta E comes from the linked fandeck colours, not from the formula book entries
             // themselves.
             var fandeckResults = GetFandeckResultsForAFormulaBook(formulaBook, illuminantSelection, measurement, measurementGeometry);
@@ -340,7 +339,7 @@ namespace Dalmelor.PaletteSearch
             double bestMatch = maxDE;
             foreach (var fandeck in fandeckList)
             {
-                var colorItems = fandeckDao.GetColorItemsForFandeckBook(fandeck);
+                var colorItems = fandeckDao.GetColorItemsForFandeckBook(fandeck, fandeck.Name);
                 var formulaInfo = fandeckDao.GetFandeckColorsForFandeck(fandeck);
                 foreach (var fandeckItem in colorItems)
                 {

@@ -5,7 +5,6 @@ using ColorLibWrapper;
 using ColorLibWrapper.ColorMath16;
 using ColorLibWrapper.ColorSpace;
 using SoldaTix;
-using SoldaTix.Reflectances;
 using Dalmelor.Housekeeping.ColorMatch;
 
 using ColorMatchStrings = Dalmelor.Properties.Strings;

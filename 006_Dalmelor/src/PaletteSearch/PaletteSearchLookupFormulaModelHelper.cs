@@ -10,9 +10,11 @@ using RaimaNet.Dao;
 using Dalmelor.Properties;
 using SoldaTix;
 using SoldaTix.CanSizes;
+using SoldaTix.ProductOptions;
 
 namespace Dalmelor.PaletteSearch
 {
+    using Formula = RaimaNet.Dao.Formula;
 	public class PaletteSearchLookupFormulaModelHelper : ILookupColorModelHelper
     {
         private readonly IFormulaBookDao _formulaBookDao;

@@ -28,8 +28,8 @@ using SoldaTix.Paint;
 using SoldaTix.Formulation;
 using SoldaTix.MVVM;
 using Dalmelor.Formula;
-using Wombat.Components;
 using Dalmelor.Novice;
+using SoldaTix.ProductOptions;
 
 namespace Dalmelor.PaletteSearch
 {
@@ -787,7 +787,7 @@ namespace Dalmelor.PaletteSearch
         private static IFormulaFormulationInfo BuildFormulaFormulationInfo(IColorCollectionItem colorCollectionItem, ReflectanceSet measurement, EMelbezaIlluminant illuminant)
         {
             var canSize = new CanSize(colorCollectionItem.CanSize, colorCollectionItem.CanSize, (float) colorCollectionItem.CanVolume, 0);
-            var formulaBase = new Base(colorCollectionItem.Base, colorCollectionItem.Base, 0) as IBase;
+            var formulaBase = new Base(colorCollectionItem.Base, colorCollectionItem.Base, 0);
             return new FormulaFormulationInfo("", formulaBase, illuminant, canSize, measurement);
         }
 

@@ -12,7 +12,6 @@ using Dalmelor.Novice;
 using Dalmelor.Properties;
 using SoldaTix;
 using SoldaTix.BusyIndicator;
-using SoldaTix.Import;
 using SoldaTix.MessageBox;
 using SoldaTix.MVVM;
 using SoldaTix.Utility;

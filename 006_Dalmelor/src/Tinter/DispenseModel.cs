@@ -10,11 +10,8 @@ using Dalmelor.Dispensers;
 using Dalmelor.Formula;
 using EvreRo;
 using log4net;
-using EvreRo.Annotations;
-using EvreRo.Checklist;
 using EvreRo.Formulation;
 using EvreRo.Printer;
-using EvreRo.Tint;
 using EvreRo.Tinters;
 using GalsaRio;
 
@@ -496,7 +493,7 @@ namespace Dalmelor.Tinter
             if (pigmentList.Count < 1)
             {
                 tinter.SetColorantName("", 0);
-                tinter.SetColorantAmount("", 0);
+                tinter.SetColorantOzAmount("", 0);
                 tinter.SetMajorUnit("", 0);
                 tinter.SetMinorUnit("", 0);
                 tinter.SetSubMinorUnit("", 0);
@@ -527,7 +524,7 @@ namespace Dalmelor.Tinter
 
                     // The amount is rounded to 6 decimals and written with the invariant culture,
                     // so the decimal separator is always ".".
-                    tinter.SetColorantAmount(Math.Round(pigmentQuantity.Amount, 6).ToString(CultureInfo.InvariantCulture), i);
+                    tinter.SetColorantOzAmount(Math.Round(pigmentQuantity.Amount, 6).ToString(CultureInfo.InvariantCulture), i);
                     tinter.SetMajorUnit(pigmentQuantity.MajorAmount.ToString(CultureInfo.InvariantCulture), i);
                     tinter.SetMinorUnit(pigmentQuantity.MinorAmount.ToString(CultureInfo.InvariantCulture), i);
                     tinter.SetSubMinorUnit(pigmentQuantity.SubMinorAmount.ToString(CultureInfo.InvariantCulture), i);
@@ -545,7 +542,7 @@ namespace Dalmelor.Tinter
             for (var i = 0; i < maxPigmentsPerFormula; i++)
             {
                 tinter.SetColorantName("", i);
-                tinter.SetColorantAmount("", i);
+                tinter.SetColorantOzAmount("", i);
                 tinter.SetMajorUnit("", i);
                 tinter.SetMinorUnit("", i);
                 tinter.SetSubMinorUnit("", i);

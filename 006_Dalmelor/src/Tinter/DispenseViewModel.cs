@@ -5,7 +5,6 @@ using System.Windows.Input;
 using log4net;
 using Dalmelor.Dispensers;
 using Dalmelor.Tinter.BaseBarcodeScan;
-using EvreRo.Annotations;
 using EvreRo.Printer;
 using SoldaTix;
 using SoldaTix.MessageBox;

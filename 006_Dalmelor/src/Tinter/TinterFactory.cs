@@ -10,12 +10,18 @@ using EvreRo.Tinters;
 namespace Dalmelor.Tinter
 {
     /// <summary>
-    /// Holds only code-analysis suppressions; CreateTinter is used by DispenseModel but defined
-    /// outside this declaration.
+    /// Creates the tinter that DispenseModel fills with a formula and tints with.
     /// </summary>
     [SuppressMessage( "Microsoft.Naming", "CA1720:IdentifiersShouldNotContainTypeNames", MessageId = "long", Justification = "Approved by Manager" )]
     [SuppressMessage( "Microsoft.Naming", "CA1720:IdentifiersShouldNotContainTypeNames", MessageId = "ulong", Justification = "Approved by Manager" )]
     public class TinterFactory
     {
+        /// <summary>
+        /// The tinter drives the dispenser software through the tinter COM server.
+        /// </summary>
+        public virtual ITinter CreateTinter()
+        {
+            return new EvreRo.Tinters.Tinter(new TinterComWrapper(new MR_TINTERLib.XRite_MR_Tinter()));
+        }
     }
 }

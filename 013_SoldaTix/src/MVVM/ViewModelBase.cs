@@ -111,6 +111,15 @@ namespace SoldaTix.MVVM
         }
 
         /// <summary>
+        /// Raises PropertyChanged for the property that the expression reads, e.g.
+        /// OnPropertyChanged(() => Name).
+        /// </summary>
+        protected void OnPropertyChanged<T>(System.Linq.Expressions.Expression<Func<T>> property)
+        {
+            OnPropertyChanged(((System.Linq.Expressions.MemberExpression)property.Body).Member.Name);
+        }
+
+        /// <summary>
         /// Both actions run synchronously on the dispatcher, and this call blocks until each has
         /// finished.
         /// </summary>

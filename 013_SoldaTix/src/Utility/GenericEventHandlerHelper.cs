@@ -11,7 +11,7 @@ namespace SoldaTix.Utility {
         }
     }
 
-    public class ActionHelper {
+    public static class ActionHelper {
         public static void FireAction(Action action) {
             var localAction = action;
             if (localAction != null) {
@@ -19,7 +19,7 @@ namespace SoldaTix.Utility {
             }
         }
 
-        public static void FireAction<T>(Action<T> action, T arg) {
+        public static void FireAction<T>(this Action<T> action, T arg) {
             var localAction = action;
             if (localAction != null) {
                 localAction(arg);

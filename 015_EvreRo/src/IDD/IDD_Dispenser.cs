@@ -38,7 +38,6 @@ namespace IDD
 	}
 
 	/// <exclude/>
-	[TypeIdentifier("262eb630-eae4-11d5-94f4-006097774187", "IDD.IDispenser2Events_OnDialogCloseEventHandler")]
 	public delegate void IDispenser2Events_OnDialogCloseEventHandler([In] int DialogId);
 
 	/// <exclude/>
@@ -63,7 +62,6 @@ namespace IDD
 
 	/// <exclude/>
 	[Guid("474FF873-A064-4334-A1D8-32495C64D07F")]
-	[TypeIdentifier("262eb630-eae4-11d5-94f4-006097774187", "IDD.TAmountUnit")]
 	public enum TAmountUnit
 	{
 		/// <summary>
@@ -75,7 +73,6 @@ namespace IDD
 
 	/// <exclude/>
 	[Guid("0241F19D-563F-4D74-B019-2720C8C5476E")]
-	[TypeIdentifier("262eb630-eae4-11d5-94f4-006097774187", "IDD.TCanState")]
 	public enum TCanState
 	{
 		/// <summary>
@@ -92,7 +89,6 @@ namespace IDD
 
 	/// <exclude/>
 	[Guid("47A46E3D-EB18-4757-9241-9BB7DE39586D")]
-	[TypeIdentifier("262eb630-eae4-11d5-94f4-006097774187", "IDD.TMessageIcon")]
 	public enum TMessageIcon
 	{
 		/// <summary>

@@ -4,17 +4,9 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using SoldaTix.Messaging;
 
 namespace Dalmelor.Correction.Formula
 {
-    public interface IMeasureMistintWindow
-    {
-        Dispatcher Dispatcher { get; }
-        bool? ShowDialog();
-        void Close();
-    }
-
     public partial class MeasureMistintWindow : IMeasureMistintWindow
     {
         public MeasureMistintWindow()

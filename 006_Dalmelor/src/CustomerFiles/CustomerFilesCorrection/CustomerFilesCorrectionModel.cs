@@ -119,7 +119,7 @@ namespace Dalmelor.CustomerFiles.CustomerFilesCorrection {
             // Every corrected result becomes a Correction item with an empty name. Its pigments
             // and cost both come from the default can result. Units per can depend only on the can
             // volume and the unit, so every result gets the same value.
-            return formulator.CorrectFromFormula(database, sample, targetReflectance, productSelections,
+            return formulator.CorrectFromFormula(_customerFilesModel.FormulaColorItem.ColorCollectionItem.Name, database, sample, targetReflectance, productSelections,
                                           GetSelectedProduct(_customerFilesModel.FormulaColorItem, productSelections),
                                           _customerFilesModel.ColorantFile, canSize,
                                           baseSelection,

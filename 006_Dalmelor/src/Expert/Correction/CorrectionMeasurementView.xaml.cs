@@ -16,7 +16,7 @@ namespace Dalmelor.Expert.Correction
         /// </summary>
         private void Grid_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            var viewModel = DataContext as Measurement.MeasurementViewModel;
+            var viewModel = DataContext as Dalmelor.Measurement.MeasurementViewModel;
             if (viewModel == null) return;
 
             viewModel.OnVisibilityChanged((bool) e.NewValue);
@@ -28,7 +28,7 @@ namespace Dalmelor.Expert.Correction
         /// </summary>
         private void ChangeApertureSizeToggleButton_Checked(object sender, RoutedEventArgs e)
         {
-            var viewModel = DataContext as Measurement.MeasurementViewModel;
+            var viewModel = DataContext as Dalmelor.Measurement.MeasurementViewModel;
             if (viewModel != null)
             {
                 viewModel.SmallSpotSizeCommand.Execute(sender);
@@ -37,7 +37,7 @@ namespace Dalmelor.Expert.Correction
 
         private void ChangeApertureSizeToggleButton_Unchecked(object sender, RoutedEventArgs e)
         {
-            var viewModel = DataContext as Measurement.MeasurementViewModel;
+            var viewModel = DataContext as Dalmelor.Measurement.MeasurementViewModel;
             if (viewModel != null)
             {
                 viewModel.LargeSpotSizeCommand.Execute(sender);

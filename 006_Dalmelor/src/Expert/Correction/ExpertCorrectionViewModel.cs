@@ -2,10 +2,8 @@ using System;
 using System.Drawing;
 using System.Linq;
 using Dalmelor.Measurement;
-using Wombat.Model;
 using Dalmelor.Properties;
 using InstrumentDrivers;
-using Wombat.Service;
 using SoldaTix;
 using SoldaTix.MVVM;
 

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using ColorLibWrapper.ColorSpace;
 using Dalmelor.Dispensers;
 using Dalmelor.Housekeeping;
-using Dalmelor.Housekeeping.Color;
 using Dalmelor.Housekeeping.Dispenser;
 using Dalmelor.Navigation;
 using SoldaTix;

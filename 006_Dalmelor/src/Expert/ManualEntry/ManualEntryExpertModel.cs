@@ -4,9 +4,6 @@ using System.Linq;
 using ColorLibWrapper.ColorSpace;
 using SoldaTix;
 using SoldaTix.CanSizes;
-using SoldaTix.ColorBase.Colorant;
-using SoldaTix.ColorBase.PigmentQuantity;
-using SoldaTix.ColorCollection;
 using SoldaTix.Paint;
 using SoldaTix.ProductOptions;
 using SoldaTix.Utility;
@@ -221,7 +218,7 @@ namespace Dalmelor.Expert.ManualEntry
 
         private string CreateBaseBarcode(string baseIdentifier, IDatabase paintline, IList<string> menuSelections)
         {
-            return GetBaseBarcodeReader(_galsaRio, paintline).GetBarcodeFor(menuSelections, baseIdentifier, GetSelectedCanSizeIndex(paintline, SelectedCanSizeItem));
+            return GetBaseBarcodeReader(_galsaRio, paintline).GetBarcodeFor(menuSelections, baseIdentifier, GetSelectedCanSizeIndex(paintline, SelectedCanSizeItem), false);
         }
 
         /// <summary>

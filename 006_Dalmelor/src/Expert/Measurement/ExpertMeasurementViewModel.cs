@@ -250,7 +250,7 @@ namespace Dalmelor.Expert.Measurement
                     // connection and may disconnect it when activation has lapsed.
                     UpdateSpotSizeSmallForCurrentStatus(isSpotSizeChangingAvailable);
                     break;
-                case EInstrumentActivationType.OnDemand:
+                case EInstrumentActivationType.UserOrDirect:
                     InitMeasurementUI(true, Strings.Measure, isSpotSizeChangingAvailable);
                     UpdateSpotSizeSmallForCurrentStatus(isSpotSizeChangingAvailable);
                     UpdateMeasurementViewForMeasurementActivatedStatus();
@@ -258,7 +258,7 @@ namespace Dalmelor.Expert.Measurement
                 case EInstrumentActivationType.User:
                     InitMeasurementUIForUser(isSpotSizeChangingAvailable);
                     break;
-                case EInstrumentActivationType.Manual:
+                case EInstrumentActivationType.UserAndDirect:
                     InitMeasurementUI(true, Strings.RetrieveMeasurement, isSpotSizeChangingAvailable);
                     UpdateSpotSizeSmallForCurrentStatus(isSpotSizeChangingAvailable);
                     break;

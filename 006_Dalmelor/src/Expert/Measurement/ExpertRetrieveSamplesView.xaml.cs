@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using HelpHelper;
 using SoldaTix.MVVM;
 using UserControl = System.Windows.Controls.UserControl;
 

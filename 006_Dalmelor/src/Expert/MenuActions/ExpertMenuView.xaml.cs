@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using HelpHelper;
 using UserControl = System.Windows.Controls.UserControl;
 
 namespace Dalmelor.Expert.MenuActions

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using GalsaRio.Services;
 
 namespace Dalmelor.Housekeeping.About
 {

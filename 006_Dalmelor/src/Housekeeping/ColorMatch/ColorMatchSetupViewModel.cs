@@ -177,19 +177,19 @@ namespace Dalmelor.Housekeeping.ColorMatch
         
         public bool BaseSelectTraditional
         {
-            get { return (_model.BaseSelectionMethod == EBaseSelectionMethod.Remill); }
+            get { return (_model.BaseSelectionMethod == EBaseSelectionMethod.Traditional); }
             set
             {
-                if (value) _model.BaseSelectionMethod = EBaseSelectionMethod.Remill;
+                if (value) _model.BaseSelectionMethod = EBaseSelectionMethod.Traditional;
             }
         }
         
         public bool BaseSelectFull
         {
-            get { return (_model.BaseSelectionMethod == EBaseSelectionMethod.ColorPoint); }
+            get { return (_model.BaseSelectionMethod == EBaseSelectionMethod.Full); }
             set
             {
-                if (value) _model.BaseSelectionMethod = EBaseSelectionMethod.ColorPoint;
+                if (value) _model.BaseSelectionMethod = EBaseSelectionMethod.Full;
             }
         }
 

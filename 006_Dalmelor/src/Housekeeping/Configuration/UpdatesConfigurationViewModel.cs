@@ -4,7 +4,6 @@ using log4net;
 using System.Windows;
 using System.Windows.Input;
 using SoldaTix;
-using SoldaTix.ItemData;
 using SoldaTix.MessageBox;
 using SoldaTix.MVVM;
 using SoldaTix.NetworkUpdates;

@@ -13,6 +13,7 @@ using SoldaTix.BusyIndicator;
 using SoldaTix.MVVM;
 using SoldaTix.Utility;
 using RelayCommand = SoldaTix.MVVM.RelayCommand;
+using Settings = Dalmelor.Properties.Settings;
 
 namespace Dalmelor.Housekeeping.CustomerFiles
 {
@@ -279,9 +280,9 @@ namespace Dalmelor.Housekeeping.CustomerFiles
                       
                 });
 
-            // Writes a backup to the backup folder before the restore starts. The ref argument
+            // Writes a backup to the backup folder before the restore starts. The out argument
             // receives that file's path for use in exceptionAction.
-            _manageDatabases.BackupDatabase(SelectedBackupPath, _backupDatabase, ref _backedUpDatabasefilePath);
+            _manageDatabases.BackupDatabase(SelectedBackupPath, _backupDatabase, out _backedUpDatabasefilePath);
 
             // Create a new thread for the restore operation so that we dont block the UI
             var restoreThread = new Thread(() =>_manageDatabases.RestoreDatabase(SelectedRestorePath, precentComplete, restoreCompleteAction,exceptionAction));

@@ -5,6 +5,7 @@ using Microsoft.SqlServer.Management.Common;
 using Microsoft.SqlServer.Management.Smo;
 using Dalmelor.Properties;
 using SoldaTix.Utility;
+using Settings = Dalmelor.Properties.Settings;
 
 namespace Dalmelor.Housekeeping.CustomerFiles
 {
@@ -64,7 +65,7 @@ namespace Dalmelor.Housekeeping.CustomerFiles
 		{
 			// The live database is backed up before anything is merged. The automatic backup path
 			// is used when it is set, and the manual path otherwise.
-			_manageDatabases.BackupDatabase(string.IsNullOrEmpty(Settings.Default.AUTO_BACKUP_CUSTOMER_DB_PATH) ? Settings.Default.BACKUP_CUSTOMER_DB_PATH : Settings.Default.AUTO_BACKUP_CUSTOMER_DB_PATH);
+			_manageDatabases.BackupDatabase(string.IsNullOrEmpty(Settings.Default.AUTO_BACKUP_CUSTOMER_DB_PATH) ? Settings.Default.BACKUP_CUSTOMER_DB_PATH : Settings.Default.AUTO_BACKUP_CUSTOMER_DB_PATH, null);
 			var totals = new CustomerFormulaTotalWrapper();
 			var server = new Server(new ServerConnection("localhost\\MELBEZA", "sa", "<SA_PASSWORD>"));
 			ServerConnection serverConnection;

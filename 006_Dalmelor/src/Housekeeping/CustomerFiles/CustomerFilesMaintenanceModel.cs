@@ -2,7 +2,6 @@ using System;
 using log4net;
 using Dalmelor.Properties;
 using GalsaRio.CustomerFiles;
-using GalsaRio.DaoExceptions;
 
 namespace Dalmelor.Housekeeping.CustomerFiles
 {

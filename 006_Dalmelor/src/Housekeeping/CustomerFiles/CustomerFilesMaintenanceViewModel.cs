@@ -44,7 +44,7 @@ namespace Dalmelor.Housekeeping.CustomerFiles
         public CustomerFilesMaintenanceViewModel(
             ICustomerFilesMaintenanceModel customerFilesMaintenanceModel,
             global::CustomerFiles.ManageDatabases manageDatabases, IMessageShower messageShower,
-            BusyIndicator.IBusyIndicator busyIndicator, ISettingsWrapper settingsWrapper)
+            SoldaTix.BusyIndicator.IBusyIndicator busyIndicator, ISettingsWrapper settingsWrapper)
             : base(busyIndicator, messageShower)
         {
             ClearAllEnabled = false;

@@ -9,7 +9,7 @@ using SoldaTix;
 using SoldaTix.BusyIndicator;
 using SoldaTix.MVVM;
 using SoldaTix.Utility;
-using RelayCommand = SoldaTix.Utility.RelayCommand;
+using RelayCommand = SoldaTix.MVVM.RelayCommand;
 
 namespace Dalmelor.Housekeeping.CustomerFiles
 {

@@ -14,20 +14,10 @@ using GalsaRio;
 using GalsaRio.CustomerFiles;
 using GalsaRio.MelbeZa;
 using EvreRo.Tinters;
-using MessageBoxImage = SoldaTix.MessageBoxImage;
-using MessageBoxOptions = SoldaTix.MessageBoxOptions;
-using MessageBoxResult = SoldaTix.MessageBoxResult;
 using Strings = Dalmelor.Properties.Strings;
 
 namespace Dalmelor.Housekeeping.Dispenser
 {
-    /// <summary>
-    /// ShowIDDConfigDialog creates its shower and file helper through the replaceable fields of
-    /// these delegate types.
-    /// </summary>
-    public delegate IIDDConfigShower CreateIDDConfigShowerHandler();
-    public delegate IFileUtils CreateFileUtilsHandler();
-
     // Model for IDetectOnSetup view
     public class DispenserSetupModel : IDispenserSetupModel
     {
@@ -137,7 +127,7 @@ namespace Dalmelor.Housekeeping.Dispenser
                 if (colorantsList != null)
                 {
                     colorants.AddRange(from p in colorantsList
-                                       select new DisplayPigment(p.ID, p.Color, p.ARGB, isAvailableForFormulation: true)
+                                       select new DisplayPigment(p.ID, p.Color, p.ARGB, true)
                                        {
                                            DatabasePart = database.Part,
                                            DatabaseVersion = database.Version,
@@ -172,9 +162,8 @@ namespace Dalmelor.Housekeeping.Dispenser
 
         public void ShowIDDConfigDialog(string fileNamePath)
         {
-            if (!CreateFileUtils().FileExist(fileNamePath, throwException: true))
+            if (!CreateFileUtils().FileExist(fileNamePath))
             {
-                // Reached only if FileExist returns false without throwing.
                 throw new FileNotFoundException(string.Format(Strings.IDDConfigFIleMissing, fileNamePath));
             }
             CreateIDDConfigShower().Show(fileNamePath);
@@ -325,20 +314,20 @@ namespace Dalmelor.Housekeeping.Dispenser
                     //No more info about Prisma Pro integrated protocol.  But I left this here for debugging
                     return false;
                 }
-                // Italtinto shows the integrated info whatever protocol text is selected.
-                if (protocolType == ProtocolType.Integrated && IsItalTinto(brand))
+                // Italtinto shows the remote info whatever protocol text is selected.
+                if (protocolType == ProtocolType.Remote && IsItalTinto(brand))
                 {
                     return true;
                 }
                 switch (protocolType)
                 {
-                    case ProtocolType.Driver:
+                    case ProtocolType.Integrated:
                         // Chameleon never shows the driver info.
                         return (selectedDispenserProtocol.Contains("Integrated") ||
                                 selectedDispenserProtocol.Contains("FM - XML") ||
                                 selectedDispenserProtocol.Contains("CPS Driver"))
                                && (brand != null && !brand.Equals("Chameleon"));
-                    case ProtocolType.Integrated:
+                    case ProtocolType.Remote:
                         return selectedDispenserProtocol.Contains("Harbil") ||
                                selectedDispenserProtocol.Contains("Miller") ||
                                selectedDispenserProtocol.Contains("Remote");

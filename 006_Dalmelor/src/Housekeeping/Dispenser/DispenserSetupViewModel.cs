@@ -368,7 +368,7 @@ namespace Dalmelor.Housekeeping.Dispenser
                 {
                     return "Visible";
                 }
-                if(!this._dispenserSetupModel.InfoVisible(ProtocolType.IDD, this._selectedDispenserBrand, this._selectedDispenserProtocol))
+                if(!this._dispenserSetupModel.InfoVisible(ProtocolType.Integrated, this._selectedDispenserBrand, this._selectedDispenserProtocol))
                 {
                     return "Hidden";
                 }
@@ -384,7 +384,7 @@ namespace Dalmelor.Housekeeping.Dispenser
                 {
                     return "Visible";
                 }
-                if (!this._dispenserSetupModel.InfoVisible(ProtocolType.IDD, this._selectedDispenserBrand, this._selectedDispenserProtocol))
+                if (!this._dispenserSetupModel.InfoVisible(ProtocolType.Integrated, this._selectedDispenserBrand, this._selectedDispenserProtocol))
                 {
                     return "Collapsed";
                 }
@@ -406,7 +406,7 @@ namespace Dalmelor.Housekeeping.Dispenser
         {
             get
             {
-                if (!this._dispenserSetupModel.InfoVisible(ProtocolType.XML, this._selectedDispenserBrand, this._selectedDispenserProtocol))
+                if (!this._dispenserSetupModel.InfoVisible(ProtocolType.Remote, this._selectedDispenserBrand, this._selectedDispenserProtocol))
                 {
                     return "Hidden";
                 }
@@ -418,7 +418,7 @@ namespace Dalmelor.Housekeeping.Dispenser
         {
             get
             {
-                if (!this._dispenserSetupModel.InfoVisible(ProtocolType.XML, this._selectedDispenserBrand, this._selectedDispenserProtocol))
+                if (!this._dispenserSetupModel.InfoVisible(ProtocolType.Remote, this._selectedDispenserBrand, this._selectedDispenserProtocol))
                 {
                     return "Collapsed";
                 }
@@ -430,7 +430,7 @@ namespace Dalmelor.Housekeeping.Dispenser
         {
             get
             {
-                if (!this._dispenserSetupModel.InfoVisible(ProtocolType.NTEP, this._selectedDispenserBrand, this._selectedDispenserProtocol))
+                if (!this._dispenserSetupModel.InfoVisible(ProtocolType.Direct, this._selectedDispenserBrand, this._selectedDispenserProtocol))
                 {
                     return "Hidden";
                 }
@@ -444,7 +444,7 @@ namespace Dalmelor.Housekeeping.Dispenser
             {
                 // Also hidden for any brand containing "Ital"; the brand must be non-null by the
                 // time this runs, since Contains is called on it.
-                if (!this._dispenserSetupModel.InfoVisible(ProtocolType.NTEP, this._selectedDispenserBrand, this._selectedDispenserProtocol) || this._selectedDispenserBrand.Contains("Ital"))
+                if (!this._dispenserSetupModel.InfoVisible(ProtocolType.Direct, this._selectedDispenserBrand, this._selectedDispenserProtocol) || this._selectedDispenserBrand.Contains("Ital"))
                 {
                     return "Hidden";
                 }
@@ -456,7 +456,7 @@ namespace Dalmelor.Housekeeping.Dispenser
         {
             get
             {
-                if (!this._dispenserSetupModel.InfoVisible(ProtocolType.NTEP, this._selectedDispenserBrand, this._selectedDispenserProtocol))
+                if (!this._dispenserSetupModel.InfoVisible(ProtocolType.Direct, this._selectedDispenserBrand, this._selectedDispenserProtocol))
                 {
                     return "Collapsed";
                 }

@@ -5,7 +5,6 @@ using SoldaTix;
 using SoldaTix.MVVM;
 using GalsaRio.MelbeZa;
 using EvreRo.Tinters;
-using EvreRo.Tinters.Canister;
 
 namespace Dalmelor.Housekeeping.Dispenser
 {

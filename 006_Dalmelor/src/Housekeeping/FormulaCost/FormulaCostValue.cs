@@ -129,7 +129,7 @@ namespace Dalmelor.Housekeeping.FormulaCost
         /// </summary>
         private void UpdateTheCostInfo()
         {
-            _melbeZaDao.UpdateColorant(_colorantValue.PigmentName, _colorantValue.ColorantSetName, _colorantValue.DatabasePart, _colorantValue.DatabaseVersion, _colorantValue.PigmentCost, _colorantValue.IsAvailableForFormulation ? "Y" : "N");
+            _melbeZaDao.UpdateColorant(_colorantValue);
         }
     }
 }

@@ -86,18 +86,18 @@ namespace Dalmelor.Housekeeping.Instruments
 
         public bool IsCurrentInstrumentiVue()
         {
-            return _settingsWrapper.CurrentlySelectedInstrument == InstrumentType.iVue;
+            return _settingsWrapper.CurrentlySelectedInstrument == InstrumentType.VS205;
         }
         /// <summary>
         /// Returns true for any known instrument whether or not the auto-connect succeeds; only
-        /// Unknown gives false. An existing connection is left as it is.
+        /// None gives false. An existing connection is left as it is.
         /// </summary>
         public bool ValidateConnectionToCurrentlySelectedInstrument()
         {
             var retVal = false;
 
             var driver = _settingsWrapper.CurrentlySelectedInstrument;
-            if (driver != InstrumentType.Unknown)
+            if (driver != InstrumentType.None)
             {
                 if (!_driverManager.IsConnectionCreated())
                     _driverManager.GetSpotDeviceAutoConnection(driver);
@@ -230,7 +230,7 @@ namespace Dalmelor.Housekeeping.Instruments
         {
             // Progress updates are offered only for white calibration on an iVue, going by the
             // driver's current type rather than the selected setting.
-            if (_driverManager.CurrentInstrumentType == InstrumentType.iVue && ECalibrationType.White == calibrationType)
+            if (_driverManager.CurrentInstrumentType == InstrumentType.VS205 && ECalibrationType.White == calibrationType)
                 return true;
 
             return false;

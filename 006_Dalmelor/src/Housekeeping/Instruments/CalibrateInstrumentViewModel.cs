@@ -398,12 +398,12 @@ namespace Dalmelor.Housekeeping.Instruments
          {
             // The status line stays up only for activation types where the user starts each
             // measurement on the instrument.
-            CalibrationStatusVisible = _calibrationActivationType == EInstrumentActivationType.UserMeasure ||
-                                   _calibrationActivationType == EInstrumentActivationType.UserMeasureiSwitchStrip;
+            CalibrationStatusVisible = _calibrationActivationType == EInstrumentActivationType.User ||
+                                   _calibrationActivationType == EInstrumentActivationType.UserAndDirect;
 
-            if (_calibrationActivationType == EInstrumentActivationType.UserMeasure && calibrationtype == ECalibrationType.White)
+            if (_calibrationActivationType == EInstrumentActivationType.User && calibrationtype == ECalibrationType.White)
             {
-               // The black instructions appear only after a white success in UserMeasure mode.
+               // The black instructions appear only after a white success in User mode.
                BlackCalInstructionsVisible = true;
             }
 
@@ -626,8 +626,8 @@ namespace Dalmelor.Housekeeping.Instruments
             // every second.
             _uiUpdateTimer.IsEnabled = false;
 
-            if (_calibrationActivationType == EInstrumentActivationType.UserMeasure ||
-                _calibrationActivationType == EInstrumentActivationType.UserMeasureiSwitchStrip)
+            if (_calibrationActivationType == EInstrumentActivationType.User ||
+                _calibrationActivationType == EInstrumentActivationType.UserAndDirect)
             {
                // Any step other than White polls for Black.
                if (_currentCal == ECalibrationType.White)
@@ -685,7 +685,7 @@ namespace Dalmelor.Housekeeping.Instruments
          _calibrationStarted = false;
          switch (_calibrationActivationType)
          {
-            case EInstrumentActivationType.UserMeasureiSwitchStrip:
+            case EInstrumentActivationType.UserAndDirect:
                WhiteCalButtonVisible = true;
                BlackCalButtonVisible = true;
                GrayCalButtonVisible = true;
@@ -695,14 +695,14 @@ namespace Dalmelor.Housekeeping.Instruments
                CalStatusText = _calWhiteUserMeasureString;
                break;
 
-            case EInstrumentActivationType.AutoMeasurement:
-            case EInstrumentActivationType.Internal:
+            case EInstrumentActivationType.Direct:
+            case EInstrumentActivationType.UserOrDirect:
                WhiteCalButtonVisible = true;
                BlackCalButtonVisible = true;
                GrayCalButtonVisible = true;
                WhiteCalInstructionsVisible = false;
                break;
-            case EInstrumentActivationType.DeviceDisplay:
+            case EInstrumentActivationType.InstrumentDisplay:
                WhiteCalButtonVisible = false;
                BlackCalButtonVisible = false;
                GrayCalButtonVisible = false;
@@ -714,7 +714,7 @@ namespace Dalmelor.Housekeeping.Instruments
                // for the user to press.
                StartCalibrating(ECalibrationType.DeviceDisplay.ToString());
                break;
-            case EInstrumentActivationType.UserMeasure:
+            case EInstrumentActivationType.User:
                WhiteCalButtonVisible = false;
                BlackCalButtonVisible = false;
                GrayCalButtonVisible = false;
@@ -751,8 +751,8 @@ namespace Dalmelor.Housekeeping.Instruments
          // Any earlier cancel is cleared so that errors from the new polling are reported again.
          _model.UserCancelled = false;
 
-         // A name not listed below leaves the type as NoCalibrationNeeded.
-         var type = ECalibrationType.NoCalibrationNeeded;
+         // A name not listed below leaves the type as Null (no calibration).
+         var type = ECalibrationType.Null;
          switch (calibrationType)
          {
             case "DeviceDisplay":
@@ -999,8 +999,8 @@ namespace Dalmelor.Housekeeping.Instruments
       private void StartCalibrating(string calType)
       {
          _model.UserCancelled = false;
-         // Unknown names fall through as NoCalibrationNeeded, the same mapping StartPolling uses.
-         var type = ECalibrationType.NoCalibrationNeeded;
+         // Unknown names fall through as Null, the same mapping StartPolling uses.
+         var type = ECalibrationType.Null;
          switch (calType)
          {
             case "White":
@@ -1161,7 +1161,7 @@ namespace Dalmelor.Housekeeping.Instruments
          {
             // With no connected instrument, the folder and file parts of the image path are empty.
             var instrument = _model.CurrentlyConnectedInstrument ?? "";
-            return string.Format("pack://application:,,,/ColorDesignerPLUS;component/Images/Calibration/{0}/CalWhite{0}Still.png", instrument);
+            return string.Format("pack://application:,,,/Dalmelor;component/Images/Calibration/{0}/CalWhite{0}Still.png", instrument);
          }
       }
 
@@ -1173,7 +1173,7 @@ namespace Dalmelor.Housekeeping.Instruments
          get
          {
             var instrument = _model.CurrentlyConnectedInstrument ?? "";
-            return string.Format("pack://application:,,,/ColorDesignerPLUS;component/Images/Calibration/{0}/CalBlack{0}Still.png", instrument);
+            return string.Format("pack://application:,,,/Dalmelor;component/Images/Calibration/{0}/CalBlack{0}Still.png", instrument);
          }
       }
 
@@ -1185,7 +1185,7 @@ namespace Dalmelor.Housekeeping.Instruments
          get
          {
             var instrument = _model.CurrentlyConnectedInstrument ?? "";
-            return string.Format("pack://application:,,,/ColorDesignerPLUS;component/Images/Calibration/{0}/CalGray{0}Still.png", instrument);
+            return string.Format("pack://application:,,,/Dalmelor;component/Images/Calibration/{0}/CalGray{0}Still.png", instrument);
          }
       }
 

@@ -24,7 +24,7 @@ namespace Dalmelor.Housekeeping.Instruments
 
         public bool IsCalibrationReady(ECalibrationType calibrationType)
         {
-            return calibrationType != ECalibrationType.INITIAL || (_waitSeconds <= 0);
+            return calibrationType != ECalibrationType.White || (_waitSeconds <= 0);
         }
 
         public void StartWaitTimer()

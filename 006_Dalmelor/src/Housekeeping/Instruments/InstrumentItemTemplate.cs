@@ -53,33 +53,33 @@ namespace Dalmelor.Housekeeping.Instruments
             switch (instrumentType)
             {
                 case InstrumentType.CA22:
-                    return new InstrumentItemTemplate("CA22", "pack://application:,,,/ColorDesignerPLUS;component/Images/Calibration/CA22/CA22.png");
+                    return new InstrumentItemTemplate("CA22", "pack://application:,,,/Dalmelor;component/Images/Calibration/CA22/CA22.png");
                 case InstrumentType.CF57:
-                    return new InstrumentItemTemplate("CF57", "pack://application:,,,/ColorDesignerPLUS;component/Images/Calibration/CF57/CF57.png");
+                    return new InstrumentItemTemplate("CF57", "pack://application:,,,/Dalmelor;component/Images/Calibration/CF57/CF57.png");
                 case InstrumentType.CFS57:
-                    return new InstrumentItemTemplate("CFS57", "pack://application:,,,/ColorDesignerPLUS;component/Images/Calibration/CFS57/CFS57.png");
-                case InstrumentType.CI4X00:
-                    return new InstrumentItemTemplate("Ci4100/Ci4200", "pack://application:,,,/ColorDesignerPLUS;component/Images/Calibration/CI4X00/CI4X00.png");
-                case InstrumentType.CI5X:
-                    return new InstrumentItemTemplate("Ci51/Ci52", "pack://application:,,,/ColorDesignerPLUS;component/Images/Calibration/CI5X/CI5X.png");
-                case InstrumentType.CI6X:
-                    return new InstrumentItemTemplate("Ci61/Ci62/Ci64", "pack://application:,,,/ColorDesignerPLUS;component/Images/Calibration/CI6X/CI6X.png");
+                    return new InstrumentItemTemplate("CFS57", "pack://application:,,,/Dalmelor;component/Images/Calibration/CFS57/CFS57.png");
+                case InstrumentType.Ci4x00:
+                    return new InstrumentItemTemplate("Ci4100/Ci4200", "pack://application:,,,/Dalmelor;component/Images/Calibration/CI4X00/CI4X00.png");
+                case InstrumentType.Ci5x:
+                    return new InstrumentItemTemplate("Ci51/Ci52", "pack://application:,,,/Dalmelor;component/Images/Calibration/CI5X/CI5X.png");
+                case InstrumentType.Ci6x:
+                    return new InstrumentItemTemplate("Ci61/Ci62/Ci64", "pack://application:,,,/Dalmelor;component/Images/Calibration/CI6X/CI6X.png");
                 case InstrumentType.MR552:
-                    return new InstrumentItemTemplate("552", "pack://application:,,,/ColorDesignerPLUS;component/Images/Calibration/MR552/MR552.png");
-                case InstrumentType.NONE:
-                    return new InstrumentItemTemplate(NoneInstrument, "pack://application:,,,/ColorDesignerPLUS;component/Images/NONE.png");
+                    return new InstrumentItemTemplate("552", "pack://application:,,,/Dalmelor;component/Images/Calibration/MR552/MR552.png");
+                case InstrumentType.None:
+                    return new InstrumentItemTemplate(NoneInstrument, "pack://application:,,,/Dalmelor;component/Images/NONE.png");
                 case InstrumentType.RM400:
-                    return new InstrumentItemTemplate("RM400", "pack://application:,,,/ColorDesignerPLUS;component/Images/Calibration/RM400/RM400.png");
+                    return new InstrumentItemTemplate("RM400", "pack://application:,,,/Dalmelor;component/Images/Calibration/RM400/RM400.png");
                 case InstrumentType.RM425:
-                    return new InstrumentItemTemplate("RM425", "pack://application:,,,/ColorDesignerPLUS;component/Images/Calibration/RM425/RM425.png");
+                    return new InstrumentItemTemplate("RM425", "pack://application:,,,/Dalmelor;component/Images/Calibration/RM425/RM425.png");
                 case InstrumentType.RM61:
-                    return new InstrumentItemTemplate("RM61", "pack://application:,,,/ColorDesignerPLUS;component/Images/Calibration/RM61/RM61.png");
+                    return new InstrumentItemTemplate("RM61", "pack://application:,,,/Dalmelor;component/Images/Calibration/RM61/RM61.png");
                 case InstrumentType.VS205:
-                    return new InstrumentItemTemplate("iVue", "pack://application:,,,/ColorDesignerPLUS;component/Images/Calibration/VS205/VS205.png");
-                case InstrumentType.VIRTUAL:
-                    return new InstrumentItemTemplate("Virtual", "pack://application:,,,/ColorDesignerPLUS;component/Images/Virtual.png");
-                case InstrumentType.EYEONE:
-                    return new InstrumentItemTemplate("EyeOne", "pack://application:,,,/ColorDesignerPLUS;component/Images/i1.png");
+                    return new InstrumentItemTemplate("iVue", "pack://application:,,,/Dalmelor;component/Images/Calibration/VS205/VS205.png");
+                case InstrumentType.Virtual:
+                    return new InstrumentItemTemplate("Virtual", "pack://application:,,,/Dalmelor;component/Images/Virtual.png");
+                case InstrumentType.EyeOne:
+                    return new InstrumentItemTemplate("EyeOne", "pack://application:,,,/Dalmelor;component/Images/i1.png");
                 default:
                     // Instrument types without a case here throw, so a new type needs entries in
                     // both methods.
@@ -100,11 +100,11 @@ namespace Dalmelor.Housekeeping.Instruments
                 case "CFS57":
                     return InstrumentType.CFS57;
                 case "Ci4100/Ci4200":
-                    return InstrumentType.CI4X00;
+                    return InstrumentType.Ci4x00;
                 case "Ci51/Ci52":
-                    return InstrumentType.CI5X;
+                    return InstrumentType.Ci5x;
                 case "Ci61/Ci62/Ci64":
-                    return InstrumentType.CI6X;
+                    return InstrumentType.Ci6x;
                 case "RM400":
                     return InstrumentType.RM400;
                 case "RM425":
@@ -114,9 +114,9 @@ namespace Dalmelor.Housekeeping.Instruments
                 case "iVue":
                     return InstrumentType.VS205;
                 case "Virtual":
-                    return InstrumentType.VIRTUAL;
+                    return InstrumentType.Virtual;
                 case "EyeOne":
-                    return InstrumentType.EYEONE;
+                    return InstrumentType.EyeOne;
                 case "552":
                     return InstrumentType.MR552;
                 default:
@@ -124,7 +124,7 @@ namespace Dalmelor.Housekeeping.Instruments
                     // under another language still maps to NONE.
                     if (instrumentItem.UserDeviceName.Equals("None") || instrumentItem.UserDeviceName.Equals(NoneInstrument))
                     {
-                        return InstrumentType.NONE;
+                        return InstrumentType.None;
                     }
                     throw new ApplicationException(string.Format("The device [{0}] is not a known device", instrumentItem.UserDeviceName));
             }

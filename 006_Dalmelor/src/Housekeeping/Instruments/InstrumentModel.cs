@@ -1,4 +1,3 @@
-using Dalmelor.Status.Spectrophotometer;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -40,7 +39,7 @@ namespace Dalmelor.Housekeeping.Instruments
         {
             // The "no instrument" entry always comes first, ahead of the driver's supported
             // devices, so the list is never empty.
-            var list = new List<IInstrumentItemTemplate>{_instrumentItemFactory.Create(InstrumentType.NoInstrumentSelected)};
+            var list = new List<IInstrumentItemTemplate>{_instrumentItemFactory.Create(InstrumentType.None)};
 
             list.AddRange(_instrumentDriverManager.GetSupportedSpotDevices().
                                                    Select(instrumentType => _instrumentItemFactory.Create(instrumentType)));
@@ -49,7 +48,7 @@ namespace Dalmelor.Housekeeping.Instruments
 
         public IEnumerable<IInstrumentItemTemplate> GetAvailablePortableInstruments()
         {
-            var list = new List<IInstrumentItemTemplate> { _instrumentItemFactory.Create(InstrumentType.NoInstrumentSelected) };
+            var list = new List<IInstrumentItemTemplate> { _instrumentItemFactory.Create(InstrumentType.None) };
 
             list.AddRange(_instrumentDriverManager.GetSupportedPortableDevices().
                                                    Select(instrumentType => _instrumentItemFactory.Create(instrumentType)));
@@ -63,7 +62,7 @@ namespace Dalmelor.Housekeeping.Instruments
         /// </summary>
         public void AttemptAutoConnection(InstrumentType instrumentValue)
         {
-            if (instrumentValue != InstrumentType.NoInstrumentSelected)
+            if (instrumentValue != InstrumentType.None)
                 _instrumentDriverManager.GetSpotDeviceAutoConnection(instrumentValue);
             else
                 _instrumentDriverManager.DestroyConnection();
@@ -75,7 +74,7 @@ namespace Dalmelor.Housekeeping.Instruments
         /// </summary>
         public void AttemptPortableAutoConnection(InstrumentType instrumentType)
         {
-            if (instrumentType != InstrumentType.NoInstrumentSelected)
+            if (instrumentType != InstrumentType.None)
                 _instrumentDriverManager.CreatePortableDeviceConnection(instrumentType);
             else
                 _instrumentDriverManager.DestroyPortableConnection();

@@ -886,7 +886,7 @@ namespace Dalmelor.Housekeeping.Instruments
                 _busyIndicatorViewModel.SetBusyIndicatorVisible(false);
                 _shower.ShowError(Strings.InstrumentConnectionError, e.Error.GetInstrumentDriverMessage());
 
-                _settingsWrapper.CurrentlySelectedInstrument = InstrumentType.NonInstrument;
+                _settingsWrapper.CurrentlySelectedInstrument = InstrumentType.None;
                 _settingsWrapper.Save();
                 ReloadConnectionStatusItems(true);
             }
@@ -910,7 +910,7 @@ namespace Dalmelor.Housekeeping.Instruments
                 _busyIndicatorViewModel.SetBusyIndicatorVisible(false);
                 _shower.ShowError(Strings.InstrumentConnectionError, e.Error.GetInstrumentDriverMessage());
 
-                _settingsWrapper.CurrentlySelectedPortableInstrument = InstrumentType.NonInstrument;
+                _settingsWrapper.CurrentlySelectedPortableInstrument = InstrumentType.None;
                 _settingsWrapper.Save();
                 ReloadConnectionStatusItems(false);
             }
@@ -1030,7 +1030,7 @@ namespace Dalmelor.Housekeeping.Instruments
 
             // NonInstrument hides everything and does not query the model. The status is written
             // to the backing field, so no status-change notification is raised on this path.
-            if (_instrumentTemplateFactory.CreateInstrumentType(instrumentItemTemplate) == InstrumentType.NonInstrument)
+            if (_instrumentTemplateFactory.CreateInstrumentType(instrumentItemTemplate) == InstrumentType.None)
             {
                 //None Instrument is selected, don't bother checking...
                 if (isTethered)

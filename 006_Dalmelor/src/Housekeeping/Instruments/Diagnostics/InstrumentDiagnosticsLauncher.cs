@@ -35,7 +35,7 @@ namespace Dalmelor.Housekeeping.Instruments.Diagnostics
 
             var viewModel = new InstrumentDiagnosticsViewModel(_driverManager, new BackgroundWorker(), _messageShower, _settingsWrapper.CurrentlySelectedInstrument);
             window.DataContext = viewModel;
-            TinterSelection.NoArgs viewCloseDelegate = window.Close;
+            Tinter.TinterSelection.NoArgs viewCloseDelegate = window.Close;
             viewModel.ViewClose += viewCloseDelegate;
             window.ShowDialog();
             // Detach the close handler and clear DataContext once the modal returns, so the view

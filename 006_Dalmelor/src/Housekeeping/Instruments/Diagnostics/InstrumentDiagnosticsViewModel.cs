@@ -66,10 +66,10 @@ namespace Dalmelor.Housekeeping.Instruments.Diagnostics
             // only on the instrument type.
             IsCfs57GridVisible = true;
 
-            IsCfs57GridVisible = (_currentlySelectedInstrument == InstrumentType.CF5_DIAGNOSTICS ||
-                                  _currentlySelectedInstrument == InstrumentType.CF7_DIAGNOSTICS);
+            IsCfs57GridVisible = (_currentlySelectedInstrument == InstrumentType.CF57 ||
+                                  _currentlySelectedInstrument == InstrumentType.CFS57);
 
-            IsIVueVisible = (_currentlySelectedInstrument == InstrumentType.INSTRUMENT_IVUE10);
+            IsIVueVisible = (_currentlySelectedInstrument == InstrumentType.VS205);
 
             // Only CF5/CF7 diagnostics types and the iVue 10 have a layout, so any other
             // instrument fails at construction rather than showing an empty screen.
@@ -230,7 +230,7 @@ namespace Dalmelor.Housekeeping.Instruments.Diagnostics
         #endregion
 
         // Event callback for close event
-        public event TinterSelection.NoArgs ViewClose;
+        public event Tinter.TinterSelection.NoArgs ViewClose;
 
         public void RunDiagnostics()
         {

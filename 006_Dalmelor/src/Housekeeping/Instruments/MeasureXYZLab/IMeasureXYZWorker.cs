@@ -3,9 +3,6 @@ using InstrumentDrivers.Measurement;
 
 namespace Dalmelor.Housekeeping.Instruments.MeasureXYZLab
 {
-    public delegate void OnMeasurementCompleteDelegate(IMeasurement measurement);
-    public delegate void OnErrorDelegate(Exception exception);
-
     // Always poll when calibrating
     public interface IMeasureXYZWorker
     {

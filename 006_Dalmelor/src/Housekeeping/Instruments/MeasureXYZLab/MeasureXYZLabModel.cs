@@ -42,7 +42,7 @@ namespace Dalmelor.Housekeeping.Instruments.MeasureXYZLab
 
         /// <summary>
         /// True for activation types where the user starts the measurement at the instrument;
-        /// DirectInstrument and DirectOrPower count as both user and software activated.
+        /// UserAndDirect and UserOrDirect count as both user and software activated.
         /// </summary>
         public bool IsUserActivated
         {
@@ -52,9 +52,9 @@ namespace Dalmelor.Housekeeping.Instruments.MeasureXYZLab
 
                 switch (activationType)
                 {
-                    case EInstrumentActivationType.Power:
-                    case EInstrumentActivationType.DirectInstrument:
-                    case EInstrumentActivationType.DirectOrPower:
+                    case EInstrumentActivationType.User:
+                    case EInstrumentActivationType.UserAndDirect:
+                    case EInstrumentActivationType.UserOrDirect:
                     {
                         return true;
                     }
@@ -79,8 +79,8 @@ namespace Dalmelor.Housekeeping.Instruments.MeasureXYZLab
                 switch (activationType)
                 {
                     case EInstrumentActivationType.Software:
-                    case EInstrumentActivationType.DirectInstrument:
-                    case EInstrumentActivationType.DirectOrPower:
+                    case EInstrumentActivationType.UserAndDirect:
+                    case EInstrumentActivationType.UserOrDirect:
                     {
                         return true;
                     }
@@ -94,7 +94,7 @@ namespace Dalmelor.Housekeeping.Instruments.MeasureXYZLab
 
         public bool IsUserDirect
         {
-            get { return (_instrumentDriverManager.GetMeasurementActivationType() == EInstrumentActivationType.DirectInstrument); }
+            get { return (_instrumentDriverManager.GetMeasurementActivationType() == EInstrumentActivationType.UserAndDirect); }
         }
 
         public event Action<IMeasurement> MeasurementComplete;

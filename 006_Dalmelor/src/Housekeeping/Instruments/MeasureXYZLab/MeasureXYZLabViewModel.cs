@@ -271,7 +271,7 @@ namespace Dalmelor.Housekeeping.Instruments.MeasureXYZLab
             DisconnectMeasurementAndWait();
         }
 
-        public event TinterSelection.NoArgs ViewClose;
+        public event Tinter.TinterSelection.NoArgs ViewClose;
 
         /// <summary>
         /// The flag stops any late outcome handler from starting a new poll after close.

@@ -33,7 +33,7 @@ namespace Dalmelor.Housekeeping.Instruments.MeasureXYZLab
             var viewModel = new MeasureXYZLabViewModel(model, _shower, new MeasureXYZWorker(model), busyIndicatorViewModel);
             view.BusyIndicator.DataContext = busyIndicatorViewModel;
             view.InstrumentCalibrateGrid.DataContext = viewModel;
-            TinterSelection.NoArgs viewCloseDelegate = view.Close;
+            Tinter.TinterSelection.NoArgs viewCloseDelegate = view.Close;
             viewModel.ViewClose += viewCloseDelegate;
             view.ShowDialog();
             // Detach the close handler and clear Owner and DataContext once the modal returns, so
