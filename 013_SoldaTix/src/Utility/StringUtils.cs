@@ -262,9 +262,16 @@ namespace SoldaTix.Utility
             return paintLines.Where(paintLine => !paintLine.IsEmpty()).Select(paintLine => paintLine.Trim()).ToList();
         }
 
+        /// <summary>
+        /// A value that was never set (null) reads as 0, as the paint-line parser's unset sub-units need.
+        /// </summary>
         private static float ToFloat(string source, IFormatProvider culture)
         {
             float value;
+            if (source == null)
+            {
+                return 0;
+            }
             if (!float.TryParse(source, NumberStyles.Float, culture, out value))
             {
                 throw NotConvertible(source, "float");

@@ -140,7 +140,6 @@ namespace EvreRo.Crf
 					if (canSizeIndex < 0)
 					{
 						logger.LogError("Can size index was less than 0.  Ignoring this formula", i, recordAsString);
-						_totalRecordsDiscarded++;
 						continue;
 					}
 

@@ -110,7 +110,7 @@ namespace Enterprise.Tests.RaimaNet
             Assert.Equal(firstColorant, formula == null ? null : formula.PigmentQuantities[0].MajorAmount + "|" + formula.PigmentQuantities[0].MinorAmount);
         }
 
-        [Fact(Skip = WpfTypes.Missing)]
+        [Fact]
         public void CreatesFormulaBookFromConverterData()
         {
             var path = Path.Combine(_folder.Path, "converted");

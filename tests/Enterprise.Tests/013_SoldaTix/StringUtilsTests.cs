@@ -65,12 +65,19 @@ namespace Enterprise.Tests.SoldaTix
         [Theory]
         [InlineData("abc")]
         [InlineData("")]
-        [InlineData(null)]
         public void TextThatIsNoNumberCannotBeConverted(string text)
         {
             Assert.Throws<InvalidCastException>(() => StringUtils.ToFloat(text));
             Assert.Throws<InvalidCastException>(() => StringUtils.ToInt(text));
             Assert.Equal(0, StringUtils.ToIntDefaultZero(text));
+        }
+
+        [Fact]
+        public void UnsetValueReadsAsZeroFloatButIsNoInt()
+        {
+            Assert.Equal(0f, StringUtils.ToFloat(null));
+            Assert.Throws<InvalidCastException>(() => StringUtils.ToInt(null));
+            Assert.Equal(0, StringUtils.ToIntDefaultZero(null));
         }
 
         [Theory]

@@ -29,9 +29,9 @@ namespace Enterprise.Tests.EvreRo
         public void Dispose() => _folder.Dispose();
 
         private static string CrfLine(string name, string number, string use, string canCode, string baseName, string colorants, string tail = "") =>
-            $"\"{name}\",\"{number}\",\"{use}\",\"FLAT\",\"\",\"\",{canCode},\"{baseName}\"," + colorants + string.Concat(Enumerable.Repeat(",,,,,", 7 - colorants.Split(',').Length / 5)) + "0" + tail;
+            $"\"{name}\",\"{number}\",\"{use}\",\"FLAT\",\"\",\"\",{canCode},\"{baseName}\"," + colorants + string.Concat(Enumerable.Repeat(",,,,,", 7 - colorants.Split(',').Length / 5)) + ",0" + tail;
 
-        [Fact(Skip = WpfTypes.Missing)]
+        [Fact]
         public void ReadsCrfFormulaBookAndDiscardsBadRecords()
         {
             var file = _folder.Write("book.crf", string.Join("\n",

@@ -129,7 +129,7 @@ namespace Enterprise.Tests.EvreRo
             Assert.Throws<Cxf3ParseException>(() => new PaintLineParser().ParseColoriMatchPaintLine(WritePaintLine(), EGeometry.GeometrySphereIncluded, logger));
         }
 
-        [Fact(Skip = WpfTypes.Missing)]
+        [Fact]
         public void ConvertsPaintLineFormulasForTheFormulaBook()
         {
             var logger = new RecordingLogger();

@@ -29,12 +29,3 @@ namespace Enterprise.Tests.EvreRo
         }
     }
 }
-
-namespace Enterprise.Tests.EvreRo
-{
-    internal static class WpfTypes
-    {
-        /// <summary>The job builds a SoldaTix.ColorCollectionItem, whose Visibility members need WPF's PresentationCore, which Mono lacks.</summary>
-        public const string Missing = "Needs WPF PresentationCore (ColorCollectionItem.DEVisible), which Mono does not have";
-    }
-}

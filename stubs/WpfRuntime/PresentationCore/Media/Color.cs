@@ -1,0 +1,20 @@
+// Stand-in for WPF's types under Mono (which has no PresentationCore): the colour value that
+// SoldaTix.Utility.ColorUtils.ToMediaColor builds (FromArgb) and GalsaRio's CustomerFormulaItem reads (R, G, B).
+namespace System.Windows.Media
+{
+    public struct Color
+    {
+        public byte A { get; set; }
+
+        public byte R { get; set; }
+
+        public byte G { get; set; }
+
+        public byte B { get; set; }
+
+        public static Color FromArgb(byte a, byte r, byte g, byte b)
+        {
+            return new Color { A = a, R = r, G = g, B = b };
+        }
+    }
+}
