@@ -29,12 +29,9 @@ namespace VALNEVIK_AutoDBUpdater
         private static readonly ILogger Log = LogManager.GetCurrentClassLogger();
         private readonly IMessageShower _messageBoxShower;
         private AutoUpdater _autoUpdater;
-        private int _seconds;
         private DispatcherTimer _dispatcherTimer;
         private AutoUpdateViewModel _autoUpdateViewModel;
-        private bool _timerEnabled;
-        private readonly DaoFactory _daoFactory;
-        private ISettingsWrapper _settingsWrapper;
+        private readonly MainWindowModel _mainWindowModel;
         private readonly CancellationTokenSource _cancellationTokenSource;
         private bool _valnevikRequiresRestart;
 
@@ -43,26 +40,7 @@ namespace VALNEVIK_AutoDBUpdater
             _messageBoxShower = new MessageBoxShower(this);
             _cancellationTokenSource = new CancellationTokenSource();
 
-            var settingsWrapper = new SettingsWrapper();
-            var colorLib = new ColorLib();
-            var colorMath16 = new ColorMath();
-            var eFormulaBookSchema = EFormulaBookSchema.MelbeZaAndIntelliMatch;
-
-            _daoFactory = new DaoFactory(
-                new FandeckColorFactory(colorLib, colorMath16, EColorMath16Illuminant.E_NONE),
-                settingsWrapper,
-                EApplicationType.VALNEVIKPlus,
-                eFormulaBookSchema,
-                new Cancelable(),
-                settingsWrapper.SelectedBarCodeSetForDatabase
-            );
-            SettingsHelper.SqlMaxRows = Dalmelor.Properties.Settings.Default.SqlMaxRows;
-            SettingsHelper.SqlConnectionTimeout = Dalmelor.Properties.Settings.Default.SqlConnectionTimeout;
-
-            var aesSecurity = new SimpleAES();
-            SettingsHelper.ConnectionCredentials = aesSecurity.DecryptString(Dalmelor.Properties.Settings.Default.ConnectionCredentials);            
-
-            _settingsWrapper = settingsWrapper;
+            _mainWindowModel = new MainWindowModel(Environment.GetCommandLineArgs());
 
             InitializeComponent();
         }
@@ -90,7 +68,7 @@ namespace VALNEVIK_AutoDBUpdater
 
             // Blocks until the status dialog closes, so the restart and Close come only after the
             // update work.
-            StatusMessageBox.ShowDialog(new StatusMessageBoxViewModel(), _autoUpdater, new AutoUpdateModel(), _cancellationTokenSource, _autoUpdater.AvailableUpdates.Count, _valnevikRequiresRestart, App.FedInCulture);
+            StatusMessageBox.ShowDialog(new StatusMessageBoxViewModel(), _autoUpdater, new AutoUpdateModel(), _cancellationTokenSource, _autoUpdater.AvailableUpdates.Count, _valnevikRequiresRestart, CommandLineFlags.FedInCulture);
             if (_valnevikRequiresRestart)
             {
                 Process.Start(WombatConstants.ValnevikExePath);
@@ -100,15 +78,7 @@ namespace VALNEVIK_AutoDBUpdater
 
         private void dispatcherTimer_Tick(object sender, EventArgs e)
         {
-            // Each tick takes one second off; e.g. 301 shows 300 down to 0, and the tick after 0
-            // starts the update.
-            if (_seconds > 0)
-            {
-                _seconds--;
-                var text = string.Format(Strings.AutoUpdateCountdownTimer, _seconds);
-                _autoUpdateViewModel.StatusUpdateText = text;
-            }
-            else
+            if (!_mainWindowModel.CountDown())
             {
                 // Stops first so no further tick fires while the modal update runs.
                 _dispatcherTimer.Stop();
@@ -162,7 +132,7 @@ namespace VALNEVIK_AutoDBUpdater
 
         private void AutoUpdateViewModelOnStatusBoxClosed(object sender, EventArgs eventArgs)
         {
-            if (_timerEnabled)
+            if (_mainWindowModel.TimerEnabled)
             {
                 // Restarts the countdown only in /timerstart mode and keeps the remaining seconds.
                 _dispatcherTimer.Start();
@@ -188,45 +158,13 @@ namespace VALNEVIK_AutoDBUpdater
             });
 
             //Check that web service is not down
-            if (!CanWebServiceBeReached())
+            if (!_mainWindowModel.CanWebServiceBeReached())
             {
                 _messageBoxShower.ShowError(Strings.NoInternetMessage, Strings.NoInternet);
                 Environment.Exit(0);
             }
 
-            var aspNet = new AspNetRegIisService.AspNetRegIisService();
-            // The key is exported to a file, read into the service locator, then deleted, so the
-            // file exists only between these steps.
-            aspNet.ExportRsaPpkContainer(WombatConstants.CDPRSAPPKContainerName, WombatConstants.CDPRSAPPKFile);
-
-            if (File.Exists(WombatConstants.CDPRSAPPKFile))
-            {
-                Log.Info("Key file was created successfully. Reading file.");
-                var rsaPpkFromFile = File.ReadAllText(WombatConstants.CDPRSAPPKFile);
-                Log.Info($"Key file read. As a security feature the key will not be output. Is key empty? {string.IsNullOrWhiteSpace(rsaPpkFromFile)}");
-                ServiceLocator.Instance.RsaPpk = rsaPpkFromFile;
-                File.Delete(WombatConstants.CDPRSAPPKFile);
-                Log.Info("Deleting key file after usage.");
-            }
-            else
-            {
-                Log.Info("Key file could not be created.");
-            }
-
-            Log.Info("Initializing AutoUpdater");
-            _autoUpdater = new AutoUpdater(_daoFactory.CreateInstalledDatabasesDao(),
-                                            _settingsWrapper.AutoUpdateWebService,
-                                            ServiceLocator.Instance.RsaPpk,
-                                            _settingsWrapper.AutoUpdateKeyWebService,
-                                            true)
-            {
-                ForceUpdate = Environment.GetCommandLineArgs().Any(item => item.Equals("/repair")),
-                IncludeVALNEVIKUpdates = App.IncludeVALNEVIKUpdates
-            };
-            if (Environment.GetCommandLineArgs().Any(item => item.Equals("/timerstart")))
-            {
-                _timerEnabled = true;
-            }
+            _autoUpdater = _mainWindowModel.CreateAutoUpdater();
             try
             {
                 Log.Info("Determining database changes");
@@ -241,22 +179,9 @@ namespace VALNEVIK_AutoDBUpdater
                 Environment.Exit(0);
             }
 
-            Log.Info("Initializing AutoUpdateViewModel");
-            _autoUpdateViewModel = new AutoUpdateViewModel(new AutoUpdateModel(), _autoUpdater, _messageBoxShower, true, App.FedInCulture);
+            _autoUpdateViewModel = _mainWindowModel.CreateAutoUpdateViewModel(_messageBoxShower);
             _autoUpdateViewModel.StatusBoxOpened += AutoUpdateViewModelOnStatusBoxOpened;
             _autoUpdateViewModel.StatusBoxClosed += AutoUpdateViewModelOnStatusBoxClosed;
-
-            _settingsWrapper = new SettingsWrapper();
-
-            // The countdown length comes from the application's user settings; the default is 301
-            // seconds.
-            _seconds = Convert.ToInt32(GetUpdateTimer());
-
-            var text = string.Format(Strings.AutoUpdateCountdownTimer, _seconds);
-            if (_timerEnabled)
-            {
-                _autoUpdateViewModel.StatusUpdateText = text;
-            }
 
             // Always created, even without /timerstart, because RunUpdater and the status box
             // handlers call Stop on it.
@@ -264,75 +189,12 @@ namespace VALNEVIK_AutoDBUpdater
             _dispatcherTimer.Tick += dispatcherTimer_Tick;
             _dispatcherTimer.Interval = new TimeSpan(0, 0, 1);
 
-            if (_timerEnabled)
+            if (_mainWindowModel.TimerEnabled)
             {
                 _dispatcherTimer.Start();
             }
             // Called last so the view model and timer exist before RunUpdater reads them.
             RunUpdater(this);
-        }
-
-        private int GetUpdateTimer()
-        {
-            // delay by 5 minutes
-            var timer = 301;
-
-            var appDataDirectory = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-            // The trailing separator lets Replace strip the parent path and leave the bare folder
-            // name for the prefix test.
-            appDataDirectory = Path.Combine(appDataDirectory, @"AlraLio,_Inc") + @"\";
-
-            // Throws DirectoryNotFoundException when this folder does not exist.
-            var directories = Directory.GetDirectories(appDataDirectory).ToList();
-
-            var valnevikDirectory = directories.FirstOrDefault(d=>d.Replace(appDataDirectory, string.Empty).StartsWith("ColorDesignerPLUS.exe", StringComparison.OrdinalIgnoreCase));
-            if(!string.IsNullOrWhiteSpace(valnevikDirectory))
-            {
-                var valnevikVersion = FileVersionInfo.GetVersionInfo(WombatConstants.ValnevikExePath).FileVersion;
-                var userConfigFilePath = Path.Combine(valnevikDirectory, valnevikVersion, "user.config");
-                if (File.Exists(userConfigFilePath))
-                {
-                    var lines = File.ReadAllLines(userConfigFilePath).ToList();
-                    var line = lines.FirstOrDefault(l => l.Trim().Contains("AutoUpdateDelayTimer"));
-                    // The setting's value is assumed to sit on the line after its name, as in
-                    // "<value>120</value>"; if no line matches, the index is -1 and line 0 is read
-                    // instead.
-                    var lineIndex = lines.IndexOf(line);
-                    var nextLine = lines[lineIndex + 1];
-                    // A failed parse sets timer to 0, so an unreadable value starts the update at
-                    // the first tick.
-                    int.TryParse(nextLine.Replace("<value>", string.Empty).Replace("</value>", string.Empty).Trim(), out timer);
-                }
-                else
-                {
-                    return timer;
-                }
-            }
-
-            return timer;
-        }
-
-        private bool CanWebServiceBeReached()
-        {
-            try
-            {
-                var webRequest = WebRequest.CreateHttp(_settingsWrapper.AutoUpdateWebService);
-                // Waits up to 15 seconds, so an unreachable service delays startup by at most that
-                // much per request.
-                webRequest.Timeout = 15 * 1000;
-                var webResponse = webRequest.GetResponse();
-                return true;
-            }
-            catch(WebException webEx)
-            {
-                // A protocol error such as 404 or 500 still means the server replied, so the
-                // service counts as reachable; only transport failures return false.
-                if (webEx.Status == WebExceptionStatus.Pending || webEx.Status == WebExceptionStatus.Success || webEx.Status == WebExceptionStatus.ProtocolError)
-                {
-                    return true;
-                }
-                return false;
-            }
         }
     }
 }

@@ -296,6 +296,16 @@ public interface ISettingsWrapper
     ECustomCanSizeUnit CustomCanSizeUnit { get; set; }
 
     /// <summary>
+    /// Gets the URL of the auto-update web service.
+    /// </summary>
+    string AutoUpdateWebService { get; }
+
+    /// <summary>
+    /// Gets the URL of the auto-update key web service.
+    /// </summary>
+    string AutoUpdateKeyWebService { get; }
+
+    /// <summary>
     /// This lets outside code raise PaintLineListChanged, since C# lets only the declaring class
     /// invoke an event.
     /// </summary>

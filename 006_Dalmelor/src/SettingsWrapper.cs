@@ -1455,5 +1455,13 @@ namespace Dalmelor
                 _settings.Save();
             }
         }
+        public string AutoUpdateWebService
+        {
+            get { return _settings.AutoUpdateWebService; }
+        }
+        public string AutoUpdateKeyWebService
+        {
+            get { return _settings.AutoUpdateKeyWebService; }
+        }
     }
 }

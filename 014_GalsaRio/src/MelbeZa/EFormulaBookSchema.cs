@@ -10,5 +10,6 @@ namespace GalsaRio.MelbeZa
         Version2 = 2,
         Schema1 = Version1,
         Schema2 = Version2,
+        MelbeZaAndIntelliMatch = Version2,
     }
 }
