@@ -102,7 +102,7 @@ namespace Dalmelor
         public void UpdateRaimaFormulaBooks()
         {
             Log.Info("Update passed on command line. Updating formula book information");
-
+            UseConnectionSettings();
 
 
             ColorLib colorLib = new ColorLib();
@@ -129,6 +129,18 @@ namespace Dalmelor
 
             Log.Info("Update is complete, shutting down.");
             
+        }
+
+        /// <summary>
+        /// Hands the server, login and limits of the settings to the data layer (SettingsHelper),
+        /// which every database connection reads.
+        /// </summary>
+        private static void UseConnectionSettings()
+        {
+            SettingsHelper.ConnectionString = Dalmelor.Properties.Settings.Default.ConnectionString;
+            SettingsHelper.ConnectionCredentials = new SimpleAES().DecryptString(Dalmelor.Properties.Settings.Default.ConnectionCredentials);
+            SettingsHelper.SqlMaxRows = Dalmelor.Properties.Settings.Default.SqlMaxRows;
+            SettingsHelper.SqlConnectionTimeout = Dalmelor.Properties.Settings.Default.SqlConnectionTimeout;
         }
 
         /// <summary>
@@ -204,7 +216,7 @@ namespace Dalmelor
 
       
 
-        private static CustomerFilesCorrectionLauncher InitializeCustomerFilesCorrectionLauncher(IInstrumentDriverManager driverManager, ISettingsWrapper settingsWrapper, IMessageShower messageBoxShower, 
+        private static CustomerFilesCorrectionLauncher InitializeCustomerFilesCorrectionLauncher(Window mainWindow, IInstrumentDriverManager driverManager, ISettingsWrapper settingsWrapper, IMessageShower messageBoxShower, 
             BusyIndicatorViewModel busyIndicatorViewModel, SpotSizeModel spotSizeModel, CalibrationLauncher calibrationLauncher, ICorrectFormulaModel correctFormulaModel, 
             Formulation.FormulatorFactory formulatorFactory, ICustomerFilesModel customerFilesModel, IFormulaCostCalc formulaCostCalc, 
             IInstalledDatabasesDao installedDatabasesDao, IMeasurementConditionsValidator measurementConditionsValidator)
@@ -223,7 +235,7 @@ namespace Dalmelor
 
             
             return new CustomerFilesCorrectionLauncher(
-                MainWindow.Instance,
+                mainWindow,
                 messageBoxShower,
                 measurementModel,
                 measureMistintViewModel,
@@ -306,7 +318,7 @@ namespace Dalmelor
         }
 
         private static void InitializeMenuActionsMVVM(
-            MainWindow window, 
+            WombatApplicationGraph wombat, 
             ISettingsWrapper settingsWrapper, 
             IMessageShower messageShower, 
             CapsureRetrieverLauncher capsureLauncher,
@@ -324,11 +336,11 @@ namespace Dalmelor
                                                                 colorHarmonyLauncher,
                 expertMeasurementConnection, messageShower);
 
-            window.ExpertMenuActionView.DataContext = menuActionsViewModel;
+            wombat.MenuActionsViewModel = menuActionsViewModel;
 
         }
 
-        private static INavigationModeInitializer InitializeExpertMVVM(MainWindow window,
+        private static INavigationModeInitializer InitializeExpertMVVM(WombatApplicationGraph wombat, Window mainWindow, ISetFocus expertView,
                                                          IDaoFactory daoFactory,
                                                          ColorCollectionFactory colorCollectionFactory,
                                                          IPaintLineFactory paintLineFactory,
@@ -375,7 +387,7 @@ namespace Dalmelor
                                                                       calibrationLauncher, formulaModel,
                                                                       expertConnectionControllerContainer, 
                                                                       colorHarmonyLauncher);
-            window.ExpertView.FormulaResultsView.DataContext = formulaResultsViewModel;
+            wombat.ExpertFormulaResultsViewModel = formulaResultsViewModel;
 
 
             // These two subscriptions link the formula results and the formula model in both
@@ -387,7 +399,7 @@ namespace Dalmelor
             var expertModel = new ExpertModel(daoFactory, colorCollectionFactory, paintLineFactory, formulatorFactory,
                 formulaResultsModel, settingsWrapper, paletteSearch, linker);
             var measurementAverager = new MeasurementAveragerLauncher(spotSizeModel, settingsWrapper, 
-                calibrationLauncher,window, expertModel.OnMeasurementCompleted, driverManager, measurementConditionsValidator);
+                calibrationLauncher,mainWindow, expertModel.OnMeasurementCompleted, driverManager, measurementConditionsValidator);
 
             var averager = new MeasurementAverager();
             // This measurement model uses the averager constructor, unlike the per-screen models
@@ -400,15 +412,15 @@ namespace Dalmelor
                                                               busyIndicatorViewModel, 
                                                               calibrationLauncher,
                                                               measurementAverager);
-            window.ExpertView.ExpertMeasurementView.DataContext = expertMeasurementViewModel;
+            wombat.ExpertMeasurementViewModel = expertMeasurementViewModel;
             
-            var sampler = new RetrieveSamplesLauncher(MainWindow.Instance, new RetrieveSamplesModel(driverManager, settingsWrapper), messageShower);
+            var sampler = new RetrieveSamplesLauncher(mainWindow, new RetrieveSamplesModel(driverManager, settingsWrapper), messageShower);
 
 
             
             var expertRetrieveSamplesViewModel = new ExpertRetrieveSamplesViewModel(measurementModel, sampler, messageShower, busyIndicatorViewModel);
 
-            window.ExpertView.RetrieveSamplesView.DataContext = expertRetrieveSamplesViewModel;
+            wombat.ExpertRetrieveSamplesViewModel = expertRetrieveSamplesViewModel;
             expertModel.SelectedFormulaChanged += formulaModel.OnSelectedFormulaChanged;
             // Completed measurements from both this model and the averager launcher go to
             // expertModel.OnMeasurementCompleted.
@@ -421,19 +433,19 @@ namespace Dalmelor
                                                       formulaResultsHolder,
                                                       customerFilesViewModel,
                                                       expertConnectionControllerContainer,  
-                                                      window.ExpertView,
+                                                      expertView,
                                                       cancelable);
             // OnFormulaChanged is subscribed to both the customer-files view-model helper and the
             // model, so a change raised by both is handled twice.
             customerFilesViewModel.CustomerFilesSelectedFormulaChanged += expertViewModel.OnFormulaChanged;
             customerFilesModel.CustomerFilesSelectedFormulaChanged += expertViewModel.OnFormulaChanged;
-            window.ExpertView.DataContext = expertViewModel;
+            wombat.ExpertViewModel = expertViewModel;
             formulaViewModel.SaveFormula += expertViewModel.OnSaveFormula;
             expertMeasurementViewModel.MeasurementTriggered += expertViewModel.OnMeasurementStarted;
             expertCorrectionCompletedModel.ExpertCorrectionCompleted += expertViewModel.OnCorrectionSelectionsCompleted;
 
             // now that we are done initializing this one, make sure the menu actions get it
-            InitializeMenuActionsMVVM(window, settingsWrapper, messageShower, capsureRetrieverLauncher,
+            InitializeMenuActionsMVVM(wombat, settingsWrapper, messageShower, capsureRetrieverLauncher,
                 expertViewModel, paintTipsLauncher, colorHarmonyWithGetSourceLauncher, expertMeasurementViewModel);
 
             // The containers are filled only here, so anything resolving through them before this
@@ -446,7 +458,7 @@ namespace Dalmelor
         }
 
         private static INavigationModeInitializer InitializeNoviceColorHarmonyMVVM(
-            MainWindow window,
+            WombatApplicationGraph wombat,
             IMessageShower shower,
             SpotSizeModel spotSizeModel,
             ISettingsWrapper settingsWrapper,
@@ -467,19 +479,19 @@ namespace Dalmelor
 
             var measurementViewModel = new MeasurementViewModel(measurementModel, shower, calibrationLauncher, busyIndicatorViewModel);
 
-            window.ColorHarmonyView.MeasureColorView.DataContext = measurementViewModel;
+            wombat.ColorHarmonyMeasurementViewModel = measurementViewModel;
 
             var harmonySearchColorModel = new HarmonySearchColorModel(colorCollectionFactory, galsaRio, melbeZaDao);
             var harmonySearchColorViewModel = new HarmonySearchColorViewModel(harmonySearchColorModel, shower,
                                                                               busyIndicatorViewModel);
 
-            window.ColorHarmonyView.LookupColorView.DataContext = harmonySearchColorViewModel;
+            wombat.HarmonySearchColorViewModel = harmonySearchColorViewModel;
 
           
 
             var harmonyViewModel = new ColorHarmonyViewModel(harmonyModel, shower, busyIndicatorViewModel, printerLauncher);
 
-            window.ColorHarmonyView.HarmonyView.DataContext = harmonyViewModel;
+            wombat.ColorHarmonyViewModel = harmonyViewModel;
 
             // Combines the measurement and lookup sources with the shared harmony model. This
             // per-screen measurement model is the one bound to MeasureColorView.
@@ -487,12 +499,12 @@ namespace Dalmelor
                                                                 harmonyModel, settingsWrapper, colorLib);
 
             var colorHarmonyViewModel = new NoviceColorHarmonyViewModel(colorHarmonyModel, shower);
-            window.ColorHarmonyView.DataContext = colorHarmonyViewModel;
+            wombat.NoviceColorHarmonyViewModel = colorHarmonyViewModel;
             settingsWrapper.ColorCollectionListChanged += harmonySearchColorViewModel.OnColorCollectionListChanged;
             return colorHarmonyModel;
         }
 
-        private static LookupColorModel InitializeLookupColorMVVM(MainWindow window,
+        private static LookupColorModel InitializeLookupColorMVVM(WombatApplicationGraph wombat,
                                                                   IMessageShower messageBoxShower,
                                                                   ISettingsWrapper settingsWrapper,
                                                                   IBusyIndicator busyIndicatorViewModel,
@@ -520,13 +532,13 @@ namespace Dalmelor
             // Both collection-list and paint-line-list changes refresh the same handler.
             settingsWrapper.ColorCollectionListChanged += lookupColorViewModel.OnColorCollectionListChanged;
             settingsWrapper.PaintLineListChanged += lookupColorViewModel.OnColorCollectionListChanged;
-            window.NoviceView.LookupColorView.DataContext = lookupColorViewModel;
+            wombat.LookupColorViewModel = lookupColorViewModel;
             lookupColorModel.SelectedFormulaChanged += formulaModel.OnSelectedFormulaChanged;
             return lookupColorModel;
         }
 
         private static MeasureColorModel InitializeMeasureColorMVVM(
-            MainWindow window,
+            WombatApplicationGraph wombat,
             IMessageShower messageBoxShower, 
             ISettingsWrapper settingsWrapper, 
             ColorLib colorLib,
@@ -547,7 +559,7 @@ namespace Dalmelor
             var measurementViewModel = new MeasurementViewModel(measurementModel,
                                                                messageBoxShower, calibrationLauncher, busyIndicatorViewModel);
 
-            window.NoviceView.MeasureColorView.MeasurementView.DataContext = measurementViewModel;
+            wombat.MeasureColorMeasurementViewModel = measurementViewModel;
             var measureColorModel = new MeasureColorModel(fandeckModelHelper, colorLib, settingsWrapper, formulaResultsModel);
             measurementModel.MeasurementCompleted += measureColorModel.OnMeasurementCompleted;
             measurementModel.MeasurementTaken += measureColorModel.OnMeasurementTaken;
@@ -555,13 +567,13 @@ namespace Dalmelor
             var measureColorViewModel = new MeasureColorViewModel(measureColorModel, messageBoxShower, busyIndicatorViewModel, new BackgroundWorker(), customerFilesViewModelHelper);
             measureColorModel.SelectedFormulaChanged += formulaModel.OnSelectedFormulaChanged;
             formulaViewModel.SaveFormula += measureColorViewModel.OnSaveFormula;
-            window.NoviceView.MeasureColorView.DataContext = measureColorViewModel;
+            wombat.MeasureColorViewModel = measureColorViewModel;
 
             return measureColorModel;
         }
 
         private static PaletteSearchModel InitializePaletteSearchMVVM(
-            MainWindow window,
+            WombatApplicationGraph wombat,
             IMessageShower messageBoxShower,
             ISettingsWrapper settingsWrapper,
             SpotSizeModel spotSizeModel,
@@ -586,7 +598,7 @@ namespace Dalmelor
             var measurementModel = new MeasurementModel(spotSizeModel,settingsWrapper, driverManager, measurementConditionsValidator);
 
             var measurementViewModel = new MeasurementViewModel(measurementModel, messageBoxShower, calibrationLauncher, busyIndicatorViewModel);
-            window.NoviceView.PaletteSearchView.MeasurementView.DataContext = measurementViewModel;
+            wombat.PaletteSearchMeasurementViewModel = measurementViewModel;
             var palleteSearchHelper = new PaletteSearchHelper(colorMath16, colorLib, settingsWrapper);
             var paletteFormulationHelper = new PaletteFormulationHelper(paletteSearchFormulationOptionsHelper, daoFactory.CreateGalsaRio(true), paintLineFactory, linker, settingsWrapper);
             var paletteSearchModel = new PaletteSearchModel(daoFactory, colorCollectionFactory, linker,
@@ -595,7 +607,7 @@ namespace Dalmelor
                 formulaResultsModel, settingsWrapper, new ReflectanceSetFactory(), paletteFormulationHelper);
             viewModel = new PaletteSearchViewModel(paletteSearchModel, busyIndicatorViewModel, messageBoxShower, customerFilesViewModelHelper);
             formulaViewModel.SaveFormula += viewModel.OnSaveFormula;
-            window.NoviceView.PaletteSearchView.DataContext = viewModel;
+            wombat.PaletteSearchViewModel = viewModel;
             measurementModel.MeasurementCompleted += paletteSearchModel.OnMeasurementCompleted;
             paletteSearchModel.SelectedFormulaChanged += formulaModel.OnSelectedFormulaChanged;
             formulaModel.CanSizeChanged += paletteSearchModel.OnCanSizeChanged;
@@ -603,7 +615,7 @@ namespace Dalmelor
         }
 
         private static CorrectionModel InitializeFormulaCorrectionMVVM(
-            MainWindow window,
+            WombatApplicationGraph wombat,
             MessageBoxShower messageBoxShower,
             SettingsWrapper settingsWrapper, 
             ColorLib colorLib,
@@ -624,7 +636,7 @@ namespace Dalmelor
 
             var measurementViewModel = new MeasurementViewModel(
                 measurementModel, messageBoxShower, calibrationLauncher, busyIndicatorViewModel);
-            window.NoviceView.CorrectionView.MeasurementView.DataContext = measurementViewModel;
+            wombat.CorrectionMeasurementViewModel = measurementViewModel;
             // Passes null for the third helper argument, the same as the manual-entry lookup
             // helper does.
             var lookupColorModelHelper = new LookupColorModelHelper(daoFactory, paintLineFactory, null, formulatorFactory,
@@ -637,11 +649,11 @@ namespace Dalmelor
             measurementModel.MeasurementTaken += correctionModel.OnMeasurementTaken;
             var correctionViewModel = new CorrectionViewModel(correctionModel, messageBoxShower, busyIndicatorViewModel, new BackgroundWorker(), customerFilesViewModelHelper);
             correctionModel.SelectedFormulaChanged += formulaModel.OnSelectedFormulaChanged;
-            window.NoviceView.CorrectionView.DataContext = correctionViewModel;
+            wombat.CorrectionViewModel = correctionViewModel;
             return correctionModel;
         }
 
-        private static void InitializeFlyinMenusMVVM(MainWindow window,
+        private static void InitializeFlyinMenusMVVM(WombatApplicationGraph wombat,
                                                      INavigationModel navigationModel,
                                                      InstrumentDriverManager driverManager,
                                                      ISettingsWrapper settingsWrapper, ITinterSelection tinterSelection,
@@ -680,12 +692,12 @@ namespace Dalmelor
                 dispenserMaintenanceLauncher,
                 busyIndicatorViewModel, expertMeasurementConnection, 
                 messageBoxShower);
-            window.FlyInMenusView.DataContext = flyinMenusViewModel;
+            wombat.FlyinMenusViewModel = flyinMenusViewModel;
             // Closing from the flyin menus shuts down with exit code 0.
             flyinMenusViewModel.RequestClose += () => shutdownAction(0);
         }
 
-        private static HomeMenuModel InitializeHomeMenuMVVM(MainWindow window,
+        private static HomeMenuModel InitializeHomeMenuMVVM(WombatApplicationGraph wombat,
                                                             INavigationModel navigationModel,
                                                             InstrumentDriverManager driverManager,
                                                             ISettingsWrapper settingsWrapper,
@@ -711,7 +723,7 @@ namespace Dalmelor
             
             var aboutWombatViewModel = new AboutWombatViewModel(aboutWombatModel);
             var licenseStatusLauncher = new LicenseStatusLauncher(activationStatus, messageBoxShower, raimaDao, settingsWrapper);
-            window.HousekeepingView.AboutWombatView.DataContext = aboutWombatViewModel;
+            wombat.AboutWombatViewModel = aboutWombatViewModel;
             var homeMenuViewModel = new HomeMenuViewModel(
                 homemenuModel,
                 calibrationLauncher,
@@ -725,8 +737,8 @@ namespace Dalmelor
             var installedOptionsViewModel = new InstalledOptionsViewModel(installedOptionsModel, messageBoxShower);
             activationChangedNotifier.ActivationChanged += installedOptionsViewModel.InitView;
 
-            window.HousekeepingView.AboutWombatView.InstalledOptionsView.DataContext = installedOptionsViewModel;
-            window.HomeMenuView.DataContext = homeMenuViewModel;
+            wombat.InstalledOptionsViewModel = installedOptionsViewModel;
+            wombat.HomeMenuViewModel = homeMenuViewModel;
             // Both the normal close and the forced close shut down with exit code 0.
             homeMenuViewModel.RequestClose += () => shutdownAction(0);
             homeMenuViewModel.ForceClose += () => shutdownAction(0);
@@ -736,7 +748,7 @@ namespace Dalmelor
             return homemenuModel;
         }
 
-        private static ManualEntryModel InitializeManualEntryMVVM(MainWindow window,
+        private static ManualEntryModel InitializeManualEntryMVVM(WombatApplicationGraph wombat,
             PaintLineFactory paintLineFactory, 
             DaoFactory daoFactory, 
             Formulation.FormulatorFactory formulator,
@@ -769,8 +781,8 @@ namespace Dalmelor
             formulaModel.ReloadFormulaValuesInView += formulaEditorModel.OnReloadFormula;
             formulaEditorModel.FormulaChanged += formulaEditorViewModel.LoadPigmentValuesInView;
             var manualEntryViewModel = new ManualEntryViewModel(manualEntryModel, messageBoxShower, busyIndicator, customerFilesViewModel);
-            window.NoviceView.ManualEntryView.DataContext = manualEntryViewModel;
-            window.NoviceView.ManualEntryView.FormulaEditorControl.DataContext = formulaEditorViewModel;
+            wombat.ManualEntryViewModel = manualEntryViewModel;
+            wombat.ManualEntryFormulaEditorViewModel = formulaEditorViewModel;
 
             return manualEntryModel;
         }
@@ -1170,12 +1182,35 @@ namespace Dalmelor
         }
 
         /// <summary>
-        /// Builds the whole program: the DAOs and the database conversion (with progress on the
-        /// splash), the instrument web service and driver, the main window and every screen's
-        /// model and view model, and the navigation between them. Returns null when a database
-        /// cannot be converted. A thread started here finishes the start once the window is shown.
+        /// Starts the program. The program is built without WPF by <see cref="LoadDatabases"/> (before
+        /// the main window exists), <see cref="BuildServices"/> and <see cref="BuildScreens"/>; this
+        /// part only creates the main window, gives each of its views its view model and applies kiosk
+        /// mode. Returns null when a
+        /// database cannot be converted. A thread started by BuildScreens finishes the start once the
+        /// window is shown.
         /// </summary>
         public MainWindow LoadWombatApplication(IProgress progressUpdater, Action<int> shutdownAction, ManualResetEvent waitOnWindowShowEvent, Application application)
+        {
+            var wombat = LoadDatabases(progressUpdater);
+            if (wombat == null)
+            {
+                return null;
+            }
+            var window = new MainWindow();
+            BuildServices(wombat, window);
+            BuildScreens(wombat, window, window.ExpertView, shutdownAction, waitOnWindowShowEvent);
+            SetDataContexts(window, wombat);
+            UpdateForKioskMode(wombat.SettingsWrapper, new ShutdownKeyInterceptor());
+            return window;
+        }
+
+        /// <summary>
+        /// The start up to the main window: settings, the DAOs for the schema in use, the formula
+        /// books and fandecks brought to that schema (with progress on the splash), the instrument web
+        /// service and driver manager. Returns null, after telling the user, when a database cannot be
+        /// converted.
+        /// </summary>
+        public WombatApplicationGraph LoadDatabases(IProgress progressUpdater)
         {
             Log.Info("Loading application");
             var fileUtils = new FileUtils();
@@ -1183,6 +1218,7 @@ namespace Dalmelor
             var colorMath = new ColorMath();
             var settingsWrapper = new SettingsWrapper();
             var cancelable = new Cancelable();
+            UseConnectionSettings();
             var daoFactory = new DaoFactory(new FandeckColorFactory(colorLib, colorMath, EColorMath16Illuminant.D65),
                 settingsWrapper, EApplicationType.WCP, GetFormulaBookSchema(), cancelable, settingsWrapper.SelectedBarCodeSetForDatabase);
             var installedDatabasesDao = daoFactory.CreateInstalledDatabasesDao();
@@ -1211,13 +1247,31 @@ namespace Dalmelor
             {
                 Log.Error("The instrument web service did not respond");
             }
-            var spotSizeModel = new SpotSizeModel(driverManager);
+            return new WombatApplicationGraph
+            {
+                FileUtils = fileUtils, ColorLib = colorLib, ColorMath = colorMath, SettingsWrapper = settingsWrapper, Cancelable = cancelable,
+                DaoFactory = daoFactory, InstalledDatabasesDao = installedDatabasesDao, RaimaDao = raimaDao,
+                CalibrationWaitTimer = calibrationWaitTimer, DriverManager = driverManager, SpotSizeModel = new SpotSizeModel(driverManager)
+            };
+        }
 
-            var window = new MainWindow();
-            var messageBoxShower = new MessageBoxShower(window);
+        /// <summary>
+        /// The services the screens share (data access, formulation, customer files, licence,
+        /// tinter, printers, calibration) and the navigation model with the launchers it opens. Needs
+        /// no WPF: the main window is only handed on as the owner of the dialogs.
+        /// </summary>
+        public void BuildServices(WombatApplicationGraph wombat, Window mainWindow)
+        {
+            var fileUtils = wombat.FileUtils;
+            var settingsWrapper = wombat.SettingsWrapper;
+            var daoFactory = wombat.DaoFactory;
+            var installedDatabasesDao = wombat.InstalledDatabasesDao;
+            var calibrationWaitTimer = wombat.CalibrationWaitTimer;
+            var driverManager = wombat.DriverManager;
+            var spotSizeModel = wombat.SpotSizeModel;
+            var messageBoxShower = new MessageBoxShower(mainWindow);
             var messageShowerFactory = new MessageBoxShowerFactory();
             var busyIndicatorViewModel = new BusyIndicatorViewModel();
-            window.BusyUserControl.DataContext = busyIndicatorViewModel;
 
             var galsaRio = daoFactory.CreateGalsaRio(true);
             var melbeZaDao = MelbeZaDaoFactory.CreateMelbeZaDao();
@@ -1233,10 +1287,10 @@ namespace Dalmelor
             var manageDatabases = new global::CustomerFiles.ManageDatabases(fileUtils);
             var activationStatus = new ActivationStatus();
             var activationChangedNotifier = new ActivationChangedNotifier(settingsWrapper, activationStatus);
-            var tinter = new EvreRo.Tinters.Tinter();
+            var tinter = new TinterFactory().CreateTinter();
             var canisterSettings = new CanisterSettings(settingsWrapper);
             var tinterUtility = new TinterUtility(settingsWrapper, canisterSettings);
-            var tinterSelection = new TinterSelection(window, new TinterSelectionViewModel(settingsWrapper, tinterUtility));
+            var tinterSelection = new TinterSelection(mainWindow, new TinterSelectionViewModel(settingsWrapper, tinterUtility));
             var printer = new Printer(customerFilesDao);
             var labelPrinterLauncher = new LabelPrinterLauncher(printer, messageBoxShower, settingsWrapper);
             var harmonyPrinterLauncher = new HarmonyLabelPrinterLauncher(printer, messageBoxShower, settingsWrapper);
@@ -1261,12 +1315,83 @@ namespace Dalmelor
             var navigationModel = new NavigationModel(settingsWrapper, expertCorrectionLauncher, driverManager, paintLineFactory,
                 manualEntryExpertViewLauncher, paintLineGeometryFilter, installedDatabasesDao);
 
+            wombat.MessageBoxShower = messageBoxShower;
+            wombat.BusyIndicatorViewModel = busyIndicatorViewModel;
+            wombat.GalsaRio = galsaRio;
+            wombat.MelbeZaDao = melbeZaDao;
+            wombat.Linker = linker;
+            wombat.ColorCollectionFactory = colorCollectionFactory;
+            wombat.PaintLineFactory = paintLineFactory;
+            wombat.FormulaCostCalc = formulaCostCalc;
+            wombat.FormulatorFactory = formulatorFactory;
+            wombat.CustomerFilesDao = customerFilesDao;
+            wombat.ManageDatabases = manageDatabases;
+            wombat.ActivationStatus = activationStatus;
+            wombat.ActivationChangedNotifier = activationChangedNotifier;
+            wombat.Tinter = tinter;
+            wombat.CanisterSettings = canisterSettings;
+            wombat.TinterUtility = tinterUtility;
+            wombat.TinterSelection = tinterSelection;
+            wombat.LabelPrinterLauncher = labelPrinterLauncher;
+            wombat.HarmonyPrinterLauncher = harmonyPrinterLauncher;
+            wombat.CalibrationLauncher = calibrationLauncher;
+            wombat.LinkedColorCollections = linkedColorCollections;
+            wombat.MeasurementConditionsValidator = measurementConditionsValidator;
+            wombat.DispenserSetupModel = dispenserSetupModel;
+            wombat.ColorantSets = colorantSets;
+            wombat.NavigationModel = navigationModel;
+        }
+
+        /// <summary>
+        /// Builds every screen's model and view model and the launchers they open, registers each
+        /// screen's model for its navigation mode, and starts the thread that finishes the start once
+        /// the window is shown. Needs no WPF: the main window is only handed on as the owner of the
+        /// dialogs, and the expert view as the expert screen's focus target; the view models are left
+        /// in the graph for the views.
+        /// </summary>
+        public void BuildScreens(WombatApplicationGraph wombat, Window mainWindow, ISetFocus expertView, Action<int> shutdownAction, WaitHandle waitOnWindowShowEvent)
+        {
+            var fileUtils = wombat.FileUtils;
+            var colorLib = wombat.ColorLib;
+            var colorMath = wombat.ColorMath;
+            var settingsWrapper = wombat.SettingsWrapper;
+            var cancelable = wombat.Cancelable;
+            var daoFactory = wombat.DaoFactory;
+            var installedDatabasesDao = wombat.InstalledDatabasesDao;
+            var raimaDao = wombat.RaimaDao;
+            var driverManager = wombat.DriverManager;
+            var spotSizeModel = wombat.SpotSizeModel;
+            var messageBoxShower = wombat.MessageBoxShower;
+            var busyIndicatorViewModel = wombat.BusyIndicatorViewModel;
+            var galsaRio = wombat.GalsaRio;
+            var melbeZaDao = wombat.MelbeZaDao;
+            var linker = wombat.Linker;
+            var colorCollectionFactory = wombat.ColorCollectionFactory;
+            var paintLineFactory = wombat.PaintLineFactory;
+            var formulaCostCalc = wombat.FormulaCostCalc;
+            var formulatorFactory = wombat.FormulatorFactory;
+            var customerFilesDao = wombat.CustomerFilesDao;
+            var manageDatabases = wombat.ManageDatabases;
+            var activationStatus = wombat.ActivationStatus;
+            var activationChangedNotifier = wombat.ActivationChangedNotifier;
+            var tinter = wombat.Tinter;
+            var canisterSettings = wombat.CanisterSettings;
+            var tinterUtility = wombat.TinterUtility;
+            var tinterSelection = wombat.TinterSelection;
+            var labelPrinterLauncher = wombat.LabelPrinterLauncher;
+            var harmonyPrinterLauncher = wombat.HarmonyPrinterLauncher;
+            var calibrationLauncher = wombat.CalibrationLauncher;
+            var linkedColorCollections = wombat.LinkedColorCollections;
+            var measurementConditionsValidator = wombat.MeasurementConditionsValidator;
+            var dispenserSetupModel = wombat.DispenserSetupModel;
+            var colorantSets = wombat.ColorantSets;
+            var navigationModel = wombat.NavigationModel;
+
             // The formula screen, the formula results every novice screen shares, and the
             // formula editor and mistint measurement the results open.
             var formulaResultsHolder = FormulaResultsVisiblityHolder.Instance;
             var formulaModel = new FormulaModel(daoFactory, paintLineFactory, settingsWrapper, customerFilesDao, formulaCostCalc);
             var formulaViewModel = new FormulaViewModel(formulaModel, messageBoxShower, labelPrinterLauncher, formulaResultsHolder);
-            window.FormulaView.DataContext = formulaViewModel;
             var formulaResultsModel = new FormulaResultsModel(formulatorFactory, settingsWrapper, paintLineFactory, driverManager, formulaCostCalc);
             formulaResultsModel.SelectedFormulaChanged += formulaModel.OnSelectedFormulaChanged;
             formulaModel.CostCanSizeChanged += formulaResultsModel.OnCanSizeChange;
@@ -1286,20 +1411,20 @@ namespace Dalmelor
             var paletteSearchRematchConsumer = new RematchConsumerContainer();
             var customerFilesModel = new CustomerFilesModel(customerFilesDao, formulaModel, formulaResultsModel, navigationModel,
                 paintLineFactory, daoFactory, settingsWrapper);
+            customerFilesModel.FormulaChanged += formulaModel.OnSelectedFormulaChanged;
+            customerFilesModel.FormulaCustomerDaoDetailsChanged += formulaModel.OnSelectedFormulaCustomerFileInfoChanged;
+            customerFilesModel.ResetFormulaViewCanSize = formulaModel.ResetCanSize;
             var customerFilesFormulaEditorModel = new CustomerFilesFormulaEditorModel(new PigmentQuantityComparer(), galsaRio);
             var customerFilesFormulaEditorControlViewModel = new FormulaEditorControlViewModel(customerFilesFormulaEditorModel, messageBoxShower, colorantSets);
             var customerFilesViewModel = new CustomerFilesViewModel(customerFilesModel, messageBoxShower,
                 new FormulaEditorLauncher(customerFilesFormulaEditorModel, messageBoxShower, paintLineFactory,
                     new FormulaEditorWindowViewModel(customerFilesFormulaEditorModel, messageBoxShower, customerFilesFormulaEditorControlViewModel),
                     customerFilesFormulaEditorControlViewModel, formulaModel),
-                InitializeCustomerFilesCorrectionLauncher(driverManager, settingsWrapper, messageBoxShower, busyIndicatorViewModel, spotSizeModel,
+                InitializeCustomerFilesCorrectionLauncher(mainWindow, driverManager, settingsWrapper, messageBoxShower, busyIndicatorViewModel, spotSizeModel,
                     calibrationLauncher, correctFormulaModel, formulatorFactory, customerFilesModel, formulaCostCalc, installedDatabasesDao,
                     measurementConditionsValidator),
                 new RematchLauncher(navigationModel, expertModelRematchContainer, measureColorRematchConsumer, paletteSearchRematchConsumer, settingsWrapper),
                 busyIndicatorViewModel);
-            window.CustomerView.DataContext = customerFilesViewModel;
-            window.ExpertView.CustomerFilesView.DataContext = customerFilesViewModel;
-            window.NoviceView.CustomerFilesView.DataContext = customerFilesViewModel;
             var customerFilesViewModelHelper = new CustomerFilesViewModelHelper(customerFilesViewModel);
 
             // The screens.
@@ -1318,36 +1443,36 @@ namespace Dalmelor
             var fandeckModelHelper = new LookupColorModelHelper(daoFactory, paintLineFactory, linker, formulatorFactory, settingsWrapper, new FandeckLookupModelConstants());
             var paletteSearchModelHelper = new LookupColorModelHelper(daoFactory, paintLineFactory, linker, formulatorFactory, settingsWrapper, new PaletteSearchModelConstants());
 
-            var homeMenuModel = InitializeHomeMenuMVVM(window, navigationModel, driverManager, settingsWrapper, colorCollectionFactory,
+            var homeMenuModel = InitializeHomeMenuMVVM(wombat, navigationModel, driverManager, settingsWrapper, colorCollectionFactory,
                 paintLineFactory, raimaDao, calibrationLauncher, spotSizeModel, busyIndicatorViewModel, messageBoxShower, activationStatus,
                 activationChangedNotifier, installedDatabasesDao, shutdownAction, measurementConditionsValidator);
-            var lookupColorModel = InitializeLookupColorMVVM(window, messageBoxShower, settingsWrapper, busyIndicatorViewModel, formulaModel,
+            var lookupColorModel = InitializeLookupColorMVVM(wombat, messageBoxShower, settingsWrapper, busyIndicatorViewModel, formulaModel,
                 formulaViewModel, formulaResultsModel, daoFactory, colorCollectionFactory, fandeckModelHelper, customerFilesViewModelHelper, paintLineFactory);
-            var measureColorModel = InitializeMeasureColorMVVM(window, messageBoxShower, settingsWrapper, colorLib, busyIndicatorViewModel,
+            var measureColorModel = InitializeMeasureColorMVVM(wombat, messageBoxShower, settingsWrapper, colorLib, busyIndicatorViewModel,
                 formulaModel, fandeckModelHelper, spotSizeModel, calibrationLauncher, customerFilesViewModelHelper, formulaViewModel,
                 formulaResultsModel, driverManager, measurementConditionsValidator);
             PaletteSearchViewModel paletteSearchViewModel;
-            var paletteSearchModel = InitializePaletteSearchMVVM(window, messageBoxShower, settingsWrapper, spotSizeModel, calibrationLauncher,
+            var paletteSearchModel = InitializePaletteSearchMVVM(wombat, messageBoxShower, settingsWrapper, spotSizeModel, calibrationLauncher,
                 busyIndicatorViewModel, daoFactory, colorCollectionFactory, linker, colorMath, colorLib,
                 new PaletteSearchLookupFormulaModelHelper(daoFactory.CreateFormulaBookDao()), fandeckModelHelper, paletteSearchModelHelper,
                 formulaResultsModel, customerFilesViewModelHelper, formulaViewModel, formulaModel, paintLineFactory, out paletteSearchViewModel,
                 driverManager, measurementConditionsValidator);
-            var correctionModel = InitializeFormulaCorrectionMVVM(window, messageBoxShower, settingsWrapper, colorLib, daoFactory,
+            var correctionModel = InitializeFormulaCorrectionMVVM(wombat, messageBoxShower, settingsWrapper, colorLib, daoFactory,
                 busyIndicatorViewModel, paintLineFactory, formulaModel, formulatorFactory, spotSizeModel, calibrationLauncher,
                 formulaResultsModel, customerFilesViewModelHelper, driverManager, measurementConditionsValidator);
-            var manualEntryModel = InitializeManualEntryMVVM(window, paintLineFactory, daoFactory, formulatorFactory, settingsWrapper,
+            var manualEntryModel = InitializeManualEntryMVVM(wombat, paintLineFactory, daoFactory, formulatorFactory, settingsWrapper,
                 messageBoxShower, formulaModel, navigationModel, busyIndicatorViewModel, formulaResultsModel, customerFilesViewModelHelper, colorantSets);
-            var colorHarmonyNoviceModel = InitializeNoviceColorHarmonyMVVM(window, messageBoxShower, spotSizeModel, settingsWrapper,
+            var colorHarmonyNoviceModel = InitializeNoviceColorHarmonyMVVM(wombat, messageBoxShower, spotSizeModel, settingsWrapper,
                 driverManager, calibrationLauncher, busyIndicatorViewModel, colorCollectionFactory, galsaRio, colorLib, colorHarmonyModel,
                 harmonyPrinterLauncher, melbeZaDao, measurementConditionsValidator);
-            var expertModel = InitializeExpertMVVM(window, daoFactory, colorCollectionFactory, paintLineFactory, formulatorFactory,
+            var expertModel = InitializeExpertMVVM(wombat, mainWindow, expertView, daoFactory, colorCollectionFactory, paintLineFactory, formulatorFactory,
                 messageBoxShower, busyIndicatorViewModel, formulaModel, settingsWrapper, driverManager, formulaEditorLauncher,
                 measureMistintLauncher, calibrationLauncher, formulaResultsHolder, spotSizeModel, capsureRetrieverLauncher, linker, colorLib,
                 colorMath, new PaletteSearchHelper(colorMath, colorLib, settingsWrapper), paintTipsLauncher, formulaViewModel,
                 customerFilesViewModelHelper, formulaCostCalc, navigationModel, expertConnectionContainer, expertModelRematchContainer,
                 navigationModel, colorHarmonyLauncher, colorHarmonyWithGetSourceLauncher, cancelable, customerFilesModel,
                 measurementConditionsValidator);
-            InitializeFlyinMenusMVVM(window, navigationModel, driverManager, settingsWrapper, tinterSelection, tinterUtility, raimaDao,
+            InitializeFlyinMenusMVVM(wombat, navigationModel, driverManager, settingsWrapper, tinterSelection, tinterUtility, raimaDao,
                 new LoginLauncher(settingsWrapper, messageBoxShower), new MeasureXYZViewLauncher(driverManager, messageBoxShower),
                 calibrationLauncher, new InstrumentDiagnosticsLauncher(driverManager, messageBoxShower, settingsWrapper),
                 busyIndicatorViewModel, tinter, activationStatus, activationChangedNotifier, canisterSettings, messageBoxShower,
@@ -1357,38 +1482,37 @@ namespace Dalmelor
 
             var noviceModel = new NoviceModel();
             navigationModel.CurrentModeChanged += noviceModel.OnCurrentModeChanged;
-            window.NoviceView.DataContext = new NoviceViewModel(noviceModel);
+            wombat.NoviceViewModel = new NoviceViewModel(noviceModel);
 
             // Housekeeping and its tabs.
             var housekeepingViewModel = new HousekeepingViewModel(settingsWrapper);
             navigationModel.CurrentModeChanged += housekeepingViewModel.OnCurrentModeChanged;
-            window.HousekeepingView.DataContext = housekeepingViewModel;
-            var housekeepingView = window.HousekeepingView;
-            housekeepingView.SetupOptionsView.DataContext = new SetupOptionsViewModel(new SetupOptionsModel(settingsWrapper, activationStatus));
-            housekeepingView.WorkingOptionsView.DataContext = new WorkingOptionsViewModel(new WorkingOptionsModel(settingsWrapper, activationStatus), messageBoxShower);
-            housekeepingView.InstrumentView.DataContext = new InstrumentViewModel(new InstrumentModel(driverManager), settingsWrapper, messageBoxShower, busyIndicatorViewModel);
+            wombat.HousekeepingViewModel = housekeepingViewModel;
+            wombat.SetupOptionsViewModel = new SetupOptionsViewModel(new SetupOptionsModel(settingsWrapper, activationStatus));
+            wombat.WorkingOptionsViewModel = new WorkingOptionsViewModel(new WorkingOptionsModel(settingsWrapper, activationStatus), messageBoxShower);
+            wombat.InstrumentViewModel = new InstrumentViewModel(new InstrumentModel(driverManager), settingsWrapper, messageBoxShower, busyIndicatorViewModel);
             var dispenserSetupViewModel = new DispenserSetupViewModel(dispenserSetupModel, messageBoxShower, settingsWrapper);
-            housekeepingView.DispenserSetupView.DataContext = dispenserSetupViewModel;
-            housekeepingView.PrinterSetupView.DataContext = new PrinterSetupViewModel(new PrinterSetupModel(new PrinterInfo(), settingsWrapper),
+            wombat.DispenserSetupViewModel = dispenserSetupViewModel;
+            wombat.PrinterSetupViewModel = new PrinterSetupViewModel(new PrinterSetupModel(new PrinterInfo(), settingsWrapper),
                 messageBoxShower, settingsWrapper, tinterUtility, new LabelTemplateUtility());
-            housekeepingView.ColorMatchSetupView.DataContext = new ColorMatchSetupViewModel(new ColorMatchSetupModel(settingsWrapper, activationStatus), messageBoxShower);
-            housekeepingView.ColorHarmonySetupView.DataContext = new Housekeeping.ColorHarmony.ColorHarmonySetupViewModel(new Housekeeping.ColorHarmony.ColorHarmonySetupModel(colorCollectionFactory,
+            wombat.ColorMatchSetupViewModel = new ColorMatchSetupViewModel(new ColorMatchSetupModel(settingsWrapper, activationStatus), messageBoxShower);
+            wombat.ColorHarmonySetupViewModel = new Housekeeping.ColorHarmony.ColorHarmonySetupViewModel(new Housekeeping.ColorHarmony.ColorHarmonySetupModel(colorCollectionFactory,
                 settingsWrapper, melbeZaDao), messageBoxShower, settingsWrapper);
-            housekeepingView.BarcodesSetupView.DataContext = new BarCodesSetupViewModel(new BarCodesSetupModel(settingsWrapper, paintLineFactory, galsaRio), messageBoxShower);
-            housekeepingView.FormulaCostView.DataContext = new FormulaCostViewModel(dispenserSetupModel, melbeZaDao, messageBoxShower, settingsWrapper);
-            housekeepingView.CustomerFilesMaintenanceView.DataContext = new CustomerFilesMaintenanceViewModel(new CustomerFilesMaintenanceModel(customerFilesDao),
+            wombat.BarcodesSetupViewModel = new BarCodesSetupViewModel(new BarCodesSetupModel(settingsWrapper, paintLineFactory, galsaRio), messageBoxShower);
+            wombat.FormulaCostViewModel = new FormulaCostViewModel(dispenserSetupModel, melbeZaDao, messageBoxShower, settingsWrapper);
+            wombat.CustomerFilesMaintenanceViewModel = new CustomerFilesMaintenanceViewModel(new CustomerFilesMaintenanceModel(customerFilesDao),
                 manageDatabases, messageBoxShower, busyIndicatorViewModel, settingsWrapper);
-            housekeepingView.BackupRestoreView.DataContext = new BackupRestoreViewModel(new BackupRestoreModel(), manageDatabases, settingsWrapper,
+            wombat.BackupRestoreViewModel = new BackupRestoreViewModel(new BackupRestoreModel(), manageDatabases, settingsWrapper,
                 messageBoxShower, busyIndicatorViewModel);
             var importExportModel = new ImportExportModel();
             var importMessageBoxViewModel = new ImportMessageBoxViewModel(importExportModel);
-            housekeepingView.ImportExportView.DataContext = new ImportExportViewModel(importExportModel, importMessageBoxViewModel,
+            wombat.ImportExportViewModel = new ImportExportViewModel(importExportModel, importMessageBoxViewModel,
                 new ImportMessageBoxLauncher(importMessageBoxViewModel, importExportModel, settingsWrapper, messageBoxShower), settingsWrapper,
                 messageBoxShower, busyIndicatorViewModel);
-            housekeepingView.CustomerFilesOptionsView.DataContext = new CustomerFilesOptionsViewModel(new CustomerFilesOptionsModel(manageDatabases,
+            wombat.CustomerFilesOptionsViewModel = new CustomerFilesOptionsViewModel(new CustomerFilesOptionsModel(manageDatabases,
                 customerFilesDao), manageDatabases, settingsWrapper, messageBoxShower, busyIndicatorViewModel);
-            housekeepingView.UpdateConfigurationView.DataContext = new UpdatesConfigurationViewModel(NetworkUpdatesModel.Load(), messageBoxShower, fileUtils);
-            housekeepingView.ColorCollectionSetupView.DataContext = new ColorCollectionSetupViewModel(new ColorCollectionSetupModel(colorCollectionFactory,
+            wombat.UpdateConfigurationViewModel = new UpdatesConfigurationViewModel(NetworkUpdatesModel.Load(), messageBoxShower, fileUtils);
+            wombat.ColorCollectionSetupViewModel = new ColorCollectionSetupViewModel(new ColorCollectionSetupModel(colorCollectionFactory,
                 paintLineFactory, settingsWrapper));
 
             // Navigation between the screens.
@@ -1407,15 +1531,85 @@ namespace Dalmelor
             navigationModel.AddCustomerFileConsumer(ENavigationMode.PaletteSearch, paletteSearchModel);
             navigationModel.AddCustomerFileConsumer(ENavigationMode.FormulaCorrection, correctionModel);
             navigationModel.AddCustomerFileConsumer(ENavigationMode.ManualEntry, manualEntryModel);
-            window.DataContext = new NavigationViewModel(navigationModel, capsureRetrieverLauncher, paintTipsLauncher,
+            // F1 (HelpBinding) opens help through the same launcher as the Help button.
+            var helpLauncher = new HelpLauncher(navigationModel);
+            HelpBinding.SetHelpLauncher(helpLauncher);
+            wombat.NavigationViewModel = new NavigationViewModel(navigationModel, capsureRetrieverLauncher, paintTipsLauncher,
                 new NoviceModeCapsureListener(navigationModel, lookupColorModel, paletteSearchModel), messageBoxShower, calibrationLauncher,
-                expertConnectionContainer, new HelpLauncher(navigationModel));
-
-            UpdateForKioskMode(settingsWrapper, new ShutdownKeyInterceptor());
+                expertConnectionContainer, helpLauncher);
 
             new Thread(() => DoPostWindowShowActions(settingsWrapper, manageDatabases, dispenserSetupViewModel, dispenserSetupModel,
                 melbeZaDao, messageBoxShower, waitOnWindowShowEvent)) { IsBackground = true }.Start();
-            return window;
+
+            wombat.FormulaModel = formulaModel;
+            wombat.FormulaViewModel = formulaViewModel;
+            // The formula screen's Tint button: the displayed formula (FormulaModel is its dispense helper).
+            wombat.FormulaDispenseViewModel = new DispenseViewModel(new DispenseModel(tinterUtility, settingsWrapper, formulaModel), tinterSelection,
+                labelPrinterLauncher, messageBoxShower);
+            wombat.CustomerFilesModel = customerFilesModel;
+            wombat.CustomerFilesViewModel = customerFilesViewModel;
+            wombat.HomeMenuModel = homeMenuModel;
+            wombat.LookupColorModel = lookupColorModel;
+            wombat.MeasureColorModel = measureColorModel;
+            wombat.PaletteSearchModel = paletteSearchModel;
+            wombat.CorrectionModel = correctionModel;
+            wombat.ManualEntryModel = manualEntryModel;
+            wombat.NoviceColorHarmonyModel = colorHarmonyNoviceModel;
+            wombat.ExpertModel = expertModel;
+        }
+
+        /// <summary>
+        /// Gives each view of the main window the view model that BuildScreens made for it.
+        /// </summary>
+        private static void SetDataContexts(MainWindow window, WombatApplicationGraph wombat)
+        {
+            window.DataContext = wombat.NavigationViewModel;
+            window.BusyUserControl.DataContext = wombat.BusyIndicatorViewModel;
+            window.FormulaView.DataContext = wombat.FormulaViewModel;
+            window.FormulaView.tintPaintButton.DataContext = wombat.FormulaDispenseViewModel;
+            window.CustomerView.DataContext = wombat.CustomerFilesViewModel;
+            window.ExpertView.CustomerFilesView.DataContext = wombat.CustomerFilesViewModel;
+            window.NoviceView.CustomerFilesView.DataContext = wombat.CustomerFilesViewModel;
+            window.HomeMenuView.DataContext = wombat.HomeMenuViewModel;
+            window.FlyInMenusView.DataContext = wombat.FlyinMenusViewModel;
+            window.ExpertMenuActionView.DataContext = wombat.MenuActionsViewModel;
+            window.ExpertView.DataContext = wombat.ExpertViewModel;
+            window.ExpertView.FormulaResultsView.DataContext = wombat.ExpertFormulaResultsViewModel;
+            window.ExpertView.ExpertMeasurementView.DataContext = wombat.ExpertMeasurementViewModel;
+            window.ExpertView.RetrieveSamplesView.DataContext = wombat.ExpertRetrieveSamplesViewModel;
+            window.NoviceView.DataContext = wombat.NoviceViewModel;
+            window.NoviceView.LookupColorView.DataContext = wombat.LookupColorViewModel;
+            window.NoviceView.MeasureColorView.DataContext = wombat.MeasureColorViewModel;
+            window.NoviceView.MeasureColorView.MeasurementView.DataContext = wombat.MeasureColorMeasurementViewModel;
+            window.NoviceView.PaletteSearchView.DataContext = wombat.PaletteSearchViewModel;
+            window.NoviceView.PaletteSearchView.MeasurementView.DataContext = wombat.PaletteSearchMeasurementViewModel;
+            window.NoviceView.CorrectionView.DataContext = wombat.CorrectionViewModel;
+            window.NoviceView.CorrectionView.MeasurementView.DataContext = wombat.CorrectionMeasurementViewModel;
+            window.NoviceView.ManualEntryView.DataContext = wombat.ManualEntryViewModel;
+            window.NoviceView.ManualEntryView.FormulaEditorControl.DataContext = wombat.ManualEntryFormulaEditorViewModel;
+            window.ColorHarmonyView.DataContext = wombat.NoviceColorHarmonyViewModel;
+            window.ColorHarmonyView.MeasureColorView.DataContext = wombat.ColorHarmonyMeasurementViewModel;
+            window.ColorHarmonyView.LookupColorView.DataContext = wombat.HarmonySearchColorViewModel;
+            window.ColorHarmonyView.HarmonyView.DataContext = wombat.ColorHarmonyViewModel;
+            var housekeepingView = window.HousekeepingView;
+            housekeepingView.DataContext = wombat.HousekeepingViewModel;
+            housekeepingView.SetupOptionsView.DataContext = wombat.SetupOptionsViewModel;
+            housekeepingView.WorkingOptionsView.DataContext = wombat.WorkingOptionsViewModel;
+            housekeepingView.InstrumentView.DataContext = wombat.InstrumentViewModel;
+            housekeepingView.DispenserSetupView.DataContext = wombat.DispenserSetupViewModel;
+            housekeepingView.PrinterSetupView.DataContext = wombat.PrinterSetupViewModel;
+            housekeepingView.ColorMatchSetupView.DataContext = wombat.ColorMatchSetupViewModel;
+            housekeepingView.ColorHarmonySetupView.DataContext = wombat.ColorHarmonySetupViewModel;
+            housekeepingView.BarcodesSetupView.DataContext = wombat.BarcodesSetupViewModel;
+            housekeepingView.FormulaCostView.DataContext = wombat.FormulaCostViewModel;
+            housekeepingView.CustomerFilesMaintenanceView.DataContext = wombat.CustomerFilesMaintenanceViewModel;
+            housekeepingView.BackupRestoreView.DataContext = wombat.BackupRestoreViewModel;
+            housekeepingView.ImportExportView.DataContext = wombat.ImportExportViewModel;
+            housekeepingView.CustomerFilesOptionsView.DataContext = wombat.CustomerFilesOptionsViewModel;
+            housekeepingView.AboutWombatView.DataContext = wombat.AboutWombatViewModel;
+            housekeepingView.AboutWombatView.InstalledOptionsView.DataContext = wombat.InstalledOptionsViewModel;
+            housekeepingView.UpdateConfigurationView.DataContext = wombat.UpdateConfigurationViewModel;
+            housekeepingView.ColorCollectionSetupView.DataContext = wombat.ColorCollectionSetupViewModel;
         }
 
         /// <summary>
@@ -1423,6 +1617,7 @@ namespace Dalmelor
         /// </summary>
         public void RestoreSchema1FormulaBook(string partNumber)
         {
+            UseConnectionSettings();
             var cfm = new global::CustomerFiles.ManageDatabases(new FileUtils());
             cfm.RestoreSchema1FormulaBook(partNumber);
         }

@@ -15,9 +15,9 @@ namespace Dalmelor
 
         public void UpdateMRConfigLanguage(string selectedLanguage)
         {
-            // Creates the COM component from its class id. If no class is registered under that
-            // id, the call throws.
-            ISystemConfig systemConfig = (SystemConfig) Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("4CFF2BCD-7CC1-11D3-8746-00C04F394BAD")));
+            // Creates the COM component SystemConfig (class id 4CFF2BCD-7CC1-11D3-8746-00C04F394BAD).
+            // If no class is registered under that id, the call throws.
+            ISystemConfig systemConfig = new SystemConfig();
 
             // Each check is a case-insensitive substring match, tried in order, and the first
             // match wins. Moving a branch changes the result for a name that holds several codes;

@@ -31,10 +31,6 @@ namespace ColorLibWrapper.ColorMath16
         XYZ CalculateXYZfromRefls(float[] refls, EColorMath16Illuminant illuminant);
     }
 
-    /// <summary>
-    /// The double form takes percent (0 to 100), as ColorLib does for the same curves; the float form takes the
-    /// fan-deck's fractions (0 to 1).
-    /// </summary>
     public class ColorMath : IColorMath
     {
         public XYZ CalculateXYZfromRefls16(double[] refls16, EColorMath16Illuminant illuminant)
@@ -44,7 +40,7 @@ namespace ColorLibWrapper.ColorMath16
 
         public XYZ CalculateXYZfromRefls(float[] refls, EColorMath16Illuminant illuminant)
         {
-            return CalculateXYZfromRefls16(refls?.Select(r => r * 100.0).ToArray(), illuminant);
+            return CalculateXYZfromRefls16(refls?.Select(r => (double)r).ToArray(), illuminant);
         }
 
         private static EIllumObs ToIllumObs(EColorMath16Illuminant illuminant)

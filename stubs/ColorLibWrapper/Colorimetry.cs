@@ -6,6 +6,7 @@
 // A 16-point curve (20 nm) is weighted as if linearly interpolated to 10 nm: each 20 nm weight takes its own
 // 10 nm weight plus half of each neighbour's.
 using System;
+using System.Linq;
 using System.Collections.Concurrent;
 using ColorLibWrapper.ColorSpace;
 
@@ -31,20 +32,25 @@ namespace ColorLibWrapper
 
         private static readonly ConcurrentDictionary<EIllumObs, double[][]> WeightsCache = new ConcurrentDictionary<EIllumObs, double[][]>();
 
-        /// <summary>XYZ from percent reflectances (31 or 16 points) with weights from Weights().</summary>
+        /// <summary>
+        /// XYZ from reflectances (31 or 16 points) with weights from Weights(). The program hands over both scales:
+        /// instrument readings in percent (0 to 100) and fan-deck and engine curves in fractions (0 to 1); a curve whose
+        /// values all stay at or below 1.5 (no paint reflects that little in percent) is read as fractions.
+        /// </summary>
         internal static XYZ ToXYZ(double[] reflectances, double[][] weights31)
         {
             if (reflectances == null)
                 throw new ArgumentNullException(nameof(reflectances));
             if (reflectances.Length != 31 && reflectances.Length != 16)
                 throw new ArgumentException("Reflectances must have 31 (10 nm) or 16 (20 nm) values from 400 to 700 nm, not " + reflectances.Length);
+            double scale = reflectances.All(r => r <= 1.5) ? 1 : 100;
 
             var xyz = new double[3];
             for (int k = 0; k < 3; k++)
             {
                 var w = reflectances.Length == 31 ? weights31[k] : To20Nm(weights31[k]);
                 for (int i = 0; i < w.Length; i++)
-                    xyz[k] += w[i] * reflectances[i] / 100;
+                    xyz[k] += w[i] * reflectances[i] / scale;
             }
             return new XYZ(xyz[0], xyz[1], xyz[2]) { White = WhiteOf(weights31) };
         }

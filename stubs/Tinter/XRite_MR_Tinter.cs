@@ -1,5 +1,5 @@
 // Stand-in for the tinter COM server MR_TINTERLib.XRite_MR_Tinter, which sends formulas to the
-// dispensers of many makers. This one offers a single simulated tinter, "File", whose only protocol
+// dispensers of many makers. This one offers a single simulated tinter, "FM - XML" (a protocol that the program sends a job file to), which
 // writes each tint job to the file named by setFilePath/setFileName: one "key=value" line per value the
 // program set, then one "Colorant n=name;amount" line per pigment. Compiled into EvreRo (linked from its
 // project) because the class implements the event interface that EvreRo's MR_TINTERLib interop declares.
@@ -13,7 +13,7 @@ namespace MR_TINTERLib
 {
     public class XRite_MR_Tinter : _IXRite_MR_TinterEvents_Event
     {
-        private const string SimulatedTinter = "File";
+        private const string SimulatedTinter = "FM - XML";
         private const int TintFailed = 99;
         private readonly SortedDictionary<string, string> _values = new SortedDictionary<string, string>();
         private readonly SortedDictionary<int, string[]> _colorants = new SortedDictionary<int, string[]>();

@@ -22,6 +22,7 @@ namespace Dalmelor.FlyinMenus
         /// </summary>
         private void Grid_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            (DataContext as FlyinMenusViewModel)?.OnVisibilityChanged((bool)e.NewValue);
         }
     }
 }

@@ -35,6 +35,16 @@ namespace Dalmelor.Housekeeping
         {
         }
 
+        private void ShowDispenserChoices(object sender, RoutedEventArgs e)
+        {
+            DispenserChoicesBackgroundGrid.Visibility = Visibility.Visible;
+        }
+
+        private void HideDispenserChoices(object sender, RoutedEventArgs e)
+        {
+            DispenserChoicesBackgroundGrid.Visibility = Visibility.Collapsed;
+        }
+
         private void UpdateSelectedPath()
         {
             var viewModel = DataContext as DispenserSetupViewModel;

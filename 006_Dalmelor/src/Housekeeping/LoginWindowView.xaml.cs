@@ -51,6 +51,8 @@ namespace Dalmelor.Housekeeping
         void UnlockHousekeepingBtn_Click(object sender, RoutedEventArgs e)
         {
             var viewModel = DataContext as LoginWindowViewModel;
+            if (viewModel != null)
+                viewModel.EnteredPassword = HKPasswordBox.Password;
             if (viewModel != null && viewModel.IsEnteredPasswordValid())
             {
                 // Setting DialogResult closes the dialog with a true result. A rejected password

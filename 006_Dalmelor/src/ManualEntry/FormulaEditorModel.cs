@@ -39,19 +39,15 @@ namespace Dalmelor.ManualEntry
         }
 
         /// <summary>
-        /// Returns null when no database is set or it has no paint database accessor; callers then
-        /// hide the extra amount columns.
+        /// Returns null when no database is set; callers then hide the extra amount columns. The
+        /// delimiters come from the database's own kind (formula book, paint database, paint line).
         /// </summary>
         public override IDelimiters GetDelimiters()
         {
             IDelimiters delimiters = null;
             if (_database != null)
             {
-                IPaintDatabaseDao paintDao = _galsaRio.PaintDatabaseDaoForDatabase(_database);
-                if (paintDao != null)
-                {
-                    delimiters = paintDao.GetDelimiters(_database);
-                }
+                delimiters = _galsaRio.GetDelimiters(_database);
             }
             return delimiters;
         }

@@ -73,6 +73,7 @@ namespace Dalmelor.ManualEntry
         {
             target.BaseDisplayName = source.BaseDisplayName;
             target.BaseIdentifierName = source.BaseIdentifierName;
+            target.IsCustomBase = source.IsCustomBase;
             target.CanSize = source.CanSize;
             target.CanVolume = source.CanVolume;
             target.ColorCollectionItem = (IColorCollectionItem)source.ColorCollectionItem.Clone();

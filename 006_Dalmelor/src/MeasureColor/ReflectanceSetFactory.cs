@@ -29,19 +29,19 @@ namespace Dalmelor.MeasureColor
             {
                 switch (spectralCurve.SpectralType)
                 {
-                    case SpectralGeometry.Geometry45As:
+                    case SpectralGeometry.Zero45:
                         reflectance45As = GetReflectanceValuesForSpectralCurve(spectralCurve);
                         break;
-                    case SpectralGeometry.Geometry45Ts:
+                    case SpectralGeometry.Included:
                         reflectance45Ts = GetReflectanceValuesForSpectralCurve(spectralCurve);
                         break;
-                    case SpectralGeometry.Geometry45Ps:
+                    case SpectralGeometry.Excluded:
                         reflectance45Ps = GetReflectanceValuesForSpectralCurve(spectralCurve);
                         break;
-                    case SpectralGeometry.Geometry0Ds:
+                    case SpectralGeometry.ColorgenIncluded:
                         reflectance0ds = GetReflectanceValuesForSpectralCurve(spectralCurve);
                         break;
-                    case SpectralGeometry.Geometry20Ds:
+                    case SpectralGeometry.ColorgenExcluded:
                         reflectance20ds = GetReflectanceValuesForSpectralCurve(spectralCurve);
                         break;
                 }

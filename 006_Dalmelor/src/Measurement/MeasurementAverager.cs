@@ -131,19 +131,19 @@ namespace Dalmelor.Measurement
             {
                 switch (spectralCurve.SpectralType)
                 {
-                    case SpectralGeometry.IncludeWhiteCal:
+                    case SpectralGeometry.Zero45:
                         includeWhiteCalCurves.Add(spectralCurve);
                         break;
-                    case SpectralGeometry.BackingWhiteRegular:
+                    case SpectralGeometry.Included:
                         regualCurves.Add(spectralCurve);
                         break;
-                    case SpectralGeometry.BackingWhiteExcUV:
+                    case SpectralGeometry.Excluded:
                         excludeUVCurves.Add(spectralCurve);
                         break;
-                    case SpectralGeometry.BackingWhiteExcBlue:
+                    case SpectralGeometry.ColorgenIncluded:
                         excludeFlourecenceCurves.Add(spectralCurve);
                         break;
-                    case SpectralGeometry.BackingWhiteExcUVBlue:
+                    case SpectralGeometry.ColorgenExcluded:
                         excludeFlourecenceAndUVCurves.Add(spectralCurve);
                         break;
                 }

@@ -544,11 +544,10 @@ namespace Formulation.FensaRel
         {
             var mistintReflectancesArray = new double[31];
             var targetReflectanceArray = new double[31];
-            // The engine arrays hold 0-1 values; ColorLib takes percentages, as in SetNewDE.
             for (var i = 0; i < 31; i++)
             {
-                mistintReflectancesArray[i] = mistintReflectances[0, i] * 100;
-                targetReflectanceArray[i] = targetReflectances[0, i] * 100;
+                mistintReflectancesArray[i] = mistintReflectances[0, i];
+                targetReflectanceArray[i] = targetReflectances[0, i];
             }
 
             var mistintLab = _colorLib.ReflToCIELab(mistintReflectancesArray, GMFormulationEngine.ConvertToColorLibIllumObs(illuminantSelection));

@@ -84,8 +84,8 @@ namespace GalsaRio.MelbeZa
 			}
 
 			// Raised even if the database write failed, because the exception above is only
-			// logged. It throws a NullReferenceException when no handler is subscribed.
-			MelbezaSettingsUpdated("Colorant", colorant);
+			// logged.
+			MelbezaSettingsUpdated?.Invoke("Colorant", colorant);
 		}
 
 		public bool UpdateColorantSetName(DisplayPigment displayPigment, string colorantSetName)
@@ -369,7 +369,7 @@ namespace GalsaRio.MelbeZa
 		{
 			// Subscribers are told before the write and still hear about it when the write fails.
 			// This throws if no handler is attached.
-			MelbezaSettingsUpdated(nameof(ColorantSetSettings), colorantSetSettings);
+			MelbezaSettingsUpdated?.Invoke(nameof(ColorantSetSettings), colorantSetSettings);
 
 			try
 			{
@@ -443,7 +443,7 @@ namespace GalsaRio.MelbeZa
 			}
 
 			// Raised before the write, and only for a non-null band.
-			MelbezaSettingsUpdated(nameof(PriceBand), priceBand);
+			MelbezaSettingsUpdated?.Invoke(nameof(PriceBand), priceBand);
 
 			MelbeZaDB.PRICEBANDSRow priceBandRow = _melbeZaDB.PRICEBANDS.NewPRICEBANDSRow();
 			priceBandRow.BandNum = priceBand.BandNum;
@@ -648,7 +648,7 @@ namespace GalsaRio.MelbeZa
 
 			// Subscribers get the untyped data row, not a settings object. This throws when no
 			// handler is attached.
-			MelbezaSettingsUpdated("ColorHarmonySettings", colorHarmonyRow);
+			MelbezaSettingsUpdated?.Invoke("ColorHarmonySettings", colorHarmonyRow);
 
 			try
 			{

@@ -19,8 +19,10 @@ namespace Enterprise.Tests.Formulation
 {
     /// <summary>
     /// The 703 engine path: the input folder Form32Factory writes, the engine (the Form32 stand-in)
-    /// run by Form32Engine, results.ini read by Form32ResultsParser, and Formulator703 on top.
+    /// run by Form32Engine, results.ini read by Form32ResultsParser, and Formulator703 on top. The
+    /// engine, like the program, runs one formulation at a time.
     /// </summary>
+    [Xunit.Collection("Form32")]
     public class Form32Tests
     {
         private static readonly ICanSize Gallon = new CanSize("Gallon", "Gallon", 128, 1);

@@ -19,6 +19,7 @@ namespace Enterprise.Tests.Formulation
     /// The search-and-correct log: the search settings, the sample and its candidates as the
     /// search gives them, and the corrections Formulator703.CorrectFromFormula adds.
     /// </summary>
+    [Xunit.Collection("Form32")]
     public class SearchCorrectLoggerTests
     {
         private class WorkFolderSettings : IFormulationSettings

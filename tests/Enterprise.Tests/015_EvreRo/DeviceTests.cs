@@ -22,7 +22,7 @@ namespace Enterprise.Tests.EvreRo
             var tinter = new Tinter(new TinterComWrapper(new XRite_MR_Tinter()));
             Assert.Equal(new[] { "Simulator" }, tinter.Brands);
 
-            var protocol = tinter.GetProtocolNameFor("Simulator", "File");
+            var protocol = tinter.GetProtocolNameFor("Simulator", "FM - XML");
             tinter.FilePath = _folder.Path;
             tinter.FileName = "job.txt";
             tinter.FormulaName = "Sky";
@@ -41,7 +41,7 @@ namespace Enterprise.Tests.EvreRo
         {
             var tinter = new Tinter(new TinterComWrapper(new XRite_MR_Tinter()));
             Assert.Throws<ArgumentException>(() => tinter.Tint("Corob"));
-            Assert.Throws<Exception>(() => tinter.Tint("File"));
+            Assert.Throws<Exception>(() => tinter.Tint("FM - XML"));
         }
 
         [Fact]

@@ -8,24 +8,56 @@ using Xunit;
 namespace Enterprise.Tests.Shared
 {
     /// <summary>
-    /// Starts the SQL Server stand-in (stubs/SqlServer) once for every test of the "SqlServer"
-    /// collection, with a temporary data folder, and stops it by its process id at the end. When a
-    /// stand-in already listens on 127.0.0.1:1433 (started by .ci/run), that one is used.
+    /// Starts the SQL Server stand-in (stubs/SqlServer) with a temporary data folder for every test
+    /// collection that uses it ("SqlServer" and the main program's), shared while any of them runs,
+    /// and stops it by its process id when the last one ends. When a stand-in that these fixtures did
+    /// not start already listens on 127.0.0.1:1433, that one is used.
     /// </summary>
     public sealed class SqlServerFixture : IDisposable
     {
         private const string ReadyLine = "SqlServer stand-in ready";
-        private readonly Process _process;
+        private static readonly object Lock = new object();
+        private static int _users;
+        private static Process _process;
+        private static string _dataFolder;
 
         public SqlServerFixture()
         {
-            DataFolder = Path.Combine(Path.GetTempPath(), "sqlserver-stand-in-" + Guid.NewGuid().ToString("N"));
+            lock (Lock)
+            {
+                if (_users++ == 0)
+                {
+                    Start();
+                }
+                DataFolder = _dataFolder;
+            }
+        }
+
+        /// <summary>
+        /// The folder of the databases created without a file name.
+        /// </summary>
+        public string DataFolder { get; }
+
+        public void Dispose()
+        {
+            lock (Lock)
+            {
+                if (--_users == 0)
+                {
+                    Stop();
+                }
+            }
+        }
+
+        private static void Start()
+        {
+            _dataFolder = Path.Combine(Path.GetTempPath(), "sqlserver-stand-in-" + Guid.NewGuid().ToString("N"));
             if (IsListening())
             {
                 return;
             }
-            Directory.CreateDirectory(DataFolder);
-            _process = Process.Start(new ProcessStartInfo("mono", $"\"{FindStandIn()}\" --data \"{DataFolder}\"")
+            Directory.CreateDirectory(_dataFolder);
+            _process = Process.Start(new ProcessStartInfo("mono", $"\"{FindStandIn()}\" --data \"{_dataFolder}\"")
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
@@ -41,19 +73,16 @@ namespace Enterprise.Tests.Shared
             });
             if (!ready.Wait(TimeSpan.FromSeconds(60)) || !ready.Result)
             {
-                Dispose();
-                throw new InvalidOperationException("The SQL Server stand-in did not start: " + _process.StandardError.ReadToEnd());
+                var process = _process;
+                Stop();
+                _users--;
+                throw new InvalidOperationException("The SQL Server stand-in did not start: " + process.StandardError.ReadToEnd());
             }
             _process.StandardOutput.ReadToEndAsync();
             _process.StandardError.ReadToEndAsync();
         }
 
-        /// <summary>
-        /// The folder of the databases created without a file name.
-        /// </summary>
-        public string DataFolder { get; }
-
-        public void Dispose()
+        private static void Stop()
         {
             if (_process == null)
             {
@@ -68,7 +97,10 @@ namespace Enterprise.Tests.Shared
             {
                 // already ended
             }
-            Directory.Delete(DataFolder, true);
+            _process = null;
+            Directory.Delete(_dataFolder, true);
+            // Pooled connections lead to the stopped server; the next one starts with none.
+            System.Data.SqlClient.SqlConnection.ClearAllPools();
         }
 
         private static bool IsListening()

@@ -80,6 +80,16 @@ namespace Dalmelor.Housekeeping.Instruments
                     return new InstrumentItemTemplate("Virtual", "pack://application:,,,/Dalmelor;component/Images/Virtual.png");
                 case InstrumentType.EyeOne:
                     return new InstrumentItemTemplate("EyeOne", "pack://application:,,,/Dalmelor;component/Images/i1.png");
+                case InstrumentType.VirtualSP:
+                    return new InstrumentItemTemplate("VirtualSP", "pack://application:,,,/Dalmelor;component/Images/VIRTUALSP-ColorMatch.png");
+                case InstrumentType.SP52:
+                    return new InstrumentItemTemplate("SP52", "pack://application:,,,/Dalmelor;component/Images/SP52-ColorMatch.png");
+                case InstrumentType.SP6x:
+                    return new InstrumentItemTemplate("SP6x", "pack://application:,,,/Dalmelor;component/Images/SP6X-ColorMatch.png");
+                case InstrumentType.VS3100:
+                    return new InstrumentItemTemplate("VS3100", "pack://application:,,,/Dalmelor;component/Images/VS3100-ColorMatch.png");
+                case InstrumentType.MimeNex:
+                    return new InstrumentItemTemplate("MimeNex", "pack://application:,,,/Dalmelor;component/Images/MIMENEX-ColorMatch.png");
                 default:
                     // Instrument types without a case here throw, so a new type needs entries in
                     // both methods.
@@ -119,6 +129,16 @@ namespace Dalmelor.Housekeeping.Instruments
                     return InstrumentType.EyeOne;
                 case "552":
                     return InstrumentType.MR552;
+                case "VirtualSP":
+                    return InstrumentType.VirtualSP;
+                case "SP52":
+                    return InstrumentType.SP52;
+                case "SP6x":
+                    return InstrumentType.SP6x;
+                case "VS3100":
+                    return InstrumentType.VS3100;
+                case "MimeNex":
+                    return InstrumentType.MimeNex;
                 default:
                     // Accepts both the literal "None" and the localized text, so a name saved
                     // under another language still maps to NONE.

@@ -1,0 +1,108 @@
+using System;
+using System.Collections.Specialized;
+using System.IO;
+using System.Linq;
+using Dalmelor.Formula;
+using Dalmelor.FormulaResults;
+using Dalmelor.LabelPrinter;
+using EvreRo.Printer;
+using MR_PRINTERLib;
+using Xunit;
+
+namespace Enterprise.Tests.Dalmelor.FormulaJobs
+{
+    /// <summary>
+    /// Formula display (issue 16, job 9): the formula screen's view, save, custom can size and printed
+    /// label, for a formula entered on the manual entry screen (a quart of the fixture's formula
+    /// book: KX 2 oz 24 shots, YE 1 oz). The formula screen's view model follows the formula through
+    /// ViewModelBase.RunOnDispatcherThread (Dispatcher.Invoke(Action), which Mono lacks), so here it
+    /// is used before a formula is chosen, and the can size and print go through the calls it makes
+    /// on FormulaModel (SelectedCanSize, OnApplyCustomCanSize, OnPrint) and the label printer's view
+    /// model that LabelPrinterLauncher opens.
+    /// </summary>
+    [Collection(DalmelorCollection.Name)]
+    public class FormulaDisplayTests : IDisposable
+    {
+        private readonly DalmelorFixture _fixture;
+        private readonly SettingsChange _settings;
+        private readonly NoviceFormulaScreen _screen;
+
+        public FormulaDisplayTests(DalmelorFixture fixture)
+        {
+            _fixture = fixture;
+            _settings = new SettingsChange()
+                .Set("ENABLED_PAINT_LINES", new StringCollection { fixture.FormulaBook.Part })
+                .Set("ALLOW_CUSTOM_CAN_SIZES", true)
+                .WithLabelPrinter();
+            _screen = new NoviceFormulaScreen(fixture, new ScreenUser()).WithManualEntry();
+        }
+
+        public void Dispose() => _settings.Dispose();
+
+        private void EnterQuartFormula()
+        {
+            _screen.ManualEntryModel.InitializeNavigationMode();
+            _screen.EnterFormula(DalmelorFixture.FormulaBookName, new[] { "Interior", "Flat", "Quart", "Base A" }, ("KX", "2", "24"), ("YE", "1", "0"));
+        }
+
+        [Fact]
+        public void TheFormulaScreenChangesViewScalesToACustomCanSizeAndPrintsTheLabel()
+        {
+            // The formula screen as the program builds it at its start, before any formula.
+            var start = new NoviceFormulaScreen(_fixture, _screen.User);
+            var formulaView = new FormulaViewModel(start.FormulaModel, _screen.User, _fixture.Wombat.LabelPrinterLauncher, FormulaResultsVisiblityHolder.Instance);
+            var columns = formulaView.ColumnViewMode;
+            formulaView.ChangeViewCommand.Execute(null);
+            Assert.Equal((!columns, columns, !columns), (formulaView.ColumnViewMode, formulaView.StringViewMode, start.FormulaModel.IsColumnViewMode));
+            // Save hands the displayed formula to the screens' OnSaveFormula (the customer files: see ManualEntryTests).
+            var saveAsked = 0;
+            formulaView.SaveFormula += () => saveAsked++;
+            formulaView.SaveCommand.Execute(null);
+            Assert.Equal(1, saveAsked);
+
+            EnterQuartFormula();
+            var model = _screen.FormulaModel;
+            Assert.Equal(model.CustomCanSizeString, model.GetAvailableCanSizes(true).Last());
+            var custom = new CustomCanSizeVolume(2, ECustomCanSizeUnit.Gallons);
+            Assert.True(model.AddCustomCanSize(custom));
+            model.ScaleFormulaValuesForCansize(custom.ToString());
+            model.DisplayedCanSize = custom.ToString();
+
+            Assert.Contains(custom.ToString(), model.GetAvailableCanSizes(true));
+            Assert.Equal(new[] { "KX 20/0", "YE 8/0" }, NoviceFormulaScreen.Amounts(model.DisplayedFormulaColorItem));
+
+            model.VerifyAutoFormulaCode();
+            var printed = DymoEL60.Printed.Count;
+            var labelPrinter = new LabelPrinterViewModel(new Printer(_fixture.Wombat.CustomerFilesDao), model.DisplayedFormulaColorItem,
+                _fixture.Wombat.MessageBoxShower, _fixture.Wombat.SettingsWrapper) { NumLabels = 1 };
+            labelPrinter.PrintLabelCommand.Execute(null);
+
+            var canSize = DymoEL60.Printed.Skip(printed).Single().Root.Element("Formula").Element("CanSize");
+            Assert.Equal(custom.ToString(), canSize.Element("Name").Value);
+            Assert.Equal(new[] { "KX 20", "YE 8" }, canSize.Elements("Pigment").Select(p => p.Attribute("ID").Value + " " + p.Element("MajorAmount").Value));
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void TheCustomCanSizeEntryIsOfferedOnlyWhenTheSettingAllowsIt(bool allowed)
+        {
+            using (new SettingsChange().Set("ALLOW_CUSTOM_CAN_SIZES", allowed))
+            {
+                EnterQuartFormula();
+                Assert.Equal(allowed, _screen.FormulaModel.GetAvailableCanSizes(true).Contains(_screen.FormulaModel.CustomCanSizeString));
+                Assert.Equal(new[] { "Quart", "Gallon" }, _screen.FormulaModel.GetAvailableCanSizes(false));
+            }
+        }
+
+        [Fact]
+        public void ACustomCanSizeTheFormulaCannotScaleToIsRefused()
+        {
+            EnterQuartFormula();
+            var tooSmall = new CustomCanSizeVolume(0.001, ECustomCanSizeUnit.Gallons);
+
+            Assert.False(_screen.FormulaModel.AddCustomCanSize(tooSmall));
+            Assert.DoesNotContain(tooSmall.ToString(), _screen.FormulaModel.GetAvailableCanSizes(true));
+        }
+    }
+}

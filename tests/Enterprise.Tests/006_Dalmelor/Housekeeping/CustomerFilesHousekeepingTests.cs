@@ -1,0 +1,207 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Dalmelor.Housekeeping;
+using Dalmelor.Housekeeping.CustomerFiles;
+using GalsaRio.CustomerFiles;
+using CustomerFilesData = GalsaRio.CustomerFiles.CustomerFiles;
+using SoldaTix.MessageBox;
+using Xunit;
+using Strings = Dalmelor.Properties.Strings;
+
+namespace Enterprise.Tests.Dalmelor
+{
+    /// <summary>
+    /// The customer-files tabs of housekeeping on the CUSTOMER database of the SQL Server stand-in:
+    /// maintenance (clear all, delete from a date), options (the server the files are read from) and
+    /// export to a tab-delimited file. Backup, restore and merge go through SMO and importing an
+    /// Access file needs Jet, so neither runs here.
+    /// </summary>
+    [Collection(DalmelorCollection.Name)]
+    public class CustomerFilesHousekeepingTests : IDisposable
+    {
+        private readonly DalmelorFixture _fixture;
+        private readonly SettingsSnapshot _settings = new SettingsSnapshot();
+        private readonly RecordingMessageShower _shower = new RecordingMessageShower();
+        private readonly RecordingBusyIndicator _busy = new RecordingBusyIndicator();
+        private readonly ICustomerFilesDao _dao;
+        private readonly string _connectedServer;
+        private readonly string _exportFolder = Path.Combine(Path.GetTempPath(), "dalmelor-export-" + Guid.NewGuid().ToString("N"));
+
+        public CustomerFilesHousekeepingTests(DalmelorFixture fixture)
+        {
+            _fixture = fixture;
+            _dao = fixture.Wombat.CustomerFilesDao;
+            _connectedServer = fixture.Wombat.SettingsWrapper.ConnectedServer;
+            _dao.ClearAllCustomerFiles();
+        }
+
+        public void Dispose()
+        {
+            _dao.UpdateConnectedServer(_connectedServer);
+            _dao.ClearAllCustomerFiles();
+            _settings.Dispose();
+            if (Directory.Exists(_exportFolder))
+            {
+                Directory.Delete(_exportFolder, true);
+            }
+        }
+
+        /// <summary>A customer with one formula of two colorants, saved the given number of days ago.</summary>
+        private void AddCustomerWithFormula(string lastName, string phone, string colorName, int daysAgo)
+        {
+            var files = new CustomerFilesData();
+            var color = files.COLOR.NewCOLORRow();
+            color.COLORID = Guid.NewGuid();
+            color.CUSTOMERID = _dao.AddNewCustomer(lastName, "Pat", phone).CUSTOMERID;
+            var units = files.UNITS.NewUNITSRow();
+            units.UNITID = Guid.NewGuid();
+            units.MAJORTITLE = "oz";
+            units.MAJORUNIT = 1;
+            units.MINORUNIT = 48;
+            var product = files.PRODUCTINFO.NewPRODUCTINFORow();
+            product.PRODUCTID = Guid.NewGuid();
+            product.UNITID = units.UNITID;
+            product.SUPPLIER = "Dalmelor";
+            product.USETYPE = "Interior";
+            product.PRODLINE = "Flat";
+            product.BASE = "Base A";
+            var formula = files.FORMULA.NewFORMULARow();
+            formula.FORMULAID = Guid.NewGuid();
+            formula.COLORID = color.COLORID;
+            formula.PRODUCTID = product.PRODUCTID;
+            formula.FORMULACODE = lastName.Substring(0, 2).ToUpper() + "1";
+            formula.AUTOFORMULACODE = false;
+            formula.BASEAMT = 128;
+            formula.DATETIME = DateTime.Now.AddDays(-daysAgo);
+            formula.COLORNAME = colorName;
+            formula.DEFAULTCAN = "Gallon";
+            var can = files.CANSIZE.NewCANSIZERow();
+            can.PRODUCTID = product.PRODUCTID;
+            can.CANSIZE = "Gallon";
+            can.BASEAMT = 128;
+            var colorants = new[] { ("KX", (short)2), ("YE", (short)1) }.Select(pigment =>
+            {
+                var colorant = files.COLORANT.NewCOLORANTRow();
+                colorant.FORMULAID = formula.FORMULAID;
+                colorant.PIGMENTID = pigment.Item1;
+                colorant.MAJOR = pigment.Item2;
+                colorant.MINOR = 12;
+                colorant.SUBMINOR = 0;
+                colorant.SUBSUBMINOR = 0;
+                return colorant;
+            }).ToArray();
+            Assert.True(_dao.CreateColorRecord(files, color, formula, new[] { can }, product, units, colorants, new List<CustomerFilesData.REFLECTANCESRow>()));
+        }
+
+        private CustomerFilesMaintenanceViewModel MaintenanceTab() =>
+            new CustomerFilesMaintenanceViewModel(new CustomerFilesMaintenanceModel(_dao), _fixture.Wombat.ManageDatabases, _shower, _busy, _fixture.Wombat.SettingsWrapper);
+
+        [Fact]
+        public void ClearAllEmptiesTheCustomerFilesOnceConfirmed()
+        {
+            AddCustomerWithFormula("Smith", "555-0101", "Ocean Blue", 3);
+            var tab = MaintenanceTab();
+            Assert.Equal(string.Format(Strings.CustomerFileInspectInformation, 1, 1), tab.GetCustomerCountInfo());
+
+            _shower.Answer = MessageBoxResult.No;
+            tab.ClearAll.Execute(null);
+            Assert.Equal(1, _dao.GetCustomerCount());
+
+            _shower.Answer = MessageBoxResult.Yes;
+            tab.ClearAll.Execute(null);
+            _busy.WaitHidden();
+
+            Assert.Equal(new[] { "Question: " + Strings.ClearAllCustomerFilesMessage }, _shower.Shown.Distinct());
+            Assert.Equal((0, 0), (_dao.GetCustomerCount(), _dao.GetFormulaCount()));
+        }
+
+        [Fact]
+        public void DeleteFromDateRemovesTheFormulasSavedBeforeTheChosenDate()
+        {
+            AddCustomerWithFormula("Smith", "555-0101", "Ocean Blue", 30);
+            AddCustomerWithFormula("Jones", "555-0202", "Sand", 1);
+            var tab = MaintenanceTab();
+            Assert.True(tab.DeleteFromDateEnabled);
+
+            tab.SelectedDeleteDate = DateTime.Now.AddDays(-7);
+            tab.DeleteFromDate.Execute(null);
+            _busy.WaitHidden();
+
+            Assert.Equal("Message: " + Strings.CustomerFilesDeletedMessage, _shower.WaitFor(2)[1]);
+            Assert.Equal(1, _dao.GetFormulaCount());
+            Assert.Single(_dao.GetAllFormulasWithFormulaCode("JO"));
+        }
+
+        [Theory]
+        [InlineData("", true)]
+        [InlineData("127.0.0.1", true)]
+        [InlineData("storeserver", false)]
+        public void DeletingIsOfferedOnlyForTheFilesOnThisComputer(string server, bool offered)
+        {
+            var tab = MaintenanceTab();
+
+            _fixture.Wombat.SettingsWrapper.ConnectedServer = server;
+
+            Assert.Equal(offered, tab.DeleteFromDateEnabled);
+            Assert.Equal(offered, tab.ClearAllEnabled);
+        }
+
+        [Fact]
+        public void AServerTypedInTheOptionsIsTheOneTheCustomerFilesAreReadFrom()
+        {
+            AddCustomerWithFormula("Smith", "555-0101", "Ocean Blue", 3);
+            var model = new CustomerFilesOptionsModel(_fixture.Wombat.ManageDatabases, _dao);
+            var tab = new CustomerFilesOptionsViewModel(model, _fixture.Wombat.ManageDatabases, _fixture.Wombat.SettingsWrapper, _shower, _busy);
+
+            tab.ManualServerLocation = @"127.0.0.1\";
+
+            Assert.Equal("127.0.0.1", model.GetSelectedServer());
+            Assert.Equal("127.0.0.1", _fixture.Wombat.ManageDatabases.ServerName);
+            Assert.Equal(1, _dao.GetCustomerCount());
+
+            tab.ManualServerLocation = "";
+            Assert.Equal(global::SoldaTix.WombatConstants.LocalHostString, model.GetSelectedServer());
+        }
+
+        [Fact]
+        public void ExportWritesEveryFormulaAsATabDelimitedLine()
+        {
+            AddCustomerWithFormula("Smith", "555-0101", "Ocean Blue", 3);
+            Directory.CreateDirectory(_exportFolder);
+            var importExportModel = new ImportExportModel();
+            var importMessageBox = new ImportMessageBoxViewModel(importExportModel);
+            var tab = new ImportExportViewModel(importExportModel, importMessageBox,
+                new ImportMessageBoxLauncher(importMessageBox, importExportModel, _fixture.Wombat.SettingsWrapper, _shower),
+                _fixture.Wombat.SettingsWrapper, _shower, _busy);
+
+            tab.SelectedExportPath = _exportFolder;
+            Assert.Equal(importExportModel.DefaultExportFileName, tab.SelectedExportFile);
+            tab.ExportDbCommand.Execute(null);
+            _busy.WaitHidden();
+
+            Assert.Equal(new[] { "Message: " + Strings.ExportDBSuccess }, _shower.WaitFor(1));
+            var line = File.ReadAllLines(Path.Combine(_exportFolder, "Export.txt")).Single().Split('\t');
+            Assert.Equal(new[] { "555-0101", "Smith", "Pat" }, line.Take(3));
+            Assert.Equal(new[] { "Gallon", "128", "Dalmelor", "Interior", "Flat", "Base A", "" }, line.Skip(8).Take(7));
+            Assert.Equal(new[] { "KX", "2", "12", "0", "0", "YE", "1", "12", "0", "0" }, line.Skip(15).Take(10));
+            Assert.Equal(15 + 7 * 5, line.Length);
+        }
+
+        [Fact]
+        public void AnExportFolderThatDoesNotExistIsRefused()
+        {
+            var importExportModel = new ImportExportModel();
+            var importMessageBox = new ImportMessageBoxViewModel(importExportModel);
+            var tab = new ImportExportViewModel(importExportModel, importMessageBox,
+                new ImportMessageBoxLauncher(importMessageBox, importExportModel, _fixture.Wombat.SettingsWrapper, _shower),
+                _fixture.Wombat.SettingsWrapper, _shower, _busy);
+
+            tab.SelectedExportPath = _exportFolder;
+
+            Assert.Equal(new[] { "Error: " + Strings.InvalidPath }, _shower.Shown);
+            Assert.NotEqual(_exportFolder, tab.SelectedExportPath);
+        }
+    }
+}

@@ -1,0 +1,143 @@
+using System;
+using System.Collections.Generic;
+using Dalmelor;
+using Dalmelor.Housekeeping.ColorMatch;
+using Dalmelor.MeasureColor;
+using GalsaRio.CustomerFiles;
+using InstrumentDrivers;
+using SoldaTix;
+using Xunit;
+using Strings = Dalmelor.Properties.Strings;
+
+namespace Enterprise.Tests.Dalmelor
+{
+    /// <summary>
+    /// Measure colour: a reading of the Virtual instrument taken through the measurement panel's
+    /// model, the closest colours found by the palette search it feeds (the Measure button's screen
+    /// when searching is on) and the chosen colour's formula; the measurement conditions validator
+    /// that the home Measure button runs first.
+    /// </summary>
+    [Collection(DalmelorCollection.Name)]
+    public class MeasureColorTests : IDisposable
+    {
+        private readonly DalmelorFixture _fixture;
+        private readonly NoviceScreens _screens;
+
+        public MeasureColorTests(DalmelorFixture fixture)
+        {
+            _fixture = fixture;
+            _screens = new NoviceScreens(fixture);
+        }
+
+        public void Dispose() => _screens.Dispose();
+
+        [Fact]
+        public void MeasuringFindsTheClosestColourAndItsFormula()
+        {
+            var paletteSearch = _screens.NewPaletteSearch();
+            paletteSearch.InitializeNavigationMode();
+
+            // A flat 58 % grey: the book's Sand is a flat 60 %.
+            VirtualReading.Measure(_screens.NewMeasurement(paletteSearch.OnMeasurementCompleted), 58);
+            // PaletteSearchViewModel.OnMeasurementCompleted, then the search it starts.
+            paletteSearch.IncrementCurrentCategoryIndex();
+            paletteSearch.PerformPaletteSearch();
+
+            var closest = Assert.Single(paletteSearch.Results);
+            Assert.Equal(("Sand", "SA-2"), (closest.Name, closest.Number));
+            Assert.Contains(Strings.PaletteSearchQualityGood, closest.FormattedDE);
+            // OnSelectedColorItemChanged, OnSelectedChoiceChanged for each step, formulas at the last.
+            paletteSearch.SelectFilteredColorCollectionItem(closest, false);
+            paletteSearch.IncrementCurrentCategoryIndex();
+            foreach (var choice in new[] { "Interior", "Gloss", "Gallon" })
+            {
+                Assert.Contains(choice, paletteSearch.GetChoicesForCategory(paletteSearch.CurrentCategoryIndex));
+                paletteSearch.SetSelectedChoiceForOption(paletteSearch.CurrentCategoryIndex, choice);
+                paletteSearch.IncrementCurrentCategoryIndex();
+            }
+            Assert.True(paletteSearch.IsCategoryLastOption());
+            paletteSearch.GeneratedFormulas();
+            paletteSearch.UpdatedGeneratedFormulaItems();
+
+            Assert.Equal("Gallon, Base B: KX 3/12", _screens.PickFirstFormula());
+        }
+
+        [Fact]
+        public void WithoutAPaintDatabaseForFormulationAMeasurementOffersNoPaintLine()
+        {
+            var measureColor = _screens.NewMeasureColor();
+            measureColor.InitializeNavigationMode();
+
+            VirtualReading.Measure(_screens.NewMeasurement(measureColor.OnMeasurementCompleted), 58);
+            measureColor.IncrementCurrentCategoryIndex();
+
+            Assert.True(measureColor.HasMeasurementData());
+            Assert.Equal(1, measureColor.CurrentCategoryIndex);
+            Assert.Empty(measureColor.GetChoicesForCategory(1));
+        }
+
+        /// <summary>
+        /// Formulation only (no palette search): the instrument must have a paint database of its
+        /// geometry; "CFH" paint databases are X-Rite sphere ones, the others 0/45.
+        /// </summary>
+        [Theory]
+        [InlineData("CF703-0001", InstrumentType.Virtual, true)]
+        [InlineData("CF703-0001", InstrumentType.VirtualSP, false)]
+        [InlineData("CFH703-0001", InstrumentType.VirtualSP, true)]
+        [InlineData("CFH703-0001", InstrumentType.Virtual, false)]
+        public void FormulationNeedsAPaintDatabaseOfTheInstrumentsGeometry(string paintDatabasePart, InstrumentType instrument, bool accepted)
+        {
+            var wombat = _fixture.Wombat;
+            _screens.Set("FormulaSearchOption", (int)EFormulaSearchOptions.FormulaOnly);
+            var paintDatabase = new Database("Paint", _fixture.Folder, paintDatabasePart, "1.0", EDatabaseType.ColorMatchingDB);
+            // The palette search collections are not consulted when only formulating.
+            var validator = new MeasurementConditionsValidator(wombat.SettingsWrapper, null, new InstalledPaintDatabases(paintDatabase),
+                new PaintLineGeometryFilter(wombat.DaoFactory.CreatePaintLineDao()), wombat.ColorCollectionFactory);
+
+            var refusal = Record.Exception(() => validator.VerifyValidColorMatchConfiguration(instrument));
+
+            Assert.Equal(accepted, validator.IsColorMatchConfigurationValid(instrument));
+            if (accepted)
+            {
+                Assert.Null(refusal);
+            }
+            else
+            {
+                Assert.Equal(Strings.ColorMatchDatabaseErrorBadGeometry, Assert.IsType<ColorMatchConfigurationException>(refusal).Message);
+            }
+        }
+
+        [Theory]
+        [InlineData(EFormulaSearchOptions.SearchOnly, true, null)]
+        [InlineData(EFormulaSearchOptions.SearchOnly, false, "PaletteSearchDatabaseError")]
+        [InlineData(EFormulaSearchOptions.FormulaOnly, true, "ColorMatchDatabaseErrorBadGeometry")]
+        public void TheProgramsValidatorChecksTheInstalledCollectionsForTheSearchOption(EFormulaSearchOptions option, bool bookEnabled, string refusal)
+        {
+            _screens.Set("FormulaSearchOption", (int)option);
+            if (!bookEnabled)
+            {
+                _screens.Set("ENABLED_COLOR_COLLECTION_COLORS", new System.Collections.Specialized.StringCollection());
+            }
+
+            var error = Record.Exception(() => _fixture.Wombat.MeasurementConditionsValidator.VerifyValidColorMatchConfiguration(InstrumentType.Virtual));
+
+            Assert.Equal(refusal == null ? null : Strings.ResourceManager.GetString(refusal), (error as ColorMatchConfigurationException)?.Message);
+        }
+
+        /// <summary>
+        /// Lists the given paint database as installed and enabled; the Raima stand-in lists no
+        /// paint database.
+        /// </summary>
+        private class InstalledPaintDatabases : PaintLineFactory
+        {
+            private readonly IDatabase _paintDatabase;
+
+            public InstalledPaintDatabases(IDatabase paintDatabase)
+            {
+                _paintDatabase = paintDatabase;
+            }
+
+            public override List<IDatabase> GetSortedPaintLines() => new List<IDatabase> { _paintDatabase };
+        }
+    }
+}

@@ -1,0 +1,310 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using ColorLibWrapper;
+using ColorLibWrapper.ColorMath16;
+using Dalmelor;
+using Enterprise.Tests.GalsaRio;
+using Enterprise.Tests.Shared;
+using EvreRo.Formulation;
+using GalsaRio;
+using GalsaRio.MelbeZa;
+using GalsaRio.ProductNames;
+using InstrumentDrivers.Virtual;
+using Microsoft.Win32;
+using RaimaNet.Dao;
+using SoldaTix;
+using SoldaTix.CanSizes;
+using SoldaTix.DatabaseUtils;
+using SoldaTix.DynamicSplashScreen;
+using SoldaTix.Fandeck;
+using SoldaTix.Linking;
+using SoldaTix.MVVM;
+using SoldaTix.ProductNames;
+using SoldaTix.Utility;
+using Xunit;
+using DalmelorSettings = Dalmelor.Properties.Settings;
+using EGeometry = ColorLibWrapper.ColorSpace.EGeometry;
+
+namespace Enterprise.Tests.Dalmelor
+{
+    /// <summary>
+    /// The main program's environment on this machine, and the program built in it as
+    /// <c>ApplicationLoader.LoadWombatApplication</c> builds it, without its WPF part: the SQL Server
+    /// stand-in with the CUSTOMER and MelbeZa databases, one installed fandeck (Raima and SQL), one
+    /// installed formula book (SQL schema 2, written by the program's writer, installed right after
+    /// the start's schema check) linked to the fandeck, the Virtual instrument selected with its
+    /// readings installed, the install folder and the settings the program reads.
+    /// </summary>
+    public sealed class DalmelorFixture : IDisposable
+    {
+        public const string FormulaBookName = "Dalmelor Book";
+        public const string FandeckName = "Dalmelor Fandeck";
+
+        /// <summary>Name, number and 16-point reflectance (fraction, the same at every wavelength) of each colour of the fandeck and of the formula book.</summary>
+        public static readonly (string Name, string Number, float Reflectance)[] Colors =
+        {
+            ("Ocean Blue", "OB-1", 0.2f), ("Sand", "SA-2", 0.6f), ("Snow", "SN-3", 0.9f)
+        };
+
+        private readonly SqlServerFixture _sqlServer = new SqlServerFixture();
+        private readonly Dictionary<string, object> _savedSettings = new Dictionary<string, object>();
+        private readonly string _virtualFile = new VirtualInstrumentUtility().VirtualMeasurementsFile(EGeometry.reflective_0d_45ax);
+        private readonly string _virtualBackup;
+        private readonly object _savedInstallPath;
+        private const string InstallKey = @"Software\AlraLio\MelbeZa ColorDesigner";
+
+        public DalmelorFixture()
+        {
+            Folder = Path.Combine(Path.GetTempPath(), "dalmelor-" + Guid.NewGuid().ToString("N"));
+            var suffix = Guid.NewGuid().ToString("N").Substring(0, 6);
+            ForgetRaimaDatabases(folder => true);
+
+            Set(nameof(DalmelorSettings.ConnectionString), @"Data Source=localhost\MELBEZA;Initial Catalog=CUSTOMER;Persist Security Info=True;");
+            Set(nameof(DalmelorSettings.ConnectionCredentials), new SimpleAES().EncryptToString("User ID=sa;Password=stand-in"));
+            Set(nameof(DalmelorSettings.SqlConnectionTimeout), "30");
+            Set(nameof(DalmelorSettings.CURRENTLY_SELECTED_INSTRUMENT), global::InstrumentDrivers.InstrumentType.Virtual.ToString());
+            TestDatabases.UseServer();
+            TestDatabases.Recreate("CUSTOMER", TestDatabases.CustomerTables);
+            TestDatabases.Recreate("MelbeZa", TestDatabases.MelbeZaTables);
+
+            var formulaBookPart = "705-" + suffix;
+            Fandeck = WriteRaimaFandeck(Path.Combine(Folder, "fandeck"), "706-" + suffix, formulaBookPart);
+
+            InstallFolder = Path.Combine(Folder, "install") + Path.DirectorySeparatorChar;
+            // The files the program ships in its install folder.
+            Directory.CreateDirectory(Path.Combine(InstallFolder, "Cache"));
+            File.Copy(Path.Combine(Path.GetDirectoryName(typeof(ApplicationLoader).Assembly.Location), "Cache", "ItalTinto_template.xml"),
+                Path.Combine(InstallFolder, "Cache", "ItalTinto_template.xml"));
+            // Mono shares one handle per key path and the program closes it, so each use opens its own.
+            using (var key = Registry.LocalMachine.CreateSubKey(InstallKey))
+            {
+                _savedInstallPath = key.GetValue("InstallPath");
+                key.SetValue("InstallPath", InstallFolder);
+            }
+
+            Directory.CreateDirectory(Path.GetDirectoryName(_virtualFile));
+            if (File.Exists(_virtualFile))
+            {
+                _virtualBackup = _virtualFile + ".dalmelor-backup";
+                File.Copy(_virtualFile, _virtualBackup, true);
+            }
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Virtual", "Measurement045.txt"), _virtualFile, true);
+
+            // As LoadWombatApplication builds the program, with no main window (null owner).
+            Loader = new ApplicationLoader();
+            Wombat = Loader.LoadDatabases(Progress);
+            // Installed after the start's schema check, which attaches each installed SQL formula book
+            // through SMO (SqlSchemaUpdater.IsSqlSchemaCurrent) and cannot run under Mono, and before
+            // the services read the installed databases.
+            FormulaBook = WriteFormulaBook(Path.Combine(Folder, "formulabook"), formulaBookPart);
+            Loader.BuildServices(Wombat, null);
+            StartMode = Wombat.NavigationModel.CurrentMode;
+            if (!IsMono)
+            {
+                Loader.BuildScreens(Wombat, null, ExpertViewFocus, ShutdownCodes.Add, WindowShown);
+            }
+        }
+
+        /// <summary>
+        /// Under Mono, whose WindowsBase lacks Dispatcher.Invoke(Action), no view model can handle a
+        /// model's event (SoldaTix ViewModelBase.RunOnDispatcherThread), and BuildScreens meets the
+        /// first such event while it builds the screens (MeasureMistintLauncher sets its measurement
+        /// model's mode): there the fixture stops after BuildServices.
+        /// </summary>
+        public static bool IsMono { get; } = Type.GetType("Mono.Runtime") != null;
+
+        /// <summary>The folder holding the formula book, the fandeck and the install folder.</summary>
+        public string Folder { get; }
+
+        /// <summary>The program's install folder (InstallPath of the program's registry key), ending with a separator.</summary>
+        public string InstallFolder { get; }
+
+        public IDatabase FormulaBook { get; }
+
+        public IDatabase Fandeck { get; }
+
+        public ApplicationLoader Loader { get; }
+
+        /// <summary>What LoadWombatApplication builds apart from the window (under Mono, up to BuildServices).</summary>
+        public WombatApplicationGraph Wombat { get; }
+
+        /// <summary>The navigation mode right after the start (the job tests switch modes afterwards).</summary>
+        public global::Dalmelor.Navigation.ENavigationMode StartMode { get; }
+
+        /// <summary>The splash-screen progress the start reported.</summary>
+        public ProgressRecorder Progress { get; } = new ProgressRecorder();
+
+        /// <summary>Stands in for the main window's expert view.</summary>
+        public FocusRecorder ExpertViewFocus { get; } = new FocusRecorder();
+
+        /// <summary>The exit codes handed to the program's shutdown action.</summary>
+        public List<int> ShutdownCodes { get; } = new List<int>();
+
+        /// <summary>Set it to let the start's post-show thread run (App sets it once the window shows).</summary>
+        public ManualResetEvent WindowShown { get; } = new ManualResetEvent(false);
+
+        public void Dispose()
+        {
+            try
+            {
+                foreach (var setting in _savedSettings)
+                {
+                    DalmelorSettings.Default[setting.Key] = setting.Value;
+                }
+                using (var key = Registry.LocalMachine.CreateSubKey(InstallKey))
+                {
+                    if (_savedInstallPath != null)
+                    {
+                        key.SetValue("InstallPath", _savedInstallPath);
+                    }
+                    else
+                    {
+                        key.DeleteValue("InstallPath", false);
+                    }
+                }
+                File.Delete(_virtualFile);
+                if (_virtualBackup != null)
+                {
+                    File.Move(_virtualBackup, _virtualFile);
+                }
+                foreach (var database in new[] { FormulaBook, Fandeck }.Where(d => d != null))
+                {
+                    TestDatabases.Execute(SqlConnectionProvider.GetConnectionString(TestDatabases.Application),
+                        $"DROP DATABASE IF EXISTS [{DatabaseUtility.GetDatabaseNameFromPartNumber(database.Part)}]");
+                }
+                ForgetRaimaDatabases(folder => folder.StartsWith(Folder));
+                if (Directory.Exists(Folder))
+                {
+                    Directory.Delete(Folder, true);
+                }
+            }
+            finally
+            {
+                _sqlServer.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// Sets a setting in memory only (Mono's Save would write every unset setting as blank); the
+        /// old value comes back on Dispose.
+        /// </summary>
+        private void Set(string name, object value)
+        {
+            if (!_savedSettings.ContainsKey(name))
+            {
+                _savedSettings[name] = DalmelorSettings.Default[name];
+            }
+            DalmelorSettings.Default[name] = value;
+        }
+
+        /// <summary>
+        /// A schema 2 formula book: its folder with name.dat, its Raima record (which makes it
+        /// installed) and its SQL database, filled by the program's writer (FormulaSqlAdderVersion2)
+        /// with each colour in Flat and Gloss, for quarts and gallons.
+        /// </summary>
+        private static IDatabase WriteFormulaBook(string folder, string part)
+        {
+            var database = TestDatabases.CreateFormulaBook(folder, FormulaBookName, part, EFormulaBookSchema.Schema2);
+            var quart = new CanSize("Quart", "QT", 32, 0);
+            var gallon = new CanSize("Gallon", "GAL", 128, 1);
+            var delimiters = new Delimiters(new DelimiterUnit("oz", 1, "", "Y"), new DelimiterUnit("shot", 48, "", ""), null, null, "", "", "", "");
+            Formula NewFormula(string sheen, string baseName, params (string Colorant, int Major)[] colorants) =>
+                new Formula(sheen, new float[0], 3,
+                    colorants.Select(c => (IPigmentQuantity)new PigmentQuantity { PigmentName = c.Colorant, MajorAmount = c.Major, MinorAmount = 12, RGB = Color.FromArgb(10, 20, 30), IsColorSquareVisible = true, Delimiters = delimiters }).ToList(),
+                    gallon, baseName, delimiters, 0, "Interior", sheen, null);
+            var colors = Colors.Select(c => (IColorItem)new ColorItem(c.Name, c.Number, database.Name, database.Part, EDatabaseType.FormulaBook)).ToList();
+            var formulas = colors.Select((color, index) => (color, index)).ToDictionary(c => c.color,
+                c => (IList<Formula>)new List<Formula> { NewFormula("Flat", "Base A", ("KX", c.index + 1), ("YE", 1)), NewFormula("Gloss", "Base B", ("KX", c.index + 2)) });
+
+            var writer = new MelbezaDatabaseWriterFactory().CreateVersion2DatabaseWriter(database.GetSqlServerConnectionString(TestDatabases.Application));
+            writer.AddDatabase(database);
+            writer.AddCansizes(new List<ICanSize> { quart, gallon }, 1);
+            writer.ResetDatabaseIDs();
+            writer.AddFormulas(colors, formulas, new List<global::SoldaTix.ProductOptions.ProductOptions>(), new ProductNameFactory(null).CreateEmptyProductNames(), database, formulas.Values.Sum(f => f.Count));
+            return database;
+        }
+
+        /// <summary>
+        /// A fandeck written by the program's fandeck DAOs: the Raima one (which makes it installed) and
+        /// the SQL one (the database the program's start would convert it to; the Raima stand-in keeps
+        /// no data files to convert from), with a colour link file that links each of its colours to
+        /// the colour of the same name in the formula book.
+        /// </summary>
+        private static IDatabase WriteRaimaFandeck(string folder, string part, string formulaBookPart)
+        {
+            var fandeckColorFactory = new FandeckColorFactory(new ColorLib(), new ColorMath(), EColorMath16Illuminant.D65);
+            var colors = Colors.Select((c, index) => fandeckColorFactory.CreateFandeckColor(c.Name, c.Number, index,
+                EGeometry.e0_45, Flat(c.Reflectance), Flat(c.Reflectance), Flat(c.Reflectance))).ToList();
+            foreach (var fandeckDao in new[] { new FandeckDao(new RaimaDao(new Linker(), new MRConfigDao()), fandeckColorFactory), TestDatabases.CreateDaoFactory(EFormulaBookSchema.Schema2).CreateFandeckDao() })
+            {
+                fandeckDao.CreateFandeck(folder, FandeckName, part, "1.0");
+                // Written as NAME.DAT and read as name.dat, which differ here (Windows ignores the case).
+                File.Copy(Path.Combine(folder, "NAME.DAT"), Path.Combine(folder, "name.dat"), true);
+                fandeckDao.AddFandeckColors(folder, colors, new NoProgress());
+            }
+            File.WriteAllText(Path.Combine(folder, Linker.ColorLinkFileName),
+                $"<ColorDesignerIndex><Fandecks><Fandeck part_number=\"{part}\"><FormulaBookIndex><FormulaBook part_number=\"{formulaBookPart}\" /></FormulaBookIndex><ColorsIndex>" +
+                string.Concat(Colors.Select(c => $"<Color name=\"{c.Name}\" number=\"{c.Number}\"><Link ID=\"{formulaBookPart}\" LinkToName=\"{c.Name}\" LinkToNumber=\"{c.Number}\" /></Color>")) +
+                "</ColorsIndex></Fandeck></Fandecks></ColorDesignerIndex>");
+            return new Database(FandeckName, folder, part, "1.0", EDatabaseType.Fandeck);
+        }
+
+        private static float[] Flat(float reflectance) => Enumerable.Repeat(reflectance, 16).ToArray();
+
+        /// <summary>
+        /// The Raima stand-in counts every database opened in this process as installed (its
+        /// registry, keyed by folder), also those of the tests that ran before: the fixture's machine
+        /// starts with none, and its own are forgotten at the end.
+        /// </summary>
+        private static void ForgetRaimaDatabases(Func<string, bool> folderMatches)
+        {
+            var registry = (System.Collections.IDictionary)typeof(MRConfigDao).Assembly.GetType("RaimaNet.NativeDatabase")
+                .GetField("Databases", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            lock (registry)
+            {
+                foreach (var folder in registry.Keys.Cast<string>().Where(folderMatches).ToList())
+                {
+                    registry.Remove(folder);
+                }
+            }
+        }
+
+        private class NoProgress : IProgressReporter
+        {
+            public void IncrementProgress()
+            {
+            }
+        }
+
+        public class ProgressRecorder : IProgress
+        {
+            public List<string> Statuses { get; } = new List<string>();
+
+            public void SetIndeterminant(string status, bool toggleIndeterminant) => Statuses.Add(status);
+
+            public void UpdateProgress(string status, int percentComplete) => Statuses.Add(status);
+        }
+
+        public class FocusRecorder : ISetFocus
+        {
+            public int Count { get; private set; }
+
+            public void SetFocusToDefaultControl() => Count++;
+        }
+    }
+
+    /// <summary>
+    /// Tests of the main program on <see cref="DalmelorFixture"/>. They touch the machine's
+    /// ColorDesigner data folder and the program's settings, so they run on their own.
+    /// </summary>
+    [CollectionDefinition(Name, DisableParallelization = true)]
+    public class DalmelorCollection : ICollectionFixture<DalmelorFixture>
+    {
+        public const string Name = "Dalmelor";
+    }
+}
