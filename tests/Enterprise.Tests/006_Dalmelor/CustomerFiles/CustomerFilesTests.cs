@@ -128,7 +128,7 @@ namespace Enterprise.Tests.Dalmelor.CustomerFiles
 
             _screens.ViewModel.DeleteFormulaCommand.Execute(null);
 
-            Assert.Equal(Strings.ConfirmDeleteFormula, Assert.Single(_screens.Shower.Questions));
+            Assert.Equal(Strings.ConfirmDeleteFormula, Assert.Single(_screens.Shower.Messages));
             Assert.Equal(formulasLeft, _screens.ViewModel.FormulaList.Count);
             Assert.Equal(formulasLeft, StoredColorNames(_screens.CustomerFilesModel.SelectedCustomerID).Count);
         }

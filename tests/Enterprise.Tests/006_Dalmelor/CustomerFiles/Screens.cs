@@ -80,7 +80,7 @@ namespace Enterprise.Tests.Dalmelor.CustomerFiles
         }
 
         public DalmelorFixture Fixture { get; }
-        public AnsweringShower Shower { get; } = new AnsweringShower();
+        public FormulaJobs.ScreenUser Shower { get; } = new FormulaJobs.ScreenUser();
         public FormulaModel FormulaModel { get; }
         public FormulaResultsModel FormulaResultsModel { get; }
         public ExpertModel ExpertModel { get; }

@@ -232,8 +232,8 @@ namespace Enterprise.Tests.Dalmelor.FormulaJobs
     }
 
     /// <summary>
-    /// The user in front of the screens: what the program shows is recorded, and questions get the
-    /// answer the test sets.
+    /// The user in front of the screens: what the program shows is recorded (errors and warnings
+    /// apart from the rest), and questions get the answer the test sets.
     /// </summary>
     internal sealed class ScreenUser : IMessageShower
     {
@@ -254,8 +254,8 @@ namespace Enterprise.Tests.Dalmelor.FormulaJobs
         public MessageBoxResult ShowMessage(string title, string message, MessageBoxButtons buttons) => Ask(message);
         public int ShowMessageWithButtons(string msgText, string firstButton, string secondButton, EMessageBoxType messageBoxType) => Ask(msgText) == MessageBoxResult.Yes ? 0 : 1;
         public int ShowMessageWithButtons(string msgText, string firstButton, string secondButton, string thirdButton, EMessageBoxType messageBoxType) => Ask(msgText) == MessageBoxResult.Yes ? 0 : 1;
-        public void ShowWarning(string message) => Messages.Add(message);
-        public void ShowWarning(string title, string message) => Messages.Add(message);
+        public void ShowWarning(string message) => Errors.Add(message);
+        public void ShowWarning(string title, string message) => Errors.Add(title + ": " + message);
         public MessageBoxResult ShowWarning(string title, MessageBoxButtons buttons) => Ask(title);
         public MessageBoxResult ShowYesNoCancelMessage(string title, string message) => Ask(message);
         public MessageBoxResult ShowYesNoCancelMessage(string message) => Ask(message);
