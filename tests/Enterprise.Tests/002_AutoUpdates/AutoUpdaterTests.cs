@@ -4,8 +4,6 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Threading;
 using System.Threading.Tasks;
@@ -17,6 +15,7 @@ using RaimaNet.Dao;
 using SoldaTix;
 using SoldaTix.Utility;
 using VALNEVIKDatabasePackager;
+using Enterprise.Tests.Shared;
 using Xunit;
 
 namespace Enterprise.Tests.AutoUpdates
@@ -44,7 +43,7 @@ namespace Enterprise.Tests.AutoUpdates
             Directory.CreateDirectory(Path.Combine(data, "customers"));
             new XElement("Catalog",
                 new XElement("InstalledVersion", "1234"), new XElement("InstalledPatch", "P3"),
-                Database("Paint", P, "1.1"), Database("FanDeck", F, "2.0"), Database("FormulaBook", B, "3.0"), Database("Logo", L, "1.0"))
+                TestServers.Database("Paint", P, "1.1"), TestServers.Database("FanDeck", F, "2.0"), TestServers.Database("FormulaBook", B, "3.0"), TestServers.Database("Logo", L, "1.0"))
                 .Save(Path.Combine(data, "catalog.xml"));
             new XElement("Customer", new XElement("CustomerName", "Paint store"),
                     new XElement("PartNumber", P), new XElement("PartNumber", F), new XElement("PartNumber", B))
@@ -61,7 +60,7 @@ namespace Enterprise.Tests.AutoUpdates
             _dao.Add(new Database("logo", "", L, "1.0", EDatabaseType.Logo));
             Directory.CreateDirectory(InstallPath(L));
 
-            _server = new AutoUpdateServer(data, FreePort());
+            _server = new AutoUpdateServer(data, TestServers.FreePort());
             _server.Start();
             Save(Path.Combine(new FileUtils().ColorDesignerDatabaseDirectory, "CD.DAT"));
             Save(Path.Combine(WombatConstants.ValnevikPersistDirectory, "LastUpdate.xml"));
@@ -95,21 +94,6 @@ namespace Enterprise.Tests.AutoUpdates
         private void Save(string file)
         {
             _savedFiles[file] = File.Exists(file) ? File.ReadAllBytes(file) : null;
-        }
-
-        private static XElement Database(string type, string part, string version)
-        {
-            return new XElement("Database", new XElement("DatabaseType", type), new XElement("PartNumber", part),
-                new XElement("Version", version), new XElement("PartDescription", type + " " + part));
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         private AutoUpdater CreateUpdater(bool forceUpdate = false)

@@ -4,8 +4,6 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Threading;
 using System.Xml.Linq;
@@ -17,6 +15,7 @@ using SoldaTix;
 using SoldaTix.Utility;
 using VALNEVIK_AutoDBUpdater;
 using VALNEVIKDatabasePackager;
+using Enterprise.Tests.Shared;
 using Xunit;
 using DalmelorSettings = Dalmelor.Properties.Settings;
 
@@ -48,7 +47,7 @@ namespace Enterprise.Tests.VALNEVIK_AutoDBUpdater
         {
             var data = Directory.CreateDirectory(Path.Combine(_root, "service")).FullName;
             Directory.CreateDirectory(Path.Combine(data, "customers"));
-            new XElement("Catalog", Database("Paint", P, "1.1"), Database("FormulaBook", B, "3.0"))
+            new XElement("Catalog", TestServers.Database("Paint", P, "1.1"), TestServers.Database("FormulaBook", B, "3.0"))
                 .Save(Path.Combine(data, "catalog.xml"));
             // Databases already installed in this process stay entitled, so none is marked for removal.
             var installed = new MRConfigDao();
@@ -67,7 +66,7 @@ namespace Enterprise.Tests.VALNEVIK_AutoDBUpdater
                 Directory.CreateDirectory(Path.Combine(data, "MTCHRITE", part));
                 File.WriteAllText(Path.Combine(data, "MTCHRITE", part, "colors.dat"), "colors of " + part);
             }
-            _server = new AutoUpdateServer(data, FreePort());
+            _server = new AutoUpdateServer(data, TestServers.FreePort());
             _server.Start();
             DalmelorSettings.Default.AutoUpdateWebService = _server.WebServiceUrl;
             DalmelorSettings.Default.AutoUpdateKeyWebService = _server.KeyWebServiceUrl;
@@ -137,21 +136,6 @@ namespace Enterprise.Tests.VALNEVIK_AutoDBUpdater
         private void Save(string file)
         {
             _savedFiles[file] = File.Exists(file) ? File.ReadAllBytes(file) : null;
-        }
-
-        private static XElement Database(string type, string part, string version)
-        {
-            return new XElement("Database", new XElement("DatabaseType", type), new XElement("PartNumber", part),
-                new XElement("Version", version), new XElement("PartDescription", type + " " + part));
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         /// <summary>

@@ -1,12 +1,11 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.ServiceModel;
 using Corporate.Diagnostics;
 using diagnostics;
 using InstrumentDrivers.VS3100;
+using Enterprise.Tests.Shared;
 
 namespace Enterprise.Tests.Diagnostics
 {
@@ -76,7 +75,7 @@ namespace Enterprise.Tests.Diagnostics
 
         public DiagnosticsWebServices()
         {
-            int uploadPort = FreePort(), testsPort = FreePort();
+            int uploadPort = TestServers.FreePort(), testsPort = TestServers.FreePort();
             UploadUrl = $"http://127.0.0.1:{uploadPort}/diagtool.asmx";
             TestsUrl = $"https://127.0.0.1:{testsPort}/Diagnostics.svc";
             var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DiagnosticsWebServices.exe");
@@ -89,15 +88,6 @@ namespace Enterprise.Tests.Diagnostics
             });
             if (_process.StandardOutput.ReadLine() != "listening")
                 throw new InvalidOperationException("The web service stand-in did not start");
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         public void Dispose()

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using EvreRo.Formulation;
 using SoldaTix;
 using Xunit;
 
@@ -18,16 +19,17 @@ namespace Enterprise.Tests.SoldaTix
             _folder.Dispose();
         }
 
-        private static string FormulaText(TestDelimiters delimiters, float major, float minor, float subMinor)
+        private static string FormulaText(Delimiters delimiters, float major, float minor, float subMinor)
         {
             var colorant = new PigmentQuantity { Delimiters = delimiters, MajorAmount = major, MinorAmount = minor, SubMinorAmount = subMinor };
             return colorant.FormulaString;
         }
 
-        private static TestDelimiters YShotDelimiters()
+        private static Delimiters YShotDelimiters()
         {
-            return new TestDelimiters(1f, 48f, 2f, 0f)
+            return new Delimiters
             {
+                MajorUnit = 1f, MinorUnit = 48f, SubMinorUnit = 2f,
                 MajorPrefix = "NONE", MajorSuffix = "y", MinorPrefix = "none", MinorSuffix = "-", SubMinorPrefix = "", SubMinorSuffix = "+",
                 TerminationString = "oz"
             };
@@ -48,7 +50,7 @@ namespace Enterprise.Tests.SoldaTix
         [Fact]
         public void AMultiplierSuffixScalesThePartAndShowsTheTextAfterIt()
         {
-            var delimiters = new TestDelimiters(1f, 48f, 0f, 0f) { MajorSuffix = "Y", MinorSuffix = "<*10>g" };
+            var delimiters = new Delimiters { MajorUnit = 1f, MinorUnit = 48f, MajorSuffix = "Y", MinorSuffix = "<*10>g" };
 
             Assert.Equal("2Y25G", FormulaText(delimiters, 2, 2.5f, 0));
         }
@@ -56,7 +58,7 @@ namespace Enterprise.Tests.SoldaTix
         [Fact]
         public void TheSlashLayoutWritesEveryDefinedSlotEvenWhenZero()
         {
-            var delimiters = new TestDelimiters(1f, 48f, 2f, 0f) { MajorSuffix = "/", SubMinorPrefix = "/" };
+            var delimiters = new Delimiters { MajorUnit = 1f, MinorUnit = 48f, SubMinorUnit = 2f, MajorSuffix = "/", SubMinorPrefix = "/" };
 
             Assert.Equal("0/5/0", FormulaText(delimiters, 0, 5, 0));
         }
@@ -64,7 +66,7 @@ namespace Enterprise.Tests.SoldaTix
         [Fact]
         public void OunceDatabasesShowTheMinorPartAsHundredths()
         {
-            var delimiters = new TestDelimiters(0.033814f, 4f, 0f, 0f) { MajorSuffix = ".", MinorSuffix = "" };
+            var delimiters = new Delimiters { MajorUnit = 0.033814f, MinorUnit = 4f, MajorSuffix = ".", MinorSuffix = "" };
 
             Assert.Equal("1.25", FormulaText(delimiters, 1, 1, 0));
         }

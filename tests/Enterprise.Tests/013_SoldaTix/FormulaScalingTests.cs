@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using EvreRo.Formulation;
 using SoldaTix;
 using SoldaTix.Formulation;
 using Xunit;
@@ -82,8 +83,8 @@ namespace Enterprise.Tests.SoldaTix
         [Fact]
         public void ShotSizeIsTheNumberOfSmallestUnitsPerMajorUnit()
         {
-            Assert.Equal(96, ShotSizeUtility.CalculateSmallestDispensibleUnit(new TestDelimiters(1f, 48f, 2f, 0f)));
-            Assert.Equal(384, ShotSizeUtility.CalculateSmallestDispensibleUnit(new TestDelimiters(1f, 48f, 2f, 4f)));
+            Assert.Equal(96, ShotSizeUtility.CalculateSmallestDispensibleUnit(new Delimiters { MajorUnit = 1f, MinorUnit = 48f, SubMinorUnit = 2f }));
+            Assert.Equal(384, ShotSizeUtility.CalculateSmallestDispensibleUnit(new Delimiters { MajorUnit = 1f, MinorUnit = 48f, SubMinorUnit = 2f, SubSubMinorUnit = 4f }));
         }
 
         [Fact]

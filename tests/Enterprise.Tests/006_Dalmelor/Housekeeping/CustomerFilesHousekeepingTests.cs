@@ -165,16 +165,22 @@ namespace Enterprise.Tests.Dalmelor
             Assert.Equal(global::SoldaTix.WombatConstants.LocalHostString, model.GetSelectedServer());
         }
 
+        /// <summary>The import/export tab as the housekeeping screen builds it.</summary>
+        private ImportExportViewModel ImportExportTab(ImportExportModel importExportModel)
+        {
+            var importMessageBox = new ImportMessageBoxViewModel(importExportModel);
+            return new ImportExportViewModel(importExportModel, importMessageBox,
+                new ImportMessageBoxLauncher(importMessageBox, importExportModel, _fixture.Wombat.SettingsWrapper, _shower),
+                _fixture.Wombat.SettingsWrapper, _shower, _busy);
+        }
+
         [Fact]
         public void ExportWritesEveryFormulaAsATabDelimitedLine()
         {
             AddCustomerWithFormula("Smith", "555-0101", "Ocean Blue", 3);
             Directory.CreateDirectory(_exportFolder);
             var importExportModel = new ImportExportModel();
-            var importMessageBox = new ImportMessageBoxViewModel(importExportModel);
-            var tab = new ImportExportViewModel(importExportModel, importMessageBox,
-                new ImportMessageBoxLauncher(importMessageBox, importExportModel, _fixture.Wombat.SettingsWrapper, _shower),
-                _fixture.Wombat.SettingsWrapper, _shower, _busy);
+            var tab = ImportExportTab(importExportModel);
 
             tab.SelectedExportPath = _exportFolder;
             Assert.Equal(importExportModel.DefaultExportFileName, tab.SelectedExportFile);
@@ -192,11 +198,7 @@ namespace Enterprise.Tests.Dalmelor
         [Fact]
         public void AnExportFolderThatDoesNotExistIsRefused()
         {
-            var importExportModel = new ImportExportModel();
-            var importMessageBox = new ImportMessageBoxViewModel(importExportModel);
-            var tab = new ImportExportViewModel(importExportModel, importMessageBox,
-                new ImportMessageBoxLauncher(importMessageBox, importExportModel, _fixture.Wombat.SettingsWrapper, _shower),
-                _fixture.Wombat.SettingsWrapper, _shower, _busy);
+            var tab = ImportExportTab(new ImportExportModel());
 
             tab.SelectedExportPath = _exportFolder;
 
