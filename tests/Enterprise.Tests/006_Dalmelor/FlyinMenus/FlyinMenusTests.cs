@@ -228,9 +228,11 @@ namespace Enterprise.Tests.Dalmelor
     /// <summary>
     /// Instrument diagnostics (what InstrumentDiagnosticsLauncher opens) for the CF57, the one kind
     /// the menu offers it for, on the simulated instrument of stubs/Instruments, which runs no
-    /// self-test of its own: the dialog reports the instrument's answer and closes.
+    /// self-test of its own: the dialog reports the instrument's answer and closes. The driver saves
+    /// the program's settings, so it runs on its own, after the parallel tests (and so after the
+    /// other tests of the simulated instrument).
     /// </summary>
-    [Collection("008 simulated instrument")]
+    [Collection(global::Enterprise.Tests.MachineStateCollection.Name)]
     public class InstrumentDiagnosticsTests : IDisposable
     {
         private readonly string _device = Path.Combine(Path.GetTempPath(), "dalmelor-cf57-" + Guid.NewGuid().ToString("N"));
