@@ -34,9 +34,18 @@ typedef struct { char name[64]; char type[16]; double prefill; double ks[NPTS]; 
 typedef struct { char name[64]; double ks[NPTS]; int outOfStock; } Pigment;
 typedef struct { int base; int n; int pig[4]; double oz[4]; double de[3]; double lab[3]; double rating; int good, fits; } Formula;
 
+/* The engine is given Windows paths: a backslash separates folders as a slash does. */
+static FILE *open_file(const char *path, const char *mode)
+{
+    char local[1024];
+    snprintf(local, sizeof local, "%s", path);
+    for (char *c = local; *c; c++) if (*c == '\\') *c = '/';
+    return fopen(local, mode);
+}
+
 static char *read_file(const char *path)
 {
-    FILE *f = fopen(path, "rb");
+    FILE *f = open_file(path, "rb");
     if (!f) return NULL;
     fseek(f, 0, SEEK_END);
     long n = ftell(f);
@@ -315,7 +324,7 @@ static void write_results(const char *folder, Job *job, const char *type, const 
 {
     char path[1024];
     snprintf(path, sizeof path, "%s/results.ini", folder);
-    FILE *f = fopen(path, "w");
+    FILE *f = open_file(path, "w");
     if (!f) return;
     time_t now = time(NULL);
     struct tm *t = localtime(&now);
@@ -387,7 +396,7 @@ __attribute__((visibility("default"))) int Formulate(const char *folder, int mod
     double mistint[NPTS];
     char path[1024];
     snprintf(path, sizeof path, "%s/formula.ini", folder);
-    FILE *formulaIni = fopen(path, "r");
+    FILE *formulaIni = open_file(path, "r");
     int isMatch = read_refls(folder, "refl.ini", job.target);
     if (formulaIni) fclose(formulaIni);
     const char *type = "Color Match";
@@ -428,9 +437,9 @@ done:
 /* The stand-in keeps colorant files unpacked: X.XCC is copied to X.XC. */
 __attribute__((visibility("default"))) int Explode(const char *source, const char *destination)
 {
-    FILE *in = fopen(source, "rb");
+    FILE *in = open_file(source, "rb");
     if (!in) return 0;
-    FILE *out = fopen(destination, "wb");
+    FILE *out = open_file(destination, "wb");
     if (!out) { fclose(in); return 0; }
     char buf[8192];
     size_t n;
