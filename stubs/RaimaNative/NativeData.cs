@@ -1,13 +1,28 @@
 // Stand-in for the native formula-book and fandeck library behind the SWIG wrapper: the managed
-// objects that its handles point to, and the databases it holds. Each database is kept in memory,
-// keyed by its folder, so what one call creates or adds, a later call of the same run reads back.
+// objects that its handles point to, and the databases it keeps. A database is its folder: the
+// library keeps its content in one file there, formdata.dat (the data file the program looks for
+// beside formbook.dbd), written as the database changes and read by every open, so what one process
+// creates or adds, any later process reads back; a folder without it opens as not found.
+// formdata.dat is the stand-in's own plain format: UTF-8 text, one line per item, the fields of a
+// line separated by tabs (a backslash, tab, carriage return or line break inside a field is written
+// \\, \t, \r, \n). The first line names the kind and never changes:
+//   RaimaNative fandeck 1         a fandeck; each further line is one colour, in the order added:
+//     C, name, number, native geometry (number), then 48 reflectances (fractions, invariant culture):
+//     16 at 0/45, 16 sphere X-Rite, 16 sphere Colorgen
+//   RaimaNative formula book 1    a formula book; each further line is one record as it was added
+//     (CUniversalRecord, one formula of one colour in one product):
+//     R, colour name, colour number, use, sheen, quality, base, can index, misc flags, message id,
+//     formula book name, then per colorant slot in order (trailing empty slots left out): colorant
+//     name, major, minor, sub-minor, sub-sub-minor quantity
 namespace RaimaNet {
 
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
 
 /// <summary>The handles the proxies hold: a number per live object.</summary>
 internal static class NativeHeap {
@@ -218,9 +233,11 @@ internal class VectorData : NativeObject {
   internal override NativeObject Copy() { throw new NotSupportedException("Vectors are not copied"); }
 }
 
-/// <summary>A database folder held in memory: a fandeck or a formula book.</summary>
+/// <summary>A database folder: a fandeck or a formula book, as its formdata.dat holds it.</summary>
 internal class NativeDatabase {
-  private static readonly Dictionary<string, NativeDatabase> Databases = new Dictionary<string, NativeDatabase>(StringComparer.OrdinalIgnoreCase);
+  internal const string DataFileName = "formdata.dat";
+  private const string FandeckKind = "RaimaNative fandeck 1";
+  private const string FormulaBookKind = "RaimaNative formula book 1";
 
   internal readonly string Path;
   internal readonly bool IsFandeck;
@@ -235,38 +252,75 @@ internal class NativeDatabase {
     IsFandeck = isFandeck;
   }
 
-  private static string Key(string path) {
-    return System.IO.Path.GetFullPath(path).TrimEnd('/', '\\');
-  }
+  private string DataFile { get { return System.IO.Path.Combine(Path, DataFileName); } }
 
-  /// <summary>Starts an empty database in an existing folder, replacing one held there.</summary>
+  /// <summary>Starts an empty database in an existing folder, replacing one kept there.</summary>
   internal static NativeDatabase Create(string path, bool isFandeck) {
     if (string.IsNullOrEmpty(path) || !Directory.Exists(path)) return null;
-    lock (Databases) {
-      return Databases[Key(path)] = new NativeDatabase(Key(path), isFandeck);
-    }
+    var database = new NativeDatabase(path, isFandeck);
+    File.WriteAllText(database.DataFile, (isFandeck ? FandeckKind : FormulaBookKind) + "\n");
+    return database;
   }
 
-  internal static NativeDatabase Find(string path, bool isFandeck) {
+  /// <summary>The database of the folder as its file holds it; null when the folder holds none of this kind.</summary>
+  internal static NativeDatabase Open(string path, bool isFandeck) {
     if (string.IsNullOrEmpty(path)) return null;
-    lock (Databases) {
-      NativeDatabase database;
-      return Databases.TryGetValue(Key(path), out database) && database.IsFandeck == isFandeck ? database : null;
+    var database = new NativeDatabase(path, isFandeck);
+    if (!File.Exists(database.DataFile)) return null;
+    var lines = File.ReadAllLines(database.DataFile);
+    if (lines.Length == 0 || lines[0] != (isFandeck ? FandeckKind : FormulaBookKind)) return null;
+    foreach (var fields in lines.Skip(1).Where(line => line != "").Select(Split)) {
+      if (isFandeck && fields[0] == "C") database.FandeckColors.Add(ReadColor(fields, database.FandeckColors.Count));
+      else if (!isFandeck && fields[0] == "R") database.AddRecord(ReadRecord(fields));
     }
+    return database;
   }
 
-  internal static IList<NativeDatabase> All(bool isFandeck) {
-    lock (Databases) {
-      return Databases.Values.Where(database => database.IsFandeck == isFandeck).ToList();
-    }
+  /// <summary>Adds a fandeck colour, numbered after the others, and writes it to the file.</summary>
+  internal void AddFandeckColor(FandeckColorData color) {
+    color.Index = FandeckColors.Count;
+    FandeckColors.Add(color);
+    Append(new[] { "C", color.Name, color.Number, color.NativeGeometry.ToString(CultureInfo.InvariantCulture) }
+      .Concat(color.Reflectances.SelectMany(r => r).Select(r => r.ToString("R", CultureInfo.InvariantCulture))));
   }
 
-  /// <summary>Part, version and name as the folder's name.dat gives them (its first three lines).</summary>
-  internal string[] Identity() {
-    var nameDat = Directory.Exists(Path) ? Directory.GetFiles(Path).FirstOrDefault(f => System.IO.Path.GetFileName(f).Equals("name.dat", StringComparison.OrdinalIgnoreCase)) : null;
-    var lines = nameDat != null ? File.ReadAllLines(nameDat, System.Text.Encoding.Default) : new string[0];
-    Func<int, string> line = i => lines.Length > i ? lines[i] : "";
-    return new[] { line(2) == "" ? System.IO.Path.GetFileName(Path) : line(2), Path, line(0), line(1) };
+  private static FandeckColorData ReadColor(string[] fields, int index) {
+    var values = fields.Skip(4).Select(f => float.Parse(f, CultureInfo.InvariantCulture)).ToArray();
+    return new FandeckColorData { Name = fields[1], Number = fields[2], Index = index, NativeGeometry = int.Parse(fields[3], CultureInfo.InvariantCulture),
+      Reflectances = Enumerable.Range(0, 3).Select(g => values.Skip(16 * g).Take(16).ToArray()).ToArray() };
+  }
+
+  private static readonly string[] RecordTexts = { "ColorName", "ColorNumber", "Use", "Sheen", "Quality", "BaseName" };
+  private static readonly string[] RecordNumbers = { "CanSize", "MiscFlag", "Spare" };
+
+  /// <summary>Files one record (see AddRecord) and writes it to the file.</summary>
+  internal bool WriteRecord(UniversalRecordData record) {
+    if (!AddRecord(record)) return false;
+    var slots = record.ColorantNames.Select((name, i) => new[] { name }.Concat(record.Quantities.Select(q => q[i].ToString(CultureInfo.InvariantCulture)))).ToList();
+    while (slots.Count > 0 && string.IsNullOrEmpty(record.ColorantNames[slots.Count - 1])) slots.RemoveAt(slots.Count - 1);
+    Append(new[] { "R" }.Concat(RecordTexts.Select(record.Get<string>)).Concat(RecordNumbers.Select(f => record.Get<int>(f).ToString(CultureInfo.InvariantCulture)))
+      .Concat(new[] { record.Get<string>("FormulaBookName") }).Concat(slots.SelectMany(slot => slot)));
+    return true;
+  }
+
+  private static UniversalRecordData ReadRecord(string[] fields) {
+    var record = new UniversalRecordData();
+    for (int i = 0; i < RecordTexts.Length; ++i) record.Fields[RecordTexts[i]] = fields[1 + i];
+    for (int i = 0; i < RecordNumbers.Length; ++i) record.Fields[RecordNumbers[i]] = int.Parse(fields[7 + i], CultureInfo.InvariantCulture);
+    if (fields[10] != "") record.Fields["FormulaBookName"] = fields[10];
+    for (int slot = 0, at = 11; at + 4 < fields.Length; ++slot, at += 5) {
+      record.ColorantNames[slot] = fields[at];
+      for (int q = 0; q < 4; ++q) record.Quantities[q][slot] = int.Parse(fields[at + 1 + q], CultureInfo.InvariantCulture);
+    }
+    return record;
+  }
+
+  private void Append(IEnumerable<string> fields) {
+    File.AppendAllText(DataFile, string.Join("\t", fields.Select(f => (f ?? "").Replace("\\", "\\\\").Replace("\t", "\\t").Replace("\r", "\\r").Replace("\n", "\\n"))) + "\n");
+  }
+
+  private static string[] Split(string line) {
+    return line.Split('\t').Select(field => Regex.Replace(field, @"\\(.)", m => m.Groups[1].Value == "t" ? "\t" : m.Groups[1].Value == "r" ? "\r" : m.Groups[1].Value == "n" ? "\n" : m.Groups[1].Value)).ToArray();
   }
 
   /// <summary>Files one record: the colour is found or added, the record's product becomes a formula.</summary>

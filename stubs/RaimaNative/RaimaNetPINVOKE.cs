@@ -1,13 +1,17 @@
 // Stand-in for RaimaNetPINVOKE, the SWIG glue to the native formula-book and fandeck library (not
 // available here). Every entry point the proxies call is answered by managed code over the objects
-// and in-memory databases of NativeData.cs, with the same return codes: 0 from an open that found
+// and the database files of NativeData.cs, with the same return codes: 0 from an open that found
 // its database, -1 from one that did not, false from a write to a database that is not open.
+// MRConfig lists the installed databases as CD.DAT in the database folder (MTCHRITE) lists them.
 namespace RaimaNet {
 
 using System;
+using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using Microsoft.Win32;
+using SoldaTix;
+using SoldaTix.Utility;
 
 internal static class RaimaNetPINVOKE {
   internal const int MaxColorantsValue = 7;
@@ -117,7 +121,7 @@ internal static class RaimaNetPINVOKE {
   internal static int CMRFandeck_OpenDatabase(HandleRef self, string strDBPath) {
     if (Refused(strDBPath)) return -1;
     var session = Get<FormBookSession>(self);
-    session.Open = NativeDatabase.Find(strDBPath, true);
+    session.Open = NativeDatabase.Open(strDBPath, true);
     return session.Open != null ? 0 : -1;
   }
 
@@ -137,9 +141,7 @@ internal static class RaimaNetPINVOKE {
   internal static bool CMRFandeck_AddFandeckColor(HandleRef self, HandleRef fandeckColor) {
     var database = Get<FormBookSession>(self).Open;
     if (database == null) return false;
-    var color = (FandeckColorData)Get<FandeckColorData>(fandeckColor).Copy();
-    color.Index = database.FandeckColors.Count;
-    database.FandeckColors.Add(color);
+    database.AddFandeckColor((FandeckColorData)Get<FandeckColorData>(fandeckColor).Copy());
     return true;
   }
 
@@ -165,7 +167,7 @@ internal static class RaimaNetPINVOKE {
   internal static int MRFormBook_OpenDataBase(HandleRef self, string strDBPath) {
     if (Refused(strDBPath)) return -1;
     var session = Get<FormBookSession>(self);
-    session.Open = NativeDatabase.Find(strDBPath, false);
+    session.Open = NativeDatabase.Open(strDBPath, false);
     return session.Open != null ? 0 : -1;
   }
 
@@ -276,7 +278,7 @@ internal static class RaimaNetPINVOKE {
 
   internal static bool FormulaBookDatabase_OpenDatabase(HandleRef self) {
     var session = Get<FormulaBookDatabaseSession>(self);
-    session.Open = NativeDatabase.Find(session.Path, false);
+    session.Open = NativeDatabase.Open(session.Path, false);
     return session.Open != null;
   }
 
@@ -287,13 +289,26 @@ internal static class RaimaNetPINVOKE {
 
   internal static bool FormulaBookDatabase_AddRecord(HandleRef self, HandleRef oUniversalRecord) {
     var database = Get<FormulaBookDatabaseSession>(self).Open;
-    return database != null && database.AddRecord(Get<UniversalRecordData>(oUniversalRecord));
+    return database != null && database.WriteRecord(Get<UniversalRecordData>(oUniversalRecord));
   }
 
-  // Configuration: the fandecks and formula books this library holds; no other kind is installed here.
-  private static void Installed(HandleRef databases, bool isFandeck) {
+  // Configuration: the installed databases as the updater lists them in CD.DAT, in the database
+  // folder (MrUpdate.BuildNewCdDatFile): the CBO number on the first line, then one line per
+  // database, type|part number|version|name|folder relative to the ColorDesigner data folder. The
+  // type is an EDatabaseType name; a line of another kind, or none at all, lists nothing.
+  private static string[] CdDat() {
+    var file = Path.Combine(new FileUtils().ColorDesignerDatabaseDirectory, "CD.DAT");
+    return File.Exists(file) ? File.ReadAllLines(file) : new string[0];
+  }
+
+  private static void Installed(HandleRef databases, EDatabaseType kind) {
     var vector = Get<VectorData>(databases);
-    foreach (var database in NativeDatabase.All(isFandeck)) vector.Add(new TextData { Values = database.Identity() });
+    foreach (var fields in CdDat().Skip(1).Select(line => line.Split('|'))) {
+      EDatabaseType type;
+      if (fields.Length < 5 || !Enum.TryParse(fields[0], out type) || type != kind) continue;
+      var folder = fields[fields.Length - 1].Replace('\\', Path.DirectorySeparatorChar);
+      vector.Add(new TextData { Values = new[] { string.Join("|", fields, 3, fields.Length - 4), Path.Combine(new FileUtils().ColorDesignerDataDirectory, folder), fields[1], fields[2] } });
+    }
   }
 
   internal static string MRConfig_GetInstallDirectory(HandleRef self) {
@@ -302,13 +317,13 @@ internal static class RaimaNetPINVOKE {
     }
   }
 
-  internal static void MRConfig_GetInstalledFormulaBookDatabases(HandleRef self, HandleRef databases) { Installed(databases, false); }
-  internal static void MRConfig_GetInstalledFandeckDatabases(HandleRef self, HandleRef databases) { Installed(databases, true); }
-  internal static void MRConfig_GetInstalledPaintDatabases(HandleRef self, HandleRef databases) { }
-  internal static void MRConfig_GetInstalledScreenSaverDatabases(HandleRef self, HandleRef databases) { }
-  internal static void MRConfig_GetInstalledLogoDatabases(HandleRef self, HandleRef databases) { }
-  internal static void MRConfig_GetInstalledPaintLineDatabases(HandleRef self, HandleRef databases) { }
-  internal static uint MRConfig_GetCBO(HandleRef self) { return 0; }
+  internal static void MRConfig_GetInstalledFormulaBookDatabases(HandleRef self, HandleRef databases) { Installed(databases, EDatabaseType.FormulaBook); }
+  internal static void MRConfig_GetInstalledFandeckDatabases(HandleRef self, HandleRef databases) { Installed(databases, EDatabaseType.Fandeck); }
+  internal static void MRConfig_GetInstalledPaintDatabases(HandleRef self, HandleRef databases) { Installed(databases, EDatabaseType.ColorMatchingDB); }
+  internal static void MRConfig_GetInstalledScreenSaverDatabases(HandleRef self, HandleRef databases) { Installed(databases, EDatabaseType.ScreenSaver); }
+  internal static void MRConfig_GetInstalledLogoDatabases(HandleRef self, HandleRef databases) { Installed(databases, EDatabaseType.Logo); }
+  internal static void MRConfig_GetInstalledPaintLineDatabases(HandleRef self, HandleRef databases) { Installed(databases, EDatabaseType.PaintLine); }
+  internal static uint MRConfig_GetCBO(HandleRef self) { uint cbo; return uint.TryParse(CdDat().FirstOrDefault(), out cbo) ? cbo : 0; }
   internal static string dbwrap_get(HandleRef self, int field) { return Get<TextData>(self).Values[field]; }
 
   // Record wrappers

@@ -26,7 +26,8 @@ namespace Enterprise.Tests.VALNEVIK_AutoDBUpdater
     /// AutoUpdates view model) against the update-service stand-in, started here on a free port that
     /// the settings point at. The customer's key sits in the machine key container the program
     /// exports; the countdown reads the main program's user.config, written here. The service offers
-    /// paint P 1.1 and formula book B 3.0 to customer 0 (the CBO of the configuration stand-in).
+    /// paint P 1.1, formula book B 3.0, fandeck F 2.0 and paint line L 1.0 to customer 0 (the CBO
+    /// when no CD.DAT lists one).
     /// </summary>
     [Collection(MachineStateCollection.Name)]
     public class UpdaterStartTests : IDisposable
@@ -47,21 +48,22 @@ namespace Enterprise.Tests.VALNEVIK_AutoDBUpdater
         {
             var data = Directory.CreateDirectory(Path.Combine(_root, "service")).FullName;
             Directory.CreateDirectory(Path.Combine(data, "customers"));
-            new XElement("Catalog", TestServers.Database("Paint", P, "1.1"), TestServers.Database("FormulaBook", B, "3.0"))
+            new XElement("Catalog", TestServers.Database("Paint", P, "1.1"), TestServers.Database("FormulaBook", B, "3.0"),
+                    TestServers.Database("FanDeck", F, "2.0"), TestServers.Database("PaintLine", L, "1.0"))
                 .Save(Path.Combine(data, "catalog.xml"));
-            // Databases already installed in this process stay entitled, so none is marked for removal.
+            // Databases already installed on this machine stay entitled, so none is marked for removal.
             var installed = new MRConfigDao();
             var installedParts = installed.GetColorMatchingDatabases().Concat(installed.GetFormulaBookDatabases())
                 .Concat(installed.GetFandeckDatabases()).Concat(installed.GetPaintLineDatabases())
                 .Concat(installed.GetScreenSaverDatabases()).Concat(installed.GetLogoDatabases()).Select(db => db.Part);
-            new XElement("Customer", new[] { P, B }.Concat(installedParts).Select(part => new XElement("PartNumber", part)))
+            new XElement("Customer", Parts.Concat(installedParts).Select(part => new XElement("PartNumber", part)))
                 .Save(Path.Combine(data, "customers", "0.xml"));
             // The customer's key pair is made in the machine key container; the service holds its public half.
             using (var container = new RSACryptoServiceProvider(1024, KeyContainer()))
             {
                 File.WriteAllText(Path.Combine(data, "customers", "0.key"), container.ToXmlString(false));
             }
-            foreach (var part in new[] { P, B })
+            foreach (var part in Parts)
             {
                 Directory.CreateDirectory(Path.Combine(data, "MTCHRITE", part));
                 File.WriteAllText(Path.Combine(data, "MTCHRITE", part, "colors.dat"), "colors of " + part);
@@ -74,7 +76,7 @@ namespace Enterprise.Tests.VALNEVIK_AutoDBUpdater
             _companyFolderExisted = Directory.Exists(_companyFolder);
             CommandLineFlags.FedInCulture = null;
             CommandLineFlags.IncludeVALNEVIKUpdates = false;
-            Save(Path.Combine(new FileUtils().ColorDesignerDatabaseDirectory, "CD.DAT"));
+            Save(CdDat);
         }
 
         public void Dispose()
@@ -97,7 +99,7 @@ namespace Enterprise.Tests.VALNEVIK_AutoDBUpdater
             CommandLineFlags.IncludeVALNEVIKUpdates = false;
             Thread.CurrentThread.CurrentCulture = _savedCulture;
             Thread.CurrentThread.CurrentUICulture = _savedUICulture;
-            foreach (var part in new[] { P, B })
+            foreach (var part in Parts)
             {
                 var path = new AuDeployablePart(part, EDatabaseType.Unknown, "", "").GetInstallationPath();
                 if (Directory.Exists(path)) Directory.Delete(path, true);
@@ -111,6 +113,10 @@ namespace Enterprise.Tests.VALNEVIK_AutoDBUpdater
 
         private string P => "P" + _tag;
         private string B => "B" + _tag;
+        private string F => "F" + _tag;
+        private string L => "L" + _tag;
+        private string[] Parts => new[] { P, B, F, L };
+        private static string CdDat => Path.Combine(new FileUtils().ColorDesignerDatabaseDirectory, "CD.DAT");
 
         private string UserConfigFolder => Path.Combine(_companyFolder, "ColorDesignerPLUS.exe_Url_" + _tag);
 
@@ -213,8 +219,8 @@ namespace Enterprise.Tests.VALNEVIK_AutoDBUpdater
             AutoUpdater updater;
             var viewModel = Start(new MainWindowModel(new[] { "VALNEVIK_AutoDBUpdater.exe" }), out updater);
 
-            Assert.Equal(new[] { P, B }, viewModel.AvailableUpdatesList.Select(db => db.PartNumber));
-            Assert.Equal("2", viewModel.TotalUpdates);
+            Assert.Equal(Parts, viewModel.AvailableUpdatesList.Select(db => db.PartNumber));
+            Assert.Equal("4", viewModel.TotalUpdates);
             Assert.Null(viewModel.StatusUpdateText);  // no countdown without /timerstart
         }
 
@@ -234,7 +240,15 @@ namespace Enterprise.Tests.VALNEVIK_AutoDBUpdater
 
             Assert.Equal(new[] { 2, 1, 0 }.Select(seconds => string.Format(Strings.AutoUpdateCountdownTimer, seconds)), shown);
 
-            // The status dialog's pipeline on the updater the start built.
+            Install(updater);
+            Assert.Equal("colors of " + B, File.ReadAllText(Path.Combine(new AuDeployablePart(B, EDatabaseType.Unknown, "", "").GetInstallationPath(), "colors.dat")));
+        }
+
+        /// <summary>
+        /// The status dialog's pipeline on the updater a start built.
+        /// </summary>
+        private static void Install(AutoUpdater updater)
+        {
             Assert.True(updater.SendUpdateRequest());
             var watch = Stopwatch.StartNew();
             while (!updater.IsUpdatePackageReady())
@@ -245,7 +259,39 @@ namespace Enterprise.Tests.VALNEVIK_AutoDBUpdater
             Assert.True(updater.Download(new CancellationTokenSource(), CommandLineFlags.FedInCulture).Wait(30000));
             UpdateDetails details;
             Assert.Equal(string.Empty, updater.Install(out details));
-            Assert.Equal("colors of " + B, File.ReadAllText(Path.Combine(new AuDeployablePart(B, EDatabaseType.Unknown, "", "").GetInstallationPath(), "colors.dat")));
+        }
+
+        /// <summary>
+        /// A start of the program in a run of its own, on the service at the given URLs: the parts
+        /// that its update list offers.
+        /// </summary>
+        private static string[] Offered(string webService, string keyWebService, string[] args)
+        {
+            DalmelorSettings.Default.AutoUpdateWebService = webService;
+            DalmelorSettings.Default.AutoUpdateKeyWebService = keyWebService;
+            CommandLineFlags.ReadFlags(args);
+            AutoUpdater updater;
+            return Start(new MainWindowModel(args), out updater).AvailableUpdatesList.Select(db => db.PartNumber).ToArray();
+        }
+
+        /// <summary>
+        /// Issue 22, job 1: a start with nothing installed installs the paint, formula book, fandeck
+        /// and paint line on offer and lists them in CD.DAT; the next start, a run of its own, offers
+        /// none of them again, and a start with /repair offers them all again.
+        /// </summary>
+        [Fact]
+        public void Install_TheNextStartOffersNothingAgain_RepairOffersTheInstalledDatabases()
+        {
+            File.Delete(CdDat);
+            Directory.CreateDirectory(UserConfigFolder);
+            AutoUpdater updater;
+            Start(new MainWindowModel(new[] { "VALNEVIK_AutoDBUpdater.exe" }), out updater);
+
+            Install(updater);
+
+            Assert.Empty(FreshDomain.Run<string[]>(GetType(), nameof(Offered), _server.WebServiceUrl, _server.KeyWebServiceUrl, new[] { "VALNEVIK_AutoDBUpdater.exe" }));
+            Assert.Equal(Parts.OrderBy(p => p), FreshDomain.Run<string[]>(GetType(), nameof(Offered), _server.WebServiceUrl, _server.KeyWebServiceUrl,
+                new[] { "VALNEVIK_AutoDBUpdater.exe", "/repair" }).OrderBy(p => p));
         }
 
         [Theory]

@@ -9,7 +9,7 @@ namespace Enterprise.Tests.Formulation
     /// <summary>
     /// A 703 paint database folder with one colorant file, A.XCC (in the Form32 stand-in's format:
     /// two bases and the colorants B and R as Kubelka-Munk K/S per ounce in a gallon), and an empty
-    /// Form32 working folder beside it. Both are removed when the test ends.
+    /// Form32 working folder beside it, or in the given folder alone. Both are removed when the test ends.
     /// </summary>
     internal sealed class PaintDatabase703 : IDisposable
     {
@@ -17,9 +17,10 @@ namespace Enterprise.Tests.Formulation
 
         private readonly string _root = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "formulation_" + Guid.NewGuid().ToString("N"));
 
-        public PaintDatabase703(double prefillPercent = 96, bool redInStock = true)
+        public PaintDatabase703(double prefillPercent = 96, bool redInStock = true, string path = null)
         {
-            Path = System.IO.Path.Combine(_root, "paint");
+            _root = path ?? _root;
+            Path = path ?? System.IO.Path.Combine(_root, "paint");
             WorkFolder = System.IO.Path.Combine(_root, "Form32");
             Directory.CreateDirectory(Path);
             const string nameDat = "CF703-0001\n1.0\nTest Paint\nmajor title=Ounces\nmajor unit=1\nmajor prefix=\nmajor suffix=Y\n" +

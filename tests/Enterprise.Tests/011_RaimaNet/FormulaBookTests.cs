@@ -17,7 +17,7 @@ using Xunit;
 
 namespace Enterprise.Tests.RaimaNet
 {
-    /// <summary>Creates formula books and fandecks through the DAOs and reads them back (the native library's stand-in keeps them for the run).</summary>
+    /// <summary>Creates formula books and fandecks through the DAOs and reads them back from their folders.</summary>
     public class FormulaBookTests : IDisposable
     {
         private readonly TestFolder _folder = new TestFolder();
@@ -76,7 +76,6 @@ namespace Enterprise.Tests.RaimaNet
             var book = CreateBook();
             var raimaDao = new RaimaDao(new Linker(), _installed);
 
-            Assert.Contains(_installed.GetFormulaBookDatabases(), db => db.Path == Path.GetFullPath(book.Path) && db.Name == "Test Book" && db.Part == "705-9001");
             Assert.Equal(new[] { "Sea", "Sky" }, raimaDao.GetColorsItemsForFormulaBook(book, "").Select(c => c.Name));
             Assert.Equal(new[] { "EXT|", "INT|FLAT" }, new FormulaBookDaoRaima(raimaDao, null, _installed).GetMenuSelectionsForDatabase(book).Select(m => m.Option1 + "|" + m.Option2));
 
@@ -171,12 +170,10 @@ namespace Enterprise.Tests.RaimaNet
                 new FandeckColor("Sky", "S-1", 0, EGeometry.Geometry045, refls, refls, refls, null, null, Color.White),
                 new FandeckColor("Sea", "S-2", 0, EGeometry.Geometry045, Enumerable.Reverse(refls).ToArray(), refls, refls, null, null, Color.White)
             }, progress);
-            var deck = _installed.GetFandeckDatabases().Single(db => db.Path == Path.GetFullPath(path));
-            var colors = fandeckDao.GetFandeckColorsForFandeck(new Database(deck.Name, deck.Path, deck.Part, deck.Version, EDatabaseType.FandeckDB)).ToList();
+            var colors = fandeckDao.GetFandeckColorsForFandeck(new Database("Test Deck", path, "706-9002", "2.0", EDatabaseType.FandeckDB)).ToList();
 
             Assert.True(File.Exists(Path.Combine(path, "formbook.dbd")));
             Assert.Equal(2, progress.Count);
-            Assert.Equal("Test Deck", deck.Name);
             Assert.Equal(new[] { "Sky", "Sea" }, colors.Select(c => c.Name));
             Assert.Equal(new[] { 0, 1 }, colors.Select(c => c.Index));
             Assert.Equal(Enumerable.Reverse(refls), colors[1].GetReflectances16(EGeometry.Geometry045));

@@ -13,32 +13,43 @@ using SoldaTix.CanSizes;
 using SoldaTix.DatabaseUtils;
 using SoldaTix.ProductNames;
 using SoldaTix.ProductOptions;
+using SoldaTix.Utility;
+using VALNEVIKDatabasePackager;
 using Xunit;
 
 namespace Enterprise.Tests.GalsaRio
 {
     /// <summary>
     /// Formula books of both SQL layouts, written by the program's writers (from a book's color
-    /// items and formulas, as a Raima book is converted) and read back through the DAOs that
-    /// DaoFactory makes.
+    /// items and formulas, as a Raima book is converted), installed (in its folder under MTCHRITE,
+    /// the only line of CD.DAT while the test runs) and read back through the DAOs that DaoFactory
+    /// makes.
     /// </summary>
     [Collection("SqlServer")]
     public class FormulaBookTests : IDisposable
     {
         private static readonly ICanSize Quart = new CanSize("Quart", "QT", 32, 0);
         private static readonly ICanSize Gallon = new CanSize("Gallon", "GAL", 128, 1);
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "galsario-book-" + Guid.NewGuid().ToString("N"));
         private readonly string _part = "705-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        private readonly string _folder;
+        private readonly string _cdDat = Path.Combine(new FileUtils().ColorDesignerDatabaseDirectory, "CD.DAT");
+        private readonly byte[] _installed;
 
         public FormulaBookTests()
         {
             TestDatabases.UseServer();
+            var book = new AuDeployablePart(_part, EDatabaseType.FormulaBook, "1.0", "Book " + _part);
+            _folder = book.GetInstallationPath();
+            _installed = File.Exists(_cdDat) ? File.ReadAllBytes(_cdDat) : null;
+            new MrUpdate().BuildNewCdDatFile(new List<AuDeployablePart> { book }, 0);
         }
 
         public void Dispose()
         {
             TestDatabases.Execute(SqlConnectionProvider.GetConnectionString(TestDatabases.Application), $"DROP DATABASE IF EXISTS [{DatabaseUtility.GetDatabaseNameFromPartNumber(_part)}]");
             Directory.Delete(_folder, true);
+            if (_installed == null) File.Delete(_cdDat);
+            else File.WriteAllBytes(_cdDat, _installed);
         }
 
         private static Formula NewFormula(string option1, string option2, string baseName, params (string Colorant, int Major)[] colorants)

@@ -22,12 +22,12 @@ namespace Enterprise.Tests.Dalmelor.FormulaJobs
     {
         public const string Name = "Correction Paint";
 
-        public CorrectionPaintLine(string folder)
+        public CorrectionPaintLine(string folder, string part)
         {
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, "FormulaDisplay.xml"),
                 "<FormulaDisplay><AvailablePigments><Pigment ID=\"Black\"><InStock>true</InStock></Pigment></AvailablePigments></FormulaDisplay>");
-            Database = new Database(Name, folder, "CF903-" + Guid.NewGuid().ToString("N").Substring(0, 6), "1.0", EDatabaseType.ProductLineDatabase);
+            Database = new Database(Name, folder, part, "1.0", EDatabaseType.ProductLineDatabase);
             var databaseName = DatabaseUtility.GetDatabaseNameFromPartNumber(Database.Part);
             var writerFactory = new MelbezaDatabaseWriterFactory();
             foreach (var script in new[] { writerFactory.GetCreateMelbezaSqlDatabaseScript(), writerFactory.GetCreateSqlDatabaseVersion2Script() })
@@ -61,21 +61,5 @@ namespace Enterprise.Tests.Dalmelor.FormulaJobs
         }
 
         private static string Flat(double percent) => string.Join(",", Enumerable.Repeat(percent.ToString("0.0", System.Globalization.CultureInfo.InvariantCulture), 31));
-
-        /// <summary>
-        /// The program's paint line factory with the paint line installed as well: the Raima
-        /// stand-in's MRConfig lists no paint line (MRConfig_GetInstalledPaintLineDatabases).
-        /// </summary>
-        public sealed class Installed : PaintLineFactory
-        {
-            private readonly IDatabase _paintLine;
-
-            public Installed(IInstalledDatabasesDao installedDatabasesDao, IPaintLines paintLines, IDatabase paintLine) : base(installedDatabasesDao, paintLines)
-            {
-                _paintLine = paintLine;
-            }
-
-            public override List<IDatabase> GetAllPaintLinesUnfilteredUnSorted() => base.GetAllPaintLinesUnfilteredUnSorted().Concat(new[] { _paintLine }).ToList();
-        }
     }
 }

@@ -18,10 +18,9 @@ namespace Enterprise.Tests.Dalmelor.FormulaJobs
     /// <summary>
     /// Formula correction (issue 16, job 5) on the novice correction screen's models as
     /// ApplicationLoader.InitializeFormulaCorrectionMVVM joins them: the screen's measurement model
-    /// on the Virtual instrument, its correction model and the shared formula screen, with one
-    /// installed and enabled 903 paint line (<see cref="CorrectionPaintLine"/>, listed through the
-    /// program's paint line factory since the Raima stand-in lists none) whose formulator is the
-    /// GMMathEngine stand-in. The correction view model handles the model's events and its
+    /// on the Virtual instrument, its correction model and the shared formula screen, with the
+    /// fixture's installed 903 paint line (<see cref="CorrectionPaintLine"/>) enabled, whose
+    /// formulator is the GMMathEngine stand-in. The correction view model handles the model's events and its
     /// formula worker through ViewModelBase.RunOnDispatcherThread (Dispatcher.Invoke(Action), which
     /// Mono lacks), so its steps are made here as it makes them: OnMeasurementCompleted and
     /// OnSelectedChoiceChanged (IncrementCurrentCategoryIndex), GenerateFormulaWork and
@@ -30,9 +29,6 @@ namespace Enterprise.Tests.Dalmelor.FormulaJobs
     [Collection(DalmelorCollection.Name)]
     public class CorrectionTests : IDisposable
     {
-        private readonly DalmelorFixture _fixture;
-        private readonly PaintLineFactory _paintLineFactory;
-        private readonly CorrectionPaintLine _paintLine;
         private readonly SettingsChange _settings;
         private readonly NoviceFormulaScreen _screen;
         private readonly MeasurementModel _measurement;
@@ -40,14 +36,10 @@ namespace Enterprise.Tests.Dalmelor.FormulaJobs
 
         public CorrectionTests(DalmelorFixture fixture)
         {
-            _fixture = fixture;
             var w = fixture.Wombat;
-            _paintLine = new CorrectionPaintLine(Path.Combine(fixture.Folder, "paintline-" + Guid.NewGuid().ToString("N")));
             // The 903 formulator keeps the chosen light's illuminants in the settings (iMatchIlluminantSelections).
-            _settings = new SettingsChange().Set("ENABLED_PAINT_LINES", new StringCollection { _paintLine.Database.Part })
+            _settings = new SettingsChange().Set("ENABLED_PAINT_LINES", new StringCollection { fixture.PaintLine.Part })
                 .Set("iMatchIlluminantSelections", DalmelorSettings.Default.iMatchIlluminantSelections);
-            _paintLineFactory = w.PaintLineFactory;
-            w.PaintLineFactory = new CorrectionPaintLine.Installed(w.InstalledDatabasesDao, w.SettingsWrapper, _paintLine.Database);
             _screen = new NoviceFormulaScreen(fixture, new ScreenUser());
             _measurement = new MeasurementModel(w.SpotSizeModel, w.SettingsWrapper, w.DriverManager, w.MeasurementConditionsValidator);
             var helper = new LookupColorModelHelper(w.DaoFactory, w.PaintLineFactory, null, w.FormulatorFactory, w.SettingsWrapper, new CorrectionModelConstants());
@@ -62,9 +54,7 @@ namespace Enterprise.Tests.Dalmelor.FormulaJobs
 
         public void Dispose()
         {
-            _fixture.Wombat.PaintLineFactory = _paintLineFactory;
             _settings.Dispose();
-            _paintLine.Dispose();
         }
 
         private void Measure(double percent)

@@ -16,6 +16,7 @@ using Enterprise.Tests.Dalmelor.CustomerFiles;
 using InstrumentDrivers;
 using InstrumentDrivers.Measurement;
 using InstrumentDrivers.Virtual;
+using SoldaTix;
 using Xunit;
 using Strings = Dalmelor.Properties.Strings;
 
@@ -93,6 +94,37 @@ namespace Enterprise.Tests.Dalmelor.Expert
         }
 
         /// <summary>
+        /// Issue 22, job 2: with the installed 703 paint database enabled and colours only
+        /// formulated, Go with a measurement (a flat 50 % grey) offers the paint database's product for
+        /// the measured colour, and the result picked is formulated from the measurement by the
+        /// Form32 engine (its stand-in) with the paint database's colorants.
+        /// </summary>
+        [Fact]
+        public void FormulatesAMeasurementWithTheInstalledPaintDatabase()
+        {
+            var w = _screens.Fixture.Wombat;
+            var model = _screens.ExpertModel;
+            w.SettingsWrapper.EnabledPaintLines = new System.Collections.Specialized.StringCollection { _screens.Fixture.Paint.Part };
+            w.SettingsWrapper.FormulaSearchOption = EFormulaSearchOptions.FormulaOnly;
+            var measurementModel = NewMeasurementModel();
+            measurementModel.MeasurementCompleted += model.OnMeasurementCompleted;
+            model.InitializeNavigationMode();
+            VirtualReading.Measure(measurementModel, 50);
+
+            Go("");
+            var item = model.FilteredColorCollectionItems.First();
+            model.GenerateFormulasFor(item);
+            model.LoadGeneratedFormulas();
+            _screens.FormulaResultsModel.SelectGeneratedFormulaItem(_screens.FormulaResultsModel.GetGeneratedFormulas(true).First());
+
+            Assert.Equal(DalmelorFixture.PaintName, item.PaintDatabase);
+            var formula = _screens.FormulaModel.DisplayedFormulaColorItem;
+            Assert.Equal(EGeneratedFormulaType.FandeckOrPaintLine, formula.GeneratedFormulaType);
+            Assert.NotEmpty(formula.PigmentQuantityList);
+            Assert.All(formula.PigmentQuantityList, p => Assert.Contains(p.PigmentName, new[] { "B", "R" }));
+        }
+
+        /// <summary>
         /// With averaging on, the expert measurement's first reading opens the averaging dialog
         /// (MeasurementAveragerLauncher) seeded with it; a second reading there and Accept send the
         /// average of both to the expert screen.
@@ -165,9 +197,8 @@ namespace Enterprise.Tests.Dalmelor.Expert
         }
 
         /// <summary>
-        /// Expert correction needs a paint database the formulator can correct with, for the
-        /// instrument's geometry; the fixture has none (the Raima stand-in lists no paint database),
-        /// so the screen refuses. Behind that check, the correction dialog measures the mistint and
+        /// Expert correction needs an enabled paint database the formulator can correct with, for
+        /// the instrument's geometry; the fixture enables none, so the screen refuses. Behind that check, the correction dialog measures the mistint and
         /// the target on the Virtual instrument, and the expert screen searches in correction mode.
         /// </summary>
         [Fact]

@@ -1,11 +1,16 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.IO;
 using Dalmelor;
 using Dalmelor.Housekeeping.ColorMatch;
 using Dalmelor.MeasureColor;
 using GalsaRio.CustomerFiles;
 using InstrumentDrivers;
+using RaimaNet.Dao;
 using SoldaTix;
+using SoldaTix.Utility;
+using VALNEVIKDatabasePackager;
 using Xunit;
 using Strings = Dalmelor.Properties.Strings;
 
@@ -78,7 +83,9 @@ namespace Enterprise.Tests.Dalmelor
 
         /// <summary>
         /// Formulation only (no palette search): the instrument must have a paint database of its
-        /// geometry; "CFH" paint databases are X-Rite sphere ones, the others 0/45.
+        /// geometry; "CFH" paint databases are X-Rite sphere ones, the others 0/45. The paint
+        /// database is installed (the only line of CD.DAT) and enabled, and the program's paint line
+        /// factory lists it.
         /// </summary>
         [Theory]
         [InlineData("CF703-0001", InstrumentType.Virtual, true)]
@@ -89,12 +96,16 @@ namespace Enterprise.Tests.Dalmelor
         {
             var wombat = _fixture.Wombat;
             _screens.Set("FormulaSearchOption", (int)EFormulaSearchOptions.FormulaOnly);
-            var paintDatabase = new Database("Paint", _fixture.Folder, paintDatabasePart, "1.0", EDatabaseType.ColorMatchingDB);
+            _screens.Set("ENABLED_PAINT_LINES", new StringCollection { paintDatabasePart });
+            var cdDat = Path.Combine(new FileUtils().ColorDesignerDatabaseDirectory, "CD.DAT");
+            var installed = File.ReadAllBytes(cdDat);
+            new MrUpdate().BuildNewCdDatFile(new List<AuDeployablePart> { new AuDeployablePart(paintDatabasePart, EDatabaseType.Paint, "1.0", "Paint") }, 0);
             // The palette search collections are not consulted when only formulating.
-            var validator = new MeasurementConditionsValidator(wombat.SettingsWrapper, null, new InstalledPaintDatabases(paintDatabase),
+            var validator = new MeasurementConditionsValidator(wombat.SettingsWrapper, null, new PaintLineFactory(new MRConfigDao(), wombat.SettingsWrapper),
                 new PaintLineGeometryFilter(wombat.DaoFactory.CreatePaintLineDao()), wombat.ColorCollectionFactory);
 
             var refusal = Record.Exception(() => validator.VerifyValidColorMatchConfiguration(instrument));
+            File.WriteAllBytes(cdDat, installed);
 
             Assert.Equal(accepted, validator.IsColorMatchConfigurationValid(instrument));
             if (accepted)
@@ -122,22 +133,6 @@ namespace Enterprise.Tests.Dalmelor
             var error = Record.Exception(() => _fixture.Wombat.MeasurementConditionsValidator.VerifyValidColorMatchConfiguration(InstrumentType.Virtual));
 
             Assert.Equal(refusal == null ? null : Strings.ResourceManager.GetString(refusal), (error as ColorMatchConfigurationException)?.Message);
-        }
-
-        /// <summary>
-        /// Lists the given paint database as installed and enabled; the Raima stand-in lists no
-        /// paint database.
-        /// </summary>
-        private class InstalledPaintDatabases : PaintLineFactory
-        {
-            private readonly IDatabase _paintDatabase;
-
-            public InstalledPaintDatabases(IDatabase paintDatabase)
-            {
-                _paintDatabase = paintDatabase;
-            }
-
-            public override List<IDatabase> GetSortedPaintLines() => new List<IDatabase> { _paintDatabase };
         }
     }
 }

@@ -3,11 +3,12 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using ColorLibWrapper;
 using ColorLibWrapper.ColorMath16;
 using Dalmelor;
+using Enterprise.Tests.Dalmelor.FormulaJobs;
+using Enterprise.Tests.Formulation;
 using Enterprise.Tests.GalsaRio;
 using Enterprise.Tests.Shared;
 using EvreRo.Formulation;
@@ -26,6 +27,7 @@ using SoldaTix.Linking;
 using SoldaTix.MVVM;
 using SoldaTix.ProductNames;
 using SoldaTix.Utility;
+using VALNEVIKDatabasePackager;
 using Xunit;
 using DalmelorSettings = Dalmelor.Properties.Settings;
 using EGeometry = ColorLibWrapper.ColorSpace.EGeometry;
@@ -35,15 +37,18 @@ namespace Enterprise.Tests.Dalmelor
     /// <summary>
     /// The main program's environment on this machine, and the program built in it as
     /// <c>ApplicationLoader.LoadWombatApplication</c> builds it, without its WPF part: the SQL Server
-    /// stand-in with the CUSTOMER and MelbeZa databases, one installed fandeck (Raima and SQL), one
-    /// installed formula book (SQL schema 2, written by the program's writer, installed right after
-    /// the start's schema check) linked to the fandeck, the Virtual instrument selected with its
-    /// readings installed, the install folder and the settings the program reads.
+    /// stand-in with the CUSTOMER and MelbeZa databases; installed as the updater installs them, each
+    /// in its folder under MTCHRITE and listed in CD.DAT, one fandeck (Raima, written by an earlier
+    /// run; the start converts it to SQL), one formula book (SQL schema 2, written by the program's
+    /// writer) linked to the fandeck, one 903 paint line and one 703 paint database; the Virtual
+    /// instrument selected with its readings installed, the install folder and the settings the
+    /// program reads.
     /// </summary>
     public sealed class DalmelorFixture : IDisposable
     {
         public const string FormulaBookName = "Dalmelor Book";
         public const string FandeckName = "Dalmelor Fandeck";
+        public const string PaintName = "Test Paint";
 
         /// <summary>Name, number and 16-point reflectance (fraction, the same at every wavelength) of each colour of the fandeck and of the formula book.</summary>
         public static readonly (string Name, string Number, float Reflectance)[] Colors =
@@ -56,13 +61,17 @@ namespace Enterprise.Tests.Dalmelor
         private readonly string _virtualFile = new VirtualInstrumentUtility().VirtualMeasurementsFile(EGeometry.reflective_0d_45ax);
         private readonly string _virtualBackup;
         private readonly object _savedInstallPath;
+        private readonly byte[] _savedCdDat = File.Exists(CdDat) ? File.ReadAllBytes(CdDat) : null;
+        private readonly List<AuDeployablePart> _installed;
+        private readonly CorrectionPaintLine _paintLine;
+        private readonly PaintDatabase703 _paint;
         private const string InstallKey = @"Software\AlraLio\MelbeZa ColorDesigner";
+        private static string CdDat => Path.Combine(new FileUtils().ColorDesignerDatabaseDirectory, "CD.DAT");
 
         public DalmelorFixture()
         {
             Folder = Path.Combine(Path.GetTempPath(), "dalmelor-" + Guid.NewGuid().ToString("N"));
             var suffix = Guid.NewGuid().ToString("N").Substring(0, 6);
-            ForgetRaimaDatabases(folder => true);
 
             Set(nameof(DalmelorSettings.ConnectionString), @"Data Source=localhost\MELBEZA;Initial Catalog=CUSTOMER;Persist Security Info=True;");
             Set(nameof(DalmelorSettings.ConnectionCredentials), new SimpleAES().EncryptToString("User ID=sa;Password=stand-in"));
@@ -72,8 +81,21 @@ namespace Enterprise.Tests.Dalmelor
             TestDatabases.Recreate("CUSTOMER", TestDatabases.CustomerTables);
             TestDatabases.Recreate("MelbeZa", TestDatabases.MelbeZaTables);
 
-            var formulaBookPart = "705-" + suffix;
-            Fandeck = WriteRaimaFandeck(Path.Combine(Folder, "fandeck"), "706-" + suffix, formulaBookPart);
+            var formulaBook = new AuDeployablePart("705-" + suffix, EDatabaseType.FormulaBook, "1.0", FormulaBookName);
+            var fandeck = new AuDeployablePart("706-" + suffix, EDatabaseType.Fandeck, "1.0", FandeckName);
+            var paintLine = new AuDeployablePart("CF903-" + suffix, EDatabaseType.PaintLine, "1.0", CorrectionPaintLine.Name);
+            var paint = new AuDeployablePart("CF703-0001", EDatabaseType.Paint, "1.0", PaintName);
+            _installed = new List<AuDeployablePart> { formulaBook, fandeck, paintLine, paint };
+            // The fandeck is written by a run of its own before the program starts.
+            FreshDomain.Run<object>(typeof(DalmelorFixture), nameof(WriteRaimaFandeck), fandeck.GetInstallationPath(), fandeck.PartNumber, formulaBook.PartNumber);
+            WriteFormulaBook(formulaBook.GetInstallationPath(), formulaBook.PartNumber);
+            _paintLine = new CorrectionPaintLine(paintLine.GetInstallationPath(), paintLine.PartNumber);
+            _paint = new PaintDatabase703(path: paint.GetInstallationPath());
+            _paint.Write("ProductNames.xml", "<ProductNames><ProductName Name=\"Interior\"><Option ID=\"1\">INT</Option></ProductName></ProductNames>");
+            // The start's schema check attaches each installed formula book through SMO
+            // (SqlSchemaUpdater.IsSqlSchemaCurrent), which does not run under Mono: the formula book is
+            // listed right after it, before anything reads the installed formula books.
+            new MrUpdate().BuildNewCdDatFile(_installed.Skip(1).ToList(), 0);
 
             InstallFolder = Path.Combine(Folder, "install") + Path.DirectorySeparatorChar;
             // The files the program ships in its install folder.
@@ -98,10 +120,11 @@ namespace Enterprise.Tests.Dalmelor
             // As LoadWombatApplication builds the program, with no main window (null owner).
             Loader = new ApplicationLoader();
             Wombat = Loader.LoadDatabases(Progress);
-            // Installed after the start's schema check, which attaches each installed SQL formula book
-            // through SMO (SqlSchemaUpdater.IsSqlSchemaCurrent) and cannot run under Mono, and before
-            // the services read the installed databases.
-            FormulaBook = WriteFormulaBook(Path.Combine(Folder, "formulabook"), formulaBookPart);
+            new MrUpdate().BuildNewCdDatFile(_installed, 0);
+            FormulaBook = Wombat.InstalledDatabasesDao.GetFormulaBookDatabaseForPartNumber(formulaBook.PartNumber);
+            Fandeck = Wombat.InstalledDatabasesDao.GetFandeckDatabaseForPartNumber(fandeck.PartNumber);
+            PaintLine = Wombat.InstalledDatabasesDao.GetPaintLineDatabasesForPartNumber(paintLine.PartNumber);
+            Paint = Wombat.InstalledDatabasesDao.GetPaintDatabaseForPartNumber(paint.PartNumber);
             Loader.BuildServices(Wombat, null);
             StartMode = Wombat.NavigationModel.CurrentMode;
             if (!IsMono)
@@ -127,6 +150,12 @@ namespace Enterprise.Tests.Dalmelor
         public IDatabase FormulaBook { get; }
 
         public IDatabase Fandeck { get; }
+
+        /// <summary>The installed 903 paint line (<see cref="CorrectionPaintLine"/>).</summary>
+        public IDatabase PaintLine { get; }
+
+        /// <summary>The installed 703 paint database (<see cref="PaintDatabase703"/>).</summary>
+        public IDatabase Paint { get; }
 
         public ApplicationLoader Loader { get; }
 
@@ -172,12 +201,16 @@ namespace Enterprise.Tests.Dalmelor
                 {
                     File.Move(_virtualBackup, _virtualFile);
                 }
-                foreach (var database in new[] { FormulaBook, Fandeck }.Where(d => d != null))
+                foreach (var database in _installed.Take(2))
                 {
                     TestDatabases.Execute(SqlConnectionProvider.GetConnectionString(TestDatabases.Application),
-                        $"DROP DATABASE IF EXISTS [{DatabaseUtility.GetDatabaseNameFromPartNumber(database.Part)}]");
+                        $"DROP DATABASE IF EXISTS [{DatabaseUtility.GetDatabaseNameFromPartNumber(database.PartNumber)}]");
+                    Directory.Delete(database.GetInstallationPath(), true);
                 }
-                ForgetRaimaDatabases(folder => folder.StartsWith(Folder));
+                _paintLine.Dispose();
+                _paint.Dispose();
+                if (_savedCdDat == null) File.Delete(CdDat);
+                else File.WriteAllBytes(CdDat, _savedCdDat);
                 if (Directory.Exists(Folder))
                 {
                     Directory.Delete(Folder, true);
@@ -203,11 +236,11 @@ namespace Enterprise.Tests.Dalmelor
         }
 
         /// <summary>
-        /// A schema 2 formula book: its folder with name.dat, its Raima record (which makes it
-        /// installed) and its SQL database, filled by the program's writer (FormulaSqlAdderVersion2)
-        /// with each colour in Flat and Gloss, for quarts and gallons.
+        /// A schema 2 formula book: its folder with name.dat and its SQL database, filled by the
+        /// program's writer (FormulaSqlAdderVersion2) with each colour in Flat and Gloss, for quarts
+        /// and gallons.
         /// </summary>
-        private static IDatabase WriteFormulaBook(string folder, string part)
+        private static void WriteFormulaBook(string folder, string part)
         {
             var database = TestDatabases.CreateFormulaBook(folder, FormulaBookName, part, EFormulaBookSchema.Schema2);
             var quart = new CanSize("Quart", "QT", 32, 0);
@@ -226,53 +259,30 @@ namespace Enterprise.Tests.Dalmelor
             writer.AddCansizes(new List<ICanSize> { quart, gallon }, 1);
             writer.ResetDatabaseIDs();
             writer.AddFormulas(colors, formulas, new List<global::SoldaTix.ProductOptions.ProductOptions>(), new ProductNameFactory(null).CreateEmptyProductNames(), database, formulas.Values.Sum(f => f.Count));
-            return database;
         }
 
         /// <summary>
-        /// A fandeck written by the program's fandeck DAOs: the Raima one (which makes it installed) and
-        /// the SQL one (the database the program's start would convert it to; the Raima stand-in keeps
-        /// no data files to convert from), with a colour link file that links each of its colours to
-        /// the colour of the same name in the formula book.
+        /// A Raima fandeck written by the program's fandeck DAO, with a colour link file that links each
+        /// of its colours to the colour of the same name in the formula book.
         /// </summary>
-        private static IDatabase WriteRaimaFandeck(string folder, string part, string formulaBookPart)
+        private static object WriteRaimaFandeck(string folder, string part, string formulaBookPart)
         {
             var fandeckColorFactory = new FandeckColorFactory(new ColorLib(), new ColorMath(), EColorMath16Illuminant.D65);
             var colors = Colors.Select((c, index) => fandeckColorFactory.CreateFandeckColor(c.Name, c.Number, index,
                 EGeometry.e0_45, Flat(c.Reflectance), Flat(c.Reflectance), Flat(c.Reflectance))).ToList();
-            foreach (var fandeckDao in new[] { new FandeckDao(new RaimaDao(new Linker(), new MRConfigDao()), fandeckColorFactory), TestDatabases.CreateDaoFactory(EFormulaBookSchema.Schema2).CreateFandeckDao() })
-            {
-                fandeckDao.CreateFandeck(folder, FandeckName, part, "1.0");
-                // Written as NAME.DAT and read as name.dat, which differ here (Windows ignores the case).
-                File.Copy(Path.Combine(folder, "NAME.DAT"), Path.Combine(folder, "name.dat"), true);
-                fandeckDao.AddFandeckColors(folder, colors, new NoProgress());
-            }
+            var fandeckDao = new FandeckDao(new RaimaDao(new Linker(), new MRConfigDao()), fandeckColorFactory);
+            fandeckDao.CreateFandeck(folder, FandeckName, part, "1.0");
+            // Written as NAME.DAT and read as name.dat, which differ here (Windows ignores the case).
+            File.Copy(Path.Combine(folder, "NAME.DAT"), Path.Combine(folder, "name.dat"), true);
+            fandeckDao.AddFandeckColors(folder, colors, new NoProgress());
             File.WriteAllText(Path.Combine(folder, Linker.ColorLinkFileName),
                 $"<ColorDesignerIndex><Fandecks><Fandeck part_number=\"{part}\"><FormulaBookIndex><FormulaBook part_number=\"{formulaBookPart}\" /></FormulaBookIndex><ColorsIndex>" +
                 string.Concat(Colors.Select(c => $"<Color name=\"{c.Name}\" number=\"{c.Number}\"><Link ID=\"{formulaBookPart}\" LinkToName=\"{c.Name}\" LinkToNumber=\"{c.Number}\" /></Color>")) +
                 "</ColorsIndex></Fandeck></Fandecks></ColorDesignerIndex>");
-            return new Database(FandeckName, folder, part, "1.0", EDatabaseType.Fandeck);
+            return null;
         }
 
         private static float[] Flat(float reflectance) => Enumerable.Repeat(reflectance, 16).ToArray();
-
-        /// <summary>
-        /// The Raima stand-in counts every database opened in this process as installed (its
-        /// registry, keyed by folder), also those of the tests that ran before: the fixture's machine
-        /// starts with none, and its own are forgotten at the end.
-        /// </summary>
-        private static void ForgetRaimaDatabases(Func<string, bool> folderMatches)
-        {
-            var registry = (System.Collections.IDictionary)typeof(MRConfigDao).Assembly.GetType("RaimaNet.NativeDatabase")
-                .GetField("Databases", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            lock (registry)
-            {
-                foreach (var folder in registry.Keys.Cast<string>().Where(folderMatches).ToList())
-                {
-                    registry.Remove(folder);
-                }
-            }
-        }
 
         private class NoProgress : IProgressReporter
         {

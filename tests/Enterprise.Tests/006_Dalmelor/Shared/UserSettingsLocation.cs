@@ -23,16 +23,22 @@ namespace Enterprise.Tests.Dalmelor
         [System.Runtime.CompilerServices.ModuleInitializer]
         internal static void UseTemporaryFolder()
         {
-            var folder = Path.Combine(Path.GetTempPath(), "enterprise-tests-settings-" + Guid.NewGuid().ToString("N"));
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", folder);
-            _ = global::Dalmelor.Properties.Settings.Default.ConnectionCredentials;
-            AppDomain.CurrentDomain.ProcessExit += (sender, args) =>
+            var prefix = Path.Combine(Path.GetTempPath(), "enterprise-tests-settings-");
+            var folder = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+            // A later domain of the same test run (Shared/FreshDomain) keeps the run's folder.
+            if (folder == null || !folder.StartsWith(prefix))
             {
-                if (Directory.Exists(folder))
+                folder = prefix + Guid.NewGuid().ToString("N");
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", folder);
+                AppDomain.CurrentDomain.ProcessExit += (sender, args) =>
                 {
-                    Directory.Delete(folder, true);
-                }
-            };
+                    if (Directory.Exists(folder))
+                    {
+                        Directory.Delete(folder, true);
+                    }
+                };
+            }
+            _ = global::Dalmelor.Properties.Settings.Default.ConnectionCredentials;
         }
     }
 }

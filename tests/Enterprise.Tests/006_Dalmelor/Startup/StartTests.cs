@@ -1,5 +1,6 @@
 using System.Linq;
 using GalsaRio;
+using SoldaTix;
 using Xunit;
 
 namespace Enterprise.Tests.Dalmelor
@@ -30,6 +31,13 @@ namespace Enterprise.Tests.Dalmelor
                 wombat.ColorCollectionFactory.GetAllColorCollectionsUnfilteredUnSorted().Select(c => (c.Part, c.CollectionName)));
             Assert.Equal(DalmelorFixture.Colors.Select(c => c.Name),
                 wombat.GalsaRio.GetColorsItemsForColorCollection(_fixture.FormulaBook, "").Select(c => c.Name));
+            // Issue 22, job 2: the installed databases are those CD.DAT lists, each kind in its list;
+            // the fandeck, a Raima one written by an earlier run, was converted by the start.
+            var installed = wombat.InstalledDatabasesDao;
+            Assert.Equal(new[] { _fixture.PaintLine.Part }, installed.GetPaintLineDatabases().Select(d => d.Part));
+            Assert.Equal(new[] { (DalmelorFixture.PaintName, EDatabaseType.Paint) }, installed.GetColorMatchingDatabases().Select(d => (d.Name, d.Type)));
+            Assert.Equal(DalmelorFixture.Colors.Select(c => c.Name),
+                wombat.GalsaRio.GetColorsItemsForColorCollection(_fixture.Fandeck, "").Select(c => c.Name));
             Assert.Contains(wombat.SettingsWrapper.CurrentlySelectedInstrument, wombat.DriverManager.GetSupportedSpotDevices());
             Assert.Equal(global::Dalmelor.Navigation.ENavigationMode.HomeMenu, _fixture.StartMode);
         }
