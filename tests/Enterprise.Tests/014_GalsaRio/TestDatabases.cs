@@ -58,8 +58,8 @@ namespace Enterprise.Tests.GalsaRio
         }
 
         /// <summary>
-        /// An installed formula book in the folder (its name.dat, its record in the formula book
-        /// library) with an empty SQL database of the schema, made by the product's create scripts.
+        /// A formula book in the folder (its name.dat, an empty Raima book) with an empty SQL database
+        /// of the schema, made by the product's create scripts; installed once CD.DAT lists it.
         /// </summary>
         public static IDatabase CreateFormulaBook(string folder, string name, string part, EFormulaBookSchema schema)
         {
