@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using ColorLibWrapper.ColorSpace;
 using Dalmelor;
 using Dalmelor.Correction;
@@ -16,6 +17,7 @@ using Enterprise.Tests.Dalmelor.CustomerFiles;
 using InstrumentDrivers;
 using InstrumentDrivers.Measurement;
 using InstrumentDrivers.Virtual;
+using SoldaTix.Utility;
 using Xunit;
 using Strings = Dalmelor.Properties.Strings;
 
@@ -227,12 +229,21 @@ namespace Enterprise.Tests.Dalmelor.Expert
 
         /// <summary>
         /// A colorant chosen in the first row with its amounts typed (the row's own setters; the
-        /// typed-text path defers through WPF's dispatcher).
+        /// typed-text path defers through WPF's dispatcher). Choosing it refills the model's colorant
+        /// list on a BackgroundWorker (ValueChangedEvent); that is waited for, as a user's typing
+        /// comes after it, so that it does not refill the list at the same time as a later step.
         /// </summary>
         private static AllPigmentValuesViewModel EnterColorant(ExpertEditColorantsViewModel colorants, string colorant, string major, string minor)
         {
             var row = colorants.PigmentList[0];
-            row.PigmentIndex = row.AvailablePigments.IndexOf(row.AvailablePigments.Single(p => p.PigmentName == colorant));
+            using (var chosen = new ManualResetEventSlim())
+            {
+                GenericEventHandler onChosen = chosen.Set;
+                row.ValueChangedEvent += onChosen;
+                row.PigmentIndex = row.AvailablePigments.IndexOf(row.AvailablePigments.Single(p => p.PigmentName == colorant));
+                Assert.True(chosen.Wait(TimeSpan.FromMinutes(1)));
+                row.ValueChangedEvent -= onChosen;
+            }
             row.SetMajorAmount(major);
             row.SetMinorAmount(minor);
             return row;
