@@ -3,6 +3,7 @@
 // (then <data>/<name>.path holds that path). Values go to SQLite as SQL Server would compare them: GUIDs as
 // upper-case text, datetimes as 'yyyy-MM-dd HH:mm:ss.fff', bits as 0/1.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -29,6 +30,8 @@ namespace SqlServer
         public static readonly string[] SystemDatabases = { "master", "tempdb", "model", "msdb" };
         private readonly Dictionary<string, int> _generations = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
         private readonly object _lock = new object();
+        private readonly ConcurrentDictionary<int, Session> _sessions = new ConcurrentDictionary<int, Session>();
+        private int _lastSessionId = 50;
 
         public string Folder { get; }
 
@@ -101,6 +104,39 @@ namespace SqlServer
             var rows = Names().Select((n, i) => string.Format("({0},{1})", SqlTranslator.Literal(n), i + 1));
             return "(SELECT column1 COLLATE NOCASE AS name, column2 AS database_id, column2 AS dbid, 0 AS state, 'ONLINE' AS state_desc FROM (VALUES " +
                    string.Join(",", rows) + "))";
+        }
+
+        /// <summary>The connected sessions, numbered from 51 as SQL Server numbers user sessions.</summary>
+        public int Register(Session session)
+        {
+            var id = System.Threading.Interlocked.Increment(ref _lastSessionId);
+            _sessions[id] = session;
+            return id;
+        }
+
+        public void Unregister(int id) => _sessions.TryRemove(id, out _);
+
+        public Session Session(int id) => _sessions.TryGetValue(id, out var session) ? session : null;
+
+        public IEnumerable<Session> Sessions => _sessions.Values;
+
+        /// <summary>A VALUES table of the rows (never empty: the asking session and master are always there).</summary>
+        private static string Values(IEnumerable<string> rows) => "(VALUES " + string.Join(",", rows) + ")";
+
+        /// <summary>master..sysprocesses: each session with the database it uses (dbid as in sys.databases).</summary>
+        public string ProcessListSql()
+        {
+            var names = Names();
+            var rows = _sessions.Select(s => string.Format("({0},{1})", s.Key,
+                names.FindIndex(n => n.Equals(s.Value.Database, StringComparison.OrdinalIgnoreCase)) + 1));
+            return "(SELECT column1 AS spid, column2 AS dbid FROM " + Values(rows) + ")";
+        }
+
+        /// <summary>sys.master_files: the one data file (file_id 1, its SQLite file) of each database.</summary>
+        public string FileListSql()
+        {
+            var rows = Names().Select((n, i) => string.Format("({0},{1},{2})", i + 1, SqlTranslator.Literal(n), SqlTranslator.Literal(PathOf(n))));
+            return "(SELECT column1 AS database_id, 1 AS file_id, 0 AS type, column2 AS name, column3 AS physical_name FROM " + Values(rows) + ")";
         }
 
         public void Create(string name, string file, bool attach)

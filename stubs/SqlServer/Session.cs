@@ -25,11 +25,44 @@ namespace SqlServer
         private bool _noCount;
         private long _transaction;
         private SqliteConnection _transactionConnection;
+        private volatile bool _killed;
 
         public Session(TcpClient client, Catalog catalog)
         {
             _client = client;
             _catalog = catalog;
+            Id = catalog.Register(this);
+        }
+
+        /// <summary>The session id (@@SPID, sysprocesses.spid).</summary>
+        public int Id { get; private set; }
+
+        /// <summary>The database the session uses (sysprocesses.dbid).</summary>
+        public string Database => _database;
+
+        /// <summary>
+        /// KILL: ends the session. One in a transaction loses its connection. An idle one is no longer listed and
+        /// takes up again as a new session with its next request (its files closed, in its login database), as
+        /// SQL Server's clients reconnect a connection that was ended while idle (connection resiliency; Mono's
+        /// SqlClient has none and would fail on the pooled connection).
+        /// </summary>
+        public void Kill()
+        {
+            _catalog.Unregister(Id);
+            _killed = true;
+            if (_transaction != 0)
+                _client.Close();
+        }
+
+        private void Reconnect()
+        {
+            foreach (var connection in _connections.Values)
+                connection.Value.Dispose();
+            _connections.Clear();
+            _database = _loginDatabase;
+            _noCount = false;
+            _killed = false;
+            Id = _catalog.Register(this);
         }
 
         public void Run()
@@ -43,6 +76,8 @@ namespace SqlServer
                     if (message == null)
                         break;
                     _reply = new TokenWriter();
+                    if (_killed)
+                        Reconnect();
                     if (reset)
                         ResetConnection();
                     switch (type)
@@ -62,12 +97,14 @@ namespace SqlServer
             }
             catch (IOException) { }
             catch (SocketException) { }
+            catch (ObjectDisposedException) { } // killed
             catch (Exception e)
             {
                 Console.Error.WriteLine("session ended: " + e);
             }
             finally
             {
+                _catalog.Unregister(Id);
                 foreach (var connection in _connections.Values)
                     connection.Value.Dispose();
                 _client.Close();
@@ -365,7 +402,7 @@ namespace SqlServer
         }
 
         private SqlTranslator Translator(Dictionary<string, object> parameters) =>
-            new SqlTranslator(_catalog.DatabaseListSql, _database, new HashSet<string>(parameters.Keys));
+            new SqlTranslator(_catalog, Id, _database, new HashSet<string>(parameters.Keys));
 
         private void ExecuteSimple(SimpleStatement statement, Dictionary<string, object> parameters, byte doneToken)
         {
@@ -420,6 +457,7 @@ namespace SqlServer
                     {
                         var target = DiskAfter("TO");
                         _catalog.Backup(Connection(_catalog.CanonicalName(Value(2))), target);
+                        Stats(tokens);
                         _reply.Message(3014, 0, "BACKUP DATABASE successfully processed 1 pages in 0.001 seconds (1.000 MB/sec).");
                     }
                     DoneStatement(doneToken, null);
@@ -448,6 +486,7 @@ namespace SqlServer
                         if (_connections.TryGetValue(name, out var open) && open.Value == _transactionConnection)
                             throw new SqlError(3101, "Exclusive access could not be obtained because the database is in use.");
                         _catalog.Restore(name, source, moveAt > 0 ? Value(moveAt + 3) : null);
+                        Stats(tokens);
                         _reply.Message(3014, 0, "RESTORE DATABASE successfully processed 1 pages in 0.001 seconds (1.000 MB/sec).");
                     }
                     DoneStatement(doneToken, null);
@@ -459,6 +498,29 @@ namespace SqlServer
                 case "COMMIT":
                 case "ROLLBACK":
                     EndTransaction(statement.First == "COMMIT", true);
+                    DoneStatement(doneToken, null);
+                    return;
+                case "ALTER" when Word(1) == "DATABASE":
+                    AlterDatabase(tokens, Value(2));
+                    DoneStatement(doneToken, null);
+                    return;
+                case "KILL":
+                    if (!int.TryParse(Value(1), out var spid))
+                        throw new SqlError(102, string.Format("Incorrect syntax near '{0}'.", Value(1)), 15);
+                    if (spid == Id)
+                        throw new SqlError(6104, "Cannot use KILL to kill your own process.");
+                    (_catalog.Session(spid) ?? throw new SqlError(6106, string.Format("Process ID {0} is not an active process ID.", spid))).Kill();
+                    DoneStatement(doneToken, null);
+                    return;
+                case "DBCC" when Word(1) == "SHRINKDATABASE" || Word(1) == "CHECKDB":
+                    var checkedDatabase = Word(2) == "(" && tokens.Count > 3 && Value(3) != "0" ? Value(3) : _database;
+                    if (_catalog.PathOf(checkedDatabase) == null)
+                        throw new SqlError(2520, string.Format("Could not find database '{0}'. The database either does not exist, or was dropped before a statement tried to use it. Verify if the database exists by querying the sys.databases catalog view.", checkedDatabase));
+                    if (Word(1) == "SHRINKDATABASE")
+                        Sqlite(Connection(_catalog.CanonicalName(checkedDatabase)), "VACUUM");
+                    else
+                        CheckDatabase(_catalog.CanonicalName(checkedDatabase), tokens.Any(t => t.Is("NO_INFOMSGS")));
+                    _reply.Message(2528, 0, "DBCC execution completed. If DBCC printed error messages, contact your system administrator.");
                     DoneStatement(doneToken, null);
                     return;
                 case "SAVE":
@@ -503,6 +565,49 @@ namespace SqlServer
             else
                 DoneStatement(doneToken, isDml && result != null ? result.RecordsAffected : (int?)null,
                     statement.First == "INSERT" ? (ushort)0xC3 : statement.First == "DELETE" ? (ushort)0xC4 : statement.First == "UPDATE" ? (ushort)0xC5 : (ushort)0);
+        }
+
+        /// <summary>BACKUP/RESTORE ... WITH STATS: the progress message (the file is copied in one step).</summary>
+        private void Stats(List<Token> tokens)
+        {
+            if (tokens.Any(t => t.Is("STATS")))
+                _reply.Message(3211, 0, "100 percent processed.");
+        }
+
+        /// <summary>
+        /// ALTER DATABASE: the database must exist. SET SINGLE_USER WITH ROLLBACK ends the other sessions
+        /// using it, and without ROLLBACK it fails while there are any; the single-user state itself and the
+        /// other options (MULTI_USER, READ_WRITE, ...) are not kept.
+        /// </summary>
+        private void AlterDatabase(List<Token> tokens, string name)
+        {
+            if (_catalog.PathOf(name) == null)
+                throw new SqlError(5011, string.Format("User does not have permission to alter database '{0}', the database does not exist, or the database is not in a state that allows access checks.", name), 14);
+            if (!tokens.Any(t => t.Is("SINGLE_USER")))
+                return;
+            var others = _catalog.Sessions.Where(s => s != this && name.Equals(s.Database, StringComparison.OrdinalIgnoreCase)).ToList();
+            if (tokens.Any(t => t.Is("ROLLBACK")))
+                others.ForEach(s => s.Kill());
+            else if (others.Count > 0)
+                throw new SqlError(5070, string.Format("Database state cannot be changed while other users are using the database '{0}'", name));
+        }
+
+        /// <summary>DBCC CHECKDB: SQLite's integrity check of the file; each problem is a consistency error.</summary>
+        private void CheckDatabase(string name, bool noInfoMessages)
+        {
+            var problems = new List<string>();
+            using (var command = new SqliteCommand("PRAGMA integrity_check", Connection(name)))
+            using (var reader = command.ExecuteReader())
+                while (reader.Read())
+                    if (reader.GetString(0) != "ok")
+                        problems.Add(reader.GetString(0));
+            foreach (var problem in problems)
+                _reply.Message(8939, 16, problem);
+            var summary = string.Format("CHECKDB found 0 allocation errors and {0} consistency errors in database '{1}'.", problems.Count, name);
+            if (problems.Count > 0)
+                throw new SqlError(8989, summary);
+            if (!noInfoMessages)
+                _reply.Message(8989, 0, summary);
         }
 
         private void DoneStatement(byte token, int? rowCount, ushort command = 0)

@@ -48,7 +48,7 @@ namespace SqlServer
         {
             "SELECT", "INSERT", "UPDATE", "DELETE", "CREATE", "ALTER", "DROP", "IF", "ELSE", "USE", "BACKUP", "RESTORE",
             "EXEC", "EXECUTE", "DECLARE", "SET", "BEGIN", "COMMIT", "ROLLBACK", "SAVE", "PRINT", "TRUNCATE", "GO",
-            "END", "DBCC", "RETURN", "WHILE"
+            "END", "DBCC", "RETURN", "WHILE", "KILL"
         };
 
         private static readonly HashSet<string> ObjectWords = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
@@ -165,6 +165,9 @@ namespace SqlServer
                             if (first == "ALTER" || first == "CREATE" || (first == "UPDATE" && !sawSet) || (previous != null && previous.IsAny("DELETE", "UPDATE")))
                                 boundary = false;
                             sawSet = true;
+                            break;
+                        case "ROLLBACK":
+                            boundary = previous == null || !previous.Is("WITH"); // ALTER DATABASE ... WITH ROLLBACK IMMEDIATE
                             break;
                         case "CREATE": case "ALTER": case "DROP":
                             boundary = next != null && ObjectWords.Contains(next.Text) && next.Kind == TokenKind.Word;
@@ -295,16 +298,18 @@ namespace SqlServer
         private const string NewGuid = "upper(hex(randomblob(4))||'-'||hex(randomblob(2))||'-4'||substr(hex(randomblob(2)),2)||'-'||" +
                                        "substr('89AB',1+(abs(random())%4),1)||substr(hex(randomblob(2)),2)||'-'||hex(randomblob(6)))";
 
-        private readonly Func<string> _databaseList;
+        private readonly Catalog _catalog;
+        private readonly int _sessionId;
         private readonly string _currentDatabase;
         private readonly ISet<string> _knownVariables;
 
         /// <summary>Lower-case names (without '@') of the variables the translated SQL uses.</summary>
         public HashSet<string> UsedVariables { get; } = new HashSet<string>();
 
-        public SqlTranslator(Func<string> databaseList, string currentDatabase, ISet<string> knownVariables)
+        public SqlTranslator(Catalog catalog, int sessionId, string currentDatabase, ISet<string> knownVariables)
         {
-            _databaseList = databaseList;
+            _catalog = catalog;
+            _sessionId = sessionId;
             _currentDatabase = currentDatabase;
             _knownVariables = knownVariables;
         }
@@ -669,7 +674,15 @@ namespace SqlServer
                 else if (token.Is("@@ROWCOUNT")) Emit("changes()");
                 else if (token.Is("@@VERSION")) Emit("'Microsoft SQL Server 2019 (stand-in over SQLite)'");
                 else if (token.Is("@@SERVERNAME")) Emit("'localhost'");
-                else if (token.Is("@@SPID")) Emit("51");
+                else if (token.Is("@@SPID")) Emit(_sessionId.ToString(CultureInfo.InvariantCulture));
+                else if (token.Is("SERVERPROPERTY") && call && afterNext != null && afterNext.Kind == TokenKind.String)
+                {
+                    // The one property asked for: the folder of the data files (the stand-in's data folder).
+                    var property = afterNext.Text;
+                    Emit(property.Equals("InstanceDefaultDataPath", StringComparison.OrdinalIgnoreCase)
+                        ? Literal(_catalog.Folder + System.IO.Path.DirectorySeparatorChar) : "NULL");
+                    i = Matching(tokens, i + 1);
+                }
                 else if (token.Is("@@TRANCOUNT")) Emit("0");
                 else if ((token.IsAny("GETDATE", "SYSDATETIME") && call) || token.Is("CURRENT_TIMESTAMP"))
                 {
@@ -702,7 +715,7 @@ namespace SqlServer
                     else if (token.Is("CONVERT"))
                         Emit("CAST(" + Translate(args[1]) + " AS " + Translate(args[0]) + ")");
                     else if (token.Is("DB_ID"))
-                        Emit("(SELECT database_id FROM " + _databaseList() + " WHERE name = " + Translate(args[0]) + " COLLATE NOCASE)");
+                        Emit("(SELECT database_id FROM " + _catalog.DatabaseListSql() + " WHERE name = " + Translate(args[0]) + " COLLATE NOCASE)");
                     else
                     {
                         var kind = args.Count > 1 ? args[1][0].Text.Trim().ToUpperInvariant() : "";
@@ -770,7 +783,11 @@ namespace SqlServer
             const string objects = "(SELECT rowid AS object_id, rowid AS id, name COLLATE NOCASE AS name, CASE type WHEN 'table' THEN 'U' ELSE 'V' END AS type, " +
                                    "CASE type WHEN 'table' THEN 'U' ELSE 'V' END AS xtype, 1 AS schema_id FROM sqlite_master WHERE type IN ('table','view')";
             if (name == "sysdatabases" || (schema == "sys" && name == "databases"))
-                return _databaseList();
+                return _catalog.DatabaseListSql();
+            if (name == "sysprocesses")
+                return _catalog.ProcessListSql();
+            if (schema == "sys" && name == "master_files")
+                return _catalog.FileListSql();
             if (name == "sysobjects" || (schema == "sys" && name == "objects"))
                 return objects + ")";
             if (schema == "sys" && name == "tables")
@@ -784,7 +801,10 @@ namespace SqlServer
                        "CASE type WHEN 'table' THEN 'BASE TABLE' ELSE 'VIEW' END AS TABLE_TYPE FROM sqlite_master WHERE type IN ('table','view'))";
             if (schema == "information_schema" && name == "columns")
                 return "(SELECT '" + _currentDatabase + "' AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, m.name COLLATE NOCASE AS TABLE_NAME, p.name COLLATE NOCASE AS COLUMN_NAME, " +
-                       "p.cid + 1 AS ORDINAL_POSITION, p.type AS DATA_TYPE, CASE p.\"notnull\" WHEN 0 THEN 'YES' ELSE 'NO' END AS IS_NULLABLE " +
+                       "p.cid + 1 AS ORDINAL_POSITION, lower(trim(CASE WHEN instr(p.type, '(') > 0 THEN substr(p.type, 1, instr(p.type, '(') - 1) ELSE p.type END)) AS DATA_TYPE, " +
+                       "CASE WHEN instr(p.type, '(') = 0 OR NOT (lower(p.type) LIKE '%char%' OR lower(p.type) LIKE '%binary%') THEN NULL " +
+                       "WHEN CAST(substr(p.type, instr(p.type, '(') + 1) AS INTEGER) = 2147483647 THEN -1 ELSE CAST(substr(p.type, instr(p.type, '(') + 1) AS INTEGER) END AS CHARACTER_MAXIMUM_LENGTH, " +
+                       "CASE p.\"notnull\" WHEN 0 THEN 'YES' ELSE 'NO' END AS IS_NULLABLE " +
                        "FROM sqlite_master m, pragma_table_info(m.name) p WHERE m.type IN ('table','view'))";
             return null;
         }
