@@ -1284,7 +1284,7 @@ namespace Dalmelor
             var formulatorFactory = new Formulation.FormulatorFactory(daoFactory, settingsWrapper,
                 new FormulationSettings(fileUtils), new Form32Engine(form32, new Form32Factory(form32), new Form32ResultsParser()));
             var customerFilesDao = daoFactory.CreateCustomerFilesDao(paintLineFactory, settingsWrapper.ConnectedServer);
-            var manageDatabases = new global::CustomerFiles.ManageDatabases(fileUtils);
+            var manageDatabases = new global::CustomerFiles.ManageDatabases(fileUtils) { CustomerFilesDao = customerFilesDao };
             var activationStatus = new ActivationStatus();
             var activationChangedNotifier = new ActivationChangedNotifier(settingsWrapper, activationStatus);
             var tinter = new TinterFactory().CreateTinter();

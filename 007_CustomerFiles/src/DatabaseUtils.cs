@@ -33,7 +33,7 @@ namespace CustomerFiles
         /// Connects to master rather than CUSTOMER, so this connection is not itself a user of the
         /// database that Repair kills and sets to single-user mode.
         /// </summary>
-        private readonly string _connectionString = string.Concat(string.Format("Data Source={0};Initial Catalog=Master;Persist Security Info=True", SettingsHelper.ConnectionServerInstanceName),
+        private readonly string _connectionString = string.Concat(string.Format("Data Source={0};Initial Catalog=Master;Persist Security Info=True;", SettingsHelper.ConnectionServerInstanceName),
                                    string.Format("{0}", SettingsHelper.ConnectionCredentials));
 
 

@@ -18,7 +18,8 @@ namespace Enterprise.Tests.CustomerFiles
     /// ManageDatabases on the SQL Server stand-in: a legacy customer-file store (a zip of the Raima
     /// store that the MRCustomerFiles stand-in reads) restored into the CUSTOMER database, and the
     /// rules of the automatic backup. The SMO paths (connection test, backup, restore of a SQL
-    /// backup, repair, shrink, schema upgrade) do not run under Mono.
+    /// backup, repair, shrink, schema upgrade) are tested with the main program's housekeeping
+    /// (006 CustomerFilesHousekeepingTests).
     /// </summary>
     [Collection("SqlServer")]
     public class ManageDatabasesTests

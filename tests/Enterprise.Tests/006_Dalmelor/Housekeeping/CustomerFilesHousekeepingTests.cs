@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using GalsaRio;
 using Dalmelor.Housekeeping;
 using Dalmelor.Housekeeping.CustomerFiles;
 using GalsaRio.CustomerFiles;
@@ -14,9 +17,10 @@ namespace Enterprise.Tests.Dalmelor
 {
     /// <summary>
     /// The customer-files tabs of housekeeping on the CUSTOMER database of the SQL Server stand-in:
-    /// maintenance (clear all, delete from a date), options (the server the files are read from) and
-    /// export to a tab-delimited file. Backup, restore and merge go through SMO and importing an
-    /// Access file needs Jet, so neither runs here.
+    /// maintenance (clear all, delete from a date, repair, compress), options (the server the files
+    /// are read from, its connection test), backup and restore, the automatic backup, export to a
+    /// tab-delimited file and the merge of another customer database's backup. SMO is the stand-in
+    /// of stubs/Smo. Importing an Access file needs Jet, so it does not run here.
     /// </summary>
     [Collection(DalmelorCollection.Name)]
     public class CustomerFilesHousekeepingTests : IDisposable
@@ -27,6 +31,7 @@ namespace Enterprise.Tests.Dalmelor
         private readonly RecordingBusyIndicator _busy = new RecordingBusyIndicator();
         private readonly ICustomerFilesDao _dao;
         private readonly string _connectedServer;
+        private readonly string _serverName;
         private readonly string _exportFolder = Path.Combine(Path.GetTempPath(), "dalmelor-export-" + Guid.NewGuid().ToString("N"));
 
         public CustomerFilesHousekeepingTests(DalmelorFixture fixture)
@@ -34,12 +39,14 @@ namespace Enterprise.Tests.Dalmelor
             _fixture = fixture;
             _dao = fixture.Wombat.CustomerFilesDao;
             _connectedServer = fixture.Wombat.SettingsWrapper.ConnectedServer;
+            _serverName = fixture.Wombat.ManageDatabases.ServerName;
             _dao.ClearAllCustomerFiles();
         }
 
         public void Dispose()
         {
             _dao.UpdateConnectedServer(_connectedServer);
+            _fixture.Wombat.ManageDatabases.ServerName = _serverName;
             _dao.ClearAllCustomerFiles();
             _settings.Dispose();
             if (Directory.Exists(_exportFolder))
@@ -172,6 +179,129 @@ namespace Enterprise.Tests.Dalmelor
             return new ImportExportViewModel(importExportModel, importMessageBox,
                 new ImportMessageBoxLauncher(importMessageBox, importExportModel, _fixture.Wombat.SettingsWrapper, _shower),
                 _fixture.Wombat.SettingsWrapper, _shower, _busy);
+        }
+
+        private BackupRestoreViewModel BackupRestoreTab() =>
+            new BackupRestoreViewModel(new BackupRestoreModel(), _fixture.Wombat.ManageDatabases, _fixture.Wombat.SettingsWrapper, _shower, _busy);
+
+        /// <summary>Runs the SQL in the database; returns its first value as a number (0 when there is none).</summary>
+        private static int Scalar(string database, string sql)
+        {
+            using (var connection = new SqlConnection(SqlConnectionProvider.GetConnectionStringForDatabase(Enterprise.Tests.GalsaRio.TestDatabases.Application, database)))
+            using (var command = new SqlCommand(sql, connection))
+            {
+                connection.Open();
+                return Convert.ToInt32(command.ExecuteScalar() ?? 0);
+            }
+        }
+
+        /// <summary>
+        /// The backup tab writes a backup file of CUSTOMER; restoring it (what the restore tab runs on its
+        /// thread; its completion goes through Dispatcher.Invoke, which Mono lacks) brings back the
+        /// customers of that time, reports its progress, and upgrades the restored database.
+        /// </summary>
+        [Fact]
+        public void ARestoredBackupBringsBackTheCustomerFilesOfItsTime()
+        {
+            AddCustomerWithFormula("Smith", "555-0101", "Ocean Blue", 3);
+            // An unknown red, as the earlier program wrote it (-1); the upgrade after a restore makes it NULL.
+            Scalar("CUSTOMER", "UPDATE COLOR SET R = -1");
+            Directory.CreateDirectory(_exportFolder);
+            var tab = BackupRestoreTab();
+            tab.SelectedBackupPath = _exportFolder;
+            tab.BackupDbCommand.Execute(null);
+            Assert.Equal(new[] { "Message: " + Strings.BackupDBSuccess }, _shower.WaitFor(1));
+            var backup = Directory.GetFiles(_exportFolder, "CustomerDB-*.cdb").Single();
+            AddCustomerWithFormula("Jones", "555-0202", "Sand", 1);
+            var progress = new List<int>();
+            bool? completed = null;
+            Exception error = null;
+
+            _fixture.Wombat.ManageDatabases.RestoreDatabase(backup, (sender, e) => progress.Add(e.Percent), ok => completed = ok, e => error = e);
+
+            Assert.Null(error);
+            Assert.True(completed);
+            Assert.Equal(100, progress.Last());
+            Assert.Equal(new[] { "Smith" }, _dao.GetAllCustomers().Select(c => c.LASTNAME));
+            Assert.Equal(1, _dao.GetFormulaCount());
+            Assert.Equal(0, Scalar("CUSTOMER", "SELECT COUNT(*) FROM COLOR WHERE R IS NOT NULL"));
+        }
+
+        /// <summary>
+        /// Repair (CUSTOMER checked in single-user mode, the other sessions ended first) and compress (CUSTOMER
+        /// shrunk), as the maintenance tab runs them on its thread (its messages go through Dispatcher.Invoke,
+        /// which Mono lacks): the customer files stay.
+        /// </summary>
+        [Fact]
+        public void RepairAndCompressKeepTheCustomerFiles()
+        {
+            AddCustomerWithFormula("Smith", "555-0101", "Ocean Blue", 3);
+
+            _fixture.Wombat.ManageDatabases.RepairDatabase();
+            _fixture.Wombat.ManageDatabases.CompressDatabase();
+
+            Assert.Equal((1, 1), (_dao.GetCustomerCount(), _dao.GetFormulaCount()));
+        }
+
+        [Fact]
+        public void TheConnectionTestFindsTheCustomerFilesOnTheServer()
+        {
+            var tab = new CustomerFilesOptionsViewModel(new CustomerFilesOptionsModel(_fixture.Wombat.ManageDatabases, _dao), _fixture.Wombat.ManageDatabases,
+                _fixture.Wombat.SettingsWrapper, _shower, _busy);
+            tab.ManualServerLocation = "127.0.0.1";
+
+            tab.ManualServerConnect.Execute("Manual");
+
+            Assert.Equal(new[] { "Message: " + Strings.CustomerDBConnectionSuccessful + " 127.0.0.1" }, _shower.Shown);
+            Assert.Equal("127.0.0.1", _fixture.Wombat.SettingsWrapper.ConnectedServer);
+        }
+
+        /// <summary>
+        /// The backup the start runs when the last one is older than the interval (ActivateBackupAgents,
+        /// after the window shows): a backup file of CUSTOMER in the automatic backup folder.
+        /// </summary>
+        [Fact]
+        public void TheAutomaticBackupIsWrittenWhenTheLastOneIsTooOld()
+        {
+            var settings = new global::CustomerFiles.AutoBackupSettings { LastBackupTime = DateTime.Today.AddDays(-30) };
+            settings.Save();
+            try
+            {
+                _fixture.Wombat.ManageDatabases.ActivateBackupAgents(_fixture.Wombat.SettingsWrapper.AutoBackupInterval, _exportFolder);
+
+                var end = DateTime.UtcNow.AddSeconds(30);
+                while (!Directory.Exists(_exportFolder) || Directory.GetFiles(_exportFolder, "CustomerDB-*.cdb").Length == 0)
+                {
+                    Assert.True(DateTime.UtcNow < end, "no automatic backup written");
+                    Thread.Sleep(200);
+                }
+            }
+            finally
+            {
+                settings.Reset();
+            }
+        }
+
+        /// <summary>
+        /// Import of another store's customer database (its backup file), as the import tab's worker runs
+        /// it (the tab's progress window is WPF): the backup is restored as a temporary database, its
+        /// customers are added to CUSTOMER and the temporary database is dropped.
+        /// </summary>
+        [Fact]
+        public void AnotherCustomerDatabasesBackupIsMergedIntoTheCustomerFiles()
+        {
+            AddCustomerWithFormula("Smith", "555-0101", "Ocean Blue", 3);
+            Directory.CreateDirectory(_exportFolder);
+            var file = Path.Combine(_exportFolder, "otherstore.cdb");
+            Enterprise.Tests.GalsaRio.TestDatabases.Recreate("OtherStore", Enterprise.Tests.GalsaRio.TestDatabases.CustomerTables);
+            Scalar("OtherStore", "INSERT INTO CUSTOMER (CUSTOMERID, LASTNAME, FIRSTNAME, PHONENUMBER) VALUES (NEWID(), N'Jones', N'Bob', N'555-0202')");
+            Scalar("master", $"BACKUP DATABASE OtherStore TO DISK = N'{file}'; DROP DATABASE OtherStore");
+
+            var totals = DatabaseUtilities.ImportColorDesigner(file);
+
+            Assert.Equal((1, 0), (totals.GetTotalCustomers(), totals.GetTotalFormulas()));
+            Assert.Equal(new[] { "Jones", "Smith" }, _dao.GetAllCustomers().Select(c => c.LASTNAME).OrderBy(n => n));
+            Assert.Equal(0, Scalar("master", "SELECT COUNT(*) FROM sys.databases WHERE name = 'TempCustomerDatabase'"));
         }
 
         [Fact]
