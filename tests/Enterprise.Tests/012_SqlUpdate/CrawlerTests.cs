@@ -1,4 +1,8 @@
 using System.IO;
+using System.IO.Compression;
+using Enterprise.Tests.GalsaRio;
+using GalsaRio;
+using SoldaTix;
 using Xunit;
 
 namespace Enterprise.Tests.SqlUpdate
@@ -6,7 +10,10 @@ namespace Enterprise.Tests.SqlUpdate
     /// <summary>
     /// SqlUpdate /anyall: /path: crawls a tree of part folders, one zipped formula book in each, and
     /// writes what it did with each into crawler_log.csv (details in its log, ColorDesignerPlusSQLUpdate.log).
+    /// In the SqlServer collection: the crawl converts on the SQL Server stand-in (localhost\MRDC), in one
+    /// work folder of the machine's ColorDesigner data folder.
     /// </summary>
+    [Collection("SqlServer")]
     public class CrawlerTests
     {
         private const string NameDat = "{0}\n1.0\nTest Book\n";
@@ -35,6 +42,42 @@ namespace Enterprise.Tests.SqlUpdate
                 }, File.ReadAllLines(program.PathOf("crawler_log.csv")));
                 Assert.Contains($"Error processing: {program.PathOf("parts/a")} message: Doesn't contain 1 zip file, invalid",
                     program.LogText);
+            }
+        }
+
+        /// <summary>
+        /// A legal part's zipped formula book (its Raima files) is converted to a schema 2 SQL database,
+        /// which goes into the zip as formulabook.mdf; the crawl drops it from the server afterwards.
+        /// </summary>
+        [Fact]
+        public void CrawlConvertsALegalPartIntoTheSqlDatabaseOfItsZip()
+        {
+            using (var program = new SqlUpdateProgram())
+            {
+                program.WriteFile("legality/Any.All", "CF705-0001\n");
+                program.WriteZip("parts/a/book.zip", "name.dat", string.Format(NameDat, "CF705-0001"), "formdata.dat", "", "formbook.dbd", "");
+
+                var exitCode = program.Run($"/anyall:{program.PathOf("legality")}", $"/path:{program.PathOf("parts")}");
+
+                Assert.Equal(0, exitCode);
+                Assert.Contains("CF705-0001,SUCCESS,", File.ReadAllLines(program.PathOf("crawler_log.csv")));
+                var master = SqlConnectionProvider.GetConnectionString(EApplicationType.MRDC);
+                Assert.Null(TestDatabases.Scalar(master, "SELECT name FROM sys.databases WHERE name = 'CF7050001'"));
+                var mdf = program.PathOf("formulabook.mdf");
+                using (var zip = ZipFile.OpenRead(program.PathOf("parts/a/book.zip")))
+                {
+                    zip.GetEntry("formulabook.mdf").ExtractToFile(mdf);
+                }
+                TestDatabases.Execute(master, $"CREATE DATABASE CrawledBook ON (FILENAME = N'{mdf}') FOR ATTACH");
+                try
+                {
+                    Assert.Equal("CF705-0001", TestDatabases.Scalar(SqlConnectionProvider.GetConnectionStringForDatabase(EApplicationType.MRDC, "CrawledBook"),
+                        "SELECT DatabasePartNumber FROM MELBEZADATABASE"));
+                }
+                finally
+                {
+                    TestDatabases.Execute(master, "DROP DATABASE CrawledBook");
+                }
             }
         }
 

@@ -41,6 +41,17 @@ namespace Enterprise.Tests.GalsaRio
             }
         }
 
+        /// <summary>The first value the query returns (null when it returns no row).</summary>
+        public static object Scalar(string connectionString, string sql)
+        {
+            using (var connection = new SqlConnection(connectionString))
+            using (var command = new SqlCommand(sql, connection))
+            {
+                connection.Open();
+                return command.ExecuteScalar();
+            }
+        }
+
         /// <summary>
         /// A new empty database of that name with the given tables.
         /// </summary>

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Enterprise.Tests.GalsaRio;
 using GalsaRio;
 using Dalmelor.Housekeeping;
 using Dalmelor.Housekeeping.CustomerFiles;
@@ -185,15 +185,8 @@ namespace Enterprise.Tests.Dalmelor
             new BackupRestoreViewModel(new BackupRestoreModel(), _fixture.Wombat.ManageDatabases, _fixture.Wombat.SettingsWrapper, _shower, _busy);
 
         /// <summary>Runs the SQL in the database; returns its first value as a number (0 when there is none).</summary>
-        private static int Scalar(string database, string sql)
-        {
-            using (var connection = new SqlConnection(SqlConnectionProvider.GetConnectionStringForDatabase(Enterprise.Tests.GalsaRio.TestDatabases.Application, database)))
-            using (var command = new SqlCommand(sql, connection))
-            {
-                connection.Open();
-                return Convert.ToInt32(command.ExecuteScalar() ?? 0);
-            }
-        }
+        private static int Scalar(string database, string sql) =>
+            Convert.ToInt32(TestDatabases.Scalar(SqlConnectionProvider.GetConnectionStringForDatabase(TestDatabases.Application, database), sql) ?? 0);
 
         /// <summary>
         /// The backup tab writes a backup file of CUSTOMER; restoring it (what the restore tab runs on its
@@ -293,7 +286,7 @@ namespace Enterprise.Tests.Dalmelor
             AddCustomerWithFormula("Smith", "555-0101", "Ocean Blue", 3);
             Directory.CreateDirectory(_exportFolder);
             var file = Path.Combine(_exportFolder, "otherstore.cdb");
-            Enterprise.Tests.GalsaRio.TestDatabases.Recreate("OtherStore", Enterprise.Tests.GalsaRio.TestDatabases.CustomerTables);
+            TestDatabases.Recreate("OtherStore", TestDatabases.CustomerTables);
             Scalar("OtherStore", "INSERT INTO CUSTOMER (CUSTOMERID, LASTNAME, FIRSTNAME, PHONENUMBER) VALUES (NEWID(), N'Jones', N'Bob', N'555-0202')");
             Scalar("master", $"BACKUP DATABASE OtherStore TO DISK = N'{file}'; DROP DATABASE OtherStore");
 
