@@ -17,7 +17,7 @@ namespace Microsoft.SqlServer.Management.Smo
 
         internal TObject Find(string name)
         {
-            return Items().FirstOrDefault(item => string.Equals(((NamedSmoObject)(SqlSmoObject)item).Name, name, StringComparison.OrdinalIgnoreCase));
+            return Items().FirstOrDefault(item => string.Equals((item as NamedSmoObject)?.Name, name, StringComparison.OrdinalIgnoreCase));
         }
 
         public IEnumerator<TObject> GetEnumerator()

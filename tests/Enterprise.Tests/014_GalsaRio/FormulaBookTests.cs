@@ -137,6 +137,27 @@ namespace Enterprise.Tests.GalsaRio
             Assert.Equal("Gloss", productNames.GetProductNameFor(new[] { "Interior", "Gloss" }));
         }
 
+        /// <summary>
+        /// The start's schema check and conversion as VerifyVersion2Schema runs them (SqlSchemaUpdater,
+        /// through SMO): a schema 1 book without Raima files is converted in its own SQL database, which
+        /// is then shrunk, re-indexed and detached; attached again, it holds the book's colors.
+        /// </summary>
+        [Fact]
+        public void Schema1BookIsConvertedToSchema2InItsDatabase()
+        {
+            var database = WriteSchema1Book();
+            var updater = new SqlSchemaUpdater(new FormulaBookProductNamesIOFactory(EFormulaBookSchema.Schema2, TestDatabases.Application),
+                TestDatabases.CreateDaoFactory(EFormulaBookSchema.Schema2), new ProductNameFactory(new ProductNameGenerator(EFormulaBookSchema.Schema2, TestDatabases.Application)));
+            Assert.False(updater.IsSqlSchemaCurrent(database, TestDatabases.Application));
+
+            Assert.True(updater.UpdateSqlDatabase(database, TestDatabases.Application));
+
+            Assert.True(updater.IsSqlSchemaCurrent(database, TestDatabases.Application));
+            database.Attach(TestDatabases.Application);
+            Assert.Equal(new[] { "Ocean Blue", "Sand" },
+                TestDatabases.CreateDaoFactory(EFormulaBookSchema.Schema2).CreateFormulaBookDao().GetColorsItemsForFormulaBook(database, "").Select(c => c.Name));
+        }
+
         [Fact]
         public void UnknownColorHasNoFormulas()
         {

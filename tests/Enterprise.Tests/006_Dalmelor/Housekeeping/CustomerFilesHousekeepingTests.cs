@@ -191,21 +191,21 @@ namespace Enterprise.Tests.Dalmelor
         /// <summary>
         /// The backup tab writes a backup file of CUSTOMER; restoring it (what the restore tab runs on its
         /// thread; its completion goes through Dispatcher.Invoke, which Mono lacks) brings back the
-        /// customers of that time, reports its progress, and upgrades the restored database.
+        /// customer files of that time, reports its progress, and upgrades the restored database.
         /// </summary>
         [Fact]
         public void ARestoredBackupBringsBackTheCustomerFilesOfItsTime()
         {
             AddCustomerWithFormula("Smith", "555-0101", "Ocean Blue", 3);
-            // An unknown red, as the earlier program wrote it (-1); the upgrade after a restore makes it NULL.
-            Scalar("CUSTOMER", "UPDATE COLOR SET R = -1");
+            // A customer database of an earlier program: no colorant file column (nor the view showing it).
+            Scalar("CUSTOMER", "DROP VIEW CustomerFormulaView; ALTER TABLE FORMULA DROP COLUMN COLORANTFILE");
             Directory.CreateDirectory(_exportFolder);
             var tab = BackupRestoreTab();
             tab.SelectedBackupPath = _exportFolder;
             tab.BackupDbCommand.Execute(null);
             Assert.Equal(new[] { "Message: " + Strings.BackupDBSuccess }, _shower.WaitFor(1));
             var backup = Directory.GetFiles(_exportFolder, "CustomerDB-*.cdb").Single();
-            AddCustomerWithFormula("Jones", "555-0202", "Sand", 1);
+            _dao.ClearAllCustomerFiles();
             var progress = new List<int>();
             bool? completed = null;
             Exception error = null;
@@ -217,7 +217,7 @@ namespace Enterprise.Tests.Dalmelor
             Assert.Equal(100, progress.Last());
             Assert.Equal(new[] { "Smith" }, _dao.GetAllCustomers().Select(c => c.LASTNAME));
             Assert.Equal(1, _dao.GetFormulaCount());
-            Assert.Equal(0, Scalar("CUSTOMER", "SELECT COUNT(*) FROM COLOR WHERE R IS NOT NULL"));
+            Assert.Equal(1, Scalar("CUSTOMER", "SELECT COUNT(*) FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = 'FORMULA' AND COLUMN_NAME = 'COLORANTFILE'"));
         }
 
         /// <summary>
