@@ -41,6 +41,17 @@ namespace Enterprise.Tests.GalsaRio
             }
         }
 
+        /// <summary>The first value the query returns (null when it returns no row).</summary>
+        public static object Scalar(string connectionString, string sql)
+        {
+            using (var connection = new SqlConnection(connectionString))
+            using (var command = new SqlCommand(sql, connection))
+            {
+                connection.Open();
+                return command.ExecuteScalar();
+            }
+        }
+
         /// <summary>
         /// A new empty database of that name with the given tables.
         /// </summary>
@@ -114,6 +125,8 @@ CREATE TABLE Gloss (ID uniqueidentifier NOT NULL PRIMARY KEY, ColorID uniqueiden
 CREATE TABLE BASE803 (BASE803ID uniqueidentifier NOT NULL PRIMARY KEY, FORMULAID uniqueidentifier NOT NULL, CALSETID int NULL, OVERFILLPERCENT real NULL,
   PREFILLPERCENT real NULL, TOPOFFCOLORANTID int NULL, WHILECOLORANTID int NULL)
 CREATE TABLE CONFIG (CONFIGNAME nvarchar(50) NULL, CONFIGVALUE nvarchar(255) NULL)
+CREATE TABLE CustomerDatabaseVersion (Version nvarchar(10) NOT NULL)
+INSERT INTO CustomerDatabaseVersion (Version) VALUES (N'2.0')
 GO
 CREATE VIEW CustomerFormulaView AS SELECT FORMULA.FORMULAID, FORMULA.COLORID, FORMULA.PRODUCTID, FORMULA.FORMULACODE, FORMULA.AUTOFORMULACODE, FORMULA.BASEAMT,
   FORMULA.JOBDESC, FORMULA.COLORDESC, FORMULA.NOTES, FORMULA.STOREID, FORMULA.DATETIME, FORMULA.COLORNAME, FORMULA.COLORNUMBER, FORMULA.COLORSRC, FORMULA.ILLUMINANT,
