@@ -6,12 +6,14 @@ namespace SoldaTix
 	{
 		ColorDesignerPlus,
 		MRDC,
+		// The dispenser program, on the MELBEZA instance: SqlSchemaUpdater attaches its formula
+		// books for each piece of work and detaches them afterwards, which the main program does not.
+		MelbeZa,
 
 		// Other names the callers use for the same two programs: the main program (its SQL
 		// instance, activation product and paint-line writer) and the database converter.
 		WCP = ColorDesignerPlus,
 		ESportsSystem = ColorDesignerPlus,
-		MelbeZa = ColorDesignerPlus,
 		MRCE = ColorDesignerPlus,
 		PaintLine = ColorDesignerPlus,
 		VALNEVIKPlus = ColorDesignerPlus,

@@ -45,11 +45,12 @@ namespace GalsaRio
             switch (applicationType)
             {
                 case EApplicationType.ESportsSystem:
+                case EApplicationType.MelbeZa:
                     return "MELBEZA";
                 case EApplicationType.LDC:
                     return "MRDC";
                 default:
-                    // Only ESportsSystem and LDC map to an instance. Any other type throws.
+                    // Only ESportsSystem (and MelbeZa) and LDC map to an instance. Any other type throws.
                     throw new ApplicationException(string.Format("The Application Type {0} does not have a supported Server Instance", applicationType));
             }
         }
@@ -59,6 +60,7 @@ namespace GalsaRio
             switch (applicationType)
             {
                 case EApplicationType.ESportsSystem:
+                case EApplicationType.MelbeZa:
                     return SettingsHelper.ConnectionPassword;
                 case EApplicationType.LDC:
                     return "YOUR_DESIGNER_PASSWORD";
@@ -73,6 +75,7 @@ namespace GalsaRio
             switch (applicationType)
             {
                 case EApplicationType.ESportsSystem:
+                case EApplicationType.MelbeZa:
                     // ConnectionCredentials is put in as it is. Its pairs must be separated by ";"
                     // so that ";Pooling=true" still parses as its own pair.
                     connectionString = "Data Source=" + SettingsHelper.ConnectionServerInstanceName + ";Initial Catalog=Master;Persist Security Info=True;" + SettingsHelper.ConnectionCredentials + ";Pooling=true";
