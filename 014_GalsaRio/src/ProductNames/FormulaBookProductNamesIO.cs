@@ -60,11 +60,16 @@ namespace GalsaRio.ProductNames
 
         /// <summary>
         /// One entry per distinct product name of the book's SQL database, with its options; an
-        /// empty list when the database has no product lines yet.
+        /// empty list when the database has no product lines yet, or is not there yet (a Raima book
+        /// that SqlSchemaUpdater is about to convert).
         /// </summary>
         public List<SoldaTix.ProductOptions.ProductOptions> LoadFromSQL()
         {
             var productOptions = new List<SoldaTix.ProductOptions.ProductOptions>();
+            if (!DatabaseUtility.IsDatabaseAttached(SqlConnectionProvider.GetConnectionString(_applicationType), DatabaseUtility.GetDatabaseNameFromPartNumber(PartNumber)))
+            {
+                return productOptions;
+            }
             using (var connection = new SqlConnection(ConnectionString))
             {
                 connection.Open();
