@@ -7,6 +7,7 @@ using ColorLibWrapper.ColorMath16;
 using Enterprise.Tests.EvreRo;
 using Enterprise.Tests.Shared;
 using EvreRo.Dao;
+using Enterprise.Tests.GalsaRio;
 using GalsaRio;
 using GalsaRio.MelbeZa;
 using RaimaNet.Dao;
@@ -47,36 +48,10 @@ namespace Enterprise.Tests.SqlUpdate
             if (Directory.Exists(_book.GetInstallationPath())) Directory.Delete(_book.GetInstallationPath(), true);
         }
 
-        /// <summary>The formula book Sync Book: Sky (S-1) in Interior Flat, a gallon of 1 oz 24 shots of R.</summary>
-        private static object CreateBook(string folder, string part)
-        {
-            var delimiters = new NameDat
-            {
-                NameDatDirectory = folder, PartNumber = part, Version = "1.0",
-                MajorTitle = "Ounces", MajorUnit = 1, MinorTitle = "Shots", MinorUnit = 48
-            };
-            var sky = new FormulaColorItem
-            {
-                ColorCollectionItem = new ColorCollectionItem { Name = "Sky", Number = "S-1" },
-                Option1Value = "INT", Option2Value = "FLAT", BaseDisplayName = "Base 1", CanSize = "Gallon",
-                PigmentQuantityList = new List<IPigmentQuantity> { new PigmentQuantity { PigmentName = "R", MajorAmount = 1, MinorAmount = 24 } }
-            };
-            var data = new MelbezaDatabaseConverterData
-            {
-                MelbezaDatabaseColors = new List<MelbezaDatabaseConverterDataItem> { new MelbezaDatabaseConverterDataItem { FormulaColorItem = sky } },
-                MinorUnit = 48,
-                CanNameVolumeList = new SmartObservableCollection<CanNameVolume> { new CanNameVolume("Gallon", 128) }
-            };
-            var installed = new MRConfigDao();
-            new FormulaBookDaoRaima(new RaimaDao(new Linker(), installed), null, installed).CreateFormulaBook("Sync Book", data, delimiters, new RecordingLogger(), true, true);
-            File.Copy(Path.Combine(folder, "NAME.DAT"), Path.Combine(folder, "name.dat"));
-            return null;
-        }
-
         [Fact]
         public void TheSyncReadsTheInstalledFormulaBooks()
         {
-            FreshDomain.Run<object>(GetType(), nameof(CreateBook), _book.GetInstallationPath(), _book.PartNumber);
+            FreshDomain.Run<object>(typeof(TestDatabases), nameof(TestDatabases.CreateRaimaFormulaBook), _book.GetInstallationPath(), _book.PartNumber, "Sync Book");
             new MrUpdate().BuildNewCdDatFile(new List<AuDeployablePart> { _book }, 0);
             // As SqlUpdate's Main makes it.
             IDaoFactory daoFactory = new DaoFactory(new FandeckColorFactory(new ColorLib(), new ColorMath(), default(EColorMath16Illuminant)),

@@ -1,13 +1,19 @@
 using System;
+using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.IO;
 using ColorLibWrapper;
 using ColorLibWrapper.ColorMath16;
+using Enterprise.Tests.EvreRo;
+using EvreRo.Dao;
 using GalsaRio;
 using GalsaRio.MelbeZa;
+using RaimaNet.Dao;
 using SoldaTix;
 using SoldaTix.DatabaseUtils;
 using SoldaTix.Fandeck;
+using SoldaTix.Linking;
+using SoldaTix.MVVM;
 using SoldaTix.Utility;
 
 namespace Enterprise.Tests.GalsaRio
@@ -92,6 +98,37 @@ namespace Enterprise.Tests.GalsaRio
                 Execute(master, string.Format(script, databaseName, Path.Combine(folder, "formulabook")));
             }
             return new Database(name, folder, part, "1.0", EDatabaseType.FormulaBook);
+        }
+
+        /// <summary>
+        /// A Raima formula book, not yet in SQL, made in the folder by the program's creator
+        /// (FormulaBookDaoRaima.CreateFormulaBook) from converter data: Sky (S-1) in Interior Flat
+        /// (INT, FLAT), a gallon of 1 oz 24 shots of R. The creator writes NAME.DAT, which is read as
+        /// name.dat (file names are case-sensitive here). Run it as an earlier run (FreshDomain).
+        /// </summary>
+        public static object CreateRaimaFormulaBook(string folder, string part, string name)
+        {
+            var delimiters = new NameDat
+            {
+                NameDatDirectory = folder, PartNumber = part, Version = "1.0",
+                MajorTitle = "Ounces", MajorUnit = 1, MinorTitle = "Shots", MinorUnit = 48
+            };
+            var sky = new FormulaColorItem
+            {
+                ColorCollectionItem = new ColorCollectionItem { Name = "Sky", Number = "S-1" },
+                Option1Value = "INT", Option2Value = "FLAT", BaseDisplayName = "Base 1", CanSize = "Gallon",
+                PigmentQuantityList = new List<IPigmentQuantity> { new PigmentQuantity { PigmentName = "R", MajorAmount = 1, MinorAmount = 24 } }
+            };
+            var data = new MelbezaDatabaseConverterData
+            {
+                MelbezaDatabaseColors = new List<MelbezaDatabaseConverterDataItem> { new MelbezaDatabaseConverterDataItem { FormulaColorItem = sky } },
+                MinorUnit = 48,
+                CanNameVolumeList = new SmartObservableCollection<CanNameVolume> { new CanNameVolume("Gallon", 128) }
+            };
+            var installed = new MRConfigDao();
+            new FormulaBookDaoRaima(new RaimaDao(new Linker(), installed), null, installed).CreateFormulaBook(name, data, delimiters, new RecordingLogger(), true, true);
+            File.Copy(Path.Combine(folder, "NAME.DAT"), Path.Combine(folder, "name.dat"));
+            return null;
         }
 
         private class Rounding : IFormulaRoundingSettings

@@ -92,10 +92,7 @@ namespace Enterprise.Tests.Dalmelor
             _paintLine = new CorrectionPaintLine(paintLine.GetInstallationPath(), paintLine.PartNumber);
             _paint = new PaintDatabase703(path: paint.GetInstallationPath());
             _paint.Write("ProductNames.xml", "<ProductNames><ProductName Name=\"Interior\"><Option ID=\"1\">INT</Option></ProductName></ProductNames>");
-            // The start's schema check attaches each installed formula book through SMO
-            // (SqlSchemaUpdater.IsSqlSchemaCurrent), which does not run under Mono: the formula book is
-            // listed right after it, before anything reads the installed formula books.
-            new MrUpdate().BuildNewCdDatFile(_installed.Skip(1).ToList(), 0);
+            new MrUpdate().BuildNewCdDatFile(_installed, 0);
 
             InstallFolder = Path.Combine(Folder, "install") + Path.DirectorySeparatorChar;
             // The files the program ships in its install folder.
@@ -120,7 +117,6 @@ namespace Enterprise.Tests.Dalmelor
             // As LoadWombatApplication builds the program, with no main window (null owner).
             Loader = new ApplicationLoader();
             Wombat = Loader.LoadDatabases(Progress);
-            new MrUpdate().BuildNewCdDatFile(_installed, 0);
             FormulaBook = Wombat.InstalledDatabasesDao.GetFormulaBookDatabaseForPartNumber(formulaBook.PartNumber);
             Fandeck = Wombat.InstalledDatabasesDao.GetFandeckDatabaseForPartNumber(fandeck.PartNumber);
             PaintLine = Wombat.InstalledDatabasesDao.GetPaintLineDatabasesForPartNumber(paintLine.PartNumber);
@@ -220,6 +216,28 @@ namespace Enterprise.Tests.Dalmelor
             {
                 _sqlServer.Dispose();
             }
+        }
+
+        /// <summary>
+        /// Installs one more formula book beside the fixture's databases (in CD.DAT): a Raima book
+        /// made by an earlier run with the program's creator (TestDatabases.CreateRaimaFormulaBook),
+        /// with no SQL database yet. <see cref="Uninstall"/> takes it away again.
+        /// </summary>
+        public AuDeployablePart InstallRaimaFormulaBook(string name)
+        {
+            var book = new AuDeployablePart("705-" + Guid.NewGuid().ToString("N").Substring(0, 6), EDatabaseType.FormulaBook, "1.0", name);
+            FreshDomain.Run<object>(typeof(TestDatabases), nameof(TestDatabases.CreateRaimaFormulaBook), book.GetInstallationPath(), book.PartNumber, name);
+            new MrUpdate().BuildNewCdDatFile(_installed.Concat(new[] { book }).ToList(), 0);
+            return book;
+        }
+
+        /// <summary>CD.DAT lists the fixture's databases only; the book's SQL database and folder go.</summary>
+        public void Uninstall(AuDeployablePart book)
+        {
+            new MrUpdate().BuildNewCdDatFile(_installed, 0);
+            TestDatabases.Execute(SqlConnectionProvider.GetConnectionString(TestDatabases.Application),
+                $"DROP DATABASE IF EXISTS [{DatabaseUtility.GetDatabaseNameFromPartNumber(book.PartNumber)}]");
+            Directory.Delete(book.GetInstallationPath(), true);
         }
 
         /// <summary>

@@ -59,21 +59,30 @@ namespace Enterprise.Tests.Dalmelor
         }
 
         /// <summary>
-        /// /update syncs the installed formula books with the server: a book whose files are there but
-        /// detached is attached again, and a formula book database that no installed book has is dropped.
-        /// (Converting a book that has no SQL database yet reads its Raima files.)
+        /// /update syncs the installed formula books (those CD.DAT lists) with the server: a book
+        /// without an SQL database, a Raima book made by an earlier run, is converted from its Raima
+        /// files; a book whose files are there but detached is attached again; and a formula book
+        /// database that no installed book has is dropped.
         /// </summary>
         [Fact]
-        public void UpdateAttachesTheInstalledFormulaBooksAndDropsTheOthers()
+        public void UpdateConvertsAndAttachesTheInstalledFormulaBooksAndDropsTheOthers()
         {
+            var raimaBook = _fixture.InstallRaimaFormulaBook("Raima Book");
             var book = DatabaseUtility.GetDatabaseNameFromPartNumber(_fixture.FormulaBook.Part);
             var master = SqlConnectionProvider.GetConnectionString(TestDatabases.Application);
             TestDatabases.Execute(master, $"EXEC sp_detach_db N'{book}'; CREATE DATABASE CF7059999");
+            try
+            {
+                _fixture.Loader.UpdateRaimaFormulaBooks();
 
-            _fixture.Loader.UpdateRaimaFormulaBooks();
-
-            Assert.Equal(DalmelorFixture.FormulaBookName, Scalar(book, "SELECT DatabaseName FROM MELBEZADATABASE"));
-            Assert.Null(Scalar("master", "SELECT name FROM sys.databases WHERE name = 'CF7059999'"));
+                Assert.Equal("Sky", Scalar(DatabaseUtility.GetDatabaseNameFromPartNumber(raimaBook.PartNumber), "SELECT ColorName FROM COLORS"));
+                Assert.Equal(DalmelorFixture.FormulaBookName, Scalar(book, "SELECT DatabaseName FROM MELBEZADATABASE"));
+                Assert.Null(Scalar("master", "SELECT name FROM sys.databases WHERE name = 'CF7059999'"));
+            }
+            finally
+            {
+                _fixture.Uninstall(raimaBook);
+            }
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.Linq;
+using Dalmelor;
 using GalsaRio;
 using SoldaTix;
 using Xunit;
@@ -40,6 +41,31 @@ namespace Enterprise.Tests.Dalmelor
                 wombat.GalsaRio.GetColorsItemsForColorCollection(_fixture.Fandeck, "").Select(c => c.Name));
             Assert.Contains(wombat.SettingsWrapper.CurrentlySelectedInstrument, wombat.DriverManager.GetSupportedSpotDevices());
             Assert.Equal(global::Dalmelor.Navigation.ENavigationMode.HomeMenu, _fixture.StartMode);
+        }
+
+        /// <summary>
+        /// Issue 21, job 2: at a later start, an installed formula book that is not yet on schema 2
+        /// (a Raima book, no SQL database) is converted by the start's schema check
+        /// (VerifyVersion2Schema → SqlSchemaUpdater.UpdateSqlDatabase), and the program finds its
+        /// colours in the new database; the fixture's book, on schema 2 already, stays attached.
+        /// </summary>
+        [Fact]
+        public void StartConvertsAnInstalledFormulaBookThatIsNotOnSchema2()
+        {
+            var part = _fixture.InstallRaimaFormulaBook("Raima Book");
+            try
+            {
+                var wombat = new ApplicationLoader().LoadDatabases(new DalmelorFixture.ProgressRecorder());
+
+                var book = wombat.InstalledDatabasesDao.GetFormulaBookDatabaseForPartNumber(part.PartNumber);
+                var galsaRio = wombat.DaoFactory.CreateGalsaRio(true);
+                Assert.Equal(new[] { "Sky" }, galsaRio.GetColorsItemsForColorCollection(book, "").Select(c => c.Name));
+                Assert.Equal(DalmelorFixture.Colors.Select(c => c.Name), galsaRio.GetColorsItemsForColorCollection(_fixture.FormulaBook, "").Select(c => c.Name));
+            }
+            finally
+            {
+                _fixture.Uninstall(part);
+            }
         }
     }
 }
