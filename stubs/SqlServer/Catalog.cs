@@ -1,6 +1,6 @@
 // Stand-in for Microsoft SQL Server: its databases, each one SQLite file. A database lives in
 // <data>/<name>.sqlite, or at the file its CREATE DATABASE ... FILENAME / FOR ATTACH / RESTORE ... MOVE named
-// (then <data>/<name>.path holds that path). Values go to SQLite as SQL Server would compare them: GUIDs as
+// (then <data>/<name>.path holds that path as the client spelled it, which sys.master_files answers). Values go to SQLite as SQL Server would compare them: GUIDs as
 // upper-case text, datetimes as 'yyyy-MM-dd HH:mm:ss.fff', bits as 0/1.
 using System;
 using System.Collections.Concurrent;
@@ -71,8 +71,15 @@ namespace SqlServer
                 if (canonical == null)
                     return null;
                 var local = Path.Combine(Folder, FileName(canonical));
-                return File.Exists(local + ".path") ? File.ReadAllText(local + ".path").Trim() : local + ".sqlite";
+                return File.Exists(local + ".path") ? LocalPath(File.ReadAllText(local + ".path").Trim()) : local + ".sqlite";
             }
+        }
+
+        /// <summary>A database's file as the client named it (sys.master_files' physical_name), or null.</summary>
+        private string PhysicalName(string name)
+        {
+            var local = Path.Combine(Folder, FileName(CanonicalName(name)));
+            return File.Exists(local + ".path") ? File.ReadAllText(local + ".path").Trim() : PathOf(name);
         }
 
         /// <summary>A file path the client sent (C:\dir\x.mdf) as this machine spells it (/dir/x.mdf).</summary>
@@ -135,7 +142,7 @@ namespace SqlServer
         /// <summary>sys.master_files: the one data file (file_id 1, its SQLite file) of each database.</summary>
         public string FileListSql()
         {
-            var rows = Names().Select((n, i) => string.Format("({0},{1},{2})", i + 1, SqlTranslator.Literal(n), SqlTranslator.Literal(PathOf(n))));
+            var rows = Names().Select((n, i) => string.Format("({0},{1},{2})", i + 1, SqlTranslator.Literal(n), SqlTranslator.Literal(PhysicalName(n))));
             return "(SELECT column1 AS database_id, 1 AS file_id, 0 AS type, column2 AS name, column3 AS physical_name FROM " + Values(rows) + ")";
         }
 
@@ -146,6 +153,7 @@ namespace SqlServer
                 if (PathOf(name) != null)
                     throw new SqlError(1801, string.Format("Database '{0}' already exists. Choose a different database name.", name));
                 var local = Path.Combine(Folder, FileName(name));
+                var given = file;
                 file = LocalPath(file);
                 var path = file ?? local + ".sqlite";
                 if (attach && !File.Exists(path))
@@ -159,8 +167,8 @@ namespace SqlServer
                     using (var command = new SqliteCommand("PRAGMA user_version = 1", connection))
                         command.ExecuteNonQuery();
                 }
-                if (file != null)
-                    File.WriteAllText(local + ".path", file);
+                if (given != null)
+                    File.WriteAllText(local + ".path", given);
                 Changed(name);
             }
         }
@@ -206,6 +214,7 @@ namespace SqlServer
             lock (_lock)
             {
                 source = LocalPath(source);
+                var given = moveTo;
                 moveTo = LocalPath(moveTo);
                 Verify(source);
                 var local = Path.Combine(Folder, FileName(CanonicalName(name)));
@@ -216,7 +225,7 @@ namespace SqlServer
                 if (moveTo != null)
                 {
                     File.Delete(local + ".sqlite");
-                    File.WriteAllText(local + ".path", moveTo);
+                    File.WriteAllText(local + ".path", given);
                 }
                 Changed(name);
             }

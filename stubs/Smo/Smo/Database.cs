@@ -37,15 +37,19 @@ namespace Microsoft.SqlServer.Management.Smo
         /// <summary>The sessions using the database.</summary>
         public int ActiveConnections => Parent.GetActiveDBConnectionCount(Name);
 
-        /// <summary>The folder of the database's data file (sys.master_files).</summary>
+        /// <summary>
+        /// The folder of the database's data file (sys.master_files), spelled as the server spells
+        /// the file (Path.GetDirectoryName would respell its backslashes under MONO_IOMAP).
+        /// </summary>
         public string PrimaryFilePath
         {
             get
             {
                 using (var connection = Parent.Open())
                 {
-                    return Path.GetDirectoryName((string)Tsql.Column(connection,
-                        "SELECT physical_name FROM sys.master_files WHERE database_id = DB_ID(@name) AND file_id = 1", "@name", Name)[0]);
+                    var file = (string)Tsql.Column(connection,
+                        "SELECT physical_name FROM sys.master_files WHERE database_id = DB_ID(@name) AND file_id = 1", "@name", Name)[0];
+                    return file.Substring(0, Math.Max(file.LastIndexOfAny(new[] { '/', '\\' }), 0));
                 }
             }
         }
