@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ColorLibWrapper.ColorSpace;
+using Newtonsoft.Json;
 
 namespace SoldaTix
 {
@@ -9,7 +10,9 @@ namespace SoldaTix
     /// The reflectances of one colour in up to five geometries (0/45, sphere specular included and
     /// excluded, Colorgen sphere included and excluded), each 16 points (400-700 nm by 20) or 31
     /// points (by 10). Read per EGeometry; NoGeometry reads the first geometry held, in that order.
+    /// Kept by its fields in JSON, as the FandeckColor that holds it (a fandeck's fd.json).
     /// </summary>
+    [JsonObject(MemberSerialization.Fields)]
     public class ReflectanceSet : IReflectanceSet
     {
         private static readonly EGeometry[] Geometries =
@@ -37,6 +40,7 @@ namespace SoldaTix
         {
         }
 
+        [JsonConstructor]
         public ReflectanceSet(double[] refls045, double[] reflsSphereIncluded, double[] reflsSphereExcluded,
             double[] reflsColorgenSphereIncluded, double[] reflsColorgenSphereExcluded, EGeometry nativeGeometry)
         {
