@@ -9,6 +9,9 @@ namespace SoldaTix
 		// The dispenser program, on the MELBEZA instance: SqlSchemaUpdater attaches its formula
 		// books for each piece of work and detaches them afterwards, which the main program does not.
 		MelbeZa,
+		// The formula-book writer (not part of this source), which alone keeps a book's converter
+		// data beside it as fb.json (DatabaseSyncItem).
+		FormulaBookWriterWpf,
 
 		// Other names the callers use for the same two programs: the main program (its SQL
 		// instance, activation product and paint-line writer) and the database converter.
@@ -22,7 +25,6 @@ namespace SoldaTix
 		LDC = MRDC,
 		Server = MRDC,
 		WB = MRDC,
-		FormulaBookWriterWpf = MRDC,
 		WombatLab = MRDC,
 		ColorPortalLab = MRDC
 	}
