@@ -101,10 +101,33 @@ namespace Enterprise.Tests.GalsaRio
         }
 
         /// <summary>
-        /// A Raima formula book, not yet in SQL, made in the folder by the program's creator
-        /// (FormulaBookDaoRaima.CreateFormulaBook) from converter data: Sky (S-1) in Interior Flat
-        /// (INT, FLAT), a gallon of 1 oz 24 shots of R. The creator writes NAME.DAT, which is read as
-        /// name.dat (file names are case-sensitive here). Run it as an earlier run (FreshDomain).
+        /// Converter data of a formula book (as a formula-book writer or the JSON databases hold
+        /// it): Sky (S-1) in Interior Flat (INT, FLAT), a gallon of 1 oz 24 shots of R.
+        /// </summary>
+        public static MelbezaDatabaseConverterData SkyBook() => new MelbezaDatabaseConverterData
+        {
+            MelbezaDatabaseColors = new List<MelbezaDatabaseConverterDataItem>
+            {
+                new MelbezaDatabaseConverterDataItem
+                {
+                    FormulaColorItem = new FormulaColorItem
+                    {
+                        ColorCollectionItem = new ColorCollectionItem { Name = "Sky", Number = "S-1" },
+                        Option1Value = "INT", Option2Value = "FLAT", BaseIdentifierName = "Base 1", BaseDisplayName = "Base 1", CanSize = "Gallon",
+                        PigmentQuantityList = new List<IPigmentQuantity> { new PigmentQuantity { PigmentName = "R", MajorAmount = 1, MinorAmount = 24 } }
+                    }
+                }
+            },
+            MinorUnit = 48,
+            CanNameVolumeList = new SmartObservableCollection<CanNameVolume> { new CanNameVolume("Gallon", 128) },
+            DelimiterSettings = new FormulaDisplaySettings { MajorValue = "1", MajorTitle = "Ounces", MinorValue = "48", MinorTitle = "Shots" }
+        };
+
+        /// <summary>
+        /// A Raima formula book of <see cref="SkyBook"/>, not yet in SQL, made in the folder by the
+        /// program's creator (FormulaBookDaoRaima.CreateFormulaBook). The creator writes NAME.DAT,
+        /// which is read as name.dat (file names are case-sensitive here). Run it as an earlier run
+        /// (FreshDomain).
         /// </summary>
         public static object CreateRaimaFormulaBook(string folder, string part, string name)
         {
@@ -113,20 +136,8 @@ namespace Enterprise.Tests.GalsaRio
                 NameDatDirectory = folder, PartNumber = part, Version = "1.0",
                 MajorTitle = "Ounces", MajorUnit = 1, MinorTitle = "Shots", MinorUnit = 48
             };
-            var sky = new FormulaColorItem
-            {
-                ColorCollectionItem = new ColorCollectionItem { Name = "Sky", Number = "S-1" },
-                Option1Value = "INT", Option2Value = "FLAT", BaseDisplayName = "Base 1", CanSize = "Gallon",
-                PigmentQuantityList = new List<IPigmentQuantity> { new PigmentQuantity { PigmentName = "R", MajorAmount = 1, MinorAmount = 24 } }
-            };
-            var data = new MelbezaDatabaseConverterData
-            {
-                MelbezaDatabaseColors = new List<MelbezaDatabaseConverterDataItem> { new MelbezaDatabaseConverterDataItem { FormulaColorItem = sky } },
-                MinorUnit = 48,
-                CanNameVolumeList = new SmartObservableCollection<CanNameVolume> { new CanNameVolume("Gallon", 128) }
-            };
             var installed = new MRConfigDao();
-            new FormulaBookDaoRaima(new RaimaDao(new Linker(), installed), null, installed).CreateFormulaBook(name, data, delimiters, new RecordingLogger(), true, true);
+            new FormulaBookDaoRaima(new RaimaDao(new Linker(), installed), null, installed).CreateFormulaBook(name, SkyBook(), delimiters, new RecordingLogger(), true, true);
             File.Copy(Path.Combine(folder, "NAME.DAT"), Path.Combine(folder, "name.dat"));
             return null;
         }
