@@ -65,7 +65,15 @@ namespace DiagnosticsWebServices
 
         private static Tuple<int, X509Certificate2> CreateCertificate(int port)
         {
-            var rsa = new RSACryptoServiceProvider(2048);
+            // Mono's TLS cannot take a key of which a private part starts with a zero byte (it passes the
+            // zero on, an over-long DER integer that its parser refuses) and then resets every
+            // connection: about one key in seventy. Such a key is not used.
+            RSACryptoServiceProvider rsa;
+            do
+            {
+                rsa = new RSACryptoServiceProvider(2048);
+            }
+            while (ParametersStartingWithZero(rsa.ExportParameters(true)));
             var builder = new Mono.Security.X509.X509CertificateBuilder(3)
             {
                 SerialNumber = Guid.NewGuid().ToByteArray(),
@@ -83,6 +91,9 @@ namespace DiagnosticsWebServices
             Mono.Security.X509.X509StoreManager.NewCurrentUser.TrustedRoot.Import(new Mono.Security.X509.X509Certificate(certificate.RawData));
             return Tuple.Create(port, certificate);
         }
+
+        private static bool ParametersStartingWithZero(RSAParameters key) =>
+            new[] { key.D, key.P, key.Q, key.DP, key.DQ, key.InverseQ }.Any(part => part[0] == 0);
 
         private static void RemoveCertificate(Tuple<int, X509Certificate2> certificate)
         {
