@@ -93,10 +93,27 @@ namespace Enterprise.Tests.VALNEVIKPatch
             return File.ReadAllText(Path.Combine(_installPath, "log", "PatchHistory.log"));
         }
 
+        /// <summary>
+        /// The patch name as a later process reads it. Read in an application domain of its own: Mono keeps
+        /// a key's values, loaded once, for as long as any code of this process holds the key open, and so
+        /// would not see what the patch process wrote.
+        /// </summary>
         private static string PatchName()
         {
-            using (var key = OpenKey())
-                return (string)key.GetValue("PatchName");
+            var domain = AppDomain.CreateDomain("registry", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                domain.DoCallBack(() =>
+                {
+                    using (var key = OpenKey())
+                        AppDomain.CurrentDomain.SetData("PatchName", key.GetValue("PatchName"));
+                });
+                return (string)domain.GetData("PatchName");
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
         }
 
         [Fact]
