@@ -76,6 +76,7 @@ namespace ActivationLauncher
             {
                 Log.Error(ex.Message, ex);
                 MessageBox.Show(ex.Message);
+                ExitApplication();
             }
         }
 
