@@ -203,9 +203,9 @@ namespace AutoUpdates
             try
             {
                 var version = "";
-                // CreateSubKey opens the key or creates it when missing, which needs write access
-                // to HKLM; any failure gives an empty version.
-                var regKey = Registry.LocalMachine.CreateSubKey("Software\\AlraLio\\MelbeZa ColorDesigner");
+                // OpenSubKey opens the key read-only and returns null when it is missing; any
+                // failure gives an empty version.
+                var regKey = Registry.LocalMachine.OpenSubKey("Software\\AlraLio\\MelbeZa ColorDesigner");
                 if (regKey != null)
                 {
                     var ver = regKey.GetValue("Version");
