@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Diagnostics;
+using System.ComponentModel;
 using AutoUpdates.Properties;
 using VALNEVIKDatabasePackager;
 using NLog;
@@ -63,6 +64,7 @@ namespace AutoUpdates
             autoUpdater.PackageUpdate += AutoUpdaterOnPackageUpdate;
 
             var statusMessageBox = new StatusMessageBox {DataContext = statusMessageBoxViewModel};
+            var packageReady = false;
 
             // Runs off the UI thread. The culture is set so resource strings come out in the
             // chosen language.
@@ -91,18 +93,19 @@ namespace AutoUpdates
                     statusMessageBoxViewModel.MajorMessage = Strings.SendingUpdateRequest;
                     statusMessageBoxViewModel.MinorMessage = Strings.RequestingUpdateFromServer;
 
-                    // Polls every 3 seconds. An exception event breaks out and falls through to
-                    // the download step, while a cancel returns.
+                    // Polls every 3 seconds. An exception event faults the task, while a cancel
+                    // returns.
                     while (!autoUpdater.IsUpdatePackageReady())
                     {
                         if (_hasExceptionOccurred)
-                            break;
+                            throw new InvalidOperationException("The updater reported an exception while preparing the package.");
 
                         if (cancellationTokenSource.IsCancellationRequested)
                             return;
 
                         Thread.Sleep(3000);
                     }
+                    packageReady = true;
                 }
                 else
                 {
@@ -142,6 +145,9 @@ namespace AutoUpdates
                     return;
                 }
 
+                if (!packageReady)
+                    return;
+
                 Log.Info("Starting download.");
 
                 statusMessageBoxViewModel.MajorMessage = Strings.DownloadingUpdate;
@@ -168,6 +174,9 @@ namespace AutoUpdates
                     {
                         Log.Error("Exception occurred.");
                         Log.Error(continuationTask.Exception);
+                        statusMessageBoxViewModel.ProgressIsIndeterminate = false;
+                        statusMessageBoxViewModel.MajorMessage = continuationTask.Exception.GetBaseException().Message;
+                        statusMessageBoxViewModel.MinorMessage = "";
                         return;
                     }
 
@@ -207,7 +216,16 @@ namespace AutoUpdates
                         Log.Info( "Running the file copier" );
                         // "runas" needs UseShellExecute true and asks for elevation. The copier
                         // gets the serialized details as its argument.
-                        Process.Start(new ProcessStartInfo(updateFilePath, updateDetails.SerializedFile) {UseShellExecute = true, Verb = "runas"});
+                        try
+                        {
+                            Process.Start(new ProcessStartInfo(updateFilePath, updateDetails.SerializedFile) {UseShellExecute = true, Verb = "runas"});
+                        }
+                        catch (Win32Exception ex)
+                        {
+                            Log.Error(ex);
+                            statusMessageBoxViewModel.MinorMessage = ex.Message;
+                            return;
+                        }
                     }
                     // Ends the process after install, so ShowDialog never returns on this path.
                     Environment.Exit(0);
