@@ -43,6 +43,16 @@ namespace VALNEVIKDatabasePackager
 
 		private void ClientOnDownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
 		{
+			// A failed or cancelled download deletes its partial file, so it is never taken for
+			// the package.
+			if (e.Error != null || e.Cancelled)
+			{
+				if (e.Error != null)
+				{
+					Log.Error(e.Error, "Package download failed");
+				}
+				File.Delete(_downloadPath);
+			}
 			IsDownloadComplete = true;
 		}
 
@@ -58,6 +68,7 @@ namespace VALNEVIKDatabasePackager
 		/// <param name="downloadPath">The full path where to save the downloaded file locally</param>
 		public void DownloadPackage(string packagName, string downloadPath)
 		{
+			_downloadPath = downloadPath;
 			_client.DownloadFileAsync(new Uri(packagName), downloadPath);
 		}
 
@@ -115,6 +126,7 @@ namespace VALNEVIKDatabasePackager
 
 		private static readonly Logger Log = LogManager.GetCurrentClassLogger();
 		private WebClient _client;
+		private string _downloadPath;
 
 		#endregion CLASS FIELDS
 	}
