@@ -103,9 +103,9 @@ namespace Dalmelor
         {
             unchecked
             {
-                // The name hash is multiplied by 397 before the database hash is combined with it.
-                // Unchecked lets the product wrap on overflow instead of throwing.
-                return ((CollectionName != null ? CollectionName.GetHashCode() : 0)*397) ^ (Database != null ? Database.GetHashCode() : 0);
+                // Hashes only the stored name field, which Equals always compares. The database is
+                // left out because Equals ignores it when either side has none.
+                return (_collectionName != null ? _collectionName.GetHashCode() : 0);
             }
         }
     }
