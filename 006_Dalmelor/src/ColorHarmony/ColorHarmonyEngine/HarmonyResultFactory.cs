@@ -20,9 +20,9 @@ namespace Dalmelor.ColorHarmony.ColorHarmonyEngine
 
             foreach (var fandeckColor in availableColors)
             {
-                // Hue difference is a plain absolute difference with no wrap-around, so 355 and 5
-                // count as 350 apart and don't match.
+                // Hue difference wraps around the hue circle, so 355 and 5 count as 10 apart.
                 var deltaH = Math.Abs(targetLCh.H - fandeckColor.LCh.H);
+                if (deltaH > 180) deltaH = 360 - deltaH;
                 var deltaC = Math.Abs(targetLCh.C - fandeckColor.LCh.C);
                 var deltaL = Math.Abs(targetLCh.L - fandeckColor.LCh.L);
 
