@@ -307,6 +307,13 @@ namespace Dalmelor.ColorHarmony
         {
             // RunWorkerAsync throws if the worker is still busy; Enabled is cleared during a
             // search so the view can block a second start.
+            if (_searchThread.IsBusy)
+            {
+                return;
+            }
+
+            Enabled = false;
+            _busyIndicatorViewModel.SetBusyIndicatorVisible(true, Properties.Strings.SearchingDotDotDot, false);
             _searchThread.RunWorkerAsync();
         }
 
@@ -346,8 +353,6 @@ namespace Dalmelor.ColorHarmony
         /// </summary>
         private void DoSearchWork(object sender, DoWorkEventArgs args)
         {
-            Enabled = false;
-            _busyIndicatorViewModel.SetBusyIndicatorVisible(true, Properties.Strings.SearchingDotDotDot, false);
             _model.SearchColorCollectionItems(SearchFilter);
         }
 
@@ -425,6 +430,8 @@ namespace Dalmelor.ColorHarmony
                 {
                     System.Threading.Thread.Sleep(100);
                 }
+
+                _busyIndicatorViewModel.SetBusyIndicatorVisible(false);
             }
 
             SearchFilter = "";
