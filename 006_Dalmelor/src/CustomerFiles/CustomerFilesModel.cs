@@ -162,7 +162,7 @@ namespace Dalmelor.CustomerFiles
                 // treats that as an empty value.
                 try
                 {
-                    return SelectedFormulaRow.COLORDESC;
+                    return SelectedFormulaRow.IsCOLORDESCNull() ? "" : SelectedFormulaRow.COLORDESC;
                 }
                 catch (RowNotInTableException)
                 {
@@ -303,9 +303,10 @@ namespace Dalmelor.CustomerFiles
                     return null;
                 }
                 _formulaId = SelectedFormulaItem.FormulaID;
-                // Prefers the item loaded by the last selection and only asks the data source when
-                // none is cached; the database path is then reapplied on every read.
-                _formulaColorItem = _formulaColorItemUpdate != null ? _formulaColorItemUpdate : _dao.GetFormula(SelectedFormulaItem.FormulaID, _formulasForCurrentCustomer);
+                // Prefers the item cached for the selected formula and only asks the data source,
+                // caching its answer, when none is cached; the database path is then reapplied on
+                // every read.
+                _formulaColorItem = _formulaColorItemUpdate = _formulaColorItemUpdate ?? _dao.GetFormula(SelectedFormulaItem.FormulaID, _formulasForCurrentCustomer);
                 // The directory is set only when the paint database part number resolves to a
                 // known paint line; otherwise the item keeps whatever directory it already had.
                 var database = null != _formulaColorItem.ColorCollectionItem && _formulaColorItem.ColorCollectionItem.PaintDatabasePartNumber != null ? _paintLineFactory.FindDatabaseForID(_formulaColorItem.ColorCollectionItem.PaintDatabasePartNumber) : null;
@@ -655,7 +656,7 @@ namespace Dalmelor.CustomerFiles
                             c.FIRSTNAME.ToLower().StartsWith(StringUtils.EmptyStringIfNull(firstName).ToLower()) &&
                             GetPhoneNumberForCustomerRow(c).ToLower().StartsWith(StringUtils.EmptyStringIfNull(phoneNumber).ToLower()))
                 .OrderBy(c => c.LASTNAME)
-                .Select(customerRow => new Customer(customerRow.LASTNAME, customerRow.FIRSTNAME, customerRow.PHONENUMBER, customerRow.CUSTOMERID) as ICustomer)
+                .Select(customerRow => new Customer(customerRow.LASTNAME, customerRow.FIRSTNAME, GetPhoneNumberForCustomerRow(customerRow), customerRow.CUSTOMERID) as ICustomer)
                 .ToList();
         }
 
@@ -965,7 +966,7 @@ namespace Dalmelor.CustomerFiles
                     if (null != _formulaColorItem.ColorCollectionItem && _formulaColorItem.ColorCollectionItem.PaintDatabasePartNumber != null)
                     {
                         selectedDatabase = _paintLineFactory.FindDatabaseForID(_formulaColorItem.ColorCollectionItem.PaintDatabasePartNumber);
-                        return selectedDatabase.IsAlraLioSphereDatabase || selectedDatabase.IsColorgenSphereDatabase;
+                        return selectedDatabase != null && (selectedDatabase.IsAlraLioSphereDatabase || selectedDatabase.IsColorgenSphereDatabase);
                     }
                     return (formulaColorItem.FormulaFormulationInfo.TargetReflectances.IsGeometrySupported(EGeometry.d8Spin) || formulaColorItem.FormulaFormulationInfo.TargetReflectances.IsGeometrySupported(EGeometry.d8Excl));
                 } 
@@ -973,7 +974,7 @@ namespace Dalmelor.CustomerFiles
                 if (null != _formulaColorItem.ColorCollectionItem && !string.IsNullOrEmpty(_formulaColorItem.ColorCollectionItem.PaintDatabasePartNumber))
                 {
                     selectedDatabase = _paintLineFactory.FindDatabaseForID(_formulaColorItem.ColorCollectionItem.PaintDatabasePartNumber);
-                    return selectedDatabase.IsAlraLio045Database;
+                    return selectedDatabase != null && selectedDatabase.IsAlraLio045Database;
                 }
 
                 return formulaColorItem.FormulaFormulationInfo.TargetReflectances.IsGeometrySupported(EGeometry.d45X);
@@ -1149,6 +1150,10 @@ namespace Dalmelor.CustomerFiles
                 if (SelectedFormulaRow != null)
                 {
                     PreviouslySelectedCustomerID = SelectedFormulaRow.CUSTOMERID;
+                    if (SelectedFormulaItem == null || SelectedFormulaItem.FormulaID != _selectedFormulaID)
+                    {
+                        _formulaColorItemUpdate = null;
+                    }
                 }
             }
             // Runs on both paths so SelectedFormulaItem always mirrors SelectedFormulaRow; when
