@@ -28,10 +28,10 @@ namespace Dalmelor.CustomerFiles
             Vector diff = _startPoint - mousePos;
 
             // A drag starts only while the left button is held and the pointer has moved past the
-            // system drag distance on both axes, so ordinary clicks still select.
+            // system drag distance on either axis, so ordinary clicks still select.
             if (e.LeftButton != MouseButtonState.Pressed ||
-                System.Math.Abs(diff.X) <= SystemParameters.MinimumHorizontalDragDistance ||
-                System.Math.Abs(diff.Y) <= SystemParameters.MinimumVerticalDragDistance)
+                (System.Math.Abs(diff.X) <= SystemParameters.MinimumHorizontalDragDistance &&
+                System.Math.Abs(diff.Y) <= SystemParameters.MinimumVerticalDragDistance))
             {
                 return;
             }
