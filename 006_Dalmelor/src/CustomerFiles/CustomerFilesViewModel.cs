@@ -686,10 +686,10 @@ namespace Dalmelor.CustomerFiles
             InitView();
             SaveFormulaWhenCustomerChosen = true;
             CopyFormulaInProgress = false;
-            // This notification is raised before the value changes, so bindings read the old
+            // This notification is raised after the value changes, so bindings read the new
             // IsFormulaCodeSearchable value.
-            OnPropertyChanged("IsFormulaCodeSearchable");
             IsFormulaCodeSearchable = false;
+            OnPropertyChanged("IsFormulaCodeSearchable");
         }
 
         #endregion
@@ -855,9 +855,10 @@ namespace Dalmelor.CustomerFiles
                 }
                 else if (_viewState == EViewState.Search && CopyFormulaInProgress)
                 {
-                    // CopyFormulaInProgress is cleared, but SaveFormulaWhenCustomerChosen stays
-                    // set.
+                    // Both CopyFormulaInProgress and SaveFormulaWhenCustomerChosen are cleared.
                     CopyFormulaInProgress = false;
+                    SaveFormulaWhenCustomerChosen = false;
+                    OnPropertyChanged("AllowSearchByFormulaCode");
                     CurrentViewState = EViewState.Display;
                     return;
                 }
