@@ -377,6 +377,11 @@ namespace Dalmelor.Dispensers {
 			DispenserBusy = true;
 			if (!_idxController.IsInitialized) {
 				InitAndWait();
+				if (!_idxController.IsInitialized) {
+					// The init error is already shown; throwing lets the caller enable tinting again.
+					DispenserBusy = false;
+					throw new DispenserNotInitializedException();
+				}
 			}
 
 			_formulaColorItemToTint = formulaColorItem;
@@ -496,6 +501,7 @@ namespace Dalmelor.Dispensers {
 			if (DispenserBusy) {
 				throw new DispenserBusyException();
 			}
+			DispenserBusy = true;
 			_callbackAction = callbackAction;
             Log.Info("Starting purge for " + canister);
 			_idxController.Purge(canister);
