@@ -221,16 +221,15 @@ namespace Dalmelor.Expert.Correction
         }
 
         /// <summary>
-        /// Runs every time, because bases have no "All" entry to fall back on. Precondition: the
-        /// base list is already built, since GetSelectedBaseName indexes it directly and an empty
-        /// list throws ArgumentOutOfRangeException.
+        /// Runs every time, because bases have no "All" entry to fall back on. When the base list
+        /// is empty there is no previous base to keep, so index 0 is selected.
         /// </summary>
         private void RefreshBases()
         {
             // GetSelectedBase can't be used here.  It gets the selected bases from the combo box
             //  and the combo box index has already updated before this is called.
             //  We need the selected Base before the active paint line and/or product and/or can size changed.
-            string lastSelectedBase = GetSelectedBaseName();
+            string lastSelectedBase = SelectedBaseIndex < _baseDisplayList.Count ? GetSelectedBaseName() : null;
             ClearBaseList();
 
             // We can just call SelectedBaseIndex setter since Base is the latest coordinate to be selected
@@ -275,7 +274,7 @@ namespace Dalmelor.Expert.Correction
             ClearBaseList();
 
             // The fields are written directly because the setters would refresh against the
-            // emptied lists, and RefreshBases would throw on the empty base list.
+            // emptied lists.
             _selectedPaintLineIndex = 0;
             _selectedProductIndex = 0;
             _selectedCanSizeIndex = 0;
