@@ -1026,9 +1026,7 @@ namespace Dalmelor.Expert
         /// <summary>
         /// Paint lines always fail here. A formula book passes when linked both to a fandeck and to
         /// a paint database. Any other database passes when valid for the current instrument or
-        /// measurement and no formula book links to it. DoesPaintDatabaseHaveLinkedFormulaBook
-        /// throws for anything but an electronic fandeck, so a formula book missing either link
-        /// reaches that throw if it is valid for the measurement.
+        /// measurement and no formula book links to it. A formula book missing either link fails.
         /// </summary>
         private bool IsLinkedFormulaBookOrOrphanedPaintDatabase(IDatabase database)
         {
@@ -1042,7 +1040,7 @@ namespace Dalmelor.Expert
                 return true;
             }
 
-            if (IsDatabaseValidForCurrentMeasurementCondition(database))
+            if (database.Type != EDatabaseType.FormulaBook && IsDatabaseValidForCurrentMeasurementCondition(database))
             {
                 return !DoesPaintDatabaseHaveLinkedFormulaBook(database);
             }
