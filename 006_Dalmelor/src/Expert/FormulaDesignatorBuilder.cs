@@ -364,7 +364,7 @@ namespace Dalmelor.Expert
                                 formulaDesignators.AddRange(SearchPaintLine(ccItem, searchFilter, selections, sender));
                                 continue;
                             default:
-                                continue;
+                                break;
                         }
                     }
                 }
