@@ -118,6 +118,7 @@ namespace Dalmelor.Expert.ManualEntry
                 _slideAmount = Int32.TryParse( value, out parsedInt ) ? parsedInt : 0;
                 OnPropertyChanged( "PercentageValueSlider" );
                 OnPropertyChanged( "AdjustShadeDescription" );
+                OnPropertyChanged( "AdjustShadeEnabled" );
             }
         }
         
