@@ -35,7 +35,7 @@ namespace Dalmelor.Expert.ManualEntry.Save
                                           && c.FIRSTNAME.ToLower().StartsWith(StringUtils.EmptyStringIfNull(firstName).ToLower())
                                           && GetPhoneNumberForCustomerRow(c).ToLower().StartsWith(StringUtils.EmptyStringIfNull(phoneNumber).ToLower()))
                     .OrderBy(c => c.LASTNAME)
-                    .Select(customerRow => new Dalmelor.CustomerFiles.Customer(customerRow.LASTNAME, customerRow.FIRSTNAME, customerRow.PHONENUMBER, customerRow.CUSTOMERID))
+                    .Select(customerRow => new Dalmelor.CustomerFiles.Customer(customerRow.LASTNAME, customerRow.FIRSTNAME, GetPhoneNumberForCustomerRow(customerRow), customerRow.CUSTOMERID))
                     .Cast<ICustomer>()
                     .ToList();
         }
