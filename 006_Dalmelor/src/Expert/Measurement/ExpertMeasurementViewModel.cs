@@ -245,10 +245,10 @@ namespace Dalmelor.Expert.Measurement
             switch (_model.GetDeviceActivationType())
             {
                 case EInstrumentActivationType.Direct:
-                    InitMeasurementUIForUserOrDirect(isSpotSizeChangingAvailable);
-                    // Called after connecting and starting polling, so its aperture branch finds a
-                    // connection and may disconnect it when activation has lapsed.
+                    // Called before connecting and starting polling, so its aperture branch cannot
+                    // disconnect the polling connection.
                     UpdateSpotSizeSmallForCurrentStatus(isSpotSizeChangingAvailable);
+                    InitMeasurementUIForUserOrDirect(isSpotSizeChangingAvailable);
                     break;
                 case EInstrumentActivationType.UserOrDirect:
                     InitMeasurementUI(true, Strings.Measure, isSpotSizeChangingAvailable);
@@ -518,6 +518,7 @@ namespace Dalmelor.Expert.Measurement
             }
             catch (ConnectionFailedException ioe)
             {
+                _measurementInProgress = false;
                 ShowErrorMessage(Strings.FailedCreateConnect, ioe.GetInstrumentDriverMessage());
             }
             catch (Exception ex)
