@@ -35,6 +35,9 @@ namespace Dalmelor.Expert.Measurement
             var viewModel = new PortableSamplesViewModel(_model, _shower, busyIndicator);
             // Kept in a variable so the exact same delegate can be removed afterwards.
             Action closeAction = portableSamplesListWindow.Close;
+            var picked = false;
+            Action pickedAction = () => picked = true;
+            viewModel.PortableSampleSelected += pickedAction;
             viewModel.PortableSampleSelected += closeAction;
             portableSamplesListWindow.BusyIndicatorControl.DataContext = busyIndicator;
             portableSamplesListWindow.MainGrid.DataContext = viewModel;
@@ -47,10 +50,10 @@ namespace Dalmelor.Expert.Measurement
                 // Unhooked even if ShowDialog throws, so the view model holds no reference to the
                 // closed window.
                 viewModel.PortableSampleSelected -= closeAction;
+                viewModel.PortableSampleSelected -= pickedAction;
             }
-            // Reads the model, not the dialog, so this may be a sample left from an earlier launch
-            // when nothing was picked now.
-            return _model.SelectedPortableSample;
+            // Reads the model only when a sample was picked in this launch.
+            return picked ? _model.SelectedPortableSample : null;
         }
     }
 }
