@@ -290,7 +290,11 @@ namespace Dalmelor.FlyinMenus
 
         public bool IsBypassPassword()
         {
+#if DEBUG
             return Environment.GetCommandLineArgs().Any(item => item.Equals("/nopass"));
+#else
+            return false;
+#endif
         }
 
         /// <summary>
