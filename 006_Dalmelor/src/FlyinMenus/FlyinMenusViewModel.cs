@@ -424,9 +424,12 @@ namespace Dalmelor.FlyinMenus
                 TerminateExpertModeInstrumentConnection();
 
                 // A false result means calibration is still required after the dialog, so the
-                // reconnect below is skipped on this path.
+                // measurement view is not opened on this path.
                 if (!VerifyConnectionAndCalibration())
+                {
+                    RestablishExpertModeInstrumentConnectionQuietly();
                     return;
+                }
 
                 _measureXYZViewLauncher.ShowDialog();
 
