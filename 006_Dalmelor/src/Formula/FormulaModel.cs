@@ -357,9 +357,9 @@ namespace Dalmelor.Formula
             {
                 _displayedCanSize = value;
                 DisplayedFormulaColorItem.CanSize = value;
-                // A new barcode is read only when the displayed item has no paint-line part number
-                // and is not from customer files. GetDisplayedPaintLine then looks up an empty id.
-                if (!DisplayedFormulaHasPaintLine() && SelectedFormulaColorItem.CustomerFileFormulaID == Guid.Empty)
+                // A new barcode is read only when the displayed item has a paint-line part number
+                // and is not from customer files. GetDisplayedPaintLine then looks up that part number.
+                if (DisplayedFormulaHasPaintLine() && SelectedFormulaColorItem.CustomerFileFormulaID == Guid.Empty)
                 {
                     IList<string> productSelections = GetDisplayedProductSelections();
                     SelectedFormulaColorItem.BaseBarcode =
@@ -752,7 +752,7 @@ namespace Dalmelor.Formula
                         //get cansizes from customer files
                     }
                     // Sizes listed as unavailable for the selected formula are filtered out here.
-                    // This expects UnavailableCanSizes to be non-null.
+                    // A null UnavailableCanSizes filters nothing out.
                     if (melbeZaCanSizes != null)
                     {
                         _availableCanSizes.Clear();
@@ -943,6 +943,7 @@ namespace Dalmelor.Formula
         private bool IsCanSizeAllowedForSelectedFormula(string cansize)
         {
             return
+                SelectedFormulaColorItem.UnavailableCanSizes == null ||
                 SelectedFormulaColorItem.UnavailableCanSizes.All(
                     unavailableCanSize => !unavailableCanSize.Name.Equals(cansize));
         }
