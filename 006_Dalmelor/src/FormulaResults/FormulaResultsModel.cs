@@ -296,7 +296,7 @@ namespace Dalmelor.FormulaResults
             {
                 // Gives null for a corrected or placeholder item that has no stored original.
                 // ContainsKey is called with SelectedFormulaColorItem as the key.
-                if (!_formulaColorItemsToOriginalFormulas.ContainsKey(SelectedFormulaColorItem))
+                if (SelectedFormulaColorItem == null || !_formulaColorItemsToOriginalFormulas.ContainsKey(SelectedFormulaColorItem))
                 {
                     return null;
                 }
@@ -640,9 +640,9 @@ namespace Dalmelor.FormulaResults
 
         /// <summary>
         /// Rebuilds only the display objects over the existing working items, so edits already made
-        /// to those items survive. Only DeltaE below the cutoff is tested, so an edit that raises
-        /// DeltaE to the cutoff or above removes the item from the list. New display objects
-        /// replace the old ones.
+        /// to those items survive. Book formulas are always kept; for the others only DeltaE below
+        /// the cutoff is tested, so an edit that raises DeltaE to the cutoff or above removes the
+        /// item from the list. New display objects replace the old ones.
         /// </summary>
         private void UpdateGeneratedFormulaItemList()
         {
@@ -651,7 +651,8 @@ namespace Dalmelor.FormulaResults
 
             foreach (IFormulaColorItem availableFormula in _formulaColorItems)
             {
-                if (availableFormula.DeltaE < DalmelorConstants.FormulationDECuttoff)
+                if (availableFormula.DeltaE < DalmelorConstants.FormulationDECuttoff ||
+                    availableFormula.GeneratedFormulaType == EGeneratedFormulaType.BookFormula)
                 {
                     IDatabase paintLine = GetDisplayedPaintLine(availableFormula.ColorCollectionItem.PaintDatabasePartNumber);
                     IList<IPigmentQuantity> pigmentQuantityList = availableFormula.PigmentQuantityList;
