@@ -333,6 +333,10 @@ namespace Dalmelor.FormulaResults
                 SelectFirstGeneratedFormula();
                 OnPropertyChanged("MoreButtonVisible");
                 OnPropertyChanged("SelectedFormulaItem");
+                OnPropertyChanged("SelectedOptionalFormulaItem");
+                OnSelectCurrentlySelectedFormulaItem();
+                UpdateTitleAndInstructions();
+                UpdatedEditAndCorrectVisibility();
             }
             catch (Exception e)
             {
