@@ -66,7 +66,8 @@ namespace Dalmelor.Help
         }
 
         /// <summary>
-        /// Walks visual parents until one carries a non-empty Filename. Returns null at the root.
+        /// Walks visual parents (logical parents for non-visual elements) until one carries a
+        /// non-empty Filename. Returns null at the root.
         /// </summary>
         private static string FindFilename(DependencyObject sender)
         {
@@ -75,7 +76,9 @@ namespace Dalmelor.Help
                 var id = GetFilename(sender);
                 if (!string.IsNullOrEmpty(id))
                     return id;
-                return FindFilename(VisualTreeHelper.GetParent(sender));
+                return FindFilename(sender is Visual || sender is System.Windows.Media.Media3D.Visual3D
+                    ? VisualTreeHelper.GetParent(sender)
+                    : LogicalTreeHelper.GetParent(sender));
             }
             return null;
         }
