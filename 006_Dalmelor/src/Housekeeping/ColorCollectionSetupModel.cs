@@ -127,7 +127,8 @@ namespace Dalmelor.Housekeeping
             {
                 foreach (IDatabase temp in _installedPaintLineList.Where(cc => cc.Part.Equals(partN)))
                 {
-                    _enabedPaintLineList.Add(temp);
+                    if (!_enabedPaintLineList.Contains(temp))
+                        _enabedPaintLineList.Add(temp);
                 }
             }
         }
