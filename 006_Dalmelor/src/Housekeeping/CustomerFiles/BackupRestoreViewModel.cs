@@ -306,6 +306,7 @@ namespace Dalmelor.Housekeeping.CustomerFiles
                 /// </summary>
                 private void OnBackupDb()
                 {
+                    if (backupWorker.IsBusy) return;
                     _backupDatabase = new Backup();
                     BackupProgressVisible = true;
                     // Must be true before ReportProgress is called, or ReportProgress throws
