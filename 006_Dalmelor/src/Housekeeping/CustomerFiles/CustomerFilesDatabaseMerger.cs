@@ -158,6 +158,11 @@ namespace Dalmelor.Housekeeping.CustomerFiles
 							GenericEventWithArgumentHandlerHelper.FireEvent(updateMessageEvent, string.Format(_customerDBImportProgressWithPercentString, percent));
 							GenericEventWithArgumentHandlerHelper.FireEvent(readImportDb, percent);    // percent complete
 							
+							if (customerToCopyColorAndFormulas == Guid.Empty)
+							{
+								wasAnyFormulaOrphaned = true;
+								continue;
+							}
 							totalFormulasMerged += CopyColorsAndFormulas(customerIdBeingRead, customerToCopyColorAndFormulas, mergingDbCommandExternalCommand, liveDbCommand, fromVersion, out foundWasAnyFormulaOrphaned);
 							// if any formulas was orphaned then set the bool to true.
 							if (!wasAnyFormulaOrphaned)
@@ -732,7 +737,7 @@ namespace Dalmelor.Housekeeping.CustomerFiles
 				// copy customer to live database if customer does not already exist.
 				if (customerIdBeingWritten == Guid.Empty)
 				{
-					// Returning true means a new customer row was attempted, so the caller counts
+					// Returning true means a new customer row was inserted, so the caller counts
 					// it as merged.
 					result = true;
 					liveDbCommand.Parameters.Clear();
@@ -758,6 +763,8 @@ namespace Dalmelor.Housekeeping.CustomerFiles
 			catch (Exception exc)
 			{
 				Log.Error("Error inserting record:", exc);
+				result = false;
+				customerIdBeingWritten = Guid.Empty;
 			}
 			return result;
 		}
