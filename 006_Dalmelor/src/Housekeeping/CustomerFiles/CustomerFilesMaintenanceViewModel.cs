@@ -225,8 +225,13 @@ namespace Dalmelor.Housekeeping.CustomerFiles
         private void ShutOffBusyStatus(object sender, RunWorkerCompletedEventArgs e)
         {
             BusyIndicator.SetBusyIndicatorVisible(false);
-            // The deleted message is shown even when DoDeleteFromDate threw, because e.Error is
-            // not checked.
+            // The deleted message is shown only when DoDeleteFromDate completed without an error.
+            if (e.Error != null)
+            {
+                Log.Error("Deleting customer formulas before date failed", e.Error);
+                ShowErrorMessage(string.Format(_customerFilesConnectionError, _settingsWrapper.ConnectedServer), e.Error.Message);
+                return;
+            }
             MessageShower.ShowMessage(_customerFilesDeletedMessageString);
         }
 
