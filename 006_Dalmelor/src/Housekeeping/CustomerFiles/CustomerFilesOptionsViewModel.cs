@@ -64,9 +64,9 @@ namespace Dalmelor.Housekeeping.CustomerFiles
             _sqlServerlistBackgroundWorker.RunWorkerCompleted += (sender, args) =>
                                                        { 
                                                             //code here to populate the server list view
-                                                            var foundServers = args.Result as ObservableCollection<string>;
+                                                            var foundServers = args.Error == null && !args.Cancelled ? args.Result as ObservableCollection<string> : null;
                                                             ServerLocationsList.Clear();
-                                                            ServerLocationsList = foundServers;
+                                                            ServerLocationsList = foundServers ?? new ObservableCollection<string>();
                                                             // Selecting index 0 also calls SetServerSelected, so
                                                             // the first found server becomes the selection right
                                                             // away.
