@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.OleDb;
 using System.Data.SqlClient;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using SoldaTix;
@@ -29,14 +30,14 @@ namespace Dalmelor.Housekeeping.CustomerFiles
         private const int NOTESLEN = 39;
 
         /// <summary>
-        /// This is set from the current culture when an instance is constructed. Until then it is
-        /// null, which the Parse methods treat as the current culture.
+        /// This holds the invariant culture, so amounts read from files always use a dot as the
+        /// decimal separator.
         /// </summary>
-        private static IFormatProvider _oEnCultureInfo;
+        private static IFormatProvider _oEnCultureInfo = CultureInfo.InvariantCulture;
 
         public DatabaseUtilities()
         {
-            _oEnCultureInfo = System.Threading.Thread.CurrentThread.CurrentCulture;
+            _oEnCultureInfo = CultureInfo.InvariantCulture;
         }
 
         private static readonly string ConnectionString = Settings.Default.ConnectionString;
@@ -61,9 +62,9 @@ namespace Dalmelor.Housekeeping.CustomerFiles
             try
             {
                 string prefix = strPath;
-                int SeparatorPosition = 0;
-                // Creates each parent directory in turn. For "C:\a\b\out.txt" it checks "C:", then
-                // "C:\a", then "C:\a\b". The last segment after the final backslash is the file
+                int SeparatorPosition = Path.GetPathRoot(prefix).Length;
+                // Creates each parent directory in turn after the path root. For "C:\a\b\out.txt"
+                // it checks "C:\a", then "C:\a\b". The last segment after the final backslash is the file
                 // name and is never created as a directory.
                 while (true)
                 {
@@ -178,9 +179,8 @@ namespace Dalmelor.Housekeeping.CustomerFiles
         /// <summary>
         /// Imports customers that have jobs from a Jet database, together with their jobs as
         /// formulas. flOzSelection 0 uses 32 shots per ounce, and any other value uses 48. It
-        /// returns customer and formula counts. Any exception is swallowed and leaves both counts
-        /// at zero, because they are set only after the loop completes. Rows already written stay
-        /// in the store database. CloseImportDb always fires.
+        /// returns customer and formula counts. Any exception is logged and passed on to the
+        /// caller. Rows already written stay in the store database. CloseImportDb always fires.
         /// </summary>
         public static CustomerFormulaTotalWrapper ConvertDataColor(string sDBPath, int flOzSelection, IMessageShower msgBoxShower)
         {
@@ -532,8 +532,10 @@ namespace Dalmelor.Housekeeping.CustomerFiles
                 oCustomerFormulaTotal.SetTotalCustomers(iTotalCustomers);
                 oCustomerFormulaTotal.SetTotalFormulas(iTotalFormulas);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Log.Error("Could not import database " + sDBPath, ex);
+                throw;
             }
             finally
             {
@@ -924,9 +926,8 @@ namespace Dalmelor.Housekeeping.CustomerFiles
         /// <summary>
         /// Imports a file of fixed-length 480-byte records. The first 960 bytes are skipped, and
         /// each remaining record becomes one formula. Records whose name field is empty or starts
-        /// with '~' are skipped. It returns the numbers of new customers and formulas. On any
-        /// exception it returns the counts reached so far, which stay zero unless the loop
-        /// finished. CloseImportDb always fires.
+        /// with '~' are skipped. It returns the numbers of new customers and formulas. Any
+        /// exception is logged and passed on to the caller. CloseImportDb always fires.
         /// </summary>
         public static CustomerFormulaTotalWrapper ConvertColorX(string strPath)
         {
@@ -1201,6 +1202,7 @@ namespace Dalmelor.Housekeeping.CustomerFiles
                         oCanSize[2].PRODUCTID = oPInfoRow.PRODUCTID;
 
                         myColorants.Clear();
+                        bool bSkipRecord = false;
                         for (int i = 0; i < myArray.Count; i++)
                         {
                             try
@@ -1276,10 +1278,15 @@ namespace Dalmelor.Housekeeping.CustomerFiles
                                 oTempC.SetBNull();
                                 myColorants.Add(oTempC);
                             }
-                            catch
+                            catch (Exception ex)
                             {
+                                Log.Error("Could not import formula " + firstname + " due to exception " + ex.Message, ex);
+                                bSkipRecord = true;
+                                break;
                             }
                         }
+                        if (bSkipRecord)
+                            continue;
                         oColorants = (GalsaRio.CustomerFiles.CustomerFiles.COLORANTRow[])myColorants.ToArray(typeof(GalsaRio.CustomerFiles.CustomerFiles.COLORANTRow));
 
                         CreateColorRecord(oCustomerFiles, oColor, oFormulaRow, oCanSize, oPInfoRow, oUnits, oColorants, oReflRow);
@@ -1292,9 +1299,10 @@ namespace Dalmelor.Housekeeping.CustomerFiles
                 }
                 return oCustomerFormulaTotal;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                return oCustomerFormulaTotal;
+                Log.Error("Could not import file " + strPath, ex);
+                throw;
             }
             finally
             {
