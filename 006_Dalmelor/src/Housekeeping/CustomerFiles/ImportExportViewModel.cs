@@ -201,6 +201,7 @@ namespace Dalmelor.Housekeeping.CustomerFiles
             }
             // Calling RunWorkerAsync while the export is still running throws
             // InvalidOperationException.
+            if (_exportWorker.IsBusy) return;
             _exportWorker.WorkerReportsProgress = true;
             _exportWorker.RunWorkerAsync();
 
@@ -283,6 +284,7 @@ namespace Dalmelor.Housekeeping.CustomerFiles
 
         void OnReadyToImport()
         {
+            if (_importWorker.IsBusy) return;
             _importWorker.WorkerReportsProgress = true;
             _importWorker.RunWorkerAsync();
         }
@@ -375,6 +377,7 @@ namespace Dalmelor.Housekeeping.CustomerFiles
         {
             // ReportProgress throws if the worker is not running or does not report progress;
             // OnReadyToImport enables reporting before the start.
+            if (!_importWorker.IsBusy) return;
             _importWorker.ReportProgress(percentComplete);
         }
 
