@@ -121,6 +121,7 @@ namespace Dalmelor.Housekeeping.Dispenser
 					if (!File.Exists(pathToFormulaDisplayFile))
 					{
 						Log.ErrorFormat("FormulaDisplay.xml wasn't found in " + currentDatabase.Path);
+						continue;
 					}
 
 					XDocument document = XDocument.Parse(File.ReadAllText(pathToFormulaDisplayFile));
