@@ -61,9 +61,10 @@ namespace Dalmelor.Housekeeping.Dispenser
                 if (_settingsWrapper.DispenserProtocol[dispenserNum].Contains("Direct"))
                 {
                     int intervalInHours;
-                    Int32.TryParse(_settingsWrapper.DispenserPurgeInterval[dispenserNum], out intervalInHours);
+                    if (!Int32.TryParse(_settingsWrapper.DispenserPurgeInterval[dispenserNum], out intervalInHours) || intervalInHours <= 0)
+                        return;
 
-                    // Hours converted to seconds, e.g. 8 gives 28800. A failed parse gives 0.
+                    // Hours converted to seconds, e.g. 8 gives 28800. A failed parse or zero interval starts no timer.
                     var purgeInterval = intervalInHours*SecondsPerHour; // seconds
 
                     TimeSpan t = DateTime.UtcNow - new DateTime(1970, 1, 1);
