@@ -147,14 +147,14 @@ namespace Dalmelor.Housekeeping.Dispenser
             }
             set
             {
-                // The value is stored before validation, so an invalid folder stays in memory but
-                // is not saved and no change is raised.
-                this._settings.DispenserPath[this._dispenserSetupModel.CurrentDispenserIndex] = value;
+                // The value is stored only after validation, so an invalid folder is neither kept
+                // nor saved and no change is raised.
                 if(!IsValidPath(value))
                 {
                     this._msgBoxShower.ShowError(Properties.Strings.InvalidPath);
                     return;
                 }
+                this._settings.DispenserPath[this._dispenserSetupModel.CurrentDispenserIndex] = value;
                 this._settings.Save();
                 this.OnPropertyChanged("SelectedDispenserPath");
             }
@@ -531,6 +531,10 @@ namespace Dalmelor.Housekeeping.Dispenser
                 if (StringUtils.IsEmpty(this._settings.DispenserPath[this._dispenserSetupModel.CurrentDispenserIndex]))
                 {
                     this._settings.DispenserPath[this._dispenserSetupModel.CurrentDispenserIndex] = this.SelectedDispenserPath;
+                }
+                if (StringUtils.IsEmpty(this._settings.DispenserFile[this._dispenserSetupModel.CurrentDispenserIndex]))
+                {
+                    this._settings.DispenserFile[this._dispenserSetupModel.CurrentDispenserIndex] = this.SelectedDispenserFile;
                 }
                 this._settings.Save();
                 string configurationFile = this.CreateFileUtils().PathCombine(this._settings.DispenserPath[this._dispenserSetupModel.CurrentDispenserIndex], this._settings.DispenserFile[this._dispenserSetupModel.CurrentDispenserIndex]);
