@@ -209,13 +209,13 @@ namespace Dalmelor.Housekeeping.Dispenser
         }
 
         /// <summary>
-        /// Adds the set's colorants to each row's list without clearing what is already there, then
-        /// reapplies the saved values.
+        /// Replaces each row's list with the set's colorants, then reapplies the saved values.
         /// </summary>
         private void UpdateCanisterPigments(ColorantSet colorantSet)
         {
             foreach (var canister in _canisterList)
             {
+                canister.AvailablePigments.Clear();
                 canister.AvailablePigments.AddRange(colorantSet.ColorantList);
             }
             LoadExistingCanisterValues();
