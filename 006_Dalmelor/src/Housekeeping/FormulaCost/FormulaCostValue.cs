@@ -85,9 +85,9 @@ namespace Dalmelor.Housekeeping.FormulaCost
                 if (!_isUpdate)
                 {
                     _isUpdate = true;
-                    // Passes true here and false in the sibling setter no matter what value
-                    // arrived, so the flag sent depends on which button fired first.
-                    _colorantSet.UpdateColorantAvailability(_colorantValue.PigmentName, true);
+                    // Passes the availability implied by the value that arrived, so the flag
+                    // sent is the same whichever button fired first.
+                    _colorantSet.UpdateColorantAvailability(_colorantValue.PigmentName, value);
                     UpdateTheCostInfo();
                 }
                 else
@@ -111,7 +111,7 @@ namespace Dalmelor.Housekeeping.FormulaCost
                 if (!_isUpdate)
                 {
                     _isUpdate = true;
-                    _colorantSet.UpdateColorantAvailability(_colorantValue.PigmentName, false);
+                    _colorantSet.UpdateColorantAvailability(_colorantValue.PigmentName, !value);
                     UpdateTheCostInfo();
                 }
                 else
