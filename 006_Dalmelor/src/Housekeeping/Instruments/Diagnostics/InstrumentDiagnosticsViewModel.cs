@@ -244,9 +244,10 @@ namespace Dalmelor.Housekeeping.Instruments.Diagnostics
 
             IsBusy = true;
 
-            // These handlers are added again on every run and never removed. After the second
-            // Refresh, each completion runs DiagnosticsCompleted more than once, and each start
-            // runs DoDiagnosticWork more than once.
+            // Any earlier subscription is removed first, so each handler is attached only once
+            // however many times Refresh is pressed.
+            _runDiagnosticsWorker.RunWorkerCompleted -= DiagnosticsCompleted;
+            _runDiagnosticsWorker.DoWork -= DoDiagnosticWork;
             _runDiagnosticsWorker.RunWorkerCompleted += DiagnosticsCompleted;
             _runDiagnosticsWorker.DoWork += DoDiagnosticWork;
             // RunWorkerAsync throws InvalidOperationException if the worker is still busy, so a
@@ -256,9 +257,7 @@ namespace Dalmelor.Housekeeping.Instruments.Diagnostics
 
         private void DoDiagnosticWork(object sender, DoWorkEventArgs e)
         {
-            // When several DoWork handlers are attached, only the first one reaches the driver.
-            // The others leave e.Result unset. The flag is reset only in DiagnosticsCompleted, and
-            // only on success.
+            // The flag is reset only in DiagnosticsCompleted, and only on success.
             if (_diagnosticRun)
             {
                 return;
