@@ -253,8 +253,8 @@ namespace Dalmelor.Housekeeping.Instruments
 
         /// <summary>
         /// This flag is shared by both selections. It is set only when a real instrument (not None)
-        /// is about to be connected. Whichever completion handler runs first clears it, even if the
-        /// other worker is still running.
+        /// is about to be connected. A completion handler clears it only when the other worker is
+        /// not still running.
         /// </summary>
         bool _isAutoConnectionInProgress = false;    //Bug85947
 
@@ -874,9 +874,9 @@ namespace Dalmelor.Housekeeping.Instruments
         /// </summary>
         private void OnConnectionCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // The guard is cleared first, so that the user can change the selection again whatever
-            // the outcome.
-            _isAutoConnectionInProgress = false; //Bug85947
+            // The guard is cleared first, unless the portable worker is still running, so that the
+            // user can change the selection again whatever the outcome.
+            _isAutoConnectionInProgress = _portableConnectionWorker.IsBusy; //Bug85947
 
             if (e.Error != null)
             {
@@ -903,7 +903,7 @@ namespace Dalmelor.Housekeeping.Instruments
 
         private void OnPortableConnectionCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            _isAutoConnectionInProgress = false; //Bug85947
+            _isAutoConnectionInProgress = _connectionWorker.IsBusy; //Bug85947
 
             if (e.Error != null)
             {
