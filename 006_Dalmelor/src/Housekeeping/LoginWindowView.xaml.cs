@@ -10,9 +10,7 @@ namespace Dalmelor.Housekeeping
         {
             InitializeComponent();
 
-            EventManager.RegisterClassHandler(typeof(PasswordBox),
-                                        UIElement.GotFocusEvent,
-                                        new RoutedEventHandler(PasswordBoxGotFocus));
+            HKPasswordBox.GotFocus += PasswordBoxGotFocus;
 
             // Owner is set first because the size below is copied from it, so MainWindow.Instance
             // must already exist.
@@ -26,9 +24,7 @@ namespace Dalmelor.Housekeeping
         {
             InitializeComponent();
 
-            EventManager.RegisterClassHandler(typeof(PasswordBox),
-                                        UIElement.GotFocusEvent,
-                                        new RoutedEventHandler(PasswordBoxGotFocus));
+            HKPasswordBox.GotFocus += PasswordBoxGotFocus;
 
             Owner = MainWindow.Instance;
             // In kiosk mode the dialog opens maximized; otherwise it opens at the owner's current
