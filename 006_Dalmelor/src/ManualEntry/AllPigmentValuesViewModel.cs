@@ -396,6 +396,9 @@ namespace Dalmelor.ManualEntry
 					{
 						PigmentName = AvailablePigments[value].PigmentName;
 						ARGB = AvailablePigments[value].ARGB;
+						OnPropertyChanged("PigmentName");
+						OnPropertyChanged("ARGB");
+						OnPropertyChanged("PigmentButtonName");
 						IsColorSwatchVisible = AvailablePigments[value].IsColorSquareVisible;
 						if (PigmentQuantity != null)
 						{
