@@ -495,7 +495,7 @@ namespace Dalmelor.ManualEntry
         private static int ValidateAmount(float val)
         {
             if (val > 9999)
-                return (int)(val % 10000);
+                return 9999;
             return (int)(val);
         }
 
