@@ -163,11 +163,12 @@ namespace Dalmelor.ManualEntry
                 ClearSelectionsForAnyInvalidOptions();
 			}
 
-            // Replacing an existing slot returns without rebuilding the category list; only
-            // appending a new step grows it.
+            // Replacing an existing slot rebuilds the category list as well; appending a new step
+            // grows it.
             if (selectedOptionIndex < _optionChoiceSelections.Count)
             {
                 _optionChoiceSelections[selectedOptionIndex] = selectedChoice;
+                ReloadAvailableOptionList();
                 return;
             }
 
