@@ -703,8 +703,7 @@ namespace Dalmelor.ManualEntry
         {
             try
             {
-                // The upper bound counts only the Custom and Edit Formula extras; a Formula entry
-                // added because a customer file formula is selected is not counted.
+                // The upper bound counts the Custom and Formula extras shown in the list.
                 if(!IsInvalidOptionSelection(SelectedCategoryIndex, _model.GetAvailableCategories().Count + GetOptionalNumberCategories()))
                 {
                     _model.CurrentCategoryIndex = SelectedCategoryIndex;
@@ -721,7 +720,7 @@ namespace Dalmelor.ManualEntry
         {
             // Each extra category counts as one, so 5 model categories with both extras give 7
             // valid indices, 0 to 6.
-            return (_model.IsCustomEntriesEntered ? 1 : 0) + (_model.IsEditFormulaAvailable ? 1 : 0);
+            return (_model.IsCustomEntriesEntered ? 1 : 0) + (_model.IsEditFormulaAvailable || _model.CustomerFileFormulaSelected ? 1 : 0);
         }
 
         private static bool IsInvalidOptionSelection(int selectedIndex, int numberOfOptions)
