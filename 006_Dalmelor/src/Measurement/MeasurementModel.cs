@@ -165,7 +165,7 @@ namespace Dalmelor.Measurement
             // The texture check runs only on the first reading of a series (none taken yet). A
             // texture above the threshold switches averaging on for the rest of the series, even
             // when the averaging setting is Conditional rather than On.
-            if (GetNumberOfMeasurementsTaken() < 1 && ConditionalAveragingEnabled() && measurement.TextureDE > WombatConstants.TextureDEThreshold)
+            if (GetNumberOfMeasurementsTaken() < 1 && ConditionalAveragingEnabled() && measurement != null && measurement.TextureDE > WombatConstants.TextureDEThreshold)
             {
                 _isConditionalAveragingTriggered = true;
             }
@@ -256,8 +256,8 @@ namespace Dalmelor.Measurement
             {
                 Instrument.CancelSpotMeasurement();
                 Instrument.DisconnectSpotMeasurement();
-                UnsubscribeInstrumentMeasurementListeners();
             }
+            UnsubscribeInstrumentMeasurementListeners();
         }
 
         /// <summary>
@@ -479,7 +479,6 @@ namespace Dalmelor.Measurement
                     break;
                  case EInstrumentActivationType.eHostManualActivation:
                  case EInstrumentActivationType.eHostPCActivation:
-                        _isConditionalAveragingTriggered = false;
 					    Instrument.CancelSpotMeasurement();
                      break;
                 case EInstrumentActivationType.ePortableOnlyActivation:
