@@ -678,16 +678,30 @@ namespace Dalmelor.Measurement
 
         private void OnCalibrationButton()
         {
-            _calibrationLauncher.LaunchCalibrationDialog();
-            // Calibration needs its own connection to read whether it is still required, and that
-            // connection is closed again before measurement is re-initialized.
-            _model.ConnectForCalibration();
-            CalibrateButtonVisible = _model.IsCalibrationRequired();
-            _model.DisconnectCalibration();
+            try
+            {
+                _calibrationLauncher.LaunchCalibrationDialog();
+                // Calibration needs its own connection to read whether it is still required, and that
+                // connection is closed again before measurement is re-initialized.
+                _model.ConnectForCalibration();
+                try
+                {
+                    CalibrateButtonVisible = _model.IsCalibrationRequired();
+                }
+                finally
+                {
+                    _model.DisconnectCalibration();
+                }
 
-            OnPropertyChanged("CalibrateButtonVisible");
+                OnPropertyChanged("CalibrateButtonVisible");
 
-            InitializeMeasurement(_model);
+                InitializeMeasurement(_model);
+            }
+            catch (Exception e)
+            {
+                Log.Error(e.GetInstrumentDriverMessage(), e);
+                ShowErrorMessage(e.GetInstrumentDriverMessage());
+            }
         }
 
 
