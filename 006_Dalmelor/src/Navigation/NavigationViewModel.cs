@@ -300,11 +300,15 @@ namespace Dalmelor.Navigation
                             _calibrationLauncher.LaunchCalibrationDialog();
 
                             // Calibration is re-checked after the dialog; if the user cancelled,
-                            // correction is skipped and the expert connection is not restored
+                            // correction is skipped and the expert connection is restored
                             // here.
                             if (!_model.IsCalibrationRequired()) // The user performed the needed calibration
                             {
                                 this._model.LaunchFormulaCorrection();
+                                RestablishExpertModeInstrumentConnection();
+                            }
+                            else
+                            {
                                 RestablishExpertModeInstrumentConnection();
                             }
                         }
