@@ -39,6 +39,7 @@ namespace Dalmelor.Novice
 
             vm.SearchFilter = searchTextBox.Text;
             vm.OnSearch();
+            vm.OnColorListResort(FilteredColorCollectionItemList);
         }
 
         /// <summary>
