@@ -54,7 +54,7 @@ namespace Dalmelor.PaletteSearch
         /// <returns></returns>
         public bool HasNextCategory(int currentIndex)
         {
-            return _isFormulationAvailable && _formulationOptionsHelper.HasNextCategory(currentIndex);
+            return _isFormulationAvailable && _formulationOptionsHelper.HasNextCategory(currentIndex + _additionalProductLineOptions);
         }
 
         public void ResetFormulationHelper()
