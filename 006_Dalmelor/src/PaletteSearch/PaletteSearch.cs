@@ -113,7 +113,7 @@ namespace Dalmelor.PaletteSearch
             foreach (var colorCollectionListItem in colorCollectionItems)
             {
                 Log.Info(String.Format("Searching Database [{0}]", colorCollectionListItem.Database.Part));
-                results.AddRange(GetPaletteSearchResultsForColorCollectionItem(colorCollectionListItem, illuminantSelection, measurement, measurementGeometry));
+                results.AddRange(GetAllPaletteSearchResultsForColorCollectionItem(colorCollectionListItem, illuminantSelection, measurement, measurementGeometry));
             }
             // Nothing is trimmed before filtering, so a close colour without an available formula
             // does not use up one of the 3 slots.
@@ -172,6 +172,23 @@ namespace Dalmelor.PaletteSearch
                     Log.Error(err);
                     throw new ApplicationException(err);
             }
+        }
+
+        private IEnumerable<ColorItemDEResult> GetAllPaletteSearchResultsForColorCollectionItem(ColorCollectionListItem colorCollection, EPaletteSearchIllumiantSelection illuminantSelection,
+            Lab measurement, EGeometry measurementGeometry)
+        {
+            var database = colorCollection.Database;
+            if (database.Type == EDatabaseType.FormulaBook)
+            {
+                var bookItems = new List<IColorItem>(_daoFactory.CreateFormulaBookDao().GetColorsItemsForFormulaBook(database, ""));
+                return FindMatchingFormulaBookEntriesForFandeckResults(database, GetFandeckResultsForAFormulaBook(database, illuminantSelection, measurement, measurementGeometry), bookItems);
+            }
+            if (database.Type == EDatabaseType.PaintLine)
+            {
+                var lineItems = _daoFactory.CreatePaintLineDao().GetColorItemsForColorCollection(database, colorCollection.CollectionName);
+                return ComparePaintLineColorsToMeasurement(lineItems, illuminantSelection, measurement, database, measurementGeometry);
+            }
+            return GetPaletteSearchResultsForColorCollectionItem(colorCollection, illuminantSelection, measurement, measurementGeometry);
         }
 
         static void LogPaletteSearchResults(ICollection<FormulaDesignator> results)
