@@ -211,15 +211,15 @@ namespace Dalmelor.PaletteSearch
             {
                 return false;
             }
-            if (categoryIndex == 2 && DoesSelectedItemHaveOption1())
+            if (categoryIndex == 2 && DoesSelectedItemHaveOption2())
             {
                 return false;
             }
-            if (categoryIndex == 3 && DoesSelectedItemHaveOption2())
+            if (categoryIndex == 3 && DoesSelectedItemHaveOption3())
             {
                 return false;
             }
-            return categoryIndex != 4 || !DoesSelectedItemHaveOption3();
+            return true;
         }
 
         public void GenerateFormulas(IDatabase selectedColorCollection, IColorCollectionItem selectedItem)
