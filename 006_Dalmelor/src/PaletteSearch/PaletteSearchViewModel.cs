@@ -389,10 +389,16 @@ namespace Dalmelor.PaletteSearch
                 if (_refreshingView) return;
 
                 _refreshingView = true;
-                UpdateVisibleOptions();
-                UpdateColorCollectionList();
-                UpdateViewForCurrentSelectedOption();
-                _refreshingView = false;
+                try
+                {
+                    UpdateVisibleOptions();
+                    UpdateColorCollectionList();
+                    UpdateViewForCurrentSelectedOption();
+                }
+                finally
+                {
+                    _refreshingView = false;
+                }
             });
         }
 
@@ -721,11 +727,13 @@ namespace Dalmelor.PaletteSearch
         }
 
         /// <summary>
-        /// RunWorkerAsync throws InvalidOperationException when a search is already running;
-        /// nothing here checks IsBusy.
+        /// A request made while a search is already running is dropped.
         /// </summary>
         private void StartPerformPaletteSearch(bool capsureSearch = false)
         {
+            if (_performPaletteSearch.IsBusy)
+                return;
+
             _capsurePaletteSearch = capsureSearch;
             _performPaletteSearch.RunWorkerAsync();
         }
