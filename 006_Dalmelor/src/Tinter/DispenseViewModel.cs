@@ -105,9 +105,13 @@ namespace Dalmelor.Tinter
             // empty-canister and the warning callbacks.
             if (brand.Equals("FAST&Fluid") && protocol.Equals("Direct (IDD)"))
             {
+                var iddStarted = false;
                 try
                 {
                     _model.TintFluidIDD(tinterIndex, IDDComplete, IDDErrorMessage, IDDErrorMessage, _shower);
+                    // A job the dispenser refused without a callback (failed init, unreadable
+                    // levels) leaves it idle, so only a busy dispenser counts as started.
+                    iddStarted = IDDDispenser.Instance != null && IDDDispenser.Instance.DispenserBusy;
                 }
                 catch(COMException)
                 {
@@ -121,10 +125,13 @@ namespace Dalmelor.Tinter
                 }
                 finally
                 {
-                    // Re-enables the command when the IDD call returns or throws, without waiting
-                    // for IDDComplete.
-                    _tinting = false;
-                    OnPropertyChanged("TintCommandEnabled");
+                    // Re-enables the command when the IDD call throws or the dispenser is idle;
+                    // otherwise IDDComplete or IDDErrorMessage re-enables it.
+                    if (!iddStarted)
+                    {
+                        _tinting = false;
+                        OnPropertyChanged("TintCommandEnabled");
+                    }
                 }
 
                 return;
