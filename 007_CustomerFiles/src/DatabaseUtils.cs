@@ -62,11 +62,17 @@ namespace CustomerFiles
                     }
 
                     // Repair with AllowDataLoss is accepted only while the database is in
-                    // single-user mode. Multi-user mode is set back only after CheckTables
-                    // returns.
+                    // single-user mode. Multi-user mode is set back after CheckTables, whether
+                    // it returns or throws.
                     wombatServer.ConnectionContext.ExecuteNonQuery(SingleUserModeSql);
-                    wombatServer.Databases[CustomerFilesDatabaseName].CheckTables(RepairType.AllowDataLoss);
-                    wombatServer.ConnectionContext.ExecuteNonQuery(MultiUserModeSql);
+                    try
+                    {
+                        wombatServer.Databases[CustomerFilesDatabaseName].CheckTables(RepairType.AllowDataLoss);
+                    }
+                    finally
+                    {
+                        wombatServer.ConnectionContext.ExecuteNonQuery(MultiUserModeSql);
+                    }
                 }
                 finally
                 {
@@ -180,12 +186,14 @@ namespace CustomerFiles
                 return false;
 
             var sw = Stopwatch.StartNew();
+            var dbOpened = false;
             try
             {
                 ECustErr eRes = OpenCDDatabase(tempDirectory);
 
                 if (eRes != ECustErr.OK)
                     throw new Exception("Error opening ColorDesigner Legacy Database: " + eRes);
+                dbOpened = true;
 
                 eRes = GetCDCustomerRecordCount(ref dwCustomerCount);
 
@@ -240,7 +248,7 @@ namespace CustomerFiles
                     catch (Exception)
                     {
                         iNumBadCustomers++;
-                        break;
+                        continue;
                     }
                 
                     //create temp document for formula info block this is used for dupes
@@ -249,7 +257,7 @@ namespace CustomerFiles
                     eRes = GetFirstCDFormula(ref bstrFormula);
 
                     if (eRes != ECustErr.OK)
-                        break;
+                        continue;
 
                     // A new duplicate-tracking document is created for each customer. Duplicate
                     // formulas are therefore detected only within one customer, never across
@@ -342,8 +350,6 @@ namespace CustomerFiles
 
                 } while (GetNextCDCustomer(ref bstrCustomer) == ECustErr.OK);
 
-                CloseCDDatabase();
-
             }
             catch (Exception ex)
             {
@@ -352,9 +358,11 @@ namespace CustomerFiles
             finally
             {
                 sw.Stop();
+                if (dbOpened)
+                    CloseCDDatabase();
+                DeleteTempFiles(tempDirectory);
             }
 
-            DeleteTempFiles(tempDirectory);
             return true;
         }
 
@@ -386,8 +394,8 @@ namespace CustomerFiles
             if (!ZipFile.IsZipFile(databaseFileName))
                 return "";
 
-            // Each call gets a new temporary directory. It is removed only on the successful
-            // return path of RestoreFromRaima.
+            // Each call gets a new temporary directory. It is removed when RestoreFromRaima
+            // finishes, whether the import succeeds or throws.
             var tempDirectory = _fileUtils.CreateTempDirectory();
             using (var zip = ZipFile.Read(databaseFileName))
             {
@@ -447,7 +455,7 @@ namespace CustomerFiles
                 foreach (XmlNode valueNode in refNodeValuesList)
                 {
                     var refRow = _customerFiles.REFLECTANCES.NewREFLECTANCESRow();
-                    refRow.Value = valueNode.Value.ToDouble();
+                    refRow.Value = valueNode.InnerText.ToDouble();
                     refRow.Wavelength = valueNode.Name;
                     refRow.ColorID = colorRow.COLORID;
                     xmlNode = node.Attributes["Competitive"];
