@@ -425,6 +425,8 @@ namespace CustomerFiles
 
             Table colorTable = customerDatabase.Tables["Colors"];
             bool foundNewColumn = false;
+            bool addedSearchAndCorrect = false;
+            bool addedLookup = false;
             // Each new bit column gets a default constraint of 1. After the alter, existing rows
             // are set explicitly: UseForSearchAndCorrect to 0 and UseForLookup to 1.
             if (!colorTable.Columns.Contains("UseForSearchAndCorrect"))
@@ -437,6 +439,7 @@ namespace CustomerFiles
                 DefaultConstraint constraint = useForSearchAndCorrect.AddDefaultConstraint();
                 constraint.Text = "1";
                 colorTable.Columns.Add(useForSearchAndCorrect);
+                addedSearchAndCorrect = true;
                 foundNewColumn = true;
             }
 
@@ -450,6 +453,7 @@ namespace CustomerFiles
                 DefaultConstraint constraint = useForLookup.AddDefaultConstraint();
                 constraint.Text = "1";
                 colorTable.Columns.Add(useForLookup);
+                addedLookup = true;
                 foundNewColumn = true;
             }
 
@@ -463,8 +467,10 @@ namespace CustomerFiles
                     colorTable.Alter();
                     colorTable.Refresh();
 
-                    customerDatabase.ExecuteNonQuery("Update Colors set UseForSearchAndCorrect = 0");
-                    customerDatabase.ExecuteNonQuery("Update Colors set UseForLookup = 1");
+                    if (addedSearchAndCorrect)
+                        customerDatabase.ExecuteNonQuery("Update Colors set UseForSearchAndCorrect = 0");
+                    if (addedLookup)
+                        customerDatabase.ExecuteNonQuery("Update Colors set UseForLookup = 1");
                 }
                 catch (Exception)
                 {
