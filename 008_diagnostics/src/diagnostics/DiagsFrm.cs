@@ -351,10 +351,18 @@ namespace diagnostics
 
         private void checkForNewTestsButton_Click(object sender, EventArgs e)
         {
-            _diagsMain.CheckForNewTests();
-            // Not wrapped in the InstrumentException handling used elsewhere, so a connection
-            // error here escapes the click handler.
-            ReloadTestList();
+            try
+            {
+                _diagsMain.CheckForNewTests();
+                // Uses the same InstrumentException handling as elsewhere, so a connection
+                // error here is reported and logged.
+                ReloadTestList();
+            }
+            catch (InstrumentException ex)
+            {
+                MessageBox.Show(Strings.ConnectionError + ": " + ex.Message);
+                _logger.Error(ex);
+            }
         }
     }
 }
