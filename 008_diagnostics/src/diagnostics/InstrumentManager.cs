@@ -205,6 +205,12 @@ namespace diagnostics
         /// </summary>
         public string GetStepImageType( string testName, int stepNumber )
         {
+            if ( testName == ETestType.Analytics.ToString() )
+                return _driver.Execute( string.Format( AnalyticsImageCmd, "!" ) );
+
+            if ( testName == ETestType.SelfTest.ToString() )
+                return _driver.Execute( string.Format( SelfTestImageCmd, "!" ) );
+
             return _driver.Execute( string.Format( DiagnosticsImageCmd, testName, stepNumber, "!" ) );
         }
 
