@@ -49,7 +49,7 @@ namespace diagnostics
                     return;
                 }
 
-                stepImagePictureBox.ImageLocation = value;
+                this.Invoke( new Action( () => { stepImagePictureBox.ImageLocation = value; } ) );
             }
         }
 
@@ -87,7 +87,7 @@ namespace diagnostics
         /// <summary>
         /// The first name is dequeued here, so the queue must not be empty, or Dequeue throws
         /// InvalidOperationException. The four handlers stay subscribed until the last test
-        /// finishes.
+        /// finishes or the dialog closes.
         /// </summary>
         public void RunTheseTests( Queue<string> testsToRun )
         {
@@ -100,6 +100,7 @@ namespace diagnostics
             DiagsMain.TestRunner.SelfTestFinished += TestRunner_SelfTestFinished;
 
             RunTest( testsToRun.Dequeue() );
+            UnsubscribeFinishedHandlers();
         }
 
         private void RunTest( string testName )
