@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using ColorLibWrapper.ColorSpace;
 using SoldaTix;
 using SoldaTix.Formulation;
@@ -102,9 +103,9 @@ namespace Formulation.Formulation703{
             int shots = _iniReader.ReadInt(section, string.Format("Pigment #{0} shots", pigmentNumber));
 
             double costFactor;
-            // A missing or unparsable cost factor becomes -1. Unlike the other numbers, this parse
-            // uses the current culture rather than the English format.
-            if (!Double.TryParse(_iniReader.ReadString(section, string.Format("Pigment #{0} cf", pigmentNumber)), out costFactor)){
+            // A missing or unparsable cost factor becomes -1. Like the other numbers, this parse
+            // uses the English format regardless of the current culture.
+            if (!Double.TryParse(_iniReader.ReadString(section, string.Format("Pigment #{0} cf", pigmentNumber)), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out costFactor)){
                 costFactor = -1;
             }
 
