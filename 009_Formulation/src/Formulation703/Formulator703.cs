@@ -158,8 +158,8 @@ namespace Formulation.Formulation703
         }
 
         /// <summary>
-        /// Tries each base in turn, using engine base numbers 1..Count taken from the list
-        /// position. It keeps the base whose first result has the lowest MatchRating, which assumes
+        /// Tries each base in turn, passing each base's own BaseNumber to the engine.
+        /// It keeps the base whose first result has the lowest MatchRating, which assumes
         /// the engine returns its best formula first. A base that throws is logged and skipped.
         /// </summary>
         private List<FormulationResult> DoFullAutoBaseSelect(IDatabase paintDatabase, IList<IBase> availableBases, ICanSize canSize, string colorantFile, int canSelectionIndex,
@@ -174,7 +174,7 @@ namespace Formulation.Formulation703
             {
                 try
                 {
-                    var formulaResults = _form32Engine.Formulate(paintDatabase.Path, _settings.FormulationDirectory, colorantFile, canSelectionIndex, i + 1,
+                    var formulaResults = _form32Engine.Formulate(paintDatabase.Path, _settings.FormulationDirectory, colorantFile, canSelectionIndex, availableBases[i].BaseNumber,
                         illuminantSelectionIndex, effectiveShotSize, refls16Pt);
                     var res = formResultBuilder.BuildFormulationResults(formulaResults, canSize);
 
