@@ -331,10 +331,11 @@ namespace InstrumentDrivers.Cf57
                 if (calibrationType == ECalibrationType.Gray)
                 {
                     // Gray is not a firmware calibration step. It is a measurement checked against
-                    // reference reflectances. Its own failures raise MeasurementError,
-                    // CalibrateFail or CalibrateException, and then CalibrateSuccess still fires
-                    // below.
+                    // reference reflectances. It raises MeasurementError, CalibrateFail,
+                    // CalibrateException or CalibrateSuccess itself.
                     PerformGrayCalibration();
+                    DisconnectCalibration();
+                    return;
                 }
                 else
                 {
@@ -388,6 +389,9 @@ namespace InstrumentDrivers.Cf57
                     CalibrateFail?.Invoke(ECalibrationType.Gray);
                     return;
                 }
+
+                DisconnectCalibration();
+                CalibrateSuccess?.Invoke(ECalibrationType.Gray);
             }
             catch
             {
