@@ -274,6 +274,8 @@ namespace InstrumentDrivers.Cfs57
                 if (calibrationType == ECalibrationType.Gray)
                 {
                     PerformGrayCalibration();
+                    DisconnectCalibration();
+                    return;
                 }
                 else
                 {
@@ -313,8 +315,8 @@ namespace InstrumentDrivers.Cfs57
 
         /// <summary>
         /// Gray check: takes one reading and validates its XYZ. A bad tile raises CalibrateFail,
-        /// not CalibrateException. A measure failure goes to MeasurementError, and the caller still
-        /// raises CalibrateSuccess afterwards.
+        /// not CalibrateException. A measure failure goes to MeasurementError only. A valid tile
+        /// raises CalibrateSuccess.
         /// </summary>
         private void PerformGrayCalibration()
         {
@@ -336,6 +338,14 @@ namespace InstrumentDrivers.Cfs57
                     Log.Warn(string.Format("{0} Calibration failed", ECalibrationType.Gray));
 
                     if (CalibrateFail != null) CalibrateFail(ECalibrationType.Gray);
+                }
+                else
+                {
+                    DisconnectCalibration();
+                    if (CalibrateSuccess != null)
+                    {
+                        CalibrateSuccess(ECalibrationType.Gray);
+                    }
                 }
             }
             catch
