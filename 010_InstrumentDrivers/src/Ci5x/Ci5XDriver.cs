@@ -305,6 +305,7 @@ namespace InstrumentDrivers.Ci5x
         public void PollForCalibration(ECalibrationType calibrationType)
         {
             _isCalCancelled = false;
+            bool isTransformOff = false;
             try
             {
                 if (!IsCalibrationSupported(calibrationType))
@@ -320,6 +321,7 @@ namespace InstrumentDrivers.Ci5x
                 // switched off. The transform is saved first so it can be put back afterwards.
                 SetReadingModePressure();
                 CacheAndThenTurnOffTransform();
+                isTransformOff = true;
                 _currentDriver.CalibrateStep(calibrationType.ToString());
 
                 int calProgress = _currentDriver.GetCalProgress();
@@ -335,6 +337,7 @@ namespace InstrumentDrivers.Ci5x
                 // The transform is restored before the cancel check, so a cancelled calibration
                 // still gets its transform back.
                 TurnTransformBackOnFromCache();
+                isTransformOff = false;
                 
                 if (_isCalCancelled)
                 {
@@ -357,6 +360,17 @@ namespace InstrumentDrivers.Ci5x
             }
             catch (Exception e)
             {
+                if (isTransformOff)
+                {
+                    try
+                    {
+                        TurnTransformBackOnFromCache();
+                    }
+                    catch (Exception restoreError)
+                    {
+                        Log.Error("The cached transform could not be restored.", restoreError);
+                    }
+                }
                 CalibrateException.Invoke(calibrationType, e);
             }
             finally
@@ -385,7 +399,7 @@ namespace InstrumentDrivers.Ci5x
             if (driver.SetOption(setting, option) == false)
             {
                 throw CreateAndLogException(driver.GetLastErrorString(),
-                                                GetErrorCodeHex(),
+                                                "0x" + driver.GetLastErrorCode().ToString("X"),
                                                 "Set Option");
             }
         }
