@@ -344,8 +344,8 @@ namespace InstrumentDrivers.Ci6x
             // Clamp the starting index to no lower than 1
             startSampleIndex = Math.Max(startSampleIndex, 1);
 
-            // Clamp the ending index to no higher than the max number of samples
-            endSampleIndex = Math.Min(endSampleIndex, MaximumNumberOfSamples);
+            // Clamp the ending index to no higher than the max or stored number of samples
+            endSampleIndex = Math.Min(Math.Min(endSampleIndex, MaximumNumberOfSamples), numberOfSamples);
             
             Console.WriteLine("Retrieving Samples {0} to {1}", startSampleIndex, endSampleIndex);
 
