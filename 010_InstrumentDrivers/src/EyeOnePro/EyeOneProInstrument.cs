@@ -224,8 +224,8 @@ namespace InstrumentDrivers.EyeOnePro
         }
 
         /// <summary>
-        /// Asks the native library for at most one device; the returned array always has length 1,
-        /// so an empty result shows up as a single element rather than an empty sequence.
+        /// Asks the native library for at most one device; the returned array is trimmed to the
+        /// reported count, so an empty result shows up as an empty sequence.
         /// </summary>
         public static IEnumerable<IntPtr> GetDevices()
         {
@@ -233,6 +233,7 @@ namespace InstrumentDrivers.EyeOnePro
             ulong numberOfDevices = 1; // more than one is not supported
             EyeOneProResult eyeOneProResult = I1_GetDevices(ref deviceHandles, ref numberOfDevices);
             ThrowExceptionOnError(eyeOneProResult);
+            Array.Resize(ref deviceHandles, (int)Math.Min(numberOfDevices, (ulong)deviceHandles.Length));
             return deviceHandles;
         }
 
