@@ -219,10 +219,9 @@ namespace InstrumentDrivers.MR552
 			var numberOfStoredSessions = GetNumberOfStoredMeasurements();
 			Console.WriteLine($"Device has {numberOfStoredSessions} stored samples from device");
 			
-			// The requested range is clamped to 1..4000, not to the actual stored count, so an end
-			// index above the count makes RetrieveSampleName throw for the first missing sample.
+			// The requested range is clamped to 1..4000 and to the actual stored count.
 			startSampleIndex = Math.Max(startSampleIndex, 1);
-			endSampleIndex = Math.Min(endSampleIndex, MaximumNumberOfSamples);
+			endSampleIndex = Math.Min(Math.Min(endSampleIndex, MaximumNumberOfSamples), numberOfStoredSessions);
 
 			Console.WriteLine($"Retrieving Samples {startSampleIndex} to {endSampleIndex}");
 
