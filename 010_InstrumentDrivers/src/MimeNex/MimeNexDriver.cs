@@ -375,19 +375,16 @@ namespace InstrumentDrivers.MimeNex
             var foundConnection = false;
 
             // The first driver is tried on every port before the second; the first success wins.
-            // TryConnect has already stored the port, and this then overwrites that setting with
-            // "62" or "64", which CreateLastKnownConnectionFor reads back.
+            // TryConnect has already stored the port, which CreateLastKnownConnectionFor reads back.
             if (TryConnect(_962, availableComPorts))
             {
                 foundConnection = true;
                 _currentDriver = _962;
-                _settings.ConnectionMethod96x = "62";
             }
             else if (TryConnect(_964, availableComPorts))
             {
                 foundConnection = true;
                 _currentDriver = _964;
-                _settings.ConnectionMethod96x = "64";
             }
 
             if (!foundConnection)
@@ -416,13 +413,12 @@ namespace InstrumentDrivers.MimeNex
                 throw new ConnectionFailedException("INSTRUMENT_ERROR_DRIVER_CREATE_CONNECTION_FAILURE");
             }
 
-            // Any value other than "62" selects the second driver; the same value is then passed
-            // as the connection method option.
-            _currentDriver = (_settings.ConnectionMethod96x.Equals("62")) ? _962 : _964;
+            // The stored serial port is tried with the first driver, then with the second; it is
+            // passed as the connection method option.
+            var lastPort = new[] { _settings.ConnectionMethod96x };
+            _currentDriver = TryConnect(_962, lastPort) ? _962 : _964;
 
-            Log.Info(string.Format("Attempting to connect using serial port '{0}'", _settings.ConnectionMethod96x));
-            _currentDriver.SetOption(ConnectionMethodSetting, _settings.ConnectionMethod96x);
-            if (!_currentDriver.Connect())
+            if (_currentDriver == _964 && !TryConnect(_964, lastPort))
             {
                 var msg = string.Format(
                     "Failed to recreate spot device connection with driver error [{0}] and error code [{1}] using serial port [{2}]",
