@@ -614,7 +614,7 @@ namespace InstrumentDrivers.RM61
                                              null,
                                              0f,
                                              lab, xyz,
-                                             InstrumentType.Ci4x00.ToString(),
+                                             InstrumentType.RM61.ToString(),
                                              GetSerialNumber(),
                                              GetCalPlaqueSerialNumber(),
                                              GetBootVersion(),
