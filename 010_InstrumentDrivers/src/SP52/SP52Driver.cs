@@ -266,10 +266,10 @@ namespace InstrumentDrivers.SP52
             Console.WriteLine(string.Format("Device has {0} stored samples from device", numberOfStoredMeasurements));
 
             // Device sample indices are 1-based, and RetrieveSampleName throws for any index
-            // outside 1..count. The upper clamp uses MaximumNumberOfSamples, not the stored count,
-            // so a range past the count will throw.
+            // outside 1..count. The upper clamp uses both MaximumNumberOfSamples and the stored
+            // count, so a range past the count stops at the last stored sample.
             startSampleIndex = Math.Max(startSampleIndex, 1);
-            endSampleIndex = Math.Min(endSampleIndex, MaximumNumberOfSamples);
+            endSampleIndex = Math.Min(endSampleIndex, Math.Min(MaximumNumberOfSamples, numberOfStoredMeasurements));
      
             Console.WriteLine(string.Format("Retrieving Samples {0} to {1}", startSampleIndex, endSampleIndex));
 
@@ -667,7 +667,15 @@ namespace InstrumentDrivers.SP52
                 throw CreateAndLogConnectionException(_SP52XDS4.GetLastErrorString(), GetErrorCodeHex(), "Connect");
             }
 
-            GetModelNumber();
+            try
+            {
+                GetModelNumber();
+            }
+            catch
+            {
+                Disconnect();
+                throw;
+            }
         }
 
         private Exception CreateAndLogException(string msg, string statusCode, string cmd)
