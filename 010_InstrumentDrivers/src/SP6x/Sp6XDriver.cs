@@ -296,10 +296,10 @@ namespace InstrumentDrivers.SP6x
             int numberOfStoredSamplesTotal = GetNumberOfStoredMeasurements();
             Console.WriteLine($"Device has {numberOfStoredSamplesTotal} stored samples from device");
 
-            // The range is clamped to 1..MaximumNumberOfSamples, not to the number actually
-            // stored, so indices past the stored count are still requested from the instrument.
+            // The range is clamped to 1..the number actually stored, at most
+            // MaximumNumberOfSamples, so indices past the stored count are not requested.
             startSampleIndex = Math.Max(startSampleIndex, 1);
-            endSampleIndex = Math.Min(endSampleIndex, MaximumNumberOfSamples);
+            endSampleIndex = Math.Min(endSampleIndex, Math.Min(MaximumNumberOfSamples, numberOfStoredSamplesTotal));
 
             Console.WriteLine($"Retrieving Samples {startSampleIndex} to {endSampleIndex}");
 
@@ -514,6 +514,7 @@ namespace InstrumentDrivers.SP6x
                 else
                 {
                     DisconnectCalibration();
+                    CalibrateSuccess(calibrationType);
                 }
             }
             catch (Exception ex)
