@@ -148,7 +148,7 @@ namespace InstrumentDrivers.Virtual
 
             if (refls.Length > 31)
             {
-                _gloss = new SoldaTix.ProductOptions.GlossValue(60.0f, StringUtils.ToFloat(refls[31]));
+                _gloss = new SoldaTix.ProductOptions.GlossValue(60.0f, StringUtils.ToFloatEnglish(refls[31]));
             }
             else
             {
