@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -63,7 +64,7 @@ namespace InstrumentDrivers.Virtual
                         // in one file can differ by one trailing field.
                         if (spectralCurve.SpectralType == SpectralGeometry.Zero45 && gloss != null)
                         {
-                            spectralDataFile.Write(String.Format(",{0}", gloss.Value));
+                            spectralDataFile.Write(String.Format(CultureInfo.InvariantCulture, ",{0}", gloss.Value));
                         }
                         spectralDataFile.WriteLine();
                     }
