@@ -112,9 +112,9 @@ namespace InstrumentDrivers
             #region XYZ and Lab Reading
 
             var xyz_Lab = im.Root.Element("XYZ_Lab");
-            // The illuminant/observer is resolved before the null check below, so this line runs
-            // whether or not XYZ_Lab is present.
-            var illum = GetIlluminantObserver(xyz_Lab.GetAttributeValue("IlluminantObserver"));
+            // The illuminant/observer is resolved only when XYZ_Lab is present; otherwise it keeps
+            // the enum default.
+            var illum = default(ColorLibWrapper.ColorSpace.EIllumObs);
             ColorLibWrapper.ColorSpace.Lab lab = null;
             ColorLibWrapper.ColorSpace.XYZ xyz = null;
             
@@ -123,6 +123,7 @@ namespace InstrumentDrivers
 
             if( xyz_Lab != null )
             {
+                illum = GetIlluminantObserver(xyz_Lab.GetAttributeValue("IlluminantObserver"));
                 // Each component is the first Data child whose Type attribute matches exactly, so
                 // the case and the asterisk on L*, a* and b* matter. If a type is absent, First
                 // throws.
