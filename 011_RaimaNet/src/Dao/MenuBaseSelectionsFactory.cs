@@ -51,6 +51,11 @@ namespace RaimaNet.Dao
                         bytesRead += ReadPageFooter(br);
                         bytesRead += ReadPageHeader(br);
                         rcdCounter = 0;
+
+                        if (bytesRead >= fileSize)
+                        {
+                            break;
+                        }
                     }
 
                     byte[] byteArray = br.ReadBytes(RecordSize);
