@@ -1044,9 +1044,8 @@ namespace RaimaNet.Dao
                     short[] subMinorShots = new short[7];
                     short[] subSubMinorShots = new short[7];
                     string[] colorantNames = new string[7];
-                    // Sized by the colorant count, not 7. Indexing it by slot assumes at least
-                    // seven colorants.
-                    string[] colorantRGBValues = new string[colorants.Count];
+                    // Sized by the seven formula slots, like the other per-slot arrays.
+                    string[] colorantRGBValues = new string[7];
 
                     for (int i = 0; i < 7; ++i)
                     {
@@ -1101,7 +1100,7 @@ namespace RaimaNet.Dao
                 short[] subMinorShots = new short[7];
                 short[] subSubMinorShots = new short[7];
                 string[] colorantNames = new string[7];
-                string[] colorantRGBValues = new string[colorants.Count];
+                string[] colorantRGBValues = new string[7];
 
                 for (int i = 0; i < 7; ++i)
                 {
