@@ -5,6 +5,7 @@ using ColorLibWrapper;
 using ColorLibWrapper.ColorMath16;
 using Ionic.Zip;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 using RaimaNet.Dao;
 using static SqlUpdate.UpdateDb;
 using SoldaTix;
@@ -57,7 +58,8 @@ namespace SqlUpdate
                     {
                         JsonSerializer jsonSerializer = JsonSerializer.Create(new JsonSerializerSettings()
                         {
-                            TypeNameHandling = TypeNameHandling.Auto
+                            TypeNameHandling = TypeNameHandling.Auto,
+                            SerializationBinder = new KnownTypesBinder()
                         });
 
                         return jsonSerializer.Deserialize<MelbezaDatabaseConverterData>(jsonTextReader);
@@ -83,6 +85,32 @@ namespace SqlUpdate
                         return jsonSerializer.Deserialize<System.Collections.Generic.List<FandeckColor>>(jsonTextReader);
                     }
                 }
+            }
+        }
+
+        private class KnownTypesBinder : DefaultSerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = base.BindToType(assemblyName, typeName);
+                if (!IsAllowed(type))
+                    throw new JsonSerializationException("Type is not allowed: " + typeName);
+                return type;
+            }
+
+            private static bool IsAllowed(Type type)
+            {
+                if (type.IsArray)
+                    return IsAllowed(type.GetElementType());
+                if (type.IsGenericType && !type.GetGenericArguments().All(IsAllowed))
+                    return false;
+                if (type.IsPrimitive || type.IsEnum || type == typeof(string))
+                    return true;
+                if (type.Assembly == typeof(object).Assembly && (type.IsValueType || type.Namespace == "System.Collections.Generic"))
+                    return true;
+                return type.Assembly == typeof(MelbezaDatabaseConverterData).Assembly
+                    || type.Assembly == typeof(FandeckColor).Assembly
+                    || type.Assembly == typeof(IDatabase).Assembly;
             }
         }
     }
