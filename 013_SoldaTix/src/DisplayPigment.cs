@@ -52,6 +52,7 @@ namespace SoldaTix
                 DatabaseVersion = DatabaseVersion,
                 ColorantSetName = ColorantSetName,
                 PigmentCost = PigmentCost,
+                PigmentVolume = PigmentVolume,
                 IsAvailableForFormulation = IsAvailableForFormulation,
                 IsColorSquareVisible = IsColorSquareVisible
             };
@@ -90,14 +91,12 @@ namespace SoldaTix
 	    }
 
 	    /// <summary>
-	    /// ColorantSetName is left out of the hash, so two pigments that match by colorant set but
-	    /// differ in DatabasePart hash differently.
+	    /// Only PigmentName is hashed, since equality may ignore DatabasePart, DatabaseVersion and
+	    /// ColorantSetName.
 	    /// </summary>
 	    public override int GetHashCode()
 	    {
 		    int hashCode = (PigmentName != null ? PigmentName.GetHashCode() : 0);
-		    hashCode = (hashCode*397) ^ (DatabasePart != null ? DatabasePart.GetHashCode() : 0);
-		    hashCode = (hashCode*397) ^ (DatabaseVersion != null ? DatabaseVersion.GetHashCode() : 0);
 		    return hashCode;
 	    }
 
