@@ -265,8 +265,8 @@ namespace SoldaTix.Formulation
 			{
 				var nSmallestUnitsUnscaled = pigmentQuantity.Amount / _effectiveShotSize;
 				// Truncates, so a shot size whose reciprocal is not a whole number gives a
-				// slightly wrong denominator.
-				var denominatorOfSmallestDispensibleUnit = (int)(1 / _effectiveShotSize);
+				// slightly wrong denominator; a shot size above one gives 1.
+				var denominatorOfSmallestDispensibleUnit = Math.Max(1, (int)(1 / _effectiveShotSize));
 				// Rounds half up to whole dispensable units.
 				var numberSmallestDispensibleUnits = (int)(nSmallestUnitsUnscaled + .5);
 
