@@ -64,7 +64,7 @@ namespace SoldaTix
         public List<string> GetSectionNames()
         {
             byte[] Buffer = new byte[32767];
-            GetPrivateProfileSectionNamesW(Buffer, Buffer.Length, FileName);
+            GetPrivateProfileSectionNamesW(Buffer, Buffer.Length / sizeof(char), FileName);
 
             return Encoding.Unicode
                 .GetString(Buffer)
@@ -105,7 +105,7 @@ namespace SoldaTix
         {
             float fv;
 
-            return float.TryParse(ReadString(usingKey, atSection), System.Globalization.NumberStyles.AllowDecimalPoint, parseCulture, out fv)
+            return float.TryParse(ReadString(usingKey, atSection), System.Globalization.NumberStyles.AllowDecimalPoint | System.Globalization.NumberStyles.AllowLeadingSign, parseCulture, out fv)
                      ? fv
                      : -1.0f;
         }
