@@ -119,9 +119,11 @@ namespace SoldaTix.MessageDialogs
 
         static public void Begin(string messageText, int maxTime)
         {
-            // The cancel request from End has not finished yet, so starting the worker below
-            // throws if the previous run is still busy.
+            // The cancel request from End completes asynchronously, so wait for the previous run
+            // to finish before starting the worker again.
             End();
+            while (Dialog.BackgroundWorker.IsBusy)
+                Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, new ThreadStart(delegate { }));
 
             Dialog.MessageText = messageText;
             Dialog.MaxTime = maxTime;
