@@ -46,13 +46,12 @@ namespace SoldaTix.MessageDialogs
         }
 
         /// <summary>
-        /// Stops only when Time reaches exactly zero; a start of zero or below, or one with a
-        /// fraction of a second, steps past zero and never ends by itself.
+        /// Stops once Time reaches zero or goes below it.
         /// </summary>
         private void Tick(object sender, EventArgs eventArgs)
         {
             Time = Time.Subtract(new TimeSpan(0, 0, 0, 1));
-            if (Time != TimeSpan.Zero) return;
+            if (Time > TimeSpan.Zero) return;
             _dispatcherTimer.Stop();
             _timeHasRunOutCallback();
             Close();
