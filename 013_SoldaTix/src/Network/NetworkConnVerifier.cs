@@ -163,9 +163,11 @@ namespace SoldaTix.Network
             }
 
             // callback to code that started this request
-            if (FinishedVerification != null)
+            Action finishActions = FinishedVerification;
+            FinishedVerification = null;
+            if (finishActions != null)
             {
-                FinishedVerification();
+                finishActions();
             }
         }
 
