@@ -118,7 +118,7 @@ namespace SoldaTix.Paint
         public string GetColorantFileFor(IList<string> selections, ICanSize canSize)
         {
             var colorantFile = GetColorantFileForCategorySelections((IEnumerable<string>)selections);
-            if (_colorantFileToCanSizes.ContainsKey(colorantFile) && _colorantFileToCanSizes[colorantFile].Any(size => size.Volume == canSize.Volume))
+            if (colorantFile != null && _colorantFileToCanSizes.ContainsKey(colorantFile) && _colorantFileToCanSizes[colorantFile].Any(size => size.Volume == canSize.Volume))
             {
                 return colorantFile;
             }
