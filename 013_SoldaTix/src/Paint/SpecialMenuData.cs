@@ -167,7 +167,7 @@ namespace SoldaTix.Paint
             var angleAttribute = glossElement.Attribute("Angle");
             float actualAngle;
             return (angleAttribute != null
-                 && float.TryParse(angleAttribute.Value, out actualAngle)
+                 && float.TryParse(angleAttribute.Value, NumberStyles.Float | NumberStyles.AllowThousands, ParseCulture, out actualAngle)
                  && (Math.Abs(desiredAngle - actualAngle) < 0.01));
         }
 
