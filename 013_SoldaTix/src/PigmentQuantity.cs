@@ -292,12 +292,20 @@ namespace SoldaTix
         }
 
         /// <summary>
-        /// Hashes only Amount while Equals ignores it, so equal items can hash differently; avoid
-        /// using these as dictionary keys.
+        /// Hashes the parts and name that Equals compares; avoid changing them while an item is
+        /// used as a dictionary key.
         /// </summary>
         public override int GetHashCode()
         {
-            return _mFAmount.GetHashCode();
+            unchecked
+            {
+                int hash = MajorAmount.GetHashCode();
+                hash = (hash * 397) ^ MinorAmount.GetHashCode();
+                hash = (hash * 397) ^ SubMinorAmount.GetHashCode();
+                hash = (hash * 397) ^ SubSubMinorAmount.GetHashCode();
+                hash = (hash * 397) ^ (PigmentName != null ? PigmentName.GetHashCode() : 0);
+                return hash;
+            }
         }
 
         public virtual bool IsDispenseByWeight { get; set; }
