@@ -4,7 +4,7 @@ using System.Linq;
 namespace SoldaTix
 {
     /// <summary>
-    /// Compares two colorant lists as unordered sets of name and all amount fields.
+    /// Compares two colorant lists, in any order and item for item, by name and all amount fields.
     /// </summary>
     public class PigmentQuantityComparer
     {
@@ -22,16 +22,18 @@ namespace SoldaTix
             if (pigmentQuantitiesA.Count != pigmentQuantitiesB.Count)
                 return false;
 
-            // Each item in A must match some item in B; with equal counts, duplicates in A can
-            // still match a single item in B.
-            return pigmentQuantitiesA.All(pigmentQuantity => DoAnyPigmentsMatch(pigmentQuantity, pigmentQuantitiesB));
+            // Each item in A must match a distinct, not yet matched item in B.
+            var remainingB = pigmentQuantitiesB.ToList();
+            return pigmentQuantitiesA.All(pigmentQuantity =>
+            {
+                var index = remainingB.FindIndex(quantity => ArePigmentQuantitiesEqual(pigmentQuantity, quantity));
+                if (index < 0)
+                    return false;
+                remainingB.RemoveAt(index);
+                return true;
+            });
         }
 
-
-        private static bool DoAnyPigmentsMatch(IPigmentQuantity pigment, IEnumerable<IPigmentQuantity> pigmentList)
-        {
-            return pigmentList.Any(quantity => ArePigmentQuantitiesEqual(pigment, quantity));
-        }
 
         private static bool ArePigmentQuantitiesEqual(IPigmentQuantity pigA, IPigmentQuantity pigB)
         {
