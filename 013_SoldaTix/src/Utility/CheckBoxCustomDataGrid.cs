@@ -6,12 +6,30 @@ namespace SoldaTix.Utility
 {
     public class CheckBoxCustomDataGrid : DataGrid
     {
-        public CheckBoxCustomDataGrid()
+        static CheckBoxCustomDataGrid()
         {
             // Class handlers apply to every DataGridCell in the application and cannot be removed,
-            // so each grid constructed adds one more handler.
+            // so one handler is registered for the type and routes each click to the owning grid.
             EventManager.RegisterClassHandler(typeof(DataGridCell), PreviewMouseLeftButtonDownEvent,
-                new RoutedEventHandler(OnPreviewMouseLeftButtonDown));
+                new RoutedEventHandler(OnCellPreviewMouseLeftButtonDown));
+        }
+
+        public CheckBoxCustomDataGrid()
+        {
+        }
+
+        private static void OnCellPreviewMouseLeftButtonDown(object sender, RoutedEventArgs e)
+        {
+            var parent = sender as DependencyObject;
+            while (parent != null && !(parent is DataGrid))
+            {
+                parent = VisualTreeHelper.GetParent(parent);
+            }
+            var grid = parent as CheckBoxCustomDataGrid;
+            if (grid != null)
+            {
+                grid.OnPreviewMouseLeftButtonDown(sender, e);
+            }
         }
 
         private void OnPreviewMouseLeftButtonDown(object sender, RoutedEventArgs e)
