@@ -62,12 +62,14 @@ namespace SoldaTix.Utility
             {
                 return null;
             }
-            // Centres the square horizontally and reuses the same offset for y; width 500 gives
-            // (500 - 328) / 2 = 86, a 328x328 crop at (86, 86). The stored value reflects only the
-            // last preview built.
-            _xyOffset = (fullImage.PixelWidth - _croppedSize) / 2;
+            // Centres the square horizontally and reuses the same offset for y, kept inside the
+            // image; width 500 gives (500 - 328) / 2 = 86, a 328x328 crop at (86, 86). An image
+            // under 328 pixels on a side gets a square the size of its shorter side. The stored
+            // value reflects only the last preview built.
+            var size = System.Math.Min(_croppedSize, System.Math.Min(fullImage.PixelWidth, fullImage.PixelHeight));
+            _xyOffset = System.Math.Min((fullImage.PixelWidth - size) / 2, fullImage.PixelHeight - size);
 
-            return new CroppedBitmap(fullImage, new Int32Rect(_xyOffset, _xyOffset, _croppedSize, _croppedSize));
+            return new CroppedBitmap(fullImage, new Int32Rect(_xyOffset, _xyOffset, size, size));
         }
 
         /// <summary>
