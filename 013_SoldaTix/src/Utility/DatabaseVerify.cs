@@ -24,6 +24,7 @@ namespace SoldaTix.Utility
         {
             using (SqlConnection connection = new SqlConnection(connectionString))
             {
+                _verifyFailed = false;
                 connection.Open();
                 connection.InfoMessage += OnInfoMessage;
 
