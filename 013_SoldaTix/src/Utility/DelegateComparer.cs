@@ -23,11 +23,11 @@ namespace SoldaTix.Utility {
         }
 
         /// <summary>
-        /// A null item with no hash delegate throws here.
+        /// Without a hash delegate every item shares one hash code, so the equality delegate decides.
         /// </summary>
         public int GetHashCode(T a) {
             if (_getHashCode == null) {
-                return a.GetHashCode();
+                return 0;
             }
             return _getHashCode(a);
         }

@@ -67,9 +67,8 @@ namespace SoldaTix.Utility
 		public static IEnumerable<T> Distinct<T>(   this IEnumerable<T> source,
                                                     Func<T, T, bool> comparer
 ) {        
-            // Without a hash function, the comparer falls back to the items' own GetHashCode.
-            // Items the delegate calls equal but whose hashes differ are then never compared and
-            // stay distinct.
+            // Without a hash function, the comparer gives every item the same hash code, so the
+            // delegate alone decides which items are equal.
             return source.Distinct(new DelegateComparer<T>(comparer));
         }
 
