@@ -203,9 +203,10 @@ namespace SoldaTix.Utility {
                 }
                 return false;
             } catch (IOException ioEx) {
-                // This matches the English text of the sharing-violation message. Under another UI
-                // language the check fails and the exception is rethrown.
-                if (ioEx.Message.Contains("The process cannot access the file")) {
+                // Sharing and lock violations are recognised by their error code, so the check
+                // works under any UI language. Other I/O errors are rethrown.
+                int errorCode = System.Runtime.InteropServices.Marshal.GetHRForException(ioEx) & 0xFFFF;
+                if (errorCode == 32 || errorCode == 33 || ioEx.Message.Contains("The process cannot access the file")) {
                     return true;
                 }
                 throw;
@@ -289,10 +290,15 @@ namespace SoldaTix.Utility {
         }
 
         /// <summary>
-        /// A file already at this path is truncated by the probe and then deleted.
+        /// A file already at this path is opened for writing without truncation and is kept.
         /// </summary>
         public bool CanCreateFile(string fileName) {
             try {
+                if (File.Exists(fileName)) {
+                    using (new FileStream(fileName, FileMode.Open, FileAccess.Write)) {
+                    }
+                    return true;
+                }
                 CreateFile(fileName);
                 DeleteFile(fileName);
             } catch (Exception) {
