@@ -58,9 +58,8 @@ namespace SoldaTix.Utility {
 
         public IntPtr Handle {
             get {
-                // This returns the main window handle, the same value as MainWindowHandle, not the
-                // process handle.
-                return _process.MainWindowHandle;
+                // This returns the process handle; use MainWindowHandle for the main window handle.
+                return _process.Handle;
             }
         }
 
