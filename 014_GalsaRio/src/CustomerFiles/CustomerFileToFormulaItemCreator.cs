@@ -156,7 +156,14 @@ namespace GalsaRio.CustomerFiles
 					{
 						formulaTableAdapter.Connection.Open();
 					}
-					formulaTableAdapter.FillByFormulaId(customerFiles.CustomerFormulaView, formulaID);
+					try
+					{
+						formulaTableAdapter.FillByFormulaId(customerFiles.CustomerFormulaView, formulaID);
+					}
+					finally
+					{
+						formulaTableAdapter.Connection.Close();
+					}
 				}
 			}
 
@@ -178,6 +185,11 @@ namespace GalsaRio.CustomerFiles
 			if (dao == null)
 			{
 				throw new ApplicationException("The CustomerFilesDaoReference target is not of type 'CustomerFilesDao");
+			}
+
+			if (customerFiles == null)
+			{
+				customerFiles = new CustomerFiles();
 			}
 
 			var colorants = LoadDatasetForFormulaId(dao.ConnectionString, customerFiles, formulaID);
@@ -238,7 +250,7 @@ namespace GalsaRio.CustomerFiles
 				Name = formulaRow.COLORNAME,
 				Number = formulaRow.COLORNUMBER,
 				PaintDatabase = formulaRow.SUPPLIER,
-				PaintDatabasePartNumber = formulaRow.DATABASEPARTNUMBER,
+				PaintDatabasePartNumber = formulaRow.IsDATABASEPARTNUMBERNull() ? null : formulaRow.DATABASEPARTNUMBER,
 				HexColor = ColorTranslator.ToHtml(argbColor),
 				Base = formulaRow.BASE,
 				Product = formulaRow.PRODLINE,
@@ -500,8 +512,8 @@ namespace GalsaRio.CustomerFiles
 						break;
 					case EGeometry.CWF_10:
 					{
-						reflectanceD65Values = reflectances;
-						reflectanceD65Wavelengths = reflectanceWavelengths;
+						reflectanceD65Values = reflectanceD65Values ?? reflectances;
+						reflectanceD65Wavelengths = reflectanceD65Wavelengths ?? reflectanceWavelengths;
 					}
 						break;
 					case EGeometry.Unknown:
