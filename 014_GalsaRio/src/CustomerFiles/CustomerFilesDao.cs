@@ -72,10 +72,10 @@ namespace GalsaRio.CustomerFiles
                         _connectString = csConnectionString;
                     }
                 }
-                else
+                else if (!Environment.GetCommandLineArgs().Any(str => str.Contains("/sqlconnect")))
                 {
-                    // Once a value is cached, every later read replaces it with the settings
-                    // string. So a "/sqlconnect" argument applies to the first read only.
+                    // Once a value is cached and there is no "/sqlconnect" argument, every later read
+                    // replaces it with the settings string. So a "/sqlconnect" argument stays in use.
                     _connectString = csConnectionString;
                 }
 
@@ -331,6 +331,7 @@ namespace GalsaRio.CustomerFiles
 
             using (var canSizeTableAdapter = new CustomerFilesTableAdapters.AVAILABLECANSIZESTableAdapter())
             {
+                canSizeTableAdapter.Connection.ConnectionString = ConnectionString;
                 foreach (
                     var row in canSizeTableAdapter.GetDataByFormulaID(formulaid))
                 {
@@ -817,7 +818,7 @@ namespace GalsaRio.CustomerFiles
         /// <summary>
         /// Null arguments are passed through to the adapter's fill query. If opening the connection
         /// fails, UpdateSqlServerPassword is called before the fill is tried. An exception during
-        /// the fill is not passed on, and whatever the shared table already holds is returned.
+        /// the fill is logged and passed on.
         /// </summary>
         public CustomerFiles.CUSTOMERDataTable GetCustomers(Guid? customerId, string firstName, string lastName,
             string phoneNumber, string cityStateZip, string street,
@@ -839,8 +840,10 @@ namespace GalsaRio.CustomerFiles
                     adapter.Fill(_customerFiles.CUSTOMER, customerId, firstName, lastName, phoneNumber, cityStateZip,
                         street, email, contractor, importDate, creationDate, storeId);
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    Log.Error("Unable to fill customers", e);
+                    throw;
                 }
                 adapter.Connection.Close();
             }
@@ -1061,7 +1064,7 @@ namespace GalsaRio.CustomerFiles
         private void UpdateSqlServerPassword()
         {
             using (var connection =
-                new SqlConnection(string.Format("server={0}; User ID=sa;password=''; CUSTOMER; Pooling={1}", "localhost",
+                new SqlConnection(string.Format("server={0}; User ID=sa;password=''; Database=CUSTOMER; Pooling={1}", "localhost",
                     SettingsHelper.CustomerFilesPooling)))
             {
                 connection.Open();
