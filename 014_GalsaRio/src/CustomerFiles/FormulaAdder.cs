@@ -688,7 +688,13 @@ namespace GalsaRio.CustomerFiles
             {
                 return;
             }
-            double[] reflectanceValues = _formulaColorItem.FormulaFormulationInfo.TargetReflectances.GetReflectances(geometry);
+            double[] reflectanceValues = IsAFandeckAndSavingAsZero45(geometry) && !_formulaColorItem.FormulaFormulationInfo.TargetReflectances.HasReflectances(geometry)
+                                             ? ConvertReflectanceGeometryIfNeeded(geometry)
+                                             : _formulaColorItem.FormulaFormulationInfo.TargetReflectances.GetReflectances(geometry);
+            if (reflectanceValues == null || reflectanceValues.Length == 0)
+            {
+                return;
+            }
             // Throws for any count other than 16 or 31. This happens before the COLOR row is
             // saved, so nothing of the formula is written.
             int wavelengthIncrement = GetWavelengthIncrement(reflectanceValues.Length);
