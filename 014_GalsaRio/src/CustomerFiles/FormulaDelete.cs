@@ -39,7 +39,8 @@ namespace GalsaRio.CustomerFiles
                 // Runs while this formula's row still exists, so the count in
                 // ProductUsedByAnotherFormula includes it.
                 DeleteProduct(productID);
-                DeleteAvailableCanSizes(productID);
+                if (!ProductUsedByAnotherFormula(productID))
+                    DeleteAvailableCanSizes(productID);
                 DeleteColorant();
                 var deleteFormulaCommand = new SqlCommand("Delete from Formula where FormulaID = @FormulaID", _connection);
                 deleteFormulaCommand.Parameters.AddWithValue("FormulaID", _formulaID);
