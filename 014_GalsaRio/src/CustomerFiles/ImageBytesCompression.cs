@@ -29,7 +29,7 @@ namespace GalsaRio.CustomerFiles
             // done testing and determined it offers a good compromise compression ratio (7 is a little
             // better but introduced noticeable compression artifacts).
             var quality = new EncoderParameters(1);
-            var encoder = new EncoderParameter(Encoder.Compression, (byte)6);
+            var encoder = new EncoderParameter(Encoder.Quality, 6L);
             quality.Param[0] = encoder;
 
             // Clone it to a new Bitmap to guarantee we start with our 24-bit bitmap in a known format.
@@ -39,7 +39,7 @@ namespace GalsaRio.CustomerFiles
             // bitmap.
             img2.Save(ms, jpegCodec, quality);
 
-            return ms.GetBuffer();
+            return ms.ToArray();
         }
     }
 }
