@@ -202,6 +202,7 @@ namespace GalsaRio
             using (var conn = new SqlConnection(connStr))
             {
                 ServerConnection serverConnection = null;
+                bool detachFailed = false;
                 try
                 {
                     serverConnection = new ServerConnection(new Microsoft.Data.SqlClient.SqlConnection(conn.ConnectionString));
@@ -218,7 +219,7 @@ namespace GalsaRio
 
                     int i = 0;
                     // Up to five tries, 5 s apart, so about 25 s at most. After the fifth failure
-                    // the loop ends and "detached" is still logged.
+                    // the error is rethrown.
                     while (i < 5)
                     {
                         try
@@ -230,6 +231,11 @@ namespace GalsaRio
                         {
                             ++i;
                             Log.Warn($"Attempt to detach database failed. Will wait 5 seconds and try again up to 5 times. Try #{i}", e);
+                            if (i >= 5)
+                            {
+                                detachFailed = true;
+                                throw;
+                            }
                             System.Threading.Thread.Sleep(5 * 1000);
                         }
                     }
@@ -241,9 +247,12 @@ namespace GalsaRio
                     {
                         serverConnection.Disconnect();
                     }
-                    // In finally, so log files in Path are deleted whether or not the detach
-                    // worked.
-                    DatabaseUtility.DeleteAllLdfFiles(input.Path);
+                    // In finally, so log files in Path are deleted unless every detach attempt
+                    // failed.
+                    if (!detachFailed)
+                    {
+                        DatabaseUtility.DeleteAllLdfFiles(input.Path);
+                    }
                 }
             }
 

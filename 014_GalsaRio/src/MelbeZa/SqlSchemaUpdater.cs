@@ -58,10 +58,17 @@ namespace GalsaRio.MelbeZa
         public void RestoreBackedUpSQLDatabase(IDatabase db, EApplicationType applicationType)
         {
             Log.Info("Attempting to restore backed up MDF file");
-            // The detach result is ignored so that the copy is still attempted when the database
-            // was not attached. The copy can only overwrite the MDF while SQL Server no longer
-            // holds the file open.
-            db.Detach(applicationType);
+            // A detach failure is logged and ignored so that the copy is still attempted when the
+            // database was not attached. The copy can only overwrite the MDF while SQL Server no
+            // longer holds the file open.
+            try
+            {
+                db.Detach(applicationType);
+            }
+            catch (Exception e)
+            {
+                Log.Warn("Unable to detach the database before restoring its MDF file", e);
+            }
             string backupFile = db.MDFName() + ".bak";
             string mdfFile = db.MDFName();
             // With no backup file this returns quietly and leaves the database detached.
