@@ -20,6 +20,11 @@ namespace Microsoft.SqlServer.Management.Smo
             return Items().FirstOrDefault(item => string.Equals((item as NamedSmoObject)?.Name, name, StringComparison.OrdinalIgnoreCase));
         }
 
+        /// <summary>Each lookup already asks the server, so nothing held here is read again.</summary>
+        public void Refresh()
+        {
+        }
+
         public IEnumerator<TObject> GetEnumerator()
         {
             return Items().GetEnumerator();

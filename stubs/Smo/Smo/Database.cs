@@ -1,6 +1,5 @@
 // Stand-in for SMO's Microsoft.SqlServer.Smo under Mono (see ../Smo.targets): a database of the server and what the
-// project does with it, each sent as T-SQL. Properties set here (AutoClose, RecoveryModel) are only held: SMO sends
-// them on Alter, which the project does not call.
+// project does with it, each sent as T-SQL. AutoClose is only held; Alter sends the RecoveryModel set here.
 using System;
 using System.Collections.Specialized;
 using System.Data.SqlClient;
@@ -52,6 +51,17 @@ namespace Microsoft.SqlServer.Management.Smo
                     return file.Substring(0, Math.Max(file.LastIndexOfAny(new[] { '/', '\\' }), 0));
                 }
             }
+        }
+
+        /// <summary>ALTER DATABASE ... SET RECOVERY, when a recovery model has been set.</summary>
+        public void Alter()
+        {
+            if (RecoveryModel == 0)
+            {
+                return;
+            }
+            var recovery = RecoveryModel == RecoveryModel.BulkLogged ? "BULK_LOGGED" : RecoveryModel.ToString().ToUpperInvariant();
+            FailedOperationException.Run("Alter", What, () => Parent.Execute(string.Format("ALTER DATABASE {0} SET RECOVERY {1}", Tsql.Quote(Name), recovery)));
         }
 
         public void Drop()
