@@ -132,7 +132,7 @@ namespace GalsaRio.MelbeZa
                         while (rdr.Read() && !_cancelable.ThreadCancelled)
                         {
                             var canName = rdr.GetString(1);
-                            var canShortName = rdr.GetString(6);
+                            var canShortName = rdr.IsDBNull(6) ? "" : rdr.GetString(6);
                             var canVolume = (float) rdr.GetDouble(2);
                             var canIndex = rdr.GetInt32(3);
                             results.Add(new CanSize(canName, canShortName, canVolume, canIndex));
@@ -339,7 +339,7 @@ namespace GalsaRio.MelbeZa
 
                             var nativeCanSize = GetCanSizeForId(database, rdr.GetGuid(3));
 
-                            var option1 = rdr.GetString(4);
+                            var option1 = rdr.IsDBNull(4) ? null : rdr.GetString(4);
                             String option2 = null;
                             String option3 = null;
 
@@ -848,6 +848,7 @@ namespace GalsaRio.MelbeZa
             IList<string> disabledProductNames)
         {
             var tmpResult = new List<Category>();
+            IEnumerable<Option> nextOptions = new List<Option>();
             using (var connection = database.CreateNewSqlConnection(_applicationType))
             {
                 connection.Open();
@@ -901,6 +902,12 @@ namespace GalsaRio.MelbeZa
                         }
                     }
 
+                    var optionValuesets = new[] { option1Valueset, option2Valueset, option3Valueset };
+                    if (selections.Count < optionValuesets.Length)
+                    {
+                        nextOptions = optionValuesets[selections.Count].Select(option => new Option(option, option)).ToList();
+                    }
+
                     if (option1Valueset.Any())
                     {
                         tmpResult.Add(
@@ -931,9 +938,8 @@ namespace GalsaRio.MelbeZa
                 }
             }
 
-            // Categories are added only when non-empty, so an index here counts only the non-empty
-            // option columns.
-            return tmpResult[selections.Count].Options;
+            // The next level is taken by option column position, so empty columns do not shift it.
+            return nextOptions;
         }
 
         /// <summary>
@@ -1255,8 +1261,7 @@ namespace GalsaRio.MelbeZa
                     {
                         while (rdr.Read() && !_cancelable.ThreadCancelled)
                         {
-                            // A null ShortName becomes an empty string, where
-                            // GetCanSizesForFormulaBook would throw on GetString.
+                            // A null ShortName becomes an empty string.
                             var shortName = rdr.IsDBNull(4) ? "" : rdr.GetString(4);
                             var formulaID = rdr.GetGuid(0);
                             IList<ICanSize> canSizes;
@@ -1319,15 +1324,14 @@ namespace GalsaRio.MelbeZa
             using (var connection = database.CreateNewSqlConnection(_applicationType))
             {
                 connection.Open();
-                // The inner join on COLORANTQUANTITIES drops formulas with no colorant rows, and
-                // then the empty-formula branch below is taken. It also repeats a formula once per
-                // colorant row, and only the first row is read.
+                // The left join on COLORANTQUANTITIES keeps formulas with no colorant rows. It
+                // repeats a formula once per colorant row, and only the first row is read.
                 using (var cmd = new SqlCommand(
                         "SELECT        PRODUCTLINES.ProductName, FORMULAS.FormulaId, PRODUCTLINES.BaseName, FORMULAS.NativeCanSizeId, " +
                         "FORMULAS.FormulaBookId, PRODUCTLINES.Option1, PRODUCTLINES.Option2, " +
                         "PRODUCTLINES.Option3, FORMULAS.MessageId " +
                         "FROM            PRODUCTLINES INNER JOIN " +
-                        "FORMULAS ON PRODUCTLINES.ProductLineId = FORMULAS.ProductLineId INNER JOIN " +
+                        "FORMULAS ON PRODUCTLINES.ProductLineId = FORMULAS.ProductLineId LEFT OUTER JOIN " +
                         "COLORANTQUANTITIES ON FORMULAS.FormulaId = COLORANTQUANTITIES.FormulaId INNER JOIN " +
                         "COLORS ON FORMULAS.ColorId = COLORS.ColorId " +
                         "WHERE        (COLORS.ColorName = @colorName) AND " +
