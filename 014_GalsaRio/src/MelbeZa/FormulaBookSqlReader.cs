@@ -125,12 +125,12 @@ namespace GalsaRio.MelbeZa
                             while (read && currentFormulaId == formulaIdFromDatabase)
                             {
                                 currentFormulaId = formulaIdFromDatabase;
-                                Guid idCanSizes = reader.GetGuid(21);
+                                Guid? idCanSizes = reader.IsDBNull(21) ? (Guid?)null : reader.GetGuid(21);
                                 // Colorant amounts are repeated for each allowed can size, so they
                                 // are kept only from the row whose allowed size matches the
                                 // formula's native size. Otherwise each colorant would be added
                                 // once per allowed size.
-                                if (canSizeId == idCanSizes)
+                                if (idCanSizes == null || canSizeId == idCanSizes)
                                 {
                                     // Missing amount parts count as zero, while missing RGB values
                                     // become -1.
@@ -162,9 +162,9 @@ namespace GalsaRio.MelbeZa
 
                                 // Every row repeats the allowed can size once per colorant, so
                                 // duplicates are skipped here.
-                                if (!allowedCanSizeIDList.Contains(idCanSizes))
+                                if (idCanSizes.HasValue && !allowedCanSizeIDList.Contains(idCanSizes.Value))
                                 {
-                                    allowedCanSizeIDList.Add(idCanSizes);
+                                    allowedCanSizeIDList.Add(idCanSizes.Value);
                                 }
 
                                 read = reader.Read();
