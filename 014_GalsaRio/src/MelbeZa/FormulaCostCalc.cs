@@ -39,7 +39,7 @@ namespace GalsaRio.MelbeZa
 
             ColorantSetSettings settings = GetColorantSetSettings(db);
 
-            bool isQuarts = settings.CanVolumeUnit.Equals(stringForQuart);
+            bool isQuarts = settings == null || settings.CanVolumeUnit.Equals(stringForQuart);
 
             // A non-quart unit is multiplied by 0.946352946, the litres in a US quart. The total
             // is divided by 32, e.g. volume 16 at cost 2 in quarts gives 1.0.
