@@ -139,6 +139,7 @@ namespace GalsaRio.MelbeZa
                             // A failure is logged with the count so far. The open transaction is
                             // never committed, so its rows go when the connection closes.
                             Log.Warn(String.Format("AddFormulas: After {0} records were added.", total), ex);
+                            return false;
                         }
                         finally
                         {
@@ -151,10 +152,10 @@ namespace GalsaRio.MelbeZa
             catch (Exception e)
             {
                 Log.Warn(string.Format("An exception occured in AddFormuals. {0} records were added.", total), e);
+                return false;
             }
 
-            // Always returns true, even when the copy failed part way. Failures show only in the
-            // log.
+            // Returns false when the copy failed part way. The details show only in the log.
             return true;
         }
 
@@ -445,8 +446,9 @@ namespace GalsaRio.MelbeZa
             catch (Exception ex)
             {
                 Log.Info("AddCansizesForDatabase exception", ex);
+                throw;
             }
-            // Reports how many can sizes the book defines, even if inserting stopped part way.
+            // Reports how many can sizes the book defines.
             Log.Info(string.Format("{0} total cansizes added.", canSizes.Cans.Count));
         }
 
@@ -474,10 +476,10 @@ namespace GalsaRio.MelbeZa
 
                     ExecuteCommandCheckConnectionState(cmd);
 
-                    t.Commit();
-                    // Added to the map only after the commit. A repeated can number makes
-                    // Dictionary.Add throw after the row has already been written.
+                    // Added to the map just before the commit. A repeated can number makes
+                    // Dictionary.Add throw, and the row is then not committed.
                     _canSizes.Add(number, new CanNameId {CanName = name, CanId = canSizeID});
+                    t.Commit();
                 }
                 conn.CloseIgnoreException();
             }
@@ -555,6 +557,7 @@ namespace GalsaRio.MelbeZa
             catch (Exception ex)
             {
                 Log.Info("AddDelimitersToFormulaBook exception", ex);
+                throw;
             }
         }
 
@@ -729,6 +732,7 @@ namespace GalsaRio.MelbeZa
                     catch (Exception ex)
                     {
                         Log.Warn(String.Format("AddFormulas: After {0} recordsd were added.", totalColorItems), ex);
+                        throw;
                     }
                     finally
                     {
