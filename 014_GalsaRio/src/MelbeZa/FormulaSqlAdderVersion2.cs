@@ -225,11 +225,13 @@ namespace GalsaRio.MelbeZa
                                     var progressPercent = (((float)formulasAdded / (float)totalItemsToAdd) * 50) + 50;
                                     if (formulasAdded % 7 == 0)
                                     {
-                                        // These events are fired without a null check. The
-                                        // single-argument constructor leaves them null, so this
-                                        // path needs the three-argument constructor.
-                                        _onSaveProgressPercentChanged.FireEvent((int)progressPercent);
-                                        _onBusyTextChanged.FireEvent(string.Format(Properties.Strings.AddingRecordXofY, formulasAdded, totalItemsToAdd));
+                                        // The single-argument constructor leaves these events
+                                        // null, so they are fired only when set.
+                                        if (_onSaveProgressPercentChanged != null)
+                                        {
+                                            _onSaveProgressPercentChanged.FireEvent((int)progressPercent);
+                                        }
+                                        UpdateBusyText(string.Format(Properties.Strings.AddingRecordXofY, formulasAdded, totalItemsToAdd));
                                     }
                                     // Every 5000 records the work is committed and a new
                                     // transaction is started. A later failure then loses only the
@@ -249,6 +251,7 @@ namespace GalsaRio.MelbeZa
                         catch(Exception exc)
                         {
                             Log.Warn(string.Format("AddFormulas: After {0} records were added.", formulasAdded), exc);
+                            return false;
                         }
                         finally
                         {
@@ -263,6 +266,7 @@ namespace GalsaRio.MelbeZa
             catch (Exception ex)
             {
                 Log.Warn(string.Format("An exception occured in AddFormuals. {0} records were added.", formulasAdded), ex);
+                return false;
             }
 
             return true;
@@ -276,7 +280,7 @@ namespace GalsaRio.MelbeZa
                 cmd.CommandText = InsertReflectancesSql;
                 cmd.Parameters.AddWithValue("@ColorId", colorId);
                 cmd.Parameters.AddWithValue("@Geometry", (short) reflectance.Geometry);
-                cmd.Parameters.AddWithValue("@Instrument", reflectance.InstrumentName);
+                cmd.Parameters.AddWithValue("@Instrument", (object)reflectance.InstrumentName ?? DBNull.Value);
                 var reflectanceId = (int) ExecuteCommandCheckConnectionStateReturnResult(cmd);
 
                 AddReflectanceValues(reflectance, reflectanceId, cmd);
@@ -894,7 +898,8 @@ namespace GalsaRio.MelbeZa
             }
             catch (Exception ex)
             {
-                Log.Info("AddDelimitersToFormulaBook exception", ex);
+                Log.Error("AddDelimitersToFormulaBook exception", ex);
+                throw;
             }
         }
 
@@ -1068,6 +1073,7 @@ namespace GalsaRio.MelbeZa
                     catch (Exception ex)
                     {
                         Log.Warn(string.Format("AddFormulas: After {0} recordsd were added.", colorsAdded), ex);
+                        throw;
                     }
                     finally
                     {
@@ -1138,6 +1144,7 @@ namespace GalsaRio.MelbeZa
                         catch (Exception exc)
                         {
                             Log.Warn(string.Format("AddFandeckColors: After {0} records were added.", formulasAdded), exc);
+                            throw;
                         }
                         finally
                         {
@@ -1152,6 +1159,7 @@ namespace GalsaRio.MelbeZa
             catch (Exception ex)
             {
                 Log.Warn(string.Format("An exception occured in AddFandeckColors. {0} records were added.", formulasAdded), ex);
+                throw;
             }
         }
 
