@@ -37,9 +37,8 @@ namespace EvreRo.BaseBarcode
         public string GetBarcodeFor(IList<string> productSelections, String baseType, Int32 canSize,
             Boolean anySet = false)
         {
-            // A non-empty list still needs at least three entries. Fewer makes the indexer throw
-            // ArgumentOutOfRangeException, which the catch below does not handle.
-            if ((productSelections == null) || (productSelections.Count == 0))
+            // The lookup needs at least three entries. A shorter list returns "" as no match.
+            if ((productSelections == null) || (productSelections.Count < 3))
             {
                 return "";
             }
@@ -284,7 +283,7 @@ namespace EvreRo.BaseBarcode
                 else
                 {
                     // Falls back to the IsDefault set when the selected name is not in UPCSET. If
-                    // neither exists, the name is null and AddWithValue adds no usable value.
+                    // neither exists, the name is null and is sent as a database null, matching no row.
                     setName = GetInstalledSetName(conn);
                     query = "SELECT UPCCode, IsDefault " +
                             "FROM UPCVALUES INNER JOIN UPCSET on UPCVALUES.SetId = UPCSET.SetId " +
@@ -311,7 +310,7 @@ namespace EvreRo.BaseBarcode
                     // conditions here must stay in step with the query built above.
                     if (!anySet)
                     {
-                        cmd.Parameters.AddWithValue("@SetName", setName);
+                        cmd.Parameters.AddWithValue("@SetName", (object)setName ?? DBNull.Value);
                     }
                     cmd.Parameters.AddWithValue("@BaseName", baseType);
                     cmd.Parameters.AddWithValue("@CanSize", canSizeIndex);
