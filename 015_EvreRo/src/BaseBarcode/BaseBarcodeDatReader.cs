@@ -38,7 +38,7 @@ namespace EvreRo.BaseBarcode
         public string GetBarcodeFor(IList<string> productSelections, string baseType, int canSizeIndex, bool anySet = false)
         {
             // Returns an empty string instead of throwing for missing selections or a negative can
-            // index. A can index past the end of a base's list still throws.
+            // index. A can index past the end of a base's list adds no barcode for that file.
             if (productSelections == null || productSelections.Count < 1  || canSizeIndex < 0)
             {
                 return "";
@@ -51,7 +51,7 @@ namespace EvreRo.BaseBarcode
             // by a newline.
             foreach (var baseBarcode in _baseBarcodeCollection)
             {
-                if (baseBarcode.ContainsKey(colorantBase))
+                if (baseBarcode.ContainsKey(colorantBase) && canSizeIndex < baseBarcode[colorantBase].Count)
                 {
                     barcode += baseBarcode[colorantBase][canSizeIndex];
                     barcode += "\n";
@@ -60,10 +60,9 @@ namespace EvreRo.BaseBarcode
 
             if (StringUtils.IsEmpty(barcode))
             {
-                // This log reads productSelections[1] and [2], so it throws when fewer than three
-                // selections are given.
+                // Missing second or third selections are logged as empty text.
                 Log.Info(string.Format("No Bar Code in '{0}' set '{1}', base '{2}', can '{3}', options '{4} {5} {6}'",
-                                        _database.Name, _selectedBarCodeSet, baseType, canSizeIndex, productSelections[0] ?? "", productSelections[1] ?? "", productSelections[2] ?? ""));
+                                        _database.Name, _selectedBarCodeSet, baseType, canSizeIndex, productSelections[0] ?? "", productSelections.ElementAtOrDefault(1) ?? "", productSelections.ElementAtOrDefault(2) ?? ""));
             }
 
             return barcode;
@@ -235,6 +234,7 @@ namespace EvreRo.BaseBarcode
             // appear in combined results.
             if (_selectedBarCodeSet == Properties.Strings.All)
             {
+                var loadedPaths = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
                 foreach (var setName in GetBarcodeSetNamesForPaintLine(_database))
                 {
                     if (setName == Properties.Strings.All)
@@ -244,6 +244,10 @@ namespace EvreRo.BaseBarcode
 
                     _baseBarcode = new Dictionary<ColorantBase, IList<string>>();
                     barCodeDatPath = GetBarcodeDatForUPCSet(_database, setName);
+                    if (!File.Exists(barCodeDatPath) || !loadedPaths.Add(barCodeDatPath))
+                    {
+                        continue;
+                    }
                     ParseBarCodeDatFile(barCodeDatPath);
                     _baseBarcodeCollection.Add(_baseBarcode);
                 }
