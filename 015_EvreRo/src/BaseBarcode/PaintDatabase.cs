@@ -116,12 +116,18 @@ namespace EvreRo.BaseBarcode
 
                 // Only rows whose menus match the section's first selections are used. A base that
                 // exists only under other menu selections for the same file gives an empty list
-                // here, and First() below then throws.
+                // here, and conversion then stops with an error naming the base and selections.
                 var barcodes = barcodeData.Where(barcode => barcode.BaseID == colorantFile.baseColorant.Name &&
                                                             barcode.Menu1 == selections[0] &&
                                                             barcode.Menu2 == selections[1] &&
                                                             barcode.Menu3 == selections[2] &&
                                                             barcode.Menu4 == selections[3]).ToList();
+                if (barcodes.Count == 0)
+                {
+                    throw new BaseBarcodeException(
+                        string.Format("Information for Base ID '{0}' with menu selections '{1}' not found in Barcodes.csv",
+                            colorantFile.baseColorant.Name, string.Join(",", selections.ToArray())));
+                }
 
                 // Barcodes are appended in spreadsheet row order, so the Nth value on the line
                 // corresponds to the Nth matching row. The reader uses that position as the can
