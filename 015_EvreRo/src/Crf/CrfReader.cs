@@ -179,7 +179,8 @@ namespace EvreRo.Crf
 					var pigmentQuantityList = new List<SoldaTix.IPigmentQuantity>();
 
 					// Amounts are loaded from this index upward. The index of the first can size
-					// whose amounts all come out valid replaces the native index. If no can size
+					// whose amounts all come out valid replaces the native index. If every can size
+					// fails with an invalid quantity, -1 comes back. Otherwise, if no can size
 					// qualifies, the native index comes back and the list holds the last attempt.
 					canSizeIndex = GetFirstValidPigmentQuantities(melbezaDatabaseConverterData, i, pigmentQuantityList, recordAsString, crfRecord, canSizeIndex);
 					if( canSizeIndex == -1 )
@@ -355,6 +356,7 @@ namespace EvreRo.Crf
 			// Every attempt scales from the native can. With a native volume of 1 and a later can
 			// of 4, scaleBy is 4. The first pass has scaleBy 1.
 			var originalVolume = GetVolumeForCanSizeIndex(melbezaDatabaseConverterData.CanNameVolumeList, canSizeIndex);
+			var lastResult = EPigmentLoadResult.Ok;
 			for (var i = canSizeIndex; i < melbezaDatabaseConverterData.CanNameVolumeList.Count; i++)
 			{
 				var scaleBy = GetVolumeForCanSizeIndex(melbezaDatabaseConverterData.CanNameVolumeList, i) / originalVolume;
@@ -362,6 +364,7 @@ namespace EvreRo.Crf
 				pigmentQuantityList.Clear();
 
 				var result = LoadPigmentQuantitiesForRecord(crfRecord, melbezaDatabaseConverterData, pigmentQuantityList, (float) scaleBy);
+				lastResult = result;
 				// A fractional sub-minor with no sub-sub-minor unit can become whole in a larger
 				// can, so the search moves on instead of giving up.
 				if (result == EPigmentLoadResult.InvalidQuantity)
@@ -404,6 +407,11 @@ namespace EvreRo.Crf
 					canSizeIndex = i;
 					break;
 				}
+			}
+
+			if (lastResult == EPigmentLoadResult.InvalidQuantity)
+			{
+				return -1;
 			}
 
 			return canSizeIndex;
@@ -708,7 +716,7 @@ namespace EvreRo.Crf
 
 
 							var subMinorInt = (int) subMinorAmountFloat;
-							var subSubMinorIncr = (subMinorAmountFloat - subMinorInt) / melbezaDatabaseConverterData.SubSubMinorUnit / subMinorValue;
+							var subSubMinorIncr = (subMinorAmountFloat - subMinorInt) * melbezaDatabaseConverterData.SubSubMinorUnit;
 
 							subMinorAmountFloat = subMinorInt;
 							subSubMinorAmountFloat += subSubMinorIncr;
