@@ -102,8 +102,8 @@ namespace EvreRo.Dao
         }
 
         /// <summary>
-        /// Gives the token at canSelectionIndex + 1 from each line of the colorant file's section,
-        /// stopping at the next header.
+        /// Gives the token at canSelectionIndex + 1 from each BASE line of the colorant file's
+        /// section, stopping at the next header.
         /// </summary>
         public static List<string> LoadNABaseNames(string filePath, string colorantFile, int canSelectionIndex)
         {
@@ -124,22 +124,21 @@ namespace EvreRo.Dao
                         line = sr.ReadLine();
                     }
 
-                    // The line right after the section header is skipped unread, so the first
-                    // entry of the section is never returned.
-                    sr.ReadLine();
-
                     line = sr.ReadLine();
                     while (line != null)
                     {
                         if (!string.IsNullOrEmpty(line))
                         {
                             if (line.StartsWith("[") && line.EndsWith("]")) break;
-                            // Every non-empty line here is assumed to begin with a five-character
-                            // prefix like "BASE="; a shorter line or one with too few tokens
+                            // Only "BASE=" lines are entries; other lines, such as a comment
+                            // after the header, are passed over. A BASE line with too few tokens
                             // throws.
-                            var tokens = line.Substring(5, line.Length - 5).Split(',');
-                            var baseName = tokens[canSelectionIndex + 1];
-                            result.Add(baseName);
+                            if (line.StartsWith("BASE="))
+                            {
+                                var tokens = line.Substring(5, line.Length - 5).Split(',');
+                                var baseName = tokens[canSelectionIndex + 1];
+                                result.Add(baseName);
+                            }
                         }
                         line = sr.ReadLine();
                     }
