@@ -242,15 +242,14 @@ namespace EvreRo.Formulation.CombinationRules
             }
 
             /// <summary>
-            /// PreferredFormulas is given the same array as avoidFormulas, so both properties refer
-            /// to one array.
+            /// PreferredFormulas starts empty, since this constructor takes no preferred list.
             /// </summary>
             public ColorMixDatabaseData(string[] colorants, FormulaPreference[] noFormulas, FormulaPreference[] avoidFormulas, NamedFloatValue[] durabilityValues, NamedFloatValue[] hidingValues)
             {
                 Colorants = colorants;
                 NoFormulas = noFormulas;
                 AvoidFormulas = avoidFormulas;
-                PreferredFormulas = avoidFormulas;
+                PreferredFormulas = new FormulaPreference[] {};
                 DurabilityValues = durabilityValues;
                 HidingValues = hidingValues;
             }
