@@ -76,7 +76,7 @@ namespace EvreRo.Formulation.CombinationRules
         public override bool Equals(object obj)
         {
             var other = obj as MessageSerializationData;
-            return other != null && (MessageLevels.Equals(other.MessageLevels) && MessagesActive == other.MessagesActive);
+            return other != null && (Equals(MessageLevels, other.MessageLevels) && MessagesActive == other.MessagesActive);
         }
 
         public override int GetHashCode()
