@@ -420,7 +420,7 @@ namespace EvreRo.Formulation
                 let canBase = GetBaseFor(paintDatabase, canElement, baseNumber)
                 let barCode = canElement.GetChildValue("Barcode")
                 let cost = canElement.ChildDoubleEnglish("FormulaCost")
-                let vol = canElement.ChildDouble("FormulaVolume")
+                let vol = canElement.ChildDoubleEnglish("FormulaVolume")
                 let pigmentQuanityList = GetPigmentQuanity(canElement, delimiters)
                 where canBase != null
                 select new FormulaCanResult(isDefault, canSize, canBase, barCode, cost, vol, pigmentQuanityList);
