@@ -20,9 +20,9 @@ namespace EvreRo
         public static string GetInstallDirectory()
         {
             string installDir = "";
-            // CreateSubKey opens the key, or creates it if absent, and needs write access to HKLM;
+            // OpenSubKey opens the key read-only and returns null when it is absent;
             // when InstallPath is missing, GetValue returns null and ToString throws.
-            RegistryKey wombatInstallKey = Registry.LocalMachine.CreateSubKey(@"Software\AlraLio\MelbeZa ColorDesigner");
+            RegistryKey wombatInstallKey = Registry.LocalMachine.OpenSubKey(@"Software\AlraLio\MelbeZa ColorDesigner");
             if (wombatInstallKey != null)
             {
                 installDir = wombatInstallKey.GetValue("InstallPath").ToString();
@@ -47,7 +47,7 @@ namespace EvreRo
             string installDir = "";
             // Same pattern as the ColorDesigner lookup, with the same exception when InstallPath
             // is missing.
-            RegistryKey wombatInstallKey = Registry.LocalMachine.CreateSubKey(@"Software\AlraLio\MelbeZa Database Converter");
+            RegistryKey wombatInstallKey = Registry.LocalMachine.OpenSubKey(@"Software\AlraLio\MelbeZa Database Converter");
             if (wombatInstallKey != null)
             {
                 installDir = wombatInstallKey.GetValue("InstallPath").ToString();
@@ -99,7 +99,7 @@ namespace EvreRo
         public static string GetRegistryPatchName()
         {
             string patchName = "";
-            RegistryKey k = Registry.LocalMachine.CreateSubKey(@"Software\AlraLio\MelbeZa ColorDesigner");
+            RegistryKey k = Registry.LocalMachine.OpenSubKey(@"Software\AlraLio\MelbeZa ColorDesigner");
             if (k != null)
             {
                 // Unlike the install path lookups, a missing PatchName value is handled and yields
