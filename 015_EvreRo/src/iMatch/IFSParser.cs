@@ -421,10 +421,9 @@ namespace EvreRo.iMatch {
             foreach (var canSizeLine in canSizes) {
                 var canNum = ExtractNumber(canSizeLine);
                 // A can size is disabled only when its Enabled flag is exactly "0". Sizes with no
-                // flag count as enabled. The Contains check is a substring match on the number,
-                // but the First lookup needs an exact number match, so First can throw when, for
-                // example, only "CAN12Enabled" exists for CAN1.
-                if (canBlueDead.Any(line => line.Contains(canNum))
+                // flag count as enabled. Both the Any check and the First lookup match the
+                // flag's number exactly.
+                if (canBlueDead.Any(line => canNum == ExtractNumber(line))
                     && (canBlueDead.First(line => canNum == ExtractNumber(line))).Split('=')[1].Trim() == "0") {
                     var canSize = canSizeLine.Split('=')[1].Trim();
                     disabledCanSizes.Add(canSize);
@@ -613,12 +612,12 @@ namespace EvreRo.iMatch {
             var isBase = false;
             var idNumber = -1;
             for (var i = 0; i < fileContents.Length; i++) {
-                // A colorant record is flushed when the next "[Colorant]" header starts or on the
+                // A colorant record is flushed when the next "[Colorant]" header starts or after the
                 // last line, so the final section is kept without a trailing header. Sections with
                 // no UniqueID are never added. Name, display name and IdNumber are not reset
                 // between sections, so a section missing them inherits the previous section's
                 // values.
-                if (fileContents[i] == "[Colorant]" || i == fileContents.Length - 1) {
+                if (fileContents[i] == "[Colorant]") {
                     if (uniqueID != string.Empty) {
                         colorants.Add(new IFSColorant(displayName, name, uniqueID, isBase, idNumber));
                         isBase = false;
@@ -654,6 +653,10 @@ namespace EvreRo.iMatch {
                 if (tempSplitLines[0].StartsWith("CAN") & lookingForRatio) {
                     isBase = true;
                 }
+            }
+            if (uniqueID != string.Empty && fileContents.Length > 0
+                && fileContents[fileContents.Length - 1] != "[Colorant]") {
+                colorants.Add(new IFSColorant(displayName, name, uniqueID, isBase, idNumber));
             }
             return colorants;
         }
