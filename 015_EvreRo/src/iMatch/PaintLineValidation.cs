@@ -186,8 +186,8 @@ namespace EvreRo.iMatch
 
         /// <summary>
         /// Two recipes are duplicates when the name, the first colorant's name and the first
-        /// colorant's amount all match. Every recipe must therefore keep at least one colorant
-        /// after the zero-amount pass.
+        /// colorant's amount all match. Recipes left with no colorant after the zero-amount pass
+        /// are never treated as duplicates.
         /// </summary>
         public void DiscardRecipesWithDuplicateBases()
         {
@@ -202,7 +202,8 @@ namespace EvreRo.iMatch
                     // occurrence is the one kept.
                     for (int compareIndex = cxf3ColorItem.Cxf3Recipes.Count - 1; compareIndex > mainIndex; compareIndex--)
                     {
-                        if (    (cxf3Recipes[mainIndex].Name == cxf3Recipes[compareIndex].Name)
+                        if (    (cxf3Recipes[mainIndex].Colorants.Count > 0) && (cxf3Recipes[compareIndex].Colorants.Count > 0)
+                            &&  (cxf3Recipes[mainIndex].Name == cxf3Recipes[compareIndex].Name)
                             &&  (cxf3Recipes[mainIndex].Colorants[0].Name == cxf3Recipes[compareIndex].Colorants[0].Name)
                             &&  (cxf3Recipes[mainIndex].Colorants[0].PercentVolume == cxf3Recipes[compareIndex].Colorants[0].PercentVolume))
                         {
