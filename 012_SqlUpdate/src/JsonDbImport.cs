@@ -79,7 +79,8 @@ namespace SqlUpdate
                     {
                         JsonSerializer jsonSerializer = JsonSerializer.Create(new JsonSerializerSettings()
                         {
-                            TypeNameHandling = TypeNameHandling.Auto
+                            TypeNameHandling = TypeNameHandling.Auto,
+                            SerializationBinder = new KnownTypesBinder()
                         });
 
                         return jsonSerializer.Deserialize<System.Collections.Generic.List<FandeckColor>>(jsonTextReader);
