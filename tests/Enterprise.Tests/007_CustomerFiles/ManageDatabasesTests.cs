@@ -86,6 +86,39 @@ namespace Enterprise.Tests.CustomerFiles
             }
         }
 
+        /// <summary>
+        /// A customer without formulas in the legacy store is restored, and so are the customers
+        /// after it.
+        /// </summary>
+        [Fact]
+        public void RestoresTheCustomersAfterACustomerWithoutFormulas()
+        {
+            TestDatabases.UseServer(Catalog);
+            TestDatabases.Recreate(Catalog, TestDatabases.CustomerTables);
+            var dao = TestDatabases.CreateDaoFactory(EFormulaBookSchema.Schema2).CreateCustomerFilesDao(null, null);
+            var zip = Path.Combine(Path.GetTempPath(), "legacy_" + Guid.NewGuid().ToString("N") + ".zip");
+            try
+            {
+                using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
+                {
+                    Write(archive, "CUSTFILE.DBD", "legacy store");
+                    Write(archive, "CUSTFILE.DAT", string.Join("\n",
+                        "C " + Customer("Smith", "Ann", "1"),
+                        "C " + Customer("Jones", "Bob", "2"),
+                        "F " + Formula("F-3", "43833", "Sea", Pigment("G", 0, 24))));
+                }
+
+                new ManageDatabases("localhost", new FileUtils()) { CustomerFilesDao = dao }.RestoreDatabase(zip, null, null, null);
+
+                Assert.Equal(new[] { "Jones Bob", "Smith Ann" }, dao.GetAllCustomers().Select(c => c.LASTNAME + " " + c.FIRSTNAME).OrderBy(n => n));
+                Assert.Equal(new[] { "F-3" }, dao.FindFormulaCodesLike("F-").Select(f => f.FORMULACODE));
+            }
+            finally
+            {
+                File.Delete(zip);
+            }
+        }
+
         private static string[] Colorants(Guid formulaId)
         {
             using (var connection = new SqlConnection(SqlConnectionProvider.GetConnectionStringForDatabase(TestDatabases.Application, Catalog)))
