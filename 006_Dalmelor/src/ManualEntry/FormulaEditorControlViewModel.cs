@@ -325,6 +325,7 @@ namespace Dalmelor.ManualEntry
                 _slideAmount = int.TryParse(value, out tempVal) ? tempVal : 0;
                 OnPropertyChanged("PercentageValueSlider");
                 OnPropertyChanged("AdjustShadeDescription");
+                OnPropertyChanged("AdjustShadeEnabled");
             }
         }
 
