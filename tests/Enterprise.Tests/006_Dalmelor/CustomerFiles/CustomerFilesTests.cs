@@ -117,6 +117,26 @@ namespace Enterprise.Tests.Dalmelor.CustomerFiles
             Assert.Equal(new[] { "Sand" }, StoredColorNames(_screens.CustomerFilesModel.SelectedCustomerID));
         }
 
+        /// <summary>
+        /// Closing the search view cancels a copy, so the customer chosen next gets no formula.
+        /// </summary>
+        [Fact]
+        public void ACopyCancelledByClosingTheSearchAddsNoFormulaToTheNextCustomer()
+        {
+            var vm = _screens.ViewModel;
+            _screens.LookUpFormula("Sand");
+            SaveShownFormulaToNewCustomer();
+            vm.SelectedFormulaIndex = 0;
+            vm.CopyFormulaCommand.Execute(null);
+            vm.CloseCommand.Execute(null);
+            Assert.True(vm.DisplayCustomerFilesVisible);
+
+            vm.SearchLastName = NewName();
+            vm.NewCustomerCommand.Execute(null);
+
+            Assert.Empty(StoredColorNames(_screens.CustomerFilesModel.SelectedCustomerID));
+        }
+
         [Theory]
         [InlineData(MessageBoxResult.Yes, 0)]
         [InlineData(MessageBoxResult.No, 1)]
