@@ -268,6 +268,20 @@ namespace Enterprise.Tests.Dalmelor.FormulaJobs
             Assert.False(harmony.IsLighterAvailable(ESelectedAccent.Safe));
         }
 
+        /// <summary>
+        /// Hues are compared around the hue circle: a fandeck red at 5 degrees matches a red target
+        /// at 355 degrees.
+        /// </summary>
+        [Fact]
+        public void AFandeckRedAcrossZeroDegreesMatchesARedTarget()
+        {
+            var red = new FandeckColor("Red", "R-1", 0, EGeometry.e0_45, null, null, null, null, new global::ColorLibWrapper.ColorSpace.LCh(50, 30, 5), System.Drawing.Color.Red);
+
+            var result = new HarmonyResultFactory().FindMatchingColors(new global::ColorLibWrapper.ColorSpace.LCh(50, 30, 355), new List<FandeckColor> { red });
+
+            Assert.Equal(new[] { "Red" }, Names(result.GetResults()));
+        }
+
     }
 
     /// <summary>
