@@ -237,6 +237,24 @@ namespace Enterprise.Tests.Dalmelor.Expert
         }
 
         /// <summary>
+        /// Choosing a paint line in the correction dialog while it lists no base keeps the first
+        /// base position.
+        /// </summary>
+        [Fact]
+        public void ChoosesAPaintLineForCorrectionWhileNoBaseIsListed()
+        {
+            var w = _screens.Fixture.Wombat;
+            var measurementModel = new MeasurementModel(w.SpotSizeModel, w.SettingsWrapper, w.DriverManager, w.MeasurementConditionsValidator);
+            var correction = new ExpertCorrectionModel(w.PaintLineFactory, w.SettingsWrapper, measurementModel, new MistintMeasurementModeDeterminer(),
+                new TargetMeasurementModeDeterminer(), w.GalsaRio, new PaintLineGeometryFilter(w.DaoFactory.CreatePaintLineDao()));
+
+            correction.SelectedPaintLineIndex = 0;
+
+            Assert.Equal(0, correction.SelectedBaseIndex);
+            Assert.Empty(correction.GetAvailableBases());
+        }
+
+        /// <summary>
         /// Expert manual entry: paint line, product, can and base chosen, a colorant and its amounts
         /// entered and made darker, then Save, and a new customer chosen in the customer search.
         /// </summary>
