@@ -308,7 +308,7 @@ namespace Dalmelor.FormulaResults
         {
             get
             {
-                if (!_optionalFormulaColorItemsToOriginalFormulas.ContainsKey(SelectedFormulaColorItem))
+                if (SelectedFormulaColorItem == null || !_optionalFormulaColorItemsToOriginalFormulas.ContainsKey(SelectedFormulaColorItem))
                 {
                     return null;
                 }
