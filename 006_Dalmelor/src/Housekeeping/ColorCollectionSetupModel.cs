@@ -142,7 +142,8 @@ namespace Dalmelor.Housekeeping
             {
                 foreach (IDatabase temp in _installedPaintLineList.Where(cc => cc.Part.Equals(partN)))
                 {
-                    _disabledPaintLineList.Add(temp);
+                    if (!_disabledPaintLineList.Contains(temp))
+                        _disabledPaintLineList.Add(temp);
                 }
             }
         }
