@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
@@ -7,6 +8,7 @@ using Dalmelor.FormulaResults;
 using Dalmelor.LabelPrinter;
 using EvreRo.Printer;
 using MR_PRINTERLib;
+using SoldaTix;
 using Xunit;
 
 namespace Enterprise.Tests.Dalmelor.FormulaJobs
@@ -103,6 +105,30 @@ namespace Enterprise.Tests.Dalmelor.FormulaJobs
 
             Assert.False(_screen.FormulaModel.AddCustomCanSize(tooSmall));
             Assert.DoesNotContain(tooSmall.ToString(), _screen.FormulaModel.GetAvailableCanSizes(true));
+        }
+
+        /// <summary>
+        /// An edit of one formula of the results (the formula editor's UpdateSelectedFormulaColorItem)
+        /// keeps a book formula of the list listed, whatever its delta E, as the first list kept it.
+        /// </summary>
+        [Fact]
+        public void EditingAResultKeepsTheBookFormulaInTheList()
+        {
+            EnterQuartFormula();
+            var book = (IFormulaColorItem)((ICloneable)_screen.FormulaModel.DisplayedFormulaColorItem).Clone();
+            book.GeneratedFormulaType = EGeneratedFormulaType.BookFormula;
+            book.DeltaE = 6;
+            var matched = (IFormulaColorItem)((ICloneable)book).Clone();
+            matched.GeneratedFormulaType = EGeneratedFormulaType.BaseSearchBasedFormulation;
+            matched.DeltaE = 0.5;
+            var results = _screen.FormulaResultsModel;
+            results.OnFormulaResultsUpdated(new List<IFormulaColorItem> { book, matched });
+            Assert.Equal(2, results.GetGeneratedFormulas(true).Count);
+
+            results.SelectGeneratedFormulaItem(results.GetGeneratedFormulas(true).Last());
+            results.UpdateSelectedFormulaColorItem(matched);
+
+            Assert.Equal(new[] { 6, 0.5 }, results.GetGeneratedFormulas(true).Select(formula => formula.DeltaE));
         }
     }
 }
