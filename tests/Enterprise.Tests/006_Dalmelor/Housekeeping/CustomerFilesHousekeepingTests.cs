@@ -297,6 +297,25 @@ namespace Enterprise.Tests.Dalmelor
             Assert.Equal(0, Scalar("master", "SELECT COUNT(*) FROM sys.databases WHERE name = 'TempCustomerDatabase'"));
         }
 
+        /// <summary>
+        /// A ColoRx file (a 960-byte header, then 480-byte records of name, date, phone and five
+        /// colorant lines "colorant ounces") whose formula has a colorant amount that cannot be read:
+        /// the formula is not saved without that colorant.
+        /// </summary>
+        [Fact]
+        public void AColoRxFormulaWithAnUnreadableColorantAmountIsNotSavedWithoutIt()
+        {
+            Directory.CreateDirectory(_exportFolder);
+            var file = Path.Combine(_exportFolder, "colorx.dat");
+            var record = "Ocean Blue".PadRight(21) + "07-Mar-04".PadRight(19) + "12345".PadRight(40) + "KX 2".PadRight(40) + "YE 1/2".PadRight(40);
+            File.WriteAllText(file, new string(' ', 960) + record.PadRight(480));
+
+            var totals = DatabaseUtilities.ConvertColorX(file);
+
+            Assert.Equal(0, totals.GetTotalFormulas());
+            Assert.Equal(0, _dao.GetFormulaCount());
+        }
+
         [Fact]
         public void ExportWritesEveryFormulaAsATabDelimitedLine()
         {
