@@ -66,6 +66,20 @@ namespace Enterprise.Tests.Dalmelor
             Assert.True(_fixture.Wombat.TinterUtility.AreTintersAvailable());
         }
 
+        [Fact]
+        public void ADispenserFolderThatDoesNotExistIsRefusedAndNotSaved()
+        {
+            var tab = DispenserTab();
+            tab.DispenserSettingsCommand.Execute("1");
+            tab.SelectedDispenserPath = _fixture.Folder;
+
+            tab.SelectedDispenserPath = Path.Combine(_fixture.Folder, "missing");
+            tab.DoneCommand.Execute(null);
+
+            Assert.Equal(new[] { "Error: " + Strings.InvalidPath }, _shower.Shown);
+            Assert.Equal(_fixture.Folder, _fixture.Wombat.SettingsWrapper.GetDispenserPathAt(0));
+        }
+
         [Theory]
         [InlineData("169")]
         [InlineData("0")]
