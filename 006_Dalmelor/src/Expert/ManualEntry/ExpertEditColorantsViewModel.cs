@@ -279,13 +279,13 @@ namespace Dalmelor.Expert.ManualEntry
         }
 
         /// <summary>
-        /// Drops digits above four by taking the remainder and truncates fractions, so 12345.7
-        /// becomes 2345 and 9999.9 stays 9999.
+        /// Caps the amount at four digits and truncates fractions, so 12345.7 becomes 9999 and
+        /// 9999.9 stays 9999.
         /// </summary>
         private static int ValidateAmount(float val)
         {
             if (val > 9999)
-                return (int)(val % 10000);
+                return 9999;
             return (int) val;
         }
 
