@@ -226,10 +226,14 @@ namespace Dalmelor.Expert.Measurement
         private bool IsCalibrationRequired()
         {
             _model.ConnectForCalibration();
-            bool isCalibrationRequired = _model.IsCalibrationRequired();
-            _model.DisconnectCalibration();
-
-            return isCalibrationRequired;
+            try
+            {
+                return _model.IsCalibrationRequired();
+            }
+            finally
+            {
+                _model.DisconnectCalibration();
+            }
         }
 
         private void UpdateViewForNoDevice()
