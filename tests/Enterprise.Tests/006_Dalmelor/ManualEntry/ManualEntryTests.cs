@@ -81,6 +81,19 @@ namespace Enterprise.Tests.Dalmelor.FormulaJobs
         }
 
         [Fact]
+        public void AdjustShadeCapsAnAmountThatOutgrowsItsBoxAtItsLargestValue()
+        {
+            _screen.EnterFormula(DalmelorFixture.FormulaBookName, FlatQuartBaseA, ("KX", "9000", "0"));
+            var editor = _screen.FormulaEditorViewModel;
+            editor.PercentageAmount = "50";
+
+            editor.AdjustShade.Execute("Darker");
+            editor.ApplyChangesCommand.Execute(null);
+
+            Assert.Equal(new[] { "KX 9998/0" }, NoviceFormulaScreen.Amounts(_screen.FormulaModel.DisplayedFormulaColorItem));
+        }
+
+        [Fact]
         public void ACustomProductAndBaseTypedByTheUserGoToTheFormula()
         {
             var entry = _screen.ManualEntryViewModel;
