@@ -870,9 +870,9 @@ namespace InstrumentDrivers.Ci6x
         {
             if (!driver.SetOption(setting, option))
             {
-                // The hex code is read from _currentDriver even when another driver is passed in,
-                // as during auto-connect.
-                var error = CreateAndLogException(driver.GetLastErrorString(), GetErrorCodeHex(), "Set Option");
+                // The hex code is read from the driver passed in, which during auto-connect is
+                // not yet _currentDriver.
+                var error = CreateAndLogException(driver.GetLastErrorString(), "0x" + driver.GetLastErrorCode().ToString("X"), "Set Option");
                 throw error;
             }
         }
