@@ -228,11 +228,11 @@ namespace InstrumentDrivers.MimeNex
 
             Console.WriteLine($"Device has {numberStored} stored samples from device");
 
-            // Clamps the range to 1..MaximumNumberOfSamples only; the end is not clamped to
-            // numberStored, so indices past the stored count are still requested from the device.
+            // Clamps the range to 1..numberStored, at most MaximumNumberOfSamples, so indices past
+            // the stored count are not requested from the device.
             // If start ends above end, an empty list is returned.
             startSampleIndex = Math.Max(startSampleIndex, 1);
-            endSampleIndex = Math.Min(endSampleIndex, MaximumNumberOfSamples);
+            endSampleIndex = Math.Min(endSampleIndex, Math.Min(MaximumNumberOfSamples, numberStored));
 
             Console.WriteLine($"Retrieving Samples {startSampleIndex} to {endSampleIndex}");
 
