@@ -572,7 +572,7 @@ namespace InstrumentDrivers.RM425
             // The serial number and version queries below send further commands on the link that
             // is already open.
             return new InstrumentMeasurement(curveData, DateTime.Now, null, 0, labColor,
-                XYZ, InstrumentType.Ci4x00.ToString(), GetSerialNumber(), GetCalPlaqueSerialNumber(),
+                XYZ, InstrumentType.RM425.ToString(), GetSerialNumber(), GetCalPlaqueSerialNumber(),
                 GetBootVersion(), GetFirmwareVersion(), EIllumObs.E2_D65, rgbColor, false, null, null);
         }
 
