@@ -115,6 +115,48 @@ namespace Enterprise.Tests.Formulation
             }
         }
 
+        /// <summary>Records the base each formulation asks for; no base can be formulated.</summary>
+        private class BaseRecordingEngine : IForm32Engine
+        {
+            public readonly List<int> Bases = new List<int>();
+
+            public IForm32Result Formulate(string databasePath, string formulationPath, string colorantFile, int canSelectionIndex, int baseSelectionIndex,
+                int illuminantSelectionIndex, int effectiveShotSize, double[] reflectances)
+            {
+                Bases.Add(baseSelectionIndex);
+                throw new FormulationException("no formula", 2000);
+            }
+
+            public IForm32Result Correct(string databasePath, string formulationPath, string colorantFile, int canSelectionIndex, int baseSelectionIndex,
+                int illuminantSelectionIndex, int effectiveShotSize, double[] mistintReflectances, double[] targetReflectances) => throw new NotSupportedException();
+
+            public IForm32Result CorrectFromFormula(string databasePath, string formulationPath, string colorantFile, int canSelectionIndex, int baseSelectionIndex,
+                int illuminantSelectionIndex, int effectiveShotSize, double[] mistintReflectances, double[] targetReflectances, string[] pigmentNames,
+                double[] pigmentAmounts) => throw new NotSupportedException();
+
+            public void BuildIniFiles(string databasePath, string formulationPath, string colorantFile, int canSelectionIndex, int baseSelectionIndex,
+                int illuminantSelectionIndex, int effectiveShotSize, double[] reflectances, List<int> extraDisabledBases) => throw new NotSupportedException();
+
+            public IForm32Result FormulateOnly(string formulationPath) => throw new NotSupportedException();
+        }
+
+        [Fact]
+        public void FullAutoBaseSelectFormulatesEachAvailableBaseByItsOwnNumber()
+        {
+            using (var database = new PaintDatabase703())
+            {
+                var engine = new BaseRecordingEngine();
+                var formulator = new Formulator703(engine, new WorkFolderSettings { FormulationDirectory = database.WorkFolder },
+                    new PaintDatabaseDao703((IProductNameGenerator)null), new ColorCombinationsSorter(), new CanSizeIniFactory(), EBaseSelectionMethod.Full);
+                var target = new ReflectanceSet(PaintDatabase703.Mix(2, 1.25), null, null, EGeometry.G45Component);
+
+                Assert.Throws<FormulationException>(() => formulator.Formulate(database.Database, target, new List<string> { "INT" }, "Interior",
+                    PaintDatabase703.ColorantFile, Gallon, new BaseSelection(), new IlluminantSelection(), new List<IBase> { new Base("Base 2", "Base 2", 2) }));
+
+                Assert.Equal(new[] { 2 }, engine.Bases);
+            }
+        }
+
         [Theory]
         [InlineData("cannot generate", 2000, "FormulaCannotBeGenerated")]
         [InlineData("cannot fit", 2001, "FormulaCannotBeGeneratedCantFitInCan")]
