@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using ColorLibWrapper;
 using InstrumentDrivers;
+using InstrumentDrivers.Cf57;
 using InstrumentDrivers.Measurement;
 using InstrumentDrivers.Utility;
 using InstrumentDrivers.Virtual;
@@ -12,7 +14,8 @@ using Xunit;
 namespace Enterprise.Tests.InstrumentDrivers
 {
     /// <summary>
-    /// The error paths of a spot driver (VS3100) behind the manager, on a scripted device.
+    /// The error paths of a spot driver (VS3100) behind the manager, and of the CF57 driver, on a
+    /// scripted device.
     /// </summary>
     public class DriverErrorPathTests
     {
@@ -68,6 +71,20 @@ namespace Enterprise.Tests.InstrumentDrivers
             manager.PerformSpotCalibration(ECalibrationType.Gray);
 
             Assert.Equal("Calibration type [Gray] not supported", error.Wait().Message);
+        }
+
+        [Fact]
+        public void GrayCalibrationWhoseReadingFailsIsNotReportedAsSuccessful()
+        {
+            var cf57 = new Cf57Driver(_device, new ColorLib(), new TestInstrumentSettings());
+            _device.MeasureResult = false;
+            var events = new List<string>();
+            cf57.MeasurementError += exception => events.Add("MeasurementError");
+            cf57.CalibrateSuccess += type => events.Add("CalibrateSuccess");
+
+            cf57.PerformSpotCalibration(ECalibrationType.Gray);
+
+            Assert.Equal(new[] { "MeasurementError" }, events);
         }
 
         [Fact]
