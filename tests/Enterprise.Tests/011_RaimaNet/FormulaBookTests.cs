@@ -110,6 +110,22 @@ namespace Enterprise.Tests.RaimaNet
         }
 
         [Fact]
+        public void ReadsAFormulaWithMoreSlotsThanTheBookHasColorants()
+        {
+            var book = CreateBook();
+            using (var formulaBook = new FormulaBookDatabase(book.Path))
+            {
+                Assert.True(formulaBook.OpenDatabase());
+                AddRecord(formulaBook, "Fog", "S-3", "INT", "FLAT", "Base 1", 1, 0, new[] { 1, 0, 0 }, new[] { 0, 8, 0 }, new[] { 0, 4, 0 });
+                formulaBook.CloseDatabase();
+            }
+
+            var fog = new RaimaDao(new Linker(), _installed).GetFormulasForFormulaBookColorAndNumber(book, "Fog", "S-3", false).Single();
+
+            Assert.Equal(new[] { "R", "B", "B" }, fog.PigmentQuantities.Select(p => p.PigmentName));
+        }
+
+        [Fact]
         public void CreatesFormulaBookFromConverterData()
         {
             var path = Path.Combine(_folder.Path, "converted");
