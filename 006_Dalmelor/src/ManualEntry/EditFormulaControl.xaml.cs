@@ -14,12 +14,16 @@ namespace Dalmelor.ManualEntry
 	/// </summary>
 	public partial class EditFormulaControl : UserControl
 	{
+		static EditFormulaControl()
+		{
+			// Registered once, as a class handler for every TextBox in the application, not only
+			// those in this control.
+			EventManager.RegisterClassHandler(typeof(TextBox), GotFocusEvent, new RoutedEventHandler(TextBox_GotFocus));
+		}
+
 		public EditFormulaControl()
 		{
 			InitializeComponent();
-			// Registered as a class handler for every TextBox in the application, not only those
-			// in this control. Each new instance registers it again.
-			EventManager.RegisterClassHandler(typeof(TextBox), GotFocusEvent, new RoutedEventHandler(TextBox_GotFocus));
 		}
 
 		private static void TextBox_GotFocus(object sender, RoutedEventArgs e)
