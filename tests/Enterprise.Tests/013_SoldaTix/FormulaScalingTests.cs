@@ -81,6 +81,16 @@ namespace Enterprise.Tests.SoldaTix
         }
 
         [Fact]
+        public void WithoutAMinorUnitAMajorUnitAboveOneScalesInWholeMajorUnits()
+        {
+            var colorant = Colorant("KX", 4, 32);
+
+            Assert.True(new FormulaScaler(2f, 0f, 0f, 0f).ScaleByVol(64, colorant));
+            Assert.Equal(8.0, colorant.Amount, 6);
+            Assert.Equal(4f, colorant.MajorAmount);
+        }
+
+        [Fact]
         public void ShotSizeIsTheNumberOfSmallestUnitsPerMajorUnit()
         {
             Assert.Equal(96, ShotSizeUtility.CalculateSmallestDispensibleUnit(new Delimiters { MajorUnit = 1f, MinorUnit = 48f, SubMinorUnit = 2f }));
