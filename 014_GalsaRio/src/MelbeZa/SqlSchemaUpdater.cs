@@ -311,7 +311,9 @@ namespace GalsaRio.MelbeZa
                 Log.Info("Database created.");
                 // Simple recovery keeps the transaction log from growing during the bulk inserts
                 // that follow.
-                server.Databases[databaseName].RecoveryModel = RecoveryModel.Simple;
+                var sqlDatabase = server.Databases[databaseName];
+                sqlDatabase.RecoveryModel = RecoveryModel.Simple;
+                sqlDatabase.Alter();
             }
         }
 
@@ -436,7 +438,10 @@ namespace GalsaRio.MelbeZa
                 Log.Info("Database created.");
                 // This assumes the create script registered the database under databaseName.
                 // Otherwise the indexer returns null and the assignment throws.
-                server.Databases[databaseName].RecoveryModel = RecoveryModel.Simple;
+                server.Databases.Refresh();
+                var createdDb = server.Databases[databaseName];
+                createdDb.RecoveryModel = RecoveryModel.Simple;
+                createdDb.Alter();
             }
         }
 
