@@ -163,7 +163,10 @@ namespace GalsaRio.PaintLine
                 Log.Info("Database created.");
 
                 // Sets the simple recovery model on the new database.
-                server.Databases[databaseName].RecoveryModel = RecoveryModel.Simple;
+                server.Databases.Refresh();
+                var createdDb = server.Databases[databaseName];
+                createdDb.RecoveryModel = RecoveryModel.Simple;
+                createdDb.Alter();
                 sqlConnection.Close();
             }
         }
