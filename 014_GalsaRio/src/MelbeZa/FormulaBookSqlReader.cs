@@ -112,7 +112,7 @@ namespace GalsaRio.MelbeZa
                             string colorName = reader.GetString(5);
                             string colorNumber = reader.GetString(6);
                             string popupMessage = reader.GetString(7);
-                            string sOpt1 = reader.GetString(8);
+                            string sOpt1 = reader.IsDBNull(8) ? null : reader.GetString(8);
                             string sOpt2 = reader.IsDBNull(9) ? null : reader.GetString(9);
                             string sOpt3 = reader.IsDBNull(10) ? null : reader.GetString(10);
                             string sOpt4 = reader.IsDBNull(11) ? null : reader.GetString(11);
@@ -253,7 +253,7 @@ namespace GalsaRio.MelbeZa
                     {
                         Guid canSizeId = reader.GetGuid(0);
                         string cansize = reader.GetString(1);
-                        string shortCanSize = reader.GetString(2);
+                        string shortCanSize = reader.IsDBNull(2) ? "" : reader.GetString(2);
                         double volume = reader.GetDouble(3);
                         int sortOrder = reader.GetInt32(4);
                         canIdToCanSizeList.Add(canSizeId, new CanSize(cansize, shortCanSize, (float)volume, sortOrder));
