@@ -119,6 +119,22 @@ namespace Enterprise.Tests.GalsaRio
             Assert.Equal("oz", dao.GetDelimiters(database).MajorTitle);
         }
 
+        /// <summary>
+        /// A base-only formula (no colorant rows) of a schema 1 book is found with its base and the
+        /// can sizes it allows.
+        /// </summary>
+        [Fact]
+        public void Schema1BaseOnlyFormulaIsFoundWithItsBaseAndCanSizes()
+        {
+            var database = WriteSchema1Book();
+            TestDatabases.Execute(database.GetSqlServerConnectionString(TestDatabases.Application),
+                "DELETE FROM COLORANTQUANTITIES WHERE FormulaId IN (SELECT FORMULAS.FormulaId FROM FORMULAS INNER JOIN COLORS ON FORMULAS.ColorId = COLORS.ColorId WHERE COLORS.ColorName = 'Sand')");
+
+            var formula = TestDatabases.CreateDaoFactory(EFormulaBookSchema.Schema1).CreateFormulaBookDao().GetFormulaFor(_part, "Sand", "SA-2", "Flat", "Gallon");
+
+            Assert.Equal(("Base A", (short)3, 0), (formula.BaseName, formula.MisFlags, formula.PigmentQuantities.Count));
+        }
+
         [Fact]
         public void Schema2BookAnswersTheLookupFacade()
         {
