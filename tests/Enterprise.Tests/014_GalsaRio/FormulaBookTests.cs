@@ -185,6 +185,23 @@ namespace Enterprise.Tests.GalsaRio
                 TestDatabases.CreateDaoFactory(EFormulaBookSchema.Schema2).CreateFormulaBookDao().GetColorsItemsForFormulaBook(database, "").Select(c => c.Name));
         }
 
+        /// <summary>A schema 1 formula without allowed can size rows does not stop the conversion.</summary>
+        [Fact]
+        public void Schema1BookWithAFormulaWithoutAllowedCanSizesIsConverted()
+        {
+            var database = WriteSchema1Book();
+            TestDatabases.Execute(database.GetSqlServerConnectionString(TestDatabases.Application),
+                "DELETE FROM ALLOWEDCANSIZES WHERE FormulaId IN (SELECT FORMULAS.FormulaId FROM FORMULAS INNER JOIN COLORS ON FORMULAS.ColorId = COLORS.ColorId WHERE COLORS.ColorName = 'Sand')");
+            var updater = new SqlSchemaUpdater(new FormulaBookProductNamesIOFactory(EFormulaBookSchema.Schema2, TestDatabases.Application),
+                TestDatabases.CreateDaoFactory(EFormulaBookSchema.Schema2), new ProductNameFactory(new ProductNameGenerator(EFormulaBookSchema.Schema2, TestDatabases.Application)));
+
+            Assert.True(updater.UpdateSqlDatabase(database, TestDatabases.Application));
+
+            database.Attach(TestDatabases.Application);
+            Assert.Equal(new[] { "Ocean Blue", "Sand" },
+                TestDatabases.CreateDaoFactory(EFormulaBookSchema.Schema2).CreateFormulaBookDao().GetColorsItemsForFormulaBook(database, "").Select(c => c.Name));
+        }
+
         [Fact]
         public void UnknownColorHasNoFormulas()
         {
