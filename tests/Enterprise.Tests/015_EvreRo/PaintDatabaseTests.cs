@@ -55,6 +55,14 @@ namespace Enterprise.Tests.EvreRo
         }
 
         [Fact]
+        public void NotApplicableBasesAreNumberedFromTheSectionsFirstBase()
+        {
+            Create703();
+            Assert.Equal(new List<int> { 2 }, BaseTblParser.LoadNABaseNumbers(_folder.Path, "A.XC", 1));
+            Assert.Equal(new List<int> { 1 }, BaseTblParser.LoadNABaseNumbers(_folder.Path, "B.XC", 0));
+        }
+
+        [Fact]
         public void MissingOptionsFileOrFolderFailsToLoad()
         {
             _folder.Write("NAME.DAT", LongNameDat);
