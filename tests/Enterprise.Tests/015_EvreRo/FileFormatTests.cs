@@ -60,6 +60,24 @@ namespace Enterprise.Tests.EvreRo
         }
 
         [Fact]
+        public void CrfFractionalSubMinorAmountBecomesSubSubMinorUnits()
+        {
+            var file = _folder.Write("book.crf", CrfLine("Sky", "S-1", "INT", "0", "Base 1", "R,1,0,0.5,0") + "\n");
+            var data = new MelbezaDatabaseConverterData
+            {
+                CanNameVolumeList = new SmartObservableCollection<CanNameVolume> { new CanNameVolume("Quart", 32), new CanNameVolume("Gallon", 128) },
+                MinorUnit = 48, SubMinorUnit = 2, SubSubMinorUnit = 4,
+                ColorantList = new List<string>(), CustomMessages = new List<string>(), MelbezaDatabaseColors = new List<MelbezaDatabaseConverterDataItem>()
+            };
+            int discarded;
+
+            new CrfReader().ReadAllRecords(new BackgroundWorker { WorkerReportsProgress = true }, file, data, false, new RecordingLogger(), null, false, false, out discarded);
+
+            var red = data.MelbezaDatabaseColors.Single().FormulaColorItem.PigmentQuantityList.Single();
+            Assert.Equal(new[] { 1f, 0f, 0f, 2f }, new[] { red.MajorAmount, red.MinorAmount, red.SubMinorAmount, red.SubSubMinorAmount });
+        }
+
+        [Fact]
         public void ReadsMifAndWritesItBack()
         {
             var values = string.Join(" ", Enumerable.Range(0, 31).Select(i => (0.1 + i * 0.02).ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)));
