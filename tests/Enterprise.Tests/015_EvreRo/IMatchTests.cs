@@ -51,6 +51,14 @@ namespace Enterprise.Tests.EvreRo
         }
 
         [Fact]
+        public void LastColorantOfAFileWithoutATrailingLineIsKept()
+        {
+            var ifs = Ifs.Replace("UniqueID=rd01\n[NWSettings]\n", "UniqueID=rd01");
+            var parsed = new IFSParser().ParseIFSFiles(new[] { new Cxf3FormulationInfo("flat.ifs", ifs, "Ci64") }).Single();
+            Assert.Equal(new[] { "BA01", "RD01" }, parsed.GetColorants().Select(c => c.Id));
+        }
+
+        [Fact]
         public void UnknownColorantsAndMissingDataAreReported()
         {
             var file = _folder.Write("flat.ifs", Ifs.Replace("SortedResinIDs=1", "SortedResinIDs=7"));
