@@ -275,7 +275,7 @@ namespace Enterprise.Tests.VALNEVIK_AutoDBUpdater
         }
 
         /// <summary>
-        /// Issue 22, job 1: a start with nothing installed installs the paint, formula book, fandeck
+        /// A start with nothing installed installs the paint, formula book, fandeck
         /// and paint line on offer and lists them in CD.DAT; the next start, a run of its own, offers
         /// none of them again, and a start with /repair offers them all again.
         /// </summary>

@@ -20,7 +20,7 @@ using EGeometry = ColorLibWrapper.ColorSpace.EGeometry;
 namespace Enterprise.Tests.SqlUpdate
 {
     /// <summary>
-    /// SqlUpdate's modes that read the installed formula books (issue 21 job 4, issue 22 job 3),
+    /// SqlUpdate's modes that read the installed formula books,
     /// each started as its README command in a process of its own, on a formula book that an
     /// earlier run installed: a Raima book made by the program's creator
     /// (TestDatabases.CreateRaimaFormulaBook) in its folder under MTCHRITE and listed in CD.DAT.

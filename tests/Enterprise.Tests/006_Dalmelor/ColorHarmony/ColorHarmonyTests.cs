@@ -25,7 +25,7 @@ using HarmonyMath = ColorLibWrapper.ColorHarmonyMath.ColorHarmony;
 namespace Enterprise.Tests.Dalmelor.FormulaJobs
 {
     /// <summary>
-    /// Colour harmony (issue 16, job 6) against the fixture's fandeck, on the models that
+    /// Colour harmony against the fixture's fandeck, on the models that
     /// ApplicationLoader builds for the novice screen (InitializeNoviceColorHarmonyMVVM) and for
     /// ColorHarmonyLauncher and ColorHarmonyLauncherWithGetSource. The novice screen's view model and
     /// the harmony view model's Reload and harmonize worker go through

@@ -16,7 +16,7 @@ using DalmelorSettings = Dalmelor.Properties.Settings;
 namespace Enterprise.Tests.Dalmelor.FormulaJobs
 {
     /// <summary>
-    /// Formula correction (issue 16, job 5) on the novice correction screen's models as
+    /// Formula correction on the novice correction screen's models as
     /// ApplicationLoader.InitializeFormulaCorrectionMVVM joins them: the screen's measurement model
     /// on the Virtual instrument, its correction model and the shared formula screen, with the
     /// fixture's installed 903 paint line (<see cref="CorrectionPaintLine"/>) enabled, whose

@@ -18,7 +18,7 @@ using Xunit;
 namespace Enterprise.Tests.Dalmelor.FormulaJobs
 {
     /// <summary>
-    /// Dispense (issue 16, job 10): the formula screen's Tint (DispenseViewModel on the formula
+    /// Dispense: the formula screen's Tint (DispenseViewModel on the formula
     /// screen's FormulaModel, as ApplicationLoader wires it) for a formula entered on the manual
     /// entry screen (a quart of the fixture's book: KX 2 oz 24 shots, YE 1 oz), to the tinter
     /// stand-in's simulated tinter (brand Simulator, which writes each job to the dispenser's file)

@@ -96,7 +96,7 @@ namespace Enterprise.Tests.Dalmelor.Expert
         }
 
         /// <summary>
-        /// Issue 22, job 2: with the installed 703 paint database enabled and colours only
+        /// With the installed 703 paint database enabled and colours only
         /// formulated, Go with a measurement (a flat 50 % grey) offers the paint database's product for
         /// the measured colour, and the result picked is formulated from the measurement by the
         /// Form32 engine (its stand-in) with the paint database's colorants.

@@ -14,7 +14,7 @@ using Xunit;
 namespace Enterprise.Tests.Dalmelor.FormulaJobs
 {
     /// <summary>
-    /// Formula display (issue 16, job 9): the formula screen's view, save, custom can size and printed
+    /// Formula display: the formula screen's view, save, custom can size and printed
     /// label, for a formula entered on the manual entry screen (a quart of the fixture's formula
     /// book: KX 2 oz 24 shots, YE 1 oz). The formula screen's view model follows the formula through
     /// ViewModelBase.RunOnDispatcherThread (Dispatcher.Invoke(Action), which Mono lacks), so here it

@@ -8,7 +8,7 @@ using Xunit;
 namespace Enterprise.Tests.Dalmelor.FormulaJobs
 {
     /// <summary>
-    /// Manual entry (issue 16, job 4): a formula entered by colorant amounts on the fixture's formula
+    /// Manual entry: a formula entered by colorant amounts on the fixture's formula
     /// book, edited in the formula editor and saved to a customer file.
     /// </summary>
     [Collection(DalmelorCollection.Name)]

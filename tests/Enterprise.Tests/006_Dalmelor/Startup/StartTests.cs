@@ -32,7 +32,7 @@ namespace Enterprise.Tests.Dalmelor
                 wombat.ColorCollectionFactory.GetAllColorCollectionsUnfilteredUnSorted().Select(c => (c.Part, c.CollectionName)));
             Assert.Equal(DalmelorFixture.Colors.Select(c => c.Name),
                 wombat.GalsaRio.GetColorsItemsForColorCollection(_fixture.FormulaBook, "").Select(c => c.Name));
-            // Issue 22, job 2: the installed databases are those CD.DAT lists, each kind in its list;
+            // The installed databases are those CD.DAT lists, each kind in its list;
             // the fandeck, a Raima one written by an earlier run, was converted by the start.
             var installed = wombat.InstalledDatabasesDao;
             Assert.Equal(new[] { _fixture.PaintLine.Part }, installed.GetPaintLineDatabases().Select(d => d.Part));
@@ -44,7 +44,7 @@ namespace Enterprise.Tests.Dalmelor
         }
 
         /// <summary>
-        /// Issue 21, job 2: at a later start, an installed formula book that is not yet on schema 2
+        /// At a later start, an installed formula book that is not yet on schema 2
         /// (a Raima book, no SQL database) is converted by the start's schema check
         /// (VerifyVersion2Schema → SqlSchemaUpdater.UpdateSqlDatabase), and the program finds its
         /// colours in the new database; the fixture's book, on schema 2 already, stays attached.
