@@ -33,7 +33,7 @@ namespace Dalmelor.Expert
 
         private static bool IsBaseValid(IColorCollectionItem item, string selectedBase)
         {
-            if (item.ColorCollectionDatabaseType == EDatabaseType.FormulaBook) // Base not applicable when searching formulabooks.  TFS 13329
+            if (item.ColorCollectionDatabaseType == EDatabaseType.FormulaBook) // Base not applicable when searching formulabooks.
             {
                 return true;
             }

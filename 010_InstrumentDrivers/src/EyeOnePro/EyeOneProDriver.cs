@@ -177,7 +177,7 @@ namespace InstrumentDrivers.EyeOnePro
             //We do not need to recreate the connection if we already have one.
             //However, if we have no connection, and the device has not been initialized
             //(no power based on dipswitch settings)  
-            //we'll return BUSY for each and every call to this function.  issue 625
+            //we'll return BUSY for each and every call to this function.
             if (_eyeOneProWrapper.IsOpen) 
             {
                 return;

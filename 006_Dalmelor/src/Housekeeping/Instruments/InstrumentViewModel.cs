@@ -123,7 +123,7 @@ namespace Dalmelor.Housekeeping.Instruments
             }
             set
             {
-                //This is due to the bug 85947.  We never want to update the CurrentlySelectedInstrument from the UI while a connection is attempting to be established
+                //We never want to update the CurrentlySelectedInstrument from the UI while a connection is attempting to be established
                 if (_isAutoConnectionInProgress)
                     return;
 
@@ -163,7 +163,7 @@ namespace Dalmelor.Housekeeping.Instruments
             } 
             set 
             { 
-                //This is due to the bug 85947.  We never want to update the CurrentlySelectedInstrument from the UI while a connection is attempting to be established
+                //We never want to update the CurrentlySelectedInstrument from the UI while a connection is attempting to be established
                 if (_isAutoConnectionInProgress)
                     return;
 
@@ -256,7 +256,7 @@ namespace Dalmelor.Housekeeping.Instruments
         /// is about to be connected. A completion handler clears it only when the other worker is
         /// not still running.
         /// </summary>
-        bool _isAutoConnectionInProgress = false;    //Bug85947
+        bool _isAutoConnectionInProgress = false;
 
         /// <summary>
         /// This starts a background connect for one side. The property-changed call lets the combo
@@ -876,7 +876,7 @@ namespace Dalmelor.Housekeeping.Instruments
         {
             // The guard is cleared first, unless the portable worker is still running, so that the
             // user can change the selection again whatever the outcome.
-            _isAutoConnectionInProgress = _portableConnectionWorker.IsBusy; //Bug85947
+            _isAutoConnectionInProgress = _portableConnectionWorker.IsBusy;
 
             if (e.Error != null)
             {
@@ -903,7 +903,7 @@ namespace Dalmelor.Housekeeping.Instruments
 
         private void OnPortableConnectionCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            _isAutoConnectionInProgress = _connectionWorker.IsBusy; //Bug85947
+            _isAutoConnectionInProgress = _connectionWorker.IsBusy;
 
             if (e.Error != null)
             {
