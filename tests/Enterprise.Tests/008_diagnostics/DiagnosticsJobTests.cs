@@ -19,7 +19,7 @@ namespace Enterprise.Tests.Diagnostics
     public class DiagnosticsJobTests
     {
         [Fact]
-        public void Job1_OpenTool_ListsBuiltInAndDeviceTests()
+        public void OpenTool_ListsBuiltInAndDeviceTests()
         {
             using (new SimulatedInstrument())
             {
@@ -35,7 +35,7 @@ namespace Enterprise.Tests.Diagnostics
         }
 
         [Fact]
-        public void Job2_Language_ListedFromSatelliteFoldersAndUsedForTheDeviceTexts()
+        public void Language_ListedFromSatelliteFoldersAndUsedForTheDeviceTexts()
         {
             using (var form = new DiagsFrm())
             {
@@ -56,7 +56,7 @@ namespace Enterprise.Tests.Diagnostics
         }
 
         [Fact]
-        public void Job3_AddTestsFromDastFile_PutsThemOnTheDevice()
+        public void AddTestsFromDastFile_PutsThemOnTheDevice()
         {
             using (var device = new SimulatedInstrument())
             {
@@ -84,7 +84,7 @@ namespace Enterprise.Tests.Diagnostics
         }
 
         [Fact]
-        public void Job4_RunSelectedTestsStepByStep_SavesJsonReports()
+        public void RunSelectedTestsStepByStep_SavesJsonReports()
         {
             using (new SimulatedInstrument())
             {
@@ -137,7 +137,7 @@ namespace Enterprise.Tests.Diagnostics
         }
 
         [Fact]
-        public void Job5_UploadReport_TheUploadServiceHoldsIt()
+        public void UploadReport_TheUploadServiceHoldsIt()
         {
             using (var services = new DiagnosticsWebServices())
             {
@@ -157,7 +157,7 @@ namespace Enterprise.Tests.Diagnostics
         /// placeholders that SimpleAES cannot decrypt, so the method itself stops before the service).
         /// </summary>
         [Fact]
-        public void Job6_NewTests_DownloadedFromTheTestServiceAndPushedToTheDevice()
+        public void NewTests_DownloadedFromTheTestServiceAndPushedToTheDevice()
         {
             using (var services = new DiagnosticsWebServices())
             using (var device = new SimulatedInstrument())
