@@ -362,7 +362,7 @@ namespace ActivationLauncher
 
         private void ShowError(string errorMessage)
         {
-            _dispatcher.Invoke((Action)delegate
+            _dispatcher.Invoke(delegate
             {
                 _shower.ShowError(errorMessage);
             });

@@ -511,9 +511,9 @@ namespace CustomerFiles
                     try
                     {
                         var color = ColorTranslator.FromHtml(colorInfoNode.InnerText);
-                        colorRow.R = (short)color.R;
-                        colorRow.G = (short)color.G;
-                        colorRow.B = (short)color.B;
+                        colorRow.R = color.R;
+                        colorRow.G = color.G;
+                        colorRow.B = color.B;
                     }
                     catch (Exception)
                     {
@@ -832,9 +832,9 @@ namespace CustomerFiles
                             try
                             {
                                 var color = ColorTranslator.FromHtml(colorInfoNode.InnerText);
-                                pigRows[intPigment].R = (short)color.R;
-                                pigRows[intPigment].G = (short)color.G;
-                                pigRows[intPigment].B = (short)color.B;
+                                pigRows[intPigment].R = color.R;
+                                pigRows[intPigment].G = color.G;
+                                pigRows[intPigment].B = color.B;
                             }
                             catch (Exception)
                             {

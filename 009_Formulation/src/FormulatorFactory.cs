@@ -101,7 +101,7 @@ namespace Formulation
         {
             return _oldFormulator ?? (_oldFormulator = new Formulator(_daoFactory.CreatePaintDatabaseDao(),
                                                                       _daoFactory.CreatePaintDatabaseDao803(),
-                                                                      (IBaseSelectionMethod)_formulationSettings903));
+                                                                      _formulationSettings903));
         }
     }
 }

@@ -827,7 +827,7 @@ namespace Dalmelor.Expert
             var paintLineDb = GetColorCollectionDatabase(item.ColorCollectionPartNumber);
             // The paint line DAO is read through its fandeck interface. This cast throws if the
             // DAO does not implement IFandeckDao.
-            var colorItem = ((IFandeckDao)_paintLineDao).GetColorItem(paintLineDb, item.Name, item.Number);
+            var colorItem = _paintLineDao.GetColorItem(paintLineDb, item.Name, item.Number);
 
             if (colorItem != null)
             {

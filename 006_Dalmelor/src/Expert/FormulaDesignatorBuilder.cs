@@ -493,7 +493,7 @@ namespace Dalmelor.Expert
             // implement that interface or the cast throws. A paint line that is enabled in
             // settings is read natively, with no base filter. A disabled one is only used as a
             // colour source for other paint lines.
-            if (((IPaintLines) _settingsWrapper).EnabledPaintLines.Cast<string>().Contains(ccItem.Part))
+            if (_settingsWrapper.EnabledPaintLines.Cast<string>().Contains(ccItem.Part))
             {
                 return _galsaRio.LookupFormulaDesignatorsForPaintLine(ccItem.Database, ccItem.CollectionName, ccItem.Database, searchFilter,
                                                                        selections.ProductLineSearchFilter, selections.CanSizeSearchFilter, null,

@@ -132,7 +132,7 @@ namespace Dalmelor.FormulaResults
             {
                 // Each pigment is cloned so that later changes to modifiedColorItem do not leak
                 // into the selection.
-                SelectedFormulaColorItem.PigmentQuantityList.Add((IPigmentQuantity)((ICloneable)pq).Clone());
+                SelectedFormulaColorItem.PigmentQuantityList.Add((IPigmentQuantity)pq.Clone());
             }
 
             SelectedFormulaColorItem.CanSize = modifiedColorItem.CanSize;
@@ -180,7 +180,7 @@ namespace Dalmelor.FormulaResults
             string colorantDataFileToUse = SelectedFormulaColorItem.FormulaFormulationInfo.ColorantFile;
             ICanSize selectedCanSize = SelectedFormulaColorItem.FormulaFormulationInfo.CanSize;
 
-            BaseSelection baseToUse = _baseSelectionFactory.CreateBaseSelection((IBase)SelectedFormulaColorItem.FormulaFormulationInfo.Base);
+            BaseSelection baseToUse = _baseSelectionFactory.CreateBaseSelection(SelectedFormulaColorItem.FormulaFormulationInfo.Base);
             IlluminantSelection illuminantToUse = _illuminantSelectionFactory.CreateIlluminantSelection(SelectedFormulaColorItem.FormulaFormulationInfo.Illuminant);
 
             // The current pigment quantities are the starting point the correction works from.
@@ -513,7 +513,7 @@ namespace Dalmelor.FormulaResults
             // copy that the selection and edits go through, so changes never reach the caller's
             // object or the stored original.
             var clonedOriginalFormulaColorItem = (IFormulaColorItem) optionalFormula.Clone();
-            var clonedFormulaColorItem = (IFormulaColorItem) ((ICloneable) clonedOriginalFormulaColorItem).Clone();
+            var clonedFormulaColorItem = (IFormulaColorItem)clonedOriginalFormulaColorItem.Clone();
 
             _optionalFormulaColorItems.Add(clonedFormulaColorItem);
             _originalOptionalFormulaColorItems.Add(clonedOriginalFormulaColorItem);
@@ -561,8 +561,8 @@ namespace Dalmelor.FormulaResults
                 // The same double-clone scheme is used as for the optional formula: the original
                 // is kept unmodified for comparison, and the second copy is the one that gets
                 // edited.
-                var clonedOriginalFormulaColorItem = (IFormulaColorItem)((ICloneable)availableFormula).Clone();
-                var clonedFormulaColorItem = (IFormulaColorItem)((ICloneable)clonedOriginalFormulaColorItem).Clone();
+                var clonedOriginalFormulaColorItem = (IFormulaColorItem)availableFormula.Clone();
+                var clonedFormulaColorItem = (IFormulaColorItem)clonedOriginalFormulaColorItem.Clone();
 
                 _formulaColorItems.Add(clonedFormulaColorItem);
                 _originalFormulaColorItems.Add(clonedOriginalFormulaColorItem);
@@ -619,7 +619,7 @@ namespace Dalmelor.FormulaResults
                 PopupMessage = popupMessage,
 
                 //Use the original color item's settings for everything but the formula
-                ColorCollectionItem = (IColorCollectionItem)((ICloneable)originalFormulaColorItem.ColorCollectionItem).Clone(),
+                ColorCollectionItem = (IColorCollectionItem)originalFormulaColorItem.ColorCollectionItem.Clone(),
 
                 FormulaFormulationInfo = formulationInfo,
 

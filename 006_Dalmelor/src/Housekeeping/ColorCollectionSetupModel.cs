@@ -123,7 +123,7 @@ namespace Dalmelor.Housekeeping
             // EnabledPaintLines lives on IPaintLines, so the settings wrapper must implement it or
             // the cast throws InvalidCastException. Paint lines match on part only, and every
             // installed line with that part is added.
-            foreach (var partN in ((IPaintLines)_settingsWrapper).EnabledPaintLines)
+            foreach (var partN in _settingsWrapper.EnabledPaintLines)
             {
                 foreach (IDatabase temp in _installedPaintLineList.Where(cc => cc.Part.Equals(partN)))
                 {
@@ -293,7 +293,7 @@ namespace Dalmelor.Housekeeping
         /// </summary>
         void SavePaintLineProperties(IEnumerable<ColorCollectionListItem> values)
         {
-            var stringCollection = ((IPaintLines)_settingsWrapper).EnabledPaintLines;
+            var stringCollection = _settingsWrapper.EnabledPaintLines;
             stringCollection.Clear();
             foreach (ColorCollectionListItem item in values)
             {

@@ -316,7 +316,7 @@ namespace Dalmelor.PaletteSearch
         private List<ColorCollectionListItem> FilterResultsForEnabledPaintLines(IEnumerable<ColorCollectionListItem> unfilteredCollections)
         {
             var filteredCollections = new List<ColorCollectionListItem>();
-            var enabledPaintLines = ((IPaintLines)_settingsWrapper).EnabledPaintLines.Cast<string>().ToList();
+            var enabledPaintLines = _settingsWrapper.EnabledPaintLines.Cast<string>().ToList();
             foreach (var collection in unfilteredCollections)
             {
                 if (enabledPaintLines.Any(s => s.Equals(collection.Part)))

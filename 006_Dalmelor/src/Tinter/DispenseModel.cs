@@ -101,7 +101,7 @@ namespace Dalmelor.Tinter
         /// </summary>
         public string GetDispenserBrandAt(int tinterIndex)
         {
-            return ((IPrinterSettings)_settingsWrapper).GetDispenserBrandAt(tinterIndex);
+            return _settingsWrapper.GetDispenserBrandAt(tinterIndex);
         }
 
         public string GetDispenserNameAt(int tinterIndex)

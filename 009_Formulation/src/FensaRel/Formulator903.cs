@@ -621,7 +621,7 @@ namespace Formulation.FensaRel
 
         public IDelimiters GetDelimitersForPaintDatabase(IDatabase paintDatabase)
         {
-            return ((IDaoCommon)_paintDatabaseDao).GetDelimiters(paintDatabase);
+            return _paintDatabaseDao.GetDelimiters(paintDatabase);
         }
 
         /// <summary>

@@ -176,8 +176,8 @@ namespace Formulation.Formulation703
                 var pQuantity = new PigmentQuantity
                 {
                     PigmentName = piggy.Name,
-                    MajorAmount = (float)piggy.Ounces,
-                    MinorAmount = (float)piggy.Shots,
+                    MajorAmount = piggy.Ounces,
+                    MinorAmount = piggy.Shots,
                     Delimiters = delimiters,
                     CorrectionFactor = piggy.CorrectionFactor
                 };

@@ -547,7 +547,7 @@ namespace InstrumentDrivers.EyeOne
             int wavelength = 400;
             // Skips the readings below 400 nm: the start index is (400 - StartingWavelength) / 10,
             // one slot per 10 nm band.
-            int reflectanceIndex = (int)((wavelength - EyeOneWrapper.StartingWavelength) / 10);
+            int reflectanceIndex = (wavelength - EyeOneWrapper.StartingWavelength) / 10;
             var spectralValues = new List<ISpectralValue>();
             // The 31 values cover 400 to 700 nm in 10 nm steps, so SpectrumSize must be at least
             // the start index plus 31.

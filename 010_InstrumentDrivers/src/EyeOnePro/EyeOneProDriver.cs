@@ -588,7 +588,7 @@ namespace InstrumentDrivers.EyeOnePro
             var wavelength = 400;
             // The start index is (400 - 380) / 10 = 2, so indices 2 through 32 give 400 to 700 nm
             // and the last three values are dropped.
-            var reflectanceIndex = (int)((wavelength - EyeOneProConstants.StartingWaveLength) / 10);
+            var reflectanceIndex = (wavelength - EyeOneProConstants.StartingWaveLength) / 10;
             var spectralValues = new List<ISpectralValue>();
             for (var wavelengthCounter = reflectanceIndex; wavelengthCounter < 31 + reflectanceIndex; ++wavelengthCounter)
             {

@@ -45,7 +45,7 @@ namespace InstrumentDrivers.RM61
 
         internal RM61Driver(IInstrumentDriverSettings settings) :
             this(new RM61XDS4Driver(),
-                 new ColorLib() as IColorLib,
+                 new ColorLib(),
                  new ThreadSleep(), settings)
         {
         }

@@ -934,9 +934,9 @@ namespace InstrumentDrivers.VS3100
 
             // The three values go out as decimal text. For example, 164, 164 and 20 give
             // "CaptureImage 164 164 20".
-            Int32 x = (Int32) _livePreviewX;
-            Int32 y = (Int32)_livePreviewY;
-            Int32 apertureDiameter = (Int32)_virtualApertureDiameter;
+            Int32 x = _livePreviewX;
+            Int32 y = _livePreviewY;
+            Int32 apertureDiameter = _virtualApertureDiameter;
 
             //
             // Convert to buffer.

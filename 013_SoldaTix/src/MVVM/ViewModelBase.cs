@@ -305,21 +305,21 @@ namespace SoldaTix.MVVM
         protected String PopupFolderDialog(String defaultDirectory = "")
         {
             var result = "";
-            _dispatcher.Invoke(new Action(() => result = ((IFileBrowserShower)MessageShower).PopupFolderDialog(defaultDirectory)));
+            _dispatcher.Invoke(new Action(() => result = MessageShower.PopupFolderDialog(defaultDirectory)));
             return result;
         }
 
         protected String PopupOpenFileDialog(String title, String defaultExtension, String filter, String defaultDirectory = "")
         {
             var result = "";
-            _dispatcher.Invoke(new Action(() => result = ((IFileBrowserShower)MessageShower).PopupOpenFileDialog(title, defaultExtension, filter, defaultDirectory)));
+            _dispatcher.Invoke(new Action(() => result = MessageShower.PopupOpenFileDialog(title, defaultExtension, filter, defaultDirectory)));
             return result;
         }
 
         protected String PopupSaveFileDialog(String title, String defaultExtension, String filter, String defaultDirectory = "")
         {
             var result = "";
-            _dispatcher.Invoke(new Action(() => result = ((IFileBrowserShower)MessageShower).PopupSaveFileDialog(title, defaultExtension, filter, defaultDirectory)));
+            _dispatcher.Invoke(new Action(() => result = MessageShower.PopupSaveFileDialog(title, defaultExtension, filter, defaultDirectory)));
             return result;
         }
 

@@ -108,7 +108,7 @@ namespace SoldaTix.Paint
 
         public string GetColorantFileFor(IList<string> selections)
         {
-            return GetColorantFileForCategorySelections((IEnumerable<string>)selections);
+            return GetColorantFileForCategorySelections(selections);
         }
 
         /// <summary>
@@ -117,7 +117,7 @@ namespace SoldaTix.Paint
         /// </summary>
         public string GetColorantFileFor(IList<string> selections, ICanSize canSize)
         {
-            var colorantFile = GetColorantFileForCategorySelections((IEnumerable<string>)selections);
+            var colorantFile = GetColorantFileForCategorySelections(selections);
             if (colorantFile != null && _colorantFileToCanSizes.ContainsKey(colorantFile) && _colorantFileToCanSizes[colorantFile].Any(size => size.Volume == canSize.Volume))
             {
                 return colorantFile;
@@ -131,7 +131,7 @@ namespace SoldaTix.Paint
         /// </summary>
         public string GetColorantFileFor(IList<string> selections, IBase canBase)
         {
-            var colorantFile =  GetColorantFileForCategorySelections((IEnumerable<string>)selections);
+            var colorantFile =  GetColorantFileForCategorySelections(selections);
             foreach (var canSize in GetAllCanSizes())
             {
                 var colorantCan = new CanSizeXC(colorantFile, canSize.Volume);
@@ -145,7 +145,7 @@ namespace SoldaTix.Paint
 
         public string GetColorantFileFor(IList<string> selections, ICanSize canSize, IBase canBase)
         {
-            var colorantFile = GetColorantFileForCategorySelections((IEnumerable<string>)selections);
+            var colorantFile = GetColorantFileForCategorySelections(selections);
             var colorantCan = new CanSizeXC(colorantFile, canSize.Volume);
             if (_colorantCanSizeToBases.ContainsKey(colorantCan) && _colorantCanSizeToBases[colorantCan].Contains(canBase))
             {
@@ -232,7 +232,7 @@ namespace SoldaTix.Paint
                 return new List<ICanSize>();
             }
 
-            var colorantFile = GetColorantFileForCategorySelections((IEnumerable<string>)selections);
+            var colorantFile = GetColorantFileForCategorySelections(selections);
             var allCans = new List<ICanSize>();
             // An unmatched selection falls back to every can size, already sorted by volume. Null
             // or empty selections go to the early return above instead.
@@ -308,7 +308,7 @@ namespace SoldaTix.Paint
 
         public List<IBase> GetBasesFor(IList<string> selections, ICanSize canSize)
         {
-            var colorantFile = GetColorantFileForCategorySelections((IEnumerable<string>)selections);
+            var colorantFile = GetColorantFileForCategorySelections(selections);
             var allBases = new List<IBase>();
             // With no matching colorant file, this gathers the bases for this volume across all
             // colorant files.

@@ -51,7 +51,7 @@ namespace SoldaTix.Utility
                 var childOfType = FindVisualChild<CheckBox>(dataGridCell);
                 if (childOfType != null)
                 {
-                    var checkBox = (CheckBox)childOfType;
+                    var checkBox = childOfType;
                     checkBox.Focus();
                     // Negating a bool? leaves null as null, so an indeterminate box stays
                     // indeterminate.

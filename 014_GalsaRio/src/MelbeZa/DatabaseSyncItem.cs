@@ -190,7 +190,7 @@ namespace GalsaRio.MelbeZa
             databaseWriter.AddCansizes(canSizes.Cans, canSizes.DefaultCanSizeIndex);
             // The cast fails at run time if the product names object does not also implement
             // IProductNamesCollector.
-            databaseWriter.AddFormulas(melbezaDatabaseConverterData,  (IProductNamesCollector)productOptions, _databaseToAdd);
+            databaseWriter.AddFormulas(melbezaDatabaseConverterData, productOptions, _databaseToAdd);
             databaseWriter.AddDelimitersToDatabase(melbezaDatabaseConverterData.DelimiterSettings);
             databaseWriter.AddUPCs(melbezaDatabaseConverterData);
         }

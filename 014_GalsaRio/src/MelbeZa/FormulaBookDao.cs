@@ -1348,7 +1348,7 @@ namespace GalsaRio.MelbeZa
                         // and a zero bitmask, so callers always get a non-null result.
                         if (!rdr.Read())
                         {
-                            return new Formula(productLine, new float[0], (short) 0, new List<IPigmentQuantity>(),
+                            return new Formula(productLine, new float[0], 0, new List<IPigmentQuantity>(),
                                 GetCanSizeForId(database, nativeCanSizeId), "", delimiters,
                                 GetMessageIdFor(database, colorName, colorNumber, productLine), new List<string>());
                         }

@@ -222,7 +222,7 @@ namespace GalsaRio.MelbeZa
                                     // reported only every 7th record to limit event traffic. An
                                     // empty list never reaches this point, so no division by zero
                                     // occurs.
-                                    var progressPercent = (((float)formulasAdded / (float)totalItemsToAdd) * 50) + 50;
+                                    var progressPercent = ((formulasAdded / (float)totalItemsToAdd) * 50) + 50;
                                     if (formulasAdded % 7 == 0)
                                     {
                                         // The single-argument constructor leaves these events
@@ -1050,7 +1050,7 @@ namespace GalsaRio.MelbeZa
                                 formulasAdded++;
                                 // With the default totalFormulasToAdd of 0, this yields infinity,
                                 // and the cast to int gives an undefined value.
-                                var progressPercent = (((float)formulasAdded / (float)totalFormulasToAdd) * 50) + 50;
+                                var progressPercent = ((formulasAdded / (float)totalFormulasToAdd) * 50) + 50;
                                 if (formulasAdded % 7 == 0)
                                 {
                                     _onSaveProgressPercentChanged.FireEvent((int)progressPercent);
@@ -1124,7 +1124,7 @@ namespace GalsaRio.MelbeZa
 
                                 previousCount++;
                                 formulasAdded++;
-                                var progressPercent = (((float)formulasAdded / (float)totalItemsToAdd) * 50) + 50;
+                                var progressPercent = ((formulasAdded / (float)totalItemsToAdd) * 50) + 50;
                                 if (formulasAdded % 7 == 0)
                                 {
                                     _onSaveProgressPercentChanged.FireEvent((int)progressPercent);

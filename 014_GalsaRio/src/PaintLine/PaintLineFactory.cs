@@ -85,7 +85,7 @@ namespace GalsaRio.PaintLine
             {
                 // The SQL product names object is cast to IProductNamesCollector, so the factory
                 // must return a type implementing it or this throws.
-                formulaSqlAdder.AddFormulas(data, (IProductNamesCollector)sqlProductNameIO, database);
+                formulaSqlAdder.AddFormulas(data, sqlProductNameIO, database);
             }
 
             if (includeColorantData)

@@ -32,7 +32,7 @@ namespace EvreRo.Dao
         {
             foreach (var element in CustomMessageElement.Elements("Message").Where(element => (String)element.Attribute("ID") == messageID.ToString()))
             {
-                return (string)element.Value;
+                return element.Value;
             }
             return "";
         }

@@ -142,7 +142,7 @@ namespace EvreRo.iMatch
             // The same 16-point array is passed for all three reflectance slots, so they share one
             // instance.
             return new FandeckColor(color.ColorName, color.ColorNumber, 0, spec.Geometry, 
-                reflectances16Pt, reflectances16Pt, reflectances16Pt, (XYZ)null, (LCh)null, System.Drawing.Color.White, color.ColorCollection) 
+                reflectances16Pt, reflectances16Pt, reflectances16Pt, null, null, System.Drawing.Color.White, color.ColorCollection) 
                 {BarCode = color.ColorBarCode, InstrumentName = spec.InstrumentModel, Reflectance = reflectance };
         }
 

@@ -154,7 +154,7 @@ namespace Dalmelor.Housekeeping.CustomerFiles
 							// truncated to an int; for example 3 of 8 gives (3 / 8) * 100 = 37.5,
 							// reported as 37. If the count is zero the loop body never runs, so
 							// there is no division by zero.
-							int percent = (int)((((float)(countCustomers) / (float)countCustomersInMergeDb) * 100));
+							int percent = (int)(((countCustomers / (float)countCustomersInMergeDb) * 100));
 							GenericEventWithArgumentHandlerHelper.FireEvent(updateMessageEvent, string.Format(_customerDBImportProgressWithPercentString, percent));
 							GenericEventWithArgumentHandlerHelper.FireEvent(readImportDb, percent);    // percent complete
 							

@@ -477,9 +477,9 @@ namespace Dalmelor.Housekeeping.CustomerFiles
                                     // RGBColor holds a Win32 COLORREF. The same job colour is
                                     // copied onto every colorant of the formula.
                                     Color color = ColorTranslator.FromWin32((int)oJobRow["RGBColor"]);
-                                    colorantArray[index].R = (short)color.R;
-                                    colorantArray[index].G = (short)color.G;
-                                    colorantArray[index].B = (short)color.B;
+                                    colorantArray[index].R = color.R;
+                                    colorantArray[index].G = color.G;
+                                    colorantArray[index].B = color.B;
                                 }
                             }
                             catch (Exception ex)
@@ -998,7 +998,7 @@ namespace Dalmelor.Housekeeping.CustomerFiles
                     // advances by BYTES on each fs.Read after the seek to 960.
                     for (int iPosition = 961; iPosition < fs.Length; iPosition += BYTES)
                     {
-                        Int16 iProgress = Convert.ToInt16(System.Math.Round(((double)iPosition / (double)fs.Length) * 100));
+                        Int16 iProgress = Convert.ToInt16(System.Math.Round((iPosition / (double)fs.Length) * 100));
                         SoldaTix.Utility.GenericEventWithArgumentHandlerHelper.FireEvent(ReadImportDb, iProgress);
 
                         // A short final read leaves the tail of the previous record in the buffer.
@@ -1069,7 +1069,7 @@ namespace Dalmelor.Housekeeping.CustomerFiles
                         // Looks for an identical customer already held in the dataset.
                         // CreateCustomerRecord adds each new customer to that table, so repeats
                         // within one file reuse the first row and its CUSTOMERID.
-                        for (bFound = 0; bFound < ((System.Data.DataTable)oCustomerFiles.CUSTOMER).Rows.Count; bFound++)
+                        for (bFound = 0; bFound < oCustomerFiles.CUSTOMER.Rows.Count; bFound++)
                         {
                             if (oCustomerRow.LASTNAME == oCustomerFiles.CUSTOMER[bFound].LASTNAME) //2008-05-30 - We need to store these customers with this date
                                 if (oCustomerRow.FIRSTNAME == oCustomerFiles.CUSTOMER[bFound].FIRSTNAME)
@@ -1083,7 +1083,7 @@ namespace Dalmelor.Housekeeping.CustomerFiles
                         }
                         // The loop reaching the row count means no match was found. Only then is a
                         // customer inserted and counted.
-                        if (bFound == ((System.Data.DataTable)oCustomerFiles.CUSTOMER).Rows.Count)
+                        if (bFound == oCustomerFiles.CUSTOMER.Rows.Count)
                         {
                             CreateCustomerRecord(oCustomerFiles, oCustomerRow);
                             customersRead++;

@@ -81,7 +81,7 @@ namespace Dalmelor.Housekeeping.Dispenser
 
 		private bool IsEnabledPaintLine(SoldaTix.IDatabase database)
 		{
-			return ((GalsaRio.CustomerFiles.IPaintLines)_settings).EnabledPaintLines.Cast<string>().ToList().Contains(database.Part);
+			return _settings.EnabledPaintLines.Cast<string>().ToList().Contains(database.Part);
 		}
 
 		/// <summary>

@@ -123,9 +123,9 @@ namespace Dalmelor.Housekeeping.Printer
                     args.Append("/t ").Append(StringUtils.AddToFrontAndBack(SelectedTemplate.Trim().Replace("\"", "\\\""), "\"")).Append(" ");
                 }
 
-                if (StringUtils.IsEmpty(((IPrinterSettings)_settings).CustomLabelTitle) == false)
+                if (StringUtils.IsEmpty(_settings.CustomLabelTitle) == false)
                 {
-                    args.Append("/c ").Append(StringUtils.AddToFrontAndBack(((IPrinterSettings)_settings).CustomLabelTitle.Trim().Replace("\"", "\\\""), "\"")).Append(" ");
+                    args.Append("/c ").Append(StringUtils.AddToFrontAndBack(_settings.CustomLabelTitle.Trim().Replace("\"", "\\\""), "\"")).Append(" ");
                 }
 
                 // The language switch is always appended, even when no other option is set.
@@ -137,8 +137,8 @@ namespace Dalmelor.Housekeeping.Printer
 
         public string SelectedPrinter
         {
-            get { return ((IPrinterSettings)_settings).Printer; }
-            set { ((IPrinterSettings)_settings).Printer = value; }
+            get { return _settings.Printer; }
+            set { _settings.Printer = value; }
         }
 
         /// <summary>
@@ -151,7 +151,7 @@ namespace Dalmelor.Housekeeping.Printer
 
         public string SelectedTemplate
         {
-            get { return ((IPrinterSettings)_settings).LabelTemplateDescription; }
+            get { return _settings.LabelTemplateDescription; }
         }
     }
 }
