@@ -81,8 +81,8 @@ namespace ColorLibWrapper.ColorSpace
     }
 
     /// <summary>
-    /// Illuminant and observer (2° = CIE 1931, 10° = CIE 1964). D50_2 is 7, the number the drivers cast
-    /// ("Observer 2 == D50, EIllumObs == 7"). Further members are the other spellings the code uses.
+    /// Illuminant and observer (2° = CIE 1931, 10° = CIE 1964). D50_2 is 7, as the drivers note
+    /// ("Observer 2 == D50, EIllumObs == 7").
     /// </summary>
     public enum EIllumObs
     {
@@ -107,38 +107,7 @@ namespace ColorLibWrapper.ColorSpace
         F11_2 = 18,
         F11_10 = 19,
         F12_2 = 20,
-        F12_10 = 21,
-
-        A_2Deg = A2,
-        CIE2_on_D65 = D65_2,
-        E2_D65 = D65_2,
-        D65_10Deg = D65_10,
-        e10Deg_65 = D65_10,
-        D50 = D50_2,
-        D50Deg2 = D50_2,
-        ILLUM_D50__OBS_2 = D50_2,
-        IO_D50_CIE_2_Degree = D50_2,
-        Illum_D50_Obs_2 = D50_2,
-        Illum_D50_10deg = D50_10,
-        F2_2Deg = F2_2,
-        EIllumObs_D50_2 = D50_2,
-        EIllumObs_D50_10 = D50_10,
-        EIllumObs_D55_2 = D55_2,
-        EIllumObs_D55_10 = D55_10,
-        EIllumObs_D65_2 = D65_2,
-        EIllumObs_D65_10 = D65_10,
-        EIllumObs_D75_2 = D75_2,
-        EIllumObs_D75_10 = D75_10,
-        EIllumObs_F2_2 = F2_2,
-        EIllumObs_F2_10 = F2_10,
-        EIllumObs_F7_2 = F7_2,
-        EIllumObs_F7_10 = F7_10,
-        EIllumObs_F10_2 = F10_2,
-        EIllumObs_F10_10 = F10_10,
-        EIllumObs_F11_2 = F11_2,
-        EIllumObs_F11_10 = F11_10,
-        EIllumObs_F12_2 = F12_2,
-        EIllumObs_F12_10 = F12_10
+        F12_10 = 21
     }
 
     /// <summary>

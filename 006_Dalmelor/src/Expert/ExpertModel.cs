@@ -215,7 +215,7 @@ namespace Dalmelor.Expert
             var xyzValues = _colorMath.CalculateXYZfromRefls16(_measurementReflectanceSet.GetReflectances16(_measurementReflectanceSet.NativeGeometry), PaletteSearchIlluminantConverter.Convert(GetIlluminantForPaletteSearch()));
             // The Lab conversion names D50/10° even though the XYZ above used the palette search
             // illuminant.
-            _measurementLab = _colorLib.XYZtoCIELab(xyzValues, EIllumObs.Illum_D50_10deg);
+            _measurementLab = _colorLib.XYZtoCIELab(xyzValues, EIllumObs.D50_10);
             MeasuredColor = colorSwatch;
 
             ActionHelper.FireAction(MeasurementTaken);
@@ -236,7 +236,7 @@ namespace Dalmelor.Expert
             _measurementReflectanceSet = null;
             _measurementLab = lab;
             // The swatch colour is derived by converting Lab to XYZ under D50/10° and then to RGB.
-            MeasuredColor = _colorLib.XYZtoRGB(_colorLib.LabToXYZ(lab, EIllumObs.Illum_D50_10deg));
+            MeasuredColor = _colorLib.XYZtoRGB(_colorLib.LabToXYZ(lab, EIllumObs.D50_10));
 
             ActionHelper.FireAction(MeasurementTaken);
         }
@@ -482,8 +482,8 @@ namespace Dalmelor.Expert
                 double[] reflectances = reflectanceTarget.GetReflectances(targetGeometry);
                 var xyz = reflectances.Length == 16 ?
                     _colorMath.CalculateXYZfromRefls16(reflectances, EColorMath16Illuminant.Illum_D65_10deg) :
-                    _colorLib.ReflToXYZ(reflectances, EIllumObs.Illum_D50_10deg);
-                item.LCh = _colorLib.XYZtoCIELCh(xyz, EIllumObs.Illum_D50_10deg);
+                    _colorLib.ReflToXYZ(reflectances, EIllumObs.D50_10);
+                item.LCh = _colorLib.XYZtoCIELCh(xyz, EIllumObs.D50_10);
             }
 
             var formulationResults = HasCorrectionInformation ?

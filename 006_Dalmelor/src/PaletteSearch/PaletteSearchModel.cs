@@ -151,7 +151,7 @@ namespace Dalmelor.PaletteSearch
             Measurement = _reflectanceSetFactory.CreateReflectanceSet(measurement);
             MeasurementLab = measurement.Lab;
             _measurementRGB = measurement.Color;
-            _measurementLCh = _colorLib.XYZtoCIELCh(measurement.Xyz, EIllumObs.D50Deg2);
+            _measurementLCh = _colorLib.XYZtoCIELCh(measurement.Xyz, EIllumObs.D50_2);
             _measuredGloss = measurement.Gloss;
             _supportedMeasurementGeometries = Measurement.GetSupportedGeometries();
             _measuredNativeGeometry = Measurement.NativeGeometry;
@@ -1086,8 +1086,8 @@ namespace Dalmelor.PaletteSearch
             Measurement = reflsToRematch;
             _measurementRGB = colorSwatch;
             var nativeReflectances = reflsToRematch.GetNativeReflectances();
-            var xyz = nativeReflectances.Length == 16 ? _colorMath.CalculateXYZfromRefls16(nativeReflectances, EColorMath16Illuminant.D50) : _colorLib.ReflToXYZ(nativeReflectances, EIllumObs.D50Deg2);
-            _measurementLCh = _colorLib.XYZtoCIELCh(xyz, EIllumObs.D50Deg2);
+            var xyz = nativeReflectances.Length == 16 ? _colorMath.CalculateXYZfromRefls16(nativeReflectances, EColorMath16Illuminant.D50) : _colorLib.ReflToXYZ(nativeReflectances, EIllumObs.D50_2);
+            _measurementLCh = _colorLib.XYZtoCIELCh(xyz, EIllumObs.D50_2);
             MeasurementLab = _paletteSearchHelper.CalculateLab(reflsToRematch, _illuminantSelection);
             _measuredGloss = null;
             _supportedMeasurementGeometries = Measurement.GetSupportedGeometries();

@@ -436,11 +436,11 @@ namespace Formulation.FensaRel
             switch (illum)
             {
                 case EIlluminantID.ILLUMINANT_ID_D65:
-                    return EIllumObs.D65_10Deg;
+                    return EIllumObs.D65_10;
                 case EIlluminantID.ILLUMINANT_ID_CWF_2:
-                    return EIllumObs.F2_2Deg;
+                    return EIllumObs.F2_2;
                 case EIlluminantID.ILLUMINANT_ID_A:
-                    return EIllumObs.A_2Deg;
+                    return EIllumObs.A2;
                 default:
                     throw new ApplicationException("Invalid illuminant: " + illum);
             }

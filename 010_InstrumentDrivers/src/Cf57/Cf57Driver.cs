@@ -58,7 +58,7 @@ namespace InstrumentDrivers.Cf57
         /// One illuminant/observer value is used for measurements and for plaque values, so their
         /// XYZ and Lab are directly comparable. Change it in one place only.
         /// </summary>
-        private const EIllumObs CalibrationPlaqueIlluminantObserver = (EIllumObs)7;
+        private const EIllumObs CalibrationPlaqueIlluminantObserver = EIllumObs.D50_2;
         private static readonly ILog Log = LogManager.GetLogger(typeof(Cf57Driver));
         /// <summary>
         /// Returns a list of Spot Instruments from this driver.

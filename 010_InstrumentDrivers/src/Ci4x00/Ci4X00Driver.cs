@@ -28,7 +28,7 @@ namespace InstrumentDrivers.Ci4x00
 
         private readonly ISleep _sleep;
 
-        private const EIllumObs CalibrationPlaqueIlluminantObserver = EIllumObs.e10Deg_65;
+        private const EIllumObs CalibrationPlaqueIlluminantObserver = EIllumObs.D65_10;
 
         /// <summary>
         /// Null until CreateAutoConnection succeeds. Methods that dereference it throw
@@ -538,8 +538,8 @@ namespace InstrumentDrivers.Ci4x00
             Log.Info(String.Format("Measure Completed with Gloss Value: [{0}].",  glossValue));
 
             // get XYZLAB from reflectance
-            XYZ xyz = _colorLib.ReflToXYZ(specCurvesList[0].Reflectance, EIllumObs.e10Deg_65);
-            Lab lab = _colorLib.XYZtoCIELab(xyz, EIllumObs.e10Deg_65);
+            XYZ xyz = _colorLib.ReflToXYZ(specCurvesList[0].Reflectance, EIllumObs.D65_10);
+            Lab lab = _colorLib.XYZtoCIELab(xyz, EIllumObs.D65_10);
 
             // get RGB from XYZ
             Color rgb = _colorLib.XYZtoRGB(xyz);
@@ -557,7 +557,7 @@ namespace InstrumentDrivers.Ci4x00
                                              GetCalPlaqueSerialNumber(),
                                              GetBootVersion(),
                                              GetFirmwareVersion(),
-                                             EIllumObs.e10Deg_65,
+                                             EIllumObs.D65_10,
                                              rgb,
                                              false,  // does not support dominant color extraction
                                              null,  // does not support dominant color extraction

@@ -28,7 +28,7 @@ namespace InstrumentDrivers.Ci6x
         private readonly IColorLib _colorLib;
         private readonly ISleep _sleep;
         private IXDS4Driver _currentDriver;
-        private const EIllumObs CalibrationPlaqueIlluminantObserver = EIllumObs.Illum_D50_Obs_2;
+        private const EIllumObs CalibrationPlaqueIlluminantObserver = EIllumObs.D50_2;
         private static readonly List<ECalibrationType> SupportedCalibrationTypes = new List<ECalibrationType>
         {
             ECalibrationType.White,

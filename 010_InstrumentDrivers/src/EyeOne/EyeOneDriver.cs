@@ -44,7 +44,7 @@ namespace InstrumentDrivers.EyeOne
         private const int CalibrationTimeOut = 86400;
 
         //Use D50 Daylight standard observer
-        private const EIllumObs IlluminantObserver = EIllumObs.D50;
+        private const EIllumObs IlluminantObserver = EIllumObs.D50_2;
 
         /// <summary>
         /// Wires in the production wrapper, colour library and a real thread sleep; the other

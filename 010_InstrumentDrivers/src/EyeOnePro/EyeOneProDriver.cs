@@ -30,7 +30,7 @@ namespace InstrumentDrivers.EyeOnePro
         private static readonly ILog _log = LogManager.GetLogger(typeof(EyeOneProDriver));
 
         // Use D50 Daylight standard observer.
-        public const EIllumObs IlluminantObserver = EIllumObs.D50;
+        public const EIllumObs IlluminantObserver = EIllumObs.D50_2;
 
         #endregion Constants
 

@@ -565,15 +565,15 @@ namespace InstrumentDrivers.RM425
             if (curveData.Count <= 0)
                 throw new Exception("No spectral data was found.");
 
-            var XYZ = _colorLib.ReflToXYZ(curveData[0].Reflectance, EIllumObs.E2_D65);
-            var labColor = _colorLib.XYZtoCIELab(XYZ, EIllumObs.E2_D65);
+            var XYZ = _colorLib.ReflToXYZ(curveData[0].Reflectance, EIllumObs.D65_2);
+            var labColor = _colorLib.XYZtoCIELab(XYZ, EIllumObs.D65_2);
             var rgbColor = _colorLib.XYZtoRGB(XYZ);
 
             // The serial number and version queries below send further commands on the link that
             // is already open.
             return new InstrumentMeasurement(curveData, DateTime.Now, null, 0, labColor,
                 XYZ, InstrumentType.RM425.ToString(), GetSerialNumber(), GetCalPlaqueSerialNumber(),
-                GetBootVersion(), GetFirmwareVersion(), EIllumObs.E2_D65, rgbColor, false, null, null);
+                GetBootVersion(), GetFirmwareVersion(), EIllumObs.D65_2, rgbColor, false, null, null);
         }
 
         public void PerformMeasurementWithTextureVerify()
@@ -662,7 +662,7 @@ namespace InstrumentDrivers.RM425
             }
         }
 
-        private const EIllumObs CalibrationPlaqueIlluminantObserver = EIllumObs.E2_D65;
+        private const EIllumObs CalibrationPlaqueIlluminantObserver = EIllumObs.D65_2;
         /// <summary>
         /// The tile values are expanded to a 31-point reflectance and then converted under the same
         /// illuminant and observer that are used for measurements.

@@ -38,7 +38,7 @@ namespace InstrumentDrivers.RM61
         private const string GetVersionInfoCommand = "version get";
         private const string GetCalPlaqueSerialCommand = "12XD";
         private const string GetCalPlaqueValuePerWlCommand = "0{0}LW";
-        private const EIllumObs CalibrationPlaqueIlluminantObserver = EIllumObs.CIE2_on_D65;
+        private const EIllumObs CalibrationPlaqueIlluminantObserver = EIllumObs.D65_2;
 
         private static readonly log4net.ILog Log = log4net.LogManager.GetLogger(typeof(RM61Driver));
         private static readonly object PollingLock = new object();

@@ -46,7 +46,7 @@ namespace InstrumentDrivers.SP52
         /// One illuminant and observer pairing is used for every colour conversion in this driver,
         /// including conversions of sample readings as well as plaque values.
         /// </summary>
-        private const EIllumObs CalibrationPlaqueIlluminantObserver = (EIllumObs)7;
+        private const EIllumObs CalibrationPlaqueIlluminantObserver = EIllumObs.D50_2;
 
         private const int MeasurementPollingInterval = 250; //ms
         private const int MaximumNumberOfSamples = 4000;

@@ -35,7 +35,7 @@ namespace InstrumentDrivers.SP6x
         /// This same illuminant/observer value is used for every conversion in this driver: stored
         /// samples, live measurements, gloss and the plaque.
         /// </summary>
-        private const EIllumObs CalibrationPlaqueIlluminantObserver = (EIllumObs)7;
+        private const EIllumObs CalibrationPlaqueIlluminantObserver = EIllumObs.D50_2;
         private const int MeasurementPollingInterval = 250;
         private const int MaximumNumberOfSamples = 4000;
 

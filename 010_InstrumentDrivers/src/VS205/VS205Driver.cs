@@ -41,7 +41,7 @@ namespace InstrumentDrivers.VS205
         private ESpotSize _lastSpotSize;
         private EBlinkMode _lastBlinkMode;
         private static readonly ILog Log = LogManager.GetLogger(typeof(VS205Driver));
-        private const EIllumObs CalibrationPlaqueIlluminantObserver = (EIllumObs)7;
+        private const EIllumObs CalibrationPlaqueIlluminantObserver = EIllumObs.D50_2;
         private const float TwentyMinutes = 0.33f;
 
         #endregion Member Variables

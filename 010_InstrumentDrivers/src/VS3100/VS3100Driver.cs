@@ -50,7 +50,7 @@ namespace InstrumentDrivers.VS3100
             "560", "570", "580", "590", "600", "610", "620", "630", "640", "650", "660", "670", "680", "690", "700"
         };
 
-        private const EIllumObs CalibrationPlaqueIlluminantObserver = EIllumObs.ILLUM_D50__OBS_2;
+        private const EIllumObs CalibrationPlaqueIlluminantObserver = EIllumObs.D50_2;
 
         private const string GetWhiteCalPlaqueValuesCommand = "calplaque get white";
         private const string GetVersionCommand = "version";

@@ -141,7 +141,7 @@ namespace InstrumentDrivers.Virtual
                 var gloss = _spectralReader.GetLastGlossValue();
                 var color = new InstrumentMeasurement(spectralCurves, DateTime.Now, gloss, 0f, CalculateLab(GetRepresentativeSpectralCurve(spectralCurves)),
                     xyz, GetModelNumber(), GetSerialNumber(), "0000", "BootVersion", GetFirmwareVersion(),
-                    EIllumObs.IO_D50_CIE_2_Degree, CalculateRGB(xyz), true, null, null);
+                    EIllumObs.D50_2, CalculateRGB(xyz), true, null, null);
                 measurements.Add(color);
 
                 currentCurve = _spectralReader.GetPortableSpectralCurve(curveIndex++);
@@ -409,7 +409,7 @@ namespace InstrumentDrivers.Virtual
 
             MeasurementSuccess(new InstrumentMeasurement(spectralCurves, DateTime.Now, gloss, 0f, CalculateLab(GetRepresentativeSpectralCurve(spectralCurves)),
                 xyz, GetModelNumber(), GetSerialNumber(), "0000", "BootVersion", GetFirmwareVersion(),
-                EIllumObs.IO_D50_CIE_2_Degree, CalculateRGB(xyz), false, null, null));
+                EIllumObs.D50_2, CalculateRGB(xyz), false, null, null));
         }
 
         public void PollForMeasurement()
@@ -437,12 +437,12 @@ namespace InstrumentDrivers.Virtual
         /// </summary>
         private XYZ CalculateXyz(ISpectralCurve spectralCurve)
         {
-            return _colorLib.ReflToXYZ(spectralCurve.Reflectance, EIllumObs.IO_D50_CIE_2_Degree);
+            return _colorLib.ReflToXYZ(spectralCurve.Reflectance, EIllumObs.D50_2);
         }
 
         private Lab CalculateLab(ISpectralCurve spectralCurve)
         {
-            return _colorLib.ReflToCIELab(spectralCurve.Reflectance, EIllumObs.IO_D50_CIE_2_Degree);
+            return _colorLib.ReflToCIELab(spectralCurve.Reflectance, EIllumObs.D50_2);
         }
 
         private IList<ISpectralCurve> GetSpectralCurvesFromVirtualDirectory()

@@ -49,35 +49,35 @@ namespace EvreRo.Cxf3
         {
             switch (illumObs)
             {
-                case EIllumObs.EIllumObs_D50_10:
-                case EIllumObs.EIllumObs_D50_2:
+                case EIllumObs.D50_10:
+                case EIllumObs.D50_2:
                     return Illuminant.Eenum_Illuminant.Illuminant_D50;
-                case EIllumObs.EIllumObs_D55_10:
-                case EIllumObs.EIllumObs_D55_2:
+                case EIllumObs.D55_10:
+                case EIllumObs.D55_2:
                     return Illuminant.Eenum_Illuminant.Illuminant_D55;
-                case EIllumObs.EIllumObs_D65_10:
-                case EIllumObs.EIllumObs_D65_2:
+                case EIllumObs.D65_10:
+                case EIllumObs.D65_2:
                     // The CxF enum member names have irregular spelling and capitalisation, such
                     // as illuminant_D65 and Illumincant_D75. They must be used exactly as
                     // declared.
                     return Illuminant.Eenum_Illuminant.illuminant_D65;
-                case EIllumObs.EIllumObs_D75_10:
-                case EIllumObs.EIllumObs_D75_2:
+                case EIllumObs.D75_10:
+                case EIllumObs.D75_2:
                     return Illuminant.Eenum_Illuminant.Illumincant_D75;
-                case EIllumObs.EIllumObs_F10_10:
-                case EIllumObs.EIllumObs_F10_2:
+                case EIllumObs.F10_10:
+                case EIllumObs.F10_2:
                     return Illuminant.Eenum_Illuminant.Illuminant_F10;
-                case EIllumObs.EIllumObs_F2_10:
-                case EIllumObs.EIllumObs_F2_2:
+                case EIllumObs.F2_10:
+                case EIllumObs.F2_2:
                     return Illuminant.Eenum_Illuminant.Illuminant_F2;
-                case EIllumObs.EIllumObs_F7_10:
-                case EIllumObs.EIllumObs_F7_2:
+                case EIllumObs.F7_10:
+                case EIllumObs.F7_2:
                     return Illuminant.Eenum_Illuminant.Illuminant_F7;
-                case EIllumObs.EIllumObs_F11_10:
-                case EIllumObs.EIllumObs_F11_2:
+                case EIllumObs.F11_10:
+                case EIllumObs.F11_2:
                     return Illuminant.Eenum_Illuminant.Illuminant_F11;
-                case EIllumObs.EIllumObs_F12_10:
-                case EIllumObs.EIllumObs_F12_2:
+                case EIllumObs.F12_10:
+                case EIllumObs.F12_2:
                     return Illuminant.Eenum_Illuminant.Illuminant_F12;
                 // Any value not listed here returns Illuminant_none rather than throwing.
                 // GetIllumObs rejects that result.
@@ -94,25 +94,25 @@ namespace EvreRo.Cxf3
         {
             switch (illumObs)
             {
-                case EIllumObs.EIllumObs_D50_10:
-                case EIllumObs.EIllumObs_D55_10:
-                case EIllumObs.EIllumObs_D65_10:
-                case EIllumObs.EIllumObs_D75_10:
-                case EIllumObs.EIllumObs_F10_10:
-                case EIllumObs.EIllumObs_F2_10:
-                case EIllumObs.EIllumObs_F7_10:
-                case EIllumObs.EIllumObs_F11_10:
-                case EIllumObs.EIllumObs_F12_10:
+                case EIllumObs.D50_10:
+                case EIllumObs.D55_10:
+                case EIllumObs.D65_10:
+                case EIllumObs.D75_10:
+                case EIllumObs.F10_10:
+                case EIllumObs.F2_10:
+                case EIllumObs.F7_10:
+                case EIllumObs.F11_10:
+                case EIllumObs.F12_10:
                     return Observer.Eenum_Observer.Observer_10;
-                case EIllumObs.EIllumObs_D50_2:
-                case EIllumObs.EIllumObs_D55_2:
-                case EIllumObs.EIllumObs_D65_2:
-                case EIllumObs.EIllumObs_D75_2:
-                case EIllumObs.EIllumObs_F10_2:
-                case EIllumObs.EIllumObs_F2_2:
-                case EIllumObs.EIllumObs_F7_2:
-                case EIllumObs.EIllumObs_F11_2:
-                case EIllumObs.EIllumObs_F12_2:
+                case EIllumObs.D50_2:
+                case EIllumObs.D55_2:
+                case EIllumObs.D65_2:
+                case EIllumObs.D75_2:
+                case EIllumObs.F10_2:
+                case EIllumObs.F2_2:
+                case EIllumObs.F7_2:
+                case EIllumObs.F11_2:
+                case EIllumObs.F12_2:
                     return Observer.Eenum_Observer.Observer_2;
                 // Unlisted values return Observer_none. GetIllumObs falls through to its final
                 // throw on that value.
@@ -134,23 +134,23 @@ namespace EvreRo.Cxf3
                     switch (cxfIlum)
                     {
                         case Illuminant.Eenum_Illuminant.Illuminant_D50:
-                            return EIllumObs.EIllumObs_D50_2;
+                            return EIllumObs.D50_2;
                         case Illuminant.Eenum_Illuminant.Illuminant_D55:
-                            return EIllumObs.EIllumObs_D55_2;
+                            return EIllumObs.D55_2;
                         case Illuminant.Eenum_Illuminant.illuminant_D65:
-                            return EIllumObs.EIllumObs_D65_2;
+                            return EIllumObs.D65_2;
                         case Illuminant.Eenum_Illuminant.Illumincant_D75:
-                            return EIllumObs.EIllumObs_D75_2;
+                            return EIllumObs.D75_2;
                         case Illuminant.Eenum_Illuminant.Illuminant_F7:
-                            return EIllumObs.EIllumObs_F7_2;
+                            return EIllumObs.F7_2;
                         case Illuminant.Eenum_Illuminant.Illuminant_F11:
-                            return EIllumObs.EIllumObs_F11_2;
+                            return EIllumObs.F11_2;
                         case Illuminant.Eenum_Illuminant.Illuminant_F2:
-                            return EIllumObs.EIllumObs_F2_2;
+                            return EIllumObs.F2_2;
                         case Illuminant.Eenum_Illuminant.Illuminant_F10:
-                            return EIllumObs.EIllumObs_F10_2;
+                            return EIllumObs.F10_2;
                         case Illuminant.Eenum_Illuminant.Illuminant_F12:
-                            return EIllumObs.EIllumObs_F12_2;
+                            return EIllumObs.F12_2;
                         default:
                             throw new ApplicationException(String.Format("The Cxf3 Illuminant/Observer of {0}/{1} is not supported", cxfIlum, cxfObserver));
                     }
@@ -158,23 +158,23 @@ namespace EvreRo.Cxf3
                     switch (cxfIlum)
                     {
                         case Illuminant.Eenum_Illuminant.Illuminant_D50:
-                            return EIllumObs.EIllumObs_D50_10;
+                            return EIllumObs.D50_10;
                         case Illuminant.Eenum_Illuminant.Illuminant_D55:
-                            return EIllumObs.EIllumObs_D55_10;
+                            return EIllumObs.D55_10;
                         case Illuminant.Eenum_Illuminant.illuminant_D65:
-                            return EIllumObs.EIllumObs_D65_10;
+                            return EIllumObs.D65_10;
                         case Illuminant.Eenum_Illuminant.Illumincant_D75:
-                            return EIllumObs.EIllumObs_D75_10;
+                            return EIllumObs.D75_10;
                         case Illuminant.Eenum_Illuminant.Illuminant_F7:
-                            return EIllumObs.EIllumObs_F7_10;
+                            return EIllumObs.F7_10;
                         case Illuminant.Eenum_Illuminant.Illuminant_F11:
-                            return EIllumObs.EIllumObs_F11_10;
+                            return EIllumObs.F11_10;
                         case Illuminant.Eenum_Illuminant.Illuminant_F2:
-                            return EIllumObs.EIllumObs_F2_10;
+                            return EIllumObs.F2_10;
                         case Illuminant.Eenum_Illuminant.Illuminant_F10:
-                            return EIllumObs.EIllumObs_F10_10;
+                            return EIllumObs.F10_10;
                         case Illuminant.Eenum_Illuminant.Illuminant_F12:
-                            return EIllumObs.EIllumObs_F12_10;
+                            return EIllumObs.F12_10;
                         default:
                             throw new ApplicationException(String.Format("The Cxf3 Illuminant/Observer of {0}/{1} is not supported", cxfIlum, cxfObserver));
                     }

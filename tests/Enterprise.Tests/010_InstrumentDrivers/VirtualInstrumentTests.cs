@@ -73,8 +73,8 @@ namespace Enterprise.Tests.InstrumentDrivers
                 Assert.Equal(expected, curve.Reflectance.Select(r => Math.Round(r, 2)));
 
                 var colorLib = new ColorLib();
-                var xyz = colorLib.ReflToXYZ(curve.Reflectance, EIllumObs.IO_D50_CIE_2_Degree);
-                var lab = colorLib.ReflToCIELab(curve.Reflectance, EIllumObs.IO_D50_CIE_2_Degree);
+                var xyz = colorLib.ReflToXYZ(curve.Reflectance, EIllumObs.D50_2);
+                var lab = colorLib.ReflToCIELab(curve.Reflectance, EIllumObs.D50_2);
                 Assert.Equal(new[] { xyz.X, xyz.Y, xyz.Z }, new[] { measurement.Xyz.X, measurement.Xyz.Y, measurement.Xyz.Z });
                 Assert.Equal(new[] { lab.L, lab.A, lab.B }, new[] { measurement.Lab.L, measurement.Lab.A, measurement.Lab.B });
                 Assert.Equal(colorLib.XYZtoRGB(xyz), measurement.Color);
