@@ -112,7 +112,7 @@ namespace Dalmelor
             EFormulaBookSchema formulaBookSchema = GetFormulaBookSchema();
 
             DaoFactory daoFactory = new DaoFactory(
-                new FandeckColorFactory(colorLib, colorMath, EColorMath16Illuminant.D65),
+                new FandeckColorFactory(colorLib, colorMath, EColorMath16Illuminant.Daylight),
                 settingsWrapper, 
                 EApplicationType.WCP,
                 formulaBookSchema, 
@@ -1219,7 +1219,7 @@ namespace Dalmelor
             var settingsWrapper = new SettingsWrapper();
             var cancelable = new Cancelable();
             UseConnectionSettings();
-            var daoFactory = new DaoFactory(new FandeckColorFactory(colorLib, colorMath, EColorMath16Illuminant.D65),
+            var daoFactory = new DaoFactory(new FandeckColorFactory(colorLib, colorMath, EColorMath16Illuminant.Daylight),
                 settingsWrapper, EApplicationType.WCP, GetFormulaBookSchema(), cancelable, settingsWrapper.SelectedBarCodeSetForDatabase);
             var installedDatabasesDao = daoFactory.CreateInstalledDatabasesDao();
 

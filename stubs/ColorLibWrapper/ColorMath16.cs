@@ -18,11 +18,7 @@ namespace ColorLibWrapper.ColorMath16
         Incandescent = 2,
         D50 = 3,
 
-        D65 = Daylight,
-        Illum_D65_10deg = Daylight,
-        eCmIlluminantD65 = Daylight,
-        eCmIlluminantF2 = Fluorescent,
-        eCmIlluminantA = Incandescent
+        eCmIlluminantF2 = Fluorescent
     }
 
     public interface IColorMath

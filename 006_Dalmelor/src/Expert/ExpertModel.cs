@@ -481,7 +481,7 @@ namespace Dalmelor.Expert
             {
                 double[] reflectances = reflectanceTarget.GetReflectances(targetGeometry);
                 var xyz = reflectances.Length == 16 ?
-                    _colorMath.CalculateXYZfromRefls16(reflectances, EColorMath16Illuminant.Illum_D65_10deg) :
+                    _colorMath.CalculateXYZfromRefls16(reflectances, EColorMath16Illuminant.Daylight) :
                     _colorLib.ReflToXYZ(reflectances, EIllumObs.D50_10);
                 item.LCh = _colorLib.XYZtoCIELCh(xyz, EIllumObs.D50_10);
             }

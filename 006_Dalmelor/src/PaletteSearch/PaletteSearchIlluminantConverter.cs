@@ -15,11 +15,11 @@ namespace Dalmelor.PaletteSearch
             switch (illuminantSelection)
             {
                 case EPaletteSearchIllumiantSelection.Daylight:
-                    return EColorMath16Illuminant.eCmIlluminantD65;
+                    return EColorMath16Illuminant.Daylight;
                 case EPaletteSearchIllumiantSelection.Florescent:
                     return EColorMath16Illuminant.eCmIlluminantF2;
                 case EPaletteSearchIllumiantSelection.Incadescent:
-                    return EColorMath16Illuminant.eCmIlluminantA;                
+                    return EColorMath16Illuminant.Incandescent;                
             }
             // What the....the EPaletteSearchIllumiantSelection enum and the EColorMath16Illuminant struct are inconsistent, that is bad
             throw new System.ApplicationException("The EPaletteSearchIllumiantSelection struct and EColorMath16Illuminant struct are inconsistent.  That is bad");

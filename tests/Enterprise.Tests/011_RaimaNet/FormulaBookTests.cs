@@ -176,7 +176,7 @@ namespace Enterprise.Tests.RaimaNet
         {
             var path = Path.Combine(_folder.Path, "deck");
             var raimaDao = new RaimaDao(new Linker(), _installed);
-            var fandeckDao = new FandeckDao(raimaDao, new FandeckColorFactory(new global::ColorLibWrapper.ColorLib(), new global::ColorLibWrapper.ColorMath16.ColorMath(), global::ColorLibWrapper.ColorMath16.EColorMath16Illuminant.D65));
+            var fandeckDao = new FandeckDao(raimaDao, new FandeckColorFactory(new global::ColorLibWrapper.ColorLib(), new global::ColorLibWrapper.ColorMath16.ColorMath(), global::ColorLibWrapper.ColorMath16.EColorMath16Illuminant.Daylight));
             var refls = Enumerable.Range(0, 16).Select(i => 0.1f + i * 0.05f).ToArray();
             var progress = new ProgressCounter();
 

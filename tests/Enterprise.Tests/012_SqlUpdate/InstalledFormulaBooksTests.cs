@@ -141,7 +141,7 @@ namespace Enterprise.Tests.SqlUpdate
             book.CanSizesList = new List<ICanSize> { new CanSize("Gallon", "GAL", 128, 0) };
             book.IncludeFormulasForLookup = true;
             var reflectances = Enumerable.Repeat(0.5f, 16).ToArray();
-            var lake = new FandeckColorFactory(new ColorLib(), new ColorMath(), EColorMath16Illuminant.D65)
+            var lake = new FandeckColorFactory(new ColorLib(), new ColorMath(), EColorMath16Illuminant.Daylight)
                 .CreateFandeckColor("Lake", "S-1", 0, EGeometry.e0_45, reflectances, reflectances, reflectances);
             Zip(bookFolder, "fb.json.zip", book);
             Zip(fandeckFolder, "fd.json.zip", new List<FandeckColor> { lake });

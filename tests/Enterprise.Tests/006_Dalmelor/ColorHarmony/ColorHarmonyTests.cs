@@ -57,7 +57,7 @@ namespace Enterprise.Tests.Dalmelor.FormulaJobs
         public ColorHarmonyTests(DalmelorFixture fixture)
         {
             _fixture = fixture;
-            var factory = new FandeckColorFactory(fixture.Wombat.ColorLib, fixture.Wombat.ColorMath, EColorMath16Illuminant.D65);
+            var factory = new FandeckColorFactory(fixture.Wombat.ColorLib, fixture.Wombat.ColorMath, EColorMath16Illuminant.Daylight);
             fixture.Wombat.DaoFactory.CreateFandeckDao().AddFandeckColors(fixture.Fandeck.Path, Tints.Select((tint, index) =>
             {
                 var color = factory.CreateFandeckColor("Tint " + (index + 1), "T-" + (index + 1), index, EGeometry.e0_45, Tint(tint), Tint(tint), Tint(tint));

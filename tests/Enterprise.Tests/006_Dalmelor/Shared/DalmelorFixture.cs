@@ -285,7 +285,7 @@ namespace Enterprise.Tests.Dalmelor
         /// </summary>
         private static object WriteRaimaFandeck(string folder, string part, string formulaBookPart)
         {
-            var fandeckColorFactory = new FandeckColorFactory(new ColorLib(), new ColorMath(), EColorMath16Illuminant.D65);
+            var fandeckColorFactory = new FandeckColorFactory(new ColorLib(), new ColorMath(), EColorMath16Illuminant.Daylight);
             var colors = Colors.Select((c, index) => fandeckColorFactory.CreateFandeckColor(c.Name, c.Number, index,
                 EGeometry.e0_45, Flat(c.Reflectance), Flat(c.Reflectance), Flat(c.Reflectance))).ToList();
             var fandeckDao = new FandeckDao(new RaimaDao(new Linker(), new MRConfigDao()), fandeckColorFactory);
