@@ -88,16 +88,16 @@ namespace Dalmelor
         {
             switch (availableSourceGeometry)
             {
-                // Maps source geometry to database flag: Normal to the X-Rite 0/45 flag,
-                // GeneralSphere to the X-Rite sphere flag, ColorGenSphere to the Colorgen sphere
+                // Maps source geometry to database flag: Geometry045 to the X-Rite 0/45 flag,
+                // GeometrySphereIncluded to the X-Rite sphere flag, GeometrySphereColorgen to the Colorgen sphere
                 // flag.
                 case EGeometry.None:
                     return databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || IsFormulationCapableDatabase(database));
-                case EGeometry.Normal:
+                case EGeometry.Geometry045:
                     return databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && database.IsAlraLio045Database));
-                case EGeometry.GeneralSphere:
+                case EGeometry.GeometrySphereIncluded:
                     return databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && database.IsAlraLioSphereDatabase));
-                case EGeometry.ColorGenSphere:
+                case EGeometry.GeometrySphereColorgen:
                     return databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && database.IsColorgenSphereDatabase));
                 default:
                     // An unmapped source geometry yields nothing rather than throwing.
@@ -111,11 +111,11 @@ namespace Dalmelor
             {
                 case EGeometry.None:
                     return IsFormulationCapableDatabase(database);
-                case EGeometry.Normal:
+                case EGeometry.Geometry045:
                     return IsFormulationCapableDatabase(database) && database.IsAlraLio045Database;
-                case EGeometry.GeneralSphere:
+                case EGeometry.GeometrySphereIncluded:
                     return IsFormulationCapableDatabase(database) && database.IsAlraLioSphereDatabase;
-                case EGeometry.ColorGenSphere:
+                case EGeometry.GeometrySphereColorgen:
                     return IsFormulationCapableDatabase(database) && database.IsColorgenSphereDatabase;
                 default:
                     return false;

@@ -55,8 +55,8 @@ namespace InstrumentDrivers
         /// <summary>
         /// The virtual driver is fixed to 0/45 geometry and the SP variant below to d/8.
         /// </summary>
-        public static CreateVirtualDriverDelegate CreateVirtualDriver = () => new VirtualDriver(EGeometry.reflective_0d_45ax);
-        public static CreateVirtualSPDriverDelegate CreateVirtualSPDriver = () => new VirtualDriver(EGeometry.reflective_di_8);
+        public static CreateVirtualDriverDelegate CreateVirtualDriver = () => new VirtualDriver(EGeometry.Geometry045);
+        public static CreateVirtualSPDriverDelegate CreateVirtualSPDriver = () => new VirtualDriver(EGeometry.GeometrySphereIncluded);
         public static CreateCi4X00DriverDelegate CreateCi4X00Driver = () => new Ci4X00Driver();
         internal static CreateCi6XDriverDelegate CreateCi6xDriver = () => new Ci6xDriver();
         public static CreateRM400DriverDelegate CreateRM400Driver = (settings) => new RM400Driver(settings);
@@ -455,44 +455,44 @@ namespace InstrumentDrivers
                 case InstrumentType.VS205:
                 case InstrumentType.MR552:
                 case InstrumentType.VS3100:
-                    return new List<EGeometry> { EGeometry.reflective_0d_45ax };
+                    return new List<EGeometry> { EGeometry.Geometry045 };
 
                 case InstrumentType.CFS57:
                 case InstrumentType.RM61:
                 case InstrumentType.SP6x:
                     return new List<EGeometry>
                     {
-                        EGeometry.reflective_di_d,
-                        EGeometry.reflective_de_d,
-                        EGeometry.reflective_di_8,
-                        EGeometry.reflective_de_8
+                        EGeometry.GeometrySphereColorgen,
+                        EGeometry.GeometrySphereColorgenExcluded,
+                        EGeometry.GeometrySphereIncluded,
+                        EGeometry.GeometrySphereExcluded
                     };
 
                 case InstrumentType.Ci5x:
                 case InstrumentType.SP52:
-                    return new List<EGeometry> {EGeometry.reflective_di_8};
+                    return new List<EGeometry> {EGeometry.GeometrySphereIncluded};
 
                 case InstrumentType.Ci4x00:
-                    return new List<EGeometry> { EGeometry.reflective_di_8, EGeometry.reflective_de_8 };
+                    return new List<EGeometry> { EGeometry.GeometrySphereIncluded, EGeometry.GeometrySphereExcluded };
 
                 case InstrumentType.Ci6x:
-                    return new List<EGeometry> { EGeometry.reflective_di_8, EGeometry.reflective_de_8 };
+                    return new List<EGeometry> { EGeometry.GeometrySphereIncluded, EGeometry.GeometrySphereExcluded };
 
                 // None yields an empty list instead of throwing.
                 case InstrumentType.None:
                     return new List<EGeometry>();
 
                 case InstrumentType.Virtual:
-                    return new List<EGeometry> { EGeometry.reflective_0d_45ax };
+                    return new List<EGeometry> { EGeometry.Geometry045 };
 
                 case InstrumentType.VirtualSP:
-                    return new List<EGeometry> { EGeometry.reflective_di_8 };
+                    return new List<EGeometry> { EGeometry.GeometrySphereIncluded };
 
                 case InstrumentType.EyeOne:
-                    return new List<EGeometry> { EGeometry.reflective_0d_45ax };
+                    return new List<EGeometry> { EGeometry.Geometry045 };
 
                 case InstrumentType.MimeNex:
-                    return new List<EGeometry> { EGeometry.reflective_0d_45ax };
+                    return new List<EGeometry> { EGeometry.Geometry045 };
 
                 default:
                     throw new ApplicationException(string.Format("This device [{0}] is not supported", instrumentType));
@@ -608,12 +608,12 @@ namespace InstrumentDrivers
 
             // Virtual instruments appear only when a virtual instrument for that geometry is
             // available.
-            if (_virtualInstrumentUtility.IsVirtualInstrumentAvailable(EGeometry.reflective_0d_45ax))
+            if (_virtualInstrumentUtility.IsVirtualInstrumentAvailable(EGeometry.Geometry045))
             {
                 returning.AddRange(_virtualDriver.GetSupportedSpotDevices());
             }
 
-            if (_virtualInstrumentUtility.IsVirtualInstrumentAvailable(EGeometry.reflective_di_8))
+            if (_virtualInstrumentUtility.IsVirtualInstrumentAvailable(EGeometry.GeometrySphereIncluded))
             {
                 returning.AddRange(_virtualSPDriver.GetSupportedSpotDevices());
             }
@@ -653,12 +653,12 @@ namespace InstrumentDrivers
                 returning.Add(dev);
             }
 
-            if (_virtualInstrumentUtility.IsVirtualInstrumentAvailable(EGeometry.reflective_0d_45ax))
+            if (_virtualInstrumentUtility.IsVirtualInstrumentAvailable(EGeometry.Geometry045))
             {
                 returning.AddRange(_virtualDriver.GetSupportedPortableDevices());
             }
 
-            if (_virtualInstrumentUtility.IsVirtualInstrumentAvailable(EGeometry.reflective_di_8))
+            if (_virtualInstrumentUtility.IsVirtualInstrumentAvailable(EGeometry.GeometrySphereIncluded))
             {
                 returning.AddRange(_virtualSPDriver.GetSupportedPortableDevices());
             }

@@ -71,23 +71,23 @@ namespace SoldaTix
         public IEnumerable<Guid> LinkedCapsureFandecks { get; private set; }
 
         /// <summary>
-        /// Defaults to 0/45; a CFH part gives 45/0 and a CFL part gives 45/0 OPS. Reading this
+        /// Defaults to 0/45; a CFH part gives the sphere and a CFL part the Colorgen sphere. Reading this
         /// throws unless Type is a colour-matching database or a paint line.
         /// </summary>
         public EGeometry Geometry
         {
             get
             {
-                var geometry = EGeometry.Geometry0_45;
+                var geometry = EGeometry.Geometry045;
                 if (IsAlraLioSphereDatabase)
                 {
-                    geometry = EGeometry.Geometry45_0;
+                    geometry = EGeometry.GeometrySphereIncluded;
                 }
                 else
                 {
                     if (IsColorgenSphereDatabase)
                     {
-                        geometry = EGeometry.Geometry45_0OPS;
+                        geometry = EGeometry.GeometrySphereColorgen;
                     }
                 }
                 return geometry;

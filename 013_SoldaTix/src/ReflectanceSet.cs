@@ -9,7 +9,7 @@ namespace SoldaTix
     /// <summary>
     /// The reflectances of one colour in up to five geometries (0/45, sphere specular included and
     /// excluded, Colorgen sphere included and excluded), each 16 points (400-700 nm by 20) or 31
-    /// points (by 10). Read per EGeometry; NoGeometry reads the first geometry held, in that order.
+    /// points (by 10). Read per EGeometry; None reads the first geometry held, in that order.
     /// Kept by its fields in JSON, as the FandeckColor that holds it (a fandeck's fd.json).
     /// </summary>
     [JsonObject(MemberSerialization.Fields)]
@@ -58,7 +58,7 @@ namespace SoldaTix
             double[] refls = Stored(reflectanceType);
             if (refls == null)
             {
-                double[] native = Stored(EGeometry.NoGeometry);
+                double[] native = Stored(EGeometry.None);
                 return new double[native == null ? 31 : native.Length];
             }
             return (double[])refls.Clone();
@@ -158,11 +158,11 @@ namespace SoldaTix
         }
 
         /// <summary>
-        /// NoGeometry stands for the first geometry held; a geometry outside the five has no slot.
+        /// None stands for the first geometry held; a geometry outside the five has no slot.
         /// </summary>
         private int SlotOf(EGeometry geometry)
         {
-            return geometry == EGeometry.NoGeometry
+            return geometry == EGeometry.None
                 ? Array.FindIndex(_reflectances, refls => refls != null)
                 : Array.IndexOf(Geometries, geometry);
         }

@@ -113,8 +113,8 @@ namespace ColorLibWrapper.ColorSpace
     /// <summary>
     /// Measuring geometry. The values are the stored customer-file reflectance type codes (0 none, 1 X-Rite
     /// sphere included, 2 0/45, 3 Colorgen sphere included, 4 DataColor sphere, 5 X-Rite sphere excluded,
-    /// 6 Colorgen sphere excluded). Each file spells them its own way; every spelling is a member here
-    /// with the value its file means.
+    /// 6 Colorgen sphere excluded). Spec_45_45 is 45/45 data (CustomerFilesHelper); it has no code of its own
+    /// and shares 5.
     /// </summary>
     public enum EGeometry
     {
@@ -126,84 +126,6 @@ namespace ColorLibWrapper.ColorSpace
         GeometrySphereExcluded = 5,
         GeometrySphereColorgenExcluded = 6,
 
-        NoGeometry = None,
-        Unknown = None,
-        EGeometry_none = None,
-        e45x = None,
-
-        eXRite = GeometrySphereIncluded,
-        SpherePlusDirect = GeometrySphereIncluded,
-        geo_sphere_specular_included = GeometrySphereIncluded,
-        SPHERE_SPECULAR_INCLUDED = GeometrySphereIncluded,
-        reflective_di_8 = GeometrySphereIncluded,
-        eGeoSciSpin = GeometrySphereIncluded,
-        D8SCIEX = GeometrySphereIncluded,
-        eSphereSpin = GeometrySphereIncluded,
-        EGeometry_d65xt = GeometrySphereIncluded,
-        d8Spin = GeometrySphereIncluded,
-        GeneralSphere = GeometrySphereIncluded,
-        e8di = GeometrySphereIncluded,
-        D65_10 = GeometrySphereIncluded,
-        D65 = GeometrySphereIncluded,
-        Specular = GeometrySphereIncluded,
-        Diffuse = GeometrySphereIncluded,
-        INEX_EXCLUDED = GeometrySphereIncluded,
-        Geometry45_0 = GeometrySphereIncluded,
-        Spec_8_d = GeometrySphereIncluded,
-
-        Geometry0_45 = Geometry045,
-        e0_45 = Geometry045,
-        G45Component = Geometry045,
-        geo_45_0_Ring = Geometry045,
-        reflective_0d_45ax = Geometry045,
-        eGeo045 = Geometry045,
-        D45_0 = Geometry045,
-        D45a_0 = Geometry045,
-        E45_0 = Geometry045,
-        e45Spot = Geometry045,
-        EGeometry_d45x = Geometry045,
-        d45X = Geometry045,
-        Mode0Deg45 = Geometry045,
-        M45X = Geometry045,
-        Spec_45_0 = Geometry045,
-        Normal = Geometry045,
-        ZeroDOrGloss = Geometry045,
-        DIRECTIONAL = Geometry045,
-        e8d = Geometry045,
-
-        eColorGen = GeometrySphereColorgen,
-        D8SCIEX_Colorgen = GeometrySphereColorgen,
-        eSphereSCE = GeometrySphereColorgen,
-        EGeometry_d65ct = GeometrySphereColorgen,
-        ColorGenSphere = GeometrySphereColorgen,
-        SphereMinusDirect = GeometrySphereColorgen,
-        A_10 = GeometrySphereColorgen,
-        A = GeometrySphereColorgen,
-        Mode45Deg0 = GeometrySphereColorgen,
-        D65_10X = GeometrySphereColorgen,
-        reflective_di_d = GeometrySphereColorgen,
-        eGeoColSPIN = GeometrySphereColorgen,
-        Geometry45_0OPS = GeometrySphereColorgen,
-        d8Excl = GeometrySphereColorgen,
-        de60 = GeometrySphereColorgen,
-
-        CWF_10 = GeometryDataColor,
-        D50_2 = GeometryDataColor,
-        Nimbus = GeometryDataColor,
-
-        reflective_de_8 = GeometrySphereExcluded,
-        eGeoSciSPEX = GeometrySphereExcluded,
-        M45S = GeometrySphereExcluded,
-        AvgdiffStar = GeometrySphereExcluded,
-        D65_10_Reported = GeometrySphereExcluded,
-        Spec_45_45 = GeometrySphereExcluded,
-        d8 = GeometrySphereExcluded,
-
-        M45CSD = GeometrySphereColorgenExcluded,
-        AvgdiffPlus = GeometrySphereColorgenExcluded,
-        D65_10X_Reported = GeometrySphereColorgenExcluded,
-        reflective_de_d = GeometrySphereColorgenExcluded,
-        eGeoColSPEX = GeometrySphereColorgenExcluded,
-        CgField = GeometrySphereColorgenExcluded
+        Spec_45_45 = GeometrySphereExcluded
     }
 }

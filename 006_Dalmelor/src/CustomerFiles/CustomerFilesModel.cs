@@ -923,8 +923,8 @@ namespace Dalmelor.CustomerFiles
 
         /// <summary>
         /// True only when the formula has target reflectances and the chosen instrument's geometry
-        /// fits: sphere instruments need a sphere database or a d8 geometry, other instruments need
-        /// a 0/45 database or d45X geometry.
+        /// fits: sphere instruments need a sphere database or a sphere geometry, other instruments need
+        /// a 0/45 database or Geometry045.
         /// </summary>
         public bool DoesFormulaGeometryMatch
         {
@@ -968,7 +968,7 @@ namespace Dalmelor.CustomerFiles
                         selectedDatabase = _paintLineFactory.FindDatabaseForID(_formulaColorItem.ColorCollectionItem.PaintDatabasePartNumber);
                         return selectedDatabase != null && (selectedDatabase.IsAlraLioSphereDatabase || selectedDatabase.IsColorgenSphereDatabase);
                     }
-                    return (formulaColorItem.FormulaFormulationInfo.TargetReflectances.IsGeometrySupported(EGeometry.d8Spin) || formulaColorItem.FormulaFormulationInfo.TargetReflectances.IsGeometrySupported(EGeometry.d8Excl));
+                    return (formulaColorItem.FormulaFormulationInfo.TargetReflectances.IsGeometrySupported(EGeometry.GeometrySphereIncluded) || formulaColorItem.FormulaFormulationInfo.TargetReflectances.IsGeometrySupported(EGeometry.GeometrySphereColorgen));
                 } 
 
                 if (null != _formulaColorItem.ColorCollectionItem && !string.IsNullOrEmpty(_formulaColorItem.ColorCollectionItem.PaintDatabasePartNumber))
@@ -977,7 +977,7 @@ namespace Dalmelor.CustomerFiles
                     return selectedDatabase != null && selectedDatabase.IsAlraLio045Database;
                 }
 
-                return formulaColorItem.FormulaFormulationInfo.TargetReflectances.IsGeometrySupported(EGeometry.d45X);
+                return formulaColorItem.FormulaFormulationInfo.TargetReflectances.IsGeometrySupported(EGeometry.Geometry045);
                
             }
         }

@@ -29,50 +29,50 @@ namespace Dalmelor.CustomerFiles
             // Each lookup yields null when that geometry has no data; the checks further down then
             // replace the null with the native values.
             double[] sphereINCL10nmReflectances = GetReflsOrNull(formulaReflectanceSet,
-                ColorSpace.EGeometry.e8d);
+                ColorSpace.EGeometry.Geometry045);
 
             double[] sphereEXCL10nmReflectances = GetReflsOrNull(formulaReflectanceSet,
-                ColorSpace.EGeometry.e8di);
+                ColorSpace.EGeometry.GeometrySphereIncluded);
 
             double[] xriteSphereINCL10nmReflectances = GetReflsOrNull(formulaReflectanceSet,
-                ColorSpace.EGeometry.d8);
+                ColorSpace.EGeometry.GeometrySphereExcluded);
 
             double[] de6045 = GetReflsOrNull(formulaReflectanceSet,
-                ColorSpace.EGeometry.de60);
+                ColorSpace.EGeometry.GeometrySphereColorgen);
 
             double[] colorgenSphereExcl = GetReflsOrNull(formulaReflectanceSet,
-                ColorSpace.EGeometry.CgField);
+                ColorSpace.EGeometry.GeometrySphereColorgenExcluded);
 
-            // When the native geometry is e8d, the native array is used directly instead of the
+            // When the native geometry is Geometry045, the native array is used directly instead of the
             // stored copy, so that geometry always carries the instrument's own data.
-            if(formulaReflectanceSet.NativeGeometry == ColorSpace.EGeometry.e8d ||
-               !formulaReflectanceSet.HasReflectances(ColorSpace.EGeometry.e8d))
+            if(formulaReflectanceSet.NativeGeometry == ColorSpace.EGeometry.Geometry045 ||
+               !formulaReflectanceSet.HasReflectances(ColorSpace.EGeometry.Geometry045))
             {
                 sphereINCL10nmReflectances = native10nmReflectances;
             }
 
-            if(formulaReflectanceSet.NativeGeometry == ColorSpace.EGeometry.e8di ||
-               !formulaReflectanceSet.HasReflectances(ColorSpace.EGeometry.e8di))
+            if(formulaReflectanceSet.NativeGeometry == ColorSpace.EGeometry.GeometrySphereIncluded ||
+               !formulaReflectanceSet.HasReflectances(ColorSpace.EGeometry.GeometrySphereIncluded))
             {
                 sphereEXCL10nmReflectances = native10nmReflectances;
             }
 
-            if(formulaReflectanceSet.NativeGeometry == ColorSpace.EGeometry.d8 ||
-               !formulaReflectanceSet.HasReflectances(ColorSpace.EGeometry.d8))
+            if(formulaReflectanceSet.NativeGeometry == ColorSpace.EGeometry.GeometrySphereExcluded ||
+               !formulaReflectanceSet.HasReflectances(ColorSpace.EGeometry.GeometrySphereExcluded))
             {
                 xriteSphereINCL10nmReflectances = native10nmReflectances;
             }
 
-            if(formulaReflectanceSet.NativeGeometry == ColorSpace.EGeometry.de60 ||
-               !formulaReflectanceSet.HasReflectances(ColorSpace.EGeometry.de60))
+            if(formulaReflectanceSet.NativeGeometry == ColorSpace.EGeometry.GeometrySphereColorgen ||
+               !formulaReflectanceSet.HasReflectances(ColorSpace.EGeometry.GeometrySphereColorgen))
             {
                 de6045 = native10nmReflectances;
             }
 
             // After this step all five arrays are assigned, either from the set's own geometry
             // data or from the native reflectances.
-            if(formulaReflectanceSet.NativeGeometry == ColorSpace.EGeometry.CgField ||
-               !formulaReflectanceSet.HasReflectances(ColorSpace.EGeometry.CgField))
+            if(formulaReflectanceSet.NativeGeometry == ColorSpace.EGeometry.GeometrySphereColorgenExcluded ||
+               !formulaReflectanceSet.HasReflectances(ColorSpace.EGeometry.GeometrySphereColorgenExcluded))
             {
                 colorgenSphereExcl = native10nmReflectances;
             }

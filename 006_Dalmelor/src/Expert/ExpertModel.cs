@@ -463,15 +463,15 @@ namespace Dalmelor.Expert
             EGeometry targetGeometry;
             if (paintDatabase.IsAlraLioSphereDatabase)
             {
-                targetGeometry = EGeometry.D8SCIEX;
+                targetGeometry = EGeometry.GeometrySphereIncluded;
             }
             else if (paintDatabase.IsColorgenSphereDatabase)
             {
-                targetGeometry = EGeometry.D8SCIEX_Colorgen;
+                targetGeometry = EGeometry.GeometrySphereColorgen;
             }
             else
             {
-                targetGeometry = EGeometry.D45_0;
+                targetGeometry = EGeometry.Geometry045;
             }
 
             // LCh is filled only once per item, computed from the target reflectances.
@@ -990,15 +990,15 @@ namespace Dalmelor.Expert
 
         /// <summary>
         /// An 'H' placed after the first character and before the first '-' marks a sphere paint
-        /// line, which needs D8SCIEX. For example, "7H2-100" has 'H' at 1 and '-' at 3, so it is a
-        /// sphere line. "72-H100" and parts with no dash need D45_0.
+        /// line, which needs GeometrySphereIncluded. For example, "7H2-100" has 'H' at 1 and '-' at 3, so it is a
+        /// sphere line. "72-H100" and parts with no dash need Geometry045.
         /// </summary>
         private bool GeometryMatchesMeasurement(ColorCollectionListItem collection, IEnumerable<EGeometry> supportedGeometries)
         {
             var paintLineGeometryIndicatorIndex = collection.Part.IndexOf('H');
             var formulaCodeIndex = collection.Part.IndexOf('-');
             return paintLineGeometryIndicatorIndex > 0 && paintLineGeometryIndicatorIndex < formulaCodeIndex ?
-                supportedGeometries.Contains(EGeometry.D8SCIEX) : supportedGeometries.Contains(EGeometry.D45_0);
+                supportedGeometries.Contains(EGeometry.GeometrySphereIncluded) : supportedGeometries.Contains(EGeometry.Geometry045);
         }
 
         private bool IsEnabledPaintLine(IDatabase database)

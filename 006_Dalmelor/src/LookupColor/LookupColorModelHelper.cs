@@ -98,7 +98,7 @@ namespace Dalmelor.LookupColor
             {
                 if (_selectedColorItem == null || _selectedColorItem.ReflectanceSet == null)
                 {
-                    return EGeometry.EGeometry_none;
+                    return EGeometry.None;
                 }
                 return _selectedColorItem.ReflectanceSet.NativeGeometry;
             }
@@ -296,17 +296,17 @@ namespace Dalmelor.LookupColor
 
         private void UpdateSupportMeasurementGeometries(IReflectanceSet reflectanceSet)
         {
-            if (reflectanceSet.IsGeometrySupported(EGeometry.EGeometry_d45x))
+            if (reflectanceSet.IsGeometrySupported(EGeometry.Geometry045))
             {
-                _supportMeasurementGeometries.Add(EGeometry.EGeometry_d45x);
+                _supportMeasurementGeometries.Add(EGeometry.Geometry045);
             }
-            if (reflectanceSet.IsGeometrySupported(EGeometry.EGeometry_d65xt))
+            if (reflectanceSet.IsGeometrySupported(EGeometry.GeometrySphereIncluded))
             {
-                _supportMeasurementGeometries.Add(EGeometry.EGeometry_d65xt);
+                _supportMeasurementGeometries.Add(EGeometry.GeometrySphereIncluded);
             }
-            if (reflectanceSet.IsGeometrySupported(EGeometry.EGeometry_d65ct))
+            if (reflectanceSet.IsGeometrySupported(EGeometry.GeometrySphereColorgen))
             {
-                _supportMeasurementGeometries.Add(EGeometry.EGeometry_d65ct);
+                _supportMeasurementGeometries.Add(EGeometry.GeometrySphereColorgen);
             }
         }
 
@@ -1093,13 +1093,13 @@ namespace Dalmelor.LookupColor
 
             switch (ColorItemGeometry)
             {
-                case EGeometry.EGeometry_d45x:
+                case EGeometry.Geometry045:
                     validPaintLines = FilterNonZero45PaintLines(validPaintLines);
                     break;
-                case EGeometry.EGeometry_d65xt:
+                case EGeometry.GeometrySphereIncluded:
                     validPaintLines = FilterNonAlralioSpherePaintLines(validPaintLines);
                     break;
-                case EGeometry.EGeometry_d65ct:
+                case EGeometry.GeometrySphereColorgen:
                     validPaintLines = FilterNonColorgenSpherePaintLines(validPaintLines);
                     break;
             }
@@ -1179,10 +1179,10 @@ namespace Dalmelor.LookupColor
 
         private bool IsDatabaseGeometrySupported(IDatabase database)
         {
-            if (_supportMeasurementGeometries.Contains(EGeometry.EGeometry_none)) return true;
-            if (_supportMeasurementGeometries.Contains(EGeometry.EGeometry_d45x) && database.IsAlraLio045Database) return true;
-            if (_supportMeasurementGeometries.Contains(EGeometry.EGeometry_d65xt) && database.IsAlraLioSphereDatabase) return true;
-            return _supportMeasurementGeometries.Contains(EGeometry.EGeometry_d65ct) && database.IsColorgenSphereDatabase;
+            if (_supportMeasurementGeometries.Contains(EGeometry.None)) return true;
+            if (_supportMeasurementGeometries.Contains(EGeometry.Geometry045) && database.IsAlraLio045Database) return true;
+            if (_supportMeasurementGeometries.Contains(EGeometry.GeometrySphereIncluded) && database.IsAlraLioSphereDatabase) return true;
+            return _supportMeasurementGeometries.Contains(EGeometry.GeometrySphereColorgen) && database.IsColorgenSphereDatabase;
         }
 
         private void RemoveInvalidOptionSelectionsFromSelectedOptionsList(int updatedIndex)
@@ -2193,7 +2193,7 @@ namespace Dalmelor.LookupColor
             IDatabase database)
         {
             if (_supportMeasurementGeometries.Count <= 1 &&
-                _supportMeasurementGeometries.Contains(EGeometry.EGeometry_d65xt))
+                _supportMeasurementGeometries.Contains(EGeometry.GeometrySphereIncluded))
                 return _selectedColorItem == colorItem && _selectedColorCollection == database;
             return false;
         }

@@ -49,7 +49,7 @@ namespace Dalmelor.MeasureColor
 
             // Sphere instruments are marked as specular included. Every other instrument type is
             // treated as directional.
-            var geometry = InstrumentDriverManager.IsInstrumentSphere(measurement.InstrumentType) ? EGeometry.SPHERE_SPECULAR_INCLUDED : EGeometry.DIRECTIONAL;
+            var geometry = InstrumentDriverManager.IsInstrumentSphere(measurement.InstrumentType) ? EGeometry.GeometrySphereIncluded : EGeometry.Geometry045;
 
             return new ReflectanceSet(reflectance45As, reflectance45Ts, reflectance45Ps, reflectance0ds, reflectance20ds, geometry);
         }

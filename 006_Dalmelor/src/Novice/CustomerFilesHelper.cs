@@ -21,8 +21,8 @@ namespace Dalmelor.Novice
 
                 if (targetReflectances != null)
                 {
-                    if (targetReflectances.HasReflectances(EGeometry.Spec_8_d) ||
-                       (targetReflectances.HasReflectances(EGeometry.Spec_45_0) && targetReflectances.HasReflectances((EGeometry.Spec_45_45))))
+                    if (targetReflectances.HasReflectances(EGeometry.GeometrySphereIncluded) ||
+                       (targetReflectances.HasReflectances(EGeometry.Geometry045) && targetReflectances.HasReflectances((EGeometry.Spec_45_45))))
                     {
                         return true;
                     }

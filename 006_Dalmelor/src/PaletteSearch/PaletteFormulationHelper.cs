@@ -215,13 +215,13 @@ namespace Dalmelor.PaletteSearch
             if (database == null || supportMeasurementGeometries == null) return false;
 
             if (
-                supportMeasurementGeometries.Contains(EGeometry.e45x) ||
+                supportMeasurementGeometries.Contains(EGeometry.None) ||
                 (
-                    supportMeasurementGeometries.Contains(EGeometry.e45Spot) && database.IsAlraLio045Database) ||
+                    supportMeasurementGeometries.Contains(EGeometry.Geometry045) && database.IsAlraLio045Database) ||
                 (
-                    supportMeasurementGeometries.Contains(EGeometry.eSphereSpin) && database.IsAlraLioSphereDatabase) ||
+                    supportMeasurementGeometries.Contains(EGeometry.GeometrySphereIncluded) && database.IsAlraLioSphereDatabase) ||
                 (
-                    supportMeasurementGeometries.Contains(EGeometry.eSphereSCE) && database.IsColorgenSphereDatabase
+                    supportMeasurementGeometries.Contains(EGeometry.GeometrySphereColorgen) && database.IsColorgenSphereDatabase
                 )
                 )
             {

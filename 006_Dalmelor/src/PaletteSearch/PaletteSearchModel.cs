@@ -172,8 +172,8 @@ namespace Dalmelor.PaletteSearch
             _measurementRGB = ColorTranslator.FromHtml(capsureMeasurement.ARGB);
             _measurementLCh = null;
             _measuredGloss = null;
-            _supportedMeasurementGeometries = new List <EGeometry>{EGeometry.ZeroDOrGloss};
-            _measuredNativeGeometry = EGeometry.ZeroDOrGloss;
+            _supportedMeasurementGeometries = new List <EGeometry>{EGeometry.Geometry045};
+            _measuredNativeGeometry = EGeometry.Geometry045;
             // Capsure colours start at the search step and trigger the search callback when one is
             // attached.
             CurrentCategoryIndex = 1;
@@ -292,10 +292,10 @@ namespace Dalmelor.PaletteSearch
         }
 
         /// <summary>
-        /// A part number maps to the diffuse geometry only when it has an 'H' after its first
+        /// A part number maps to the sphere geometry only when it has an 'H' after its first
         /// character and before its first dash. For example, "12H-40" gives an 'H' index of 2 and a
-        /// dash index of 3, so it is diffuse. With no dash the dash index is -1, so the part falls
-        /// back to ZeroDOrGloss.
+        /// dash index of 3, so it is a sphere part. With no dash the dash index is -1, so the part falls
+        /// back to Geometry045.
         /// </summary>
         private static EGeometry GetGeometryForCollection(ColorCollectionListItem collection)
         {
@@ -303,10 +303,10 @@ namespace Dalmelor.PaletteSearch
             var dashIndex = collection.Part.IndexOf('-');
             if(hIndex > 0 && hIndex < dashIndex)
             {
-                return EGeometry.Diffuse;
+                return EGeometry.GeometrySphereIncluded;
             }
 
-            return EGeometry.ZeroDOrGloss;
+            return EGeometry.Geometry045;
         }
 
         /// <summary>
@@ -385,7 +385,7 @@ namespace Dalmelor.PaletteSearch
             MeasurementLab = null;
             _measuredGloss = null;
             _supportedMeasurementGeometries = new List<EGeometry>();
-            _measuredNativeGeometry = EGeometry.Unknown;
+            _measuredNativeGeometry = EGeometry.None;
             _customerFileColorItem = null;
             _formulaResultsModel.Reset();
             _formulaBookModelHelper.ResetAvailableOptionList();

@@ -27,23 +27,23 @@ namespace Formulation.Formulation703{
             // Checks run in this order, so the first flag that is set decides the geometry. A
             // database with none of these flags set is rejected.
             if (paintDatabase.IsAlraLio045Database){
-                if (!reflectances.IsGeometrySupported(ColorLibWrapper.ColorSpace.EGeometry.G45Component)){
+                if (!reflectances.IsGeometrySupported(ColorLibWrapper.ColorSpace.EGeometry.Geometry045)){
                     throw new ApplicationException(string.Format("The paint database '{0}' is a 045 database, but the color does not contain 045 reflectances", paintDatabase.Name));
                 }
 
-                refls16 = ParseReflsTo16Pt(reflectances.GetReflectances(ColorLibWrapper.ColorSpace.EGeometry.G45Component));
+                refls16 = ParseReflsTo16Pt(reflectances.GetReflectances(ColorLibWrapper.ColorSpace.EGeometry.Geometry045));
             } else if (paintDatabase.IsAlraLioSphereDatabase){
-                if (!reflectances.IsGeometrySupported(ColorLibWrapper.ColorSpace.EGeometry.SpherePlusDirect)){
+                if (!reflectances.IsGeometrySupported(ColorLibWrapper.ColorSpace.EGeometry.GeometrySphereIncluded)){
                     throw new ApplicationException(string.Format("The paint database '{0}' is a Sphere database, but the color does not contain Sphere reflectances", paintDatabase.Name));
                 }
 
-                refls16 = ParseReflsTo16Pt(reflectances.GetReflectances(ColorLibWrapper.ColorSpace.EGeometry.SpherePlusDirect));
+                refls16 = ParseReflsTo16Pt(reflectances.GetReflectances(ColorLibWrapper.ColorSpace.EGeometry.GeometrySphereIncluded));
             } else if (paintDatabase.IsColorgenSphereDatabase) {
-                if (!reflectances.IsGeometrySupported(ColorLibWrapper.ColorSpace.EGeometry.SphereMinusDirect)) {
+                if (!reflectances.IsGeometrySupported(ColorLibWrapper.ColorSpace.EGeometry.GeometrySphereColorgen)) {
                     throw new ApplicationException(string.Format("The paint database '{0}' is a Colorgen Sphere database, but the color does not contain Colorgen Sphere reflectances", paintDatabase.Name));
                 }
 
-                refls16 = ParseReflsTo16Pt(reflectances.GetReflectances(ColorLibWrapper.ColorSpace.EGeometry.SphereMinusDirect));
+                refls16 = ParseReflsTo16Pt(reflectances.GetReflectances(ColorLibWrapper.ColorSpace.EGeometry.GeometrySphereColorgen));
             } else {
                 throw new ApplicationException($"Paint Database Name[{paintDatabase.Name}] Part[{paintDatabase.Part}] Geometry is not supported");
             }

@@ -73,31 +73,31 @@ namespace InstrumentDrivers.Utility
         }
 
         /// <summary>
-        /// Included maps to eGeoSciSpin; Zero45, and anything unlisted, falls through to eGeo045.
+        /// Included maps to GeometrySphereIncluded; Zero45, and anything unlisted, falls through to Geometry045.
         /// </summary>
         public static EGeometry ToEGeometry(this SpectralGeometry spectralGeometry)
         {
             if (spectralGeometry == SpectralGeometry.Excluded)
             {
-                return EGeometry.eGeoSciSPEX;
+                return EGeometry.GeometrySphereExcluded;
             }
 
             if (spectralGeometry == SpectralGeometry.Included)
             {
-                return EGeometry.eGeoSciSpin;
+                return EGeometry.GeometrySphereIncluded;
             }
 
             if (spectralGeometry == SpectralGeometry.ColorgenExcluded)
             {
-                return EGeometry.eGeoColSPEX;
+                return EGeometry.GeometrySphereColorgenExcluded;
             }
 
             if (spectralGeometry == SpectralGeometry.ColorgenIncluded)
             {
-                return EGeometry.eGeoColSPIN;
+                return EGeometry.GeometrySphereColorgen;
             }
 
-            return EGeometry.eGeo045;
+            return EGeometry.Geometry045;
         }
     }
 }

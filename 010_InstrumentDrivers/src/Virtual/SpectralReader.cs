@@ -68,12 +68,12 @@ namespace InstrumentDrivers.Virtual
                     readValues = current;
                 }
 
-                if (_geometry == ColorSpace.EGeometry.geo_45_0_Ring)
+                if (_geometry == ColorSpace.EGeometry.Geometry045)
                 {
                     return Create045SpectralCurve(readValues, filename);
                 }
 
-                if (_geometry == ColorSpace.EGeometry.geo_sphere_specular_included)
+                if (_geometry == ColorSpace.EGeometry.GeometrySphereIncluded)
                 {
                     return CreateSPINSpectralCurve(readValues, filename);
                 }
@@ -109,11 +109,11 @@ namespace InstrumentDrivers.Virtual
                 // Guards against a short file, where the loop stops with i below index.
                 if (i == index)
                 {
-                    if (_geometry == ColorSpace.EGeometry.geo_45_0_Ring)
+                    if (_geometry == ColorSpace.EGeometry.Geometry045)
                     {
                         current = Create045SpectralCurve(curve, filename);
                     }
-                    if (_geometry == ColorSpace.EGeometry.geo_sphere_specular_included)
+                    if (_geometry == ColorSpace.EGeometry.GeometrySphereIncluded)
                     {
                         current = CreateSPINSpectralCurve(curve, filename);
                     }

@@ -57,9 +57,9 @@ namespace InstrumentDrivers.Virtual
         {
             switch (_geometry)
             {
-                case EGeometry.geo_45_0_Ring:
+                case EGeometry.Geometry045:
                     return new List<InstrumentType> { InstrumentType.Virtual };
-                case EGeometry.geo_sphere_specular_included:
+                case EGeometry.GeometrySphereIncluded:
                     return new List<InstrumentType> { InstrumentType.VirtualSP };
                 default:
                     return new List<InstrumentType>();
@@ -70,9 +70,9 @@ namespace InstrumentDrivers.Virtual
         {
             switch (_geometry)
             {
-                case EGeometry.geo_45_0_Ring:
+                case EGeometry.Geometry045:
                     return new List<InstrumentType> { InstrumentType.Virtual };
-                case EGeometry.geo_sphere_specular_included:
+                case EGeometry.GeometrySphereIncluded:
                     return new List<InstrumentType> { InstrumentType.VirtualSP };
                 default:
                     return new List<InstrumentType>();
@@ -481,12 +481,12 @@ namespace InstrumentDrivers.Virtual
 
         public string GetModelNumber()
         {
-            if (_geometry == EGeometry.geo_45_0_Ring)
+            if (_geometry == EGeometry.Geometry045)
             {
                 return "Virtual";
             }
 
-            if (_geometry == EGeometry.geo_sphere_specular_included)
+            if (_geometry == EGeometry.GeometrySphereIncluded)
             {
                 return "VirtualSP";
             }
@@ -558,7 +558,7 @@ namespace InstrumentDrivers.Virtual
         /// </summary>
         public bool IsGlossSuppliedWithMeasurement()
         {
-            return _geometry == EGeometry.geo_sphere_specular_included;
+            return _geometry == EGeometry.GeometrySphereIncluded;
         }
 
         public bool IsLivePreviewSupported()

@@ -48,9 +48,9 @@ namespace InstrumentDrivers.Virtual
         {
             switch (geometry)
             {
-                case EGeometry.eGeo045:
+                case EGeometry.Geometry045:
                     return Path.Combine(VirtualDirectoryPath, Measurements45FileName);
-                case EGeometry.eGeoSciSpin:
+                case EGeometry.GeometrySphereIncluded:
                     return Path.Combine(VirtualDirectoryPath, MeasurementsSPINFileName);
                 default:
                     return "";
@@ -61,9 +61,9 @@ namespace InstrumentDrivers.Virtual
         {
             switch (geometry)
             {
-                case EGeometry.eGeo045:
+                case EGeometry.Geometry045:
                     return Path.Combine(VirtualDirectoryPath, PortableMeasurements45FileName);
-                case EGeometry.eGeoSciSpin:
+                case EGeometry.GeometrySphereIncluded:
                     return Path.Combine(VirtualDirectoryPath, PortableMeasurementsSPINFileName);
                 default:
                     return "";

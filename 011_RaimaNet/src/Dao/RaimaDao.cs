@@ -104,9 +104,9 @@ namespace RaimaNet.Dao
                                 // array must therefore be at least that long.
                                 for (int i = 0; i < fandeckColor.GetNativeReflectances().Count(); ++i)
                                 {
-                                    RaimaNet.floatArray_setitem(outRecord.refls_0_45, i, fandeckColor.GetReflectances16(ColorLibWrapper.ColorSpace.EGeometry.e0_45)[i]);
-                                    RaimaNet.floatArray_setitem(outRecord.refls_xriteIncluded, i, fandeckColor.GetReflectances16(ColorLibWrapper.ColorSpace.EGeometry.eXRite)[i]);
-                                    RaimaNet.floatArray_setitem(outRecord.refls_colorgenIncluded, i, fandeckColor.GetReflectances16(ColorLibWrapper.ColorSpace.EGeometry.eColorGen)[i]);
+                                    RaimaNet.floatArray_setitem(outRecord.refls_0_45, i, fandeckColor.GetReflectances16(ColorLibWrapper.ColorSpace.EGeometry.Geometry045)[i]);
+                                    RaimaNet.floatArray_setitem(outRecord.refls_xriteIncluded, i, fandeckColor.GetReflectances16(ColorLibWrapper.ColorSpace.EGeometry.GeometrySphereIncluded)[i]);
+                                    RaimaNet.floatArray_setitem(outRecord.refls_colorgenIncluded, i, fandeckColor.GetReflectances16(ColorLibWrapper.ColorSpace.EGeometry.GeometrySphereColorgen)[i]);
                                 }
                                 outVector.Add(outRecord);
                                 progressReporter.IncrementProgress();

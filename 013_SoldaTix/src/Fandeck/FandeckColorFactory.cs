@@ -36,7 +36,7 @@ namespace SoldaTix.Fandeck
             {
                 // Any set that is present must have a valid length, and at least one set must be
                 // present.
-                case EGeometry.NoGeometry:
+                case EGeometry.None:
                     //has to have at least one set of reflectances
                     if (!ValidateRefls(refls045) && !ValidateRefls(reflsSphereIncluded) && !ValidateRefls(reflsSphereColorgen))
                         throw new ApplicationException("No valid reflectances for color: " + name + " number: " + number);
@@ -87,7 +87,7 @@ namespace SoldaTix.Fandeck
                     return CalculateXYZ(reflsSphereIncluded);
                 case EGeometry.GeometrySphereColorgen:
                     return CalculateXYZ(reflsSphereColorgen);
-                case EGeometry.NoGeometry:
+                case EGeometry.None:
                     // If both geometries are present use the 45/0
                     return CalculateXYZ(refls045 ?? (reflsSphereIncluded ?? reflsSphereColorgen));
                 default:

@@ -67,20 +67,20 @@ namespace GalsaRio.CustomerFiles
 		}
 
 		/// <summary>
-		/// Having both M45X and D65_10 counts as ambiguous and gives Unknown, and so does an empty
-		/// list. Otherwise D65_10 wins over M45X, and any other set falls back to the first
+		/// Having both Geometry045 and GeometrySphereIncluded counts as ambiguous and gives None, and so does an empty
+		/// list. Otherwise GeometrySphereIncluded wins over Geometry045, and any other set falls back to the first
 		/// geometry stored, which follows the order in which the types were seen.
 		/// </summary>
 		private static EGeometry DetermineNativeGeometry(ICollection<EGeometry> storedGeometries)
 		{
 			if (!storedGeometries.Any())
-				return EGeometry.Unknown;
-			if (storedGeometries.Contains(EGeometry.M45X) && storedGeometries.Contains(EGeometry.D65_10))
-				return EGeometry.Unknown;
-			if (storedGeometries.Contains(EGeometry.D65_10))
-				return EGeometry.D65_10;
-			if (storedGeometries.Contains(EGeometry.M45X))
-				return EGeometry.M45X;
+				return EGeometry.None;
+			if (storedGeometries.Contains(EGeometry.Geometry045) && storedGeometries.Contains(EGeometry.GeometrySphereIncluded))
+				return EGeometry.None;
+			if (storedGeometries.Contains(EGeometry.GeometrySphereIncluded))
+				return EGeometry.GeometrySphereIncluded;
+			if (storedGeometries.Contains(EGeometry.Geometry045))
+				return EGeometry.Geometry045;
 
 			return storedGeometries.First();
 		}
@@ -94,19 +94,19 @@ namespace GalsaRio.CustomerFiles
 			switch (index)
 			{
 				case 0:
-					return EGeometry.Unknown;
+					return EGeometry.None;
 				case 1:
-					return EGeometry.D65_10;
+					return EGeometry.GeometrySphereIncluded;
 				case 2:
-					return EGeometry.M45X;
+					return EGeometry.Geometry045;
 				case 3:
-					return EGeometry.A_10;
+					return EGeometry.GeometrySphereColorgen;
 				case 4:
-					return EGeometry.CWF_10;
+					return EGeometry.GeometryDataColor;
 				case 5:
-					return EGeometry.M45S;
+					return EGeometry.GeometrySphereExcluded;
 				case 6:
-					return EGeometry.M45CSD;
+					return EGeometry.GeometrySphereColorgenExcluded;
 
 				default:
 					throw new ArgumentOutOfRangeException("index", "Index should be between 0 and 6");
@@ -490,33 +490,33 @@ namespace GalsaRio.CustomerFiles
 
 				switch (geometry)
 				{
-					case EGeometry.D65_10:
+					case EGeometry.GeometrySphereIncluded:
 						reflectanceD65Values = reflectances;
 						reflectanceD65Wavelengths = reflectanceWavelengths;
 						break;
-					case EGeometry.M45X:
+					case EGeometry.Geometry045:
 						reflectanceM45Values = reflectances;
 						reflectanceM45Wavelengths = reflectanceWavelengths;
 						break;
-					case EGeometry.M45S:
+					case EGeometry.GeometrySphereExcluded:
 						reflectanceM45SValues = reflectances;
 						reflectanceM45SWavelengths = reflectanceWavelengths;
 						break;
-					case EGeometry.A_10:
+					case EGeometry.GeometrySphereColorgen:
 						reflectanceA10Values = reflectances;
 						reflectanceA10Wavelengths = reflectanceWavelengths;
 						break;
-					case EGeometry.M45CSD:
+					case EGeometry.GeometrySphereColorgenExcluded:
 						reflectanceM45CSDValues = reflectances;
 						reflectanceM45CSDWavelengths = reflectanceWavelengths;
 						break;
-					case EGeometry.CWF_10:
+					case EGeometry.GeometryDataColor:
 					{
 						reflectanceD65Values = reflectanceD65Values ?? reflectances;
 						reflectanceD65Wavelengths = reflectanceD65Wavelengths ?? reflectanceWavelengths;
 					}
 						break;
-					case EGeometry.Unknown:
+					case EGeometry.None:
 					{
 						string reflString = reflectances.Aggregate("", (current, refl) => current + refl + " ");
 						string customerName =

@@ -707,23 +707,23 @@ namespace GalsaRio.CustomerFiles
                 // Column names run from R400 in equal steps. For 16 values at 20 nm and for 31
                 // values at 10 nm, both end at R700.
                 row.Wavelength = "R" + (400 + (i*wavelengthIncrement));
-                // Stored type codes: specular 1, 0/45 2, 45/0 3, the two averaged-diffuse
+                // Stored type codes: sphere included 1, 0/45 2, Colorgen sphere included 3, the two sphere-excluded
                 // geometries 5 and 6. Any other geometry is stored as 0.
                 switch (geometry)
                 {
-                    case EGeometry.Mode0Deg45:
+                    case EGeometry.Geometry045:
                         row.Type = 2;
                         break;
-                    case EGeometry.Specular:
+                    case EGeometry.GeometrySphereIncluded:
                         row.Type = 1;
                         break;
-                    case EGeometry.Mode45Deg0:
+                    case EGeometry.GeometrySphereColorgen:
                         row.Type = 3;
                         break;
-                    case EGeometry.AvgdiffStar:
+                    case EGeometry.GeometrySphereExcluded:
                         row.Type = 5;
                         break;
-                    case EGeometry.AvgdiffPlus:
+                    case EGeometry.GeometrySphereColorgenExcluded:
                         row.Type = 6;
                         break;
                     default:
@@ -737,19 +737,19 @@ namespace GalsaRio.CustomerFiles
         {
             if (_formulaColorItem.ColorCollectionItem.ColorCollectionDatabaseType != EDatabaseType.Fandeck)
                 return false;
-            return geometry == EGeometry.Mode0Deg45;
+            return geometry == EGeometry.Geometry045;
         }
         private double[] ConvertReflectanceGeometryIfNeeded(EGeometry geometry)
         {
             if (IsAFandeckAndSavingAsZero45(geometry))
             {
-                return _formulaColorItem.FormulaFormulationInfo.TargetReflectances.GetReflectancesWithConversion(EGeometry.Mode0Deg45);
+                return _formulaColorItem.FormulaFormulationInfo.TargetReflectances.GetReflectancesWithConversion(EGeometry.Geometry045);
             }
             if (Utility.IsSphereDatabase(_formulaColorItem.ColorCollectionItem.PaintDatabasePartNumber))
             {
-                return _formulaColorItem.FormulaFormulationInfo.TargetReflectances.GetReflectances(EGeometry.Specular);
+                return _formulaColorItem.FormulaFormulationInfo.TargetReflectances.GetReflectances(EGeometry.GeometrySphereIncluded);
             }
-            return _formulaColorItem.FormulaFormulationInfo.TargetReflectances.GetReflectances(EGeometry.Mode0Deg45);
+            return _formulaColorItem.FormulaFormulationInfo.TargetReflectances.GetReflectances(EGeometry.Geometry045);
         }
 
         public void Dispose()

@@ -568,11 +568,11 @@ namespace EvreRo.Formulation
         private readonly Dictionary<IDatabase, IDelimiters> _delimitersForPaintDatabases;
         private static readonly IEnumerable<EGeometry> SupportedGeometrys = new List<EGeometry>
         {
-            EGeometry.E45_0,
-            EGeometry.D65_10X,
-            EGeometry.D65_10X_Reported,
-            EGeometry.D65_10,
-            EGeometry.D65_10_Reported
+            EGeometry.Geometry045,
+            EGeometry.GeometrySphereColorgen,
+            EGeometry.GeometrySphereColorgenExcluded,
+            EGeometry.GeometrySphereIncluded,
+            EGeometry.GeometrySphereExcluded
         };
 
         #endregion
@@ -882,9 +882,9 @@ namespace EvreRo.Formulation
             }
             var spectral = new XElement("Spectral");
             spectral.SetAttributeValue("Type", GetReflectanceTypeFor(eGeometry));
-            // Only D65_10 data carries the InstrumentType attribute; the other geometries send the
+            // Only GeometrySphereIncluded data carries the InstrumentType attribute; the other geometries send the
             // Type attribute alone.
-            if ( eGeometry == EGeometry.D65_10 )
+            if ( eGeometry == EGeometry.GeometrySphereIncluded )
             {
                 spectral.SetAttributeValue("InstrumentType", "CFS58");
             }
@@ -903,29 +903,29 @@ namespace EvreRo.Formulation
         {
             switch (geometry)
             {
-                case EGeometry.E45_0:
+                case EGeometry.Geometry045:
                 {
                     return "Reflectance";
                 }
-                case EGeometry.D65_10X:
+                case EGeometry.GeometrySphereColorgen:
                 {
                     return "Colorgen Included";
                 }
-                case EGeometry.D65_10X_Reported:
+                case EGeometry.GeometrySphereColorgenExcluded:
                 {
                     return "Colorgen Excluded";
                 }
-                case EGeometry.D65_10:
+                case EGeometry.GeometrySphereIncluded:
                 {
                     return "XRite Included";
                 }
-                case EGeometry.D65_10_Reported:
+                case EGeometry.GeometrySphereExcluded:
                 {
                     return "XRite Excluded";
                 }
-                // D50_2 has a type name but is not in SupportedGeometrys, so requests never
+                // GeometryDataColor has a type name but is not in SupportedGeometrys, so requests never
                 // include it.
-                case EGeometry.D50_2:
+                case EGeometry.GeometryDataColor:
                 {
                     return "DataColor";
                 }

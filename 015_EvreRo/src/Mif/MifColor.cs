@@ -105,8 +105,8 @@ namespace EvreRo.Mif
         /// </summary>
         private static ColorSpace.EGeometry GeometryForString(string mifGeometryStr)
         {
-            if (mifGeometryStr.Equals("In")) return ColorSpace.EGeometry.INEX_EXCLUDED;
-            if (mifGeometryStr.Equals("45")) return ColorSpace.EGeometry.D45a_0;
+            if (mifGeometryStr.Equals("In")) return ColorSpace.EGeometry.GeometrySphereIncluded;
+            if (mifGeometryStr.Equals("45")) return ColorSpace.EGeometry.Geometry045;
             throw new MifReaderException("Unexpected Geometry " + mifGeometryStr);
         }
 

@@ -72,7 +72,7 @@ namespace EvreRo.Mif
             _writer.WriteLine("[FILE INFO]");
             _writer.WriteLine("VERSION=Version 2000");
             _writer.WriteLine("TIME=0");
-            // Header angle uses "InEx" where the per-measurement ANGL uses "In"; Nimbus is written
+            // Header angle uses "InEx" where the per-measurement ANGL uses "In"; GeometryDataColor is written
             // as the sphere geometry.
             _writer.WriteLine(string.Format("ANGLE={0}", GeometryString));
             _writer.WriteLine("SOURCE=GARVERA");
@@ -97,11 +97,11 @@ namespace EvreRo.Mif
             {
                 switch (_geometry)
                 {
-                    case ColorSpace.EGeometry.D45a_0:
+                    case ColorSpace.EGeometry.Geometry045:
                         return "45";
-                    case ColorSpace.EGeometry.INEX_EXCLUDED:
+                    case ColorSpace.EGeometry.GeometrySphereIncluded:
                         return "InEx";
-                    case ColorSpace.EGeometry.Nimbus:
+                    case ColorSpace.EGeometry.GeometryDataColor:
                         return "InEx";
                     default:
                         return "";
@@ -114,11 +114,11 @@ namespace EvreRo.Mif
             {
                 switch (_geometry)
                 {
-                    case ColorSpace.EGeometry.D45a_0:
+                    case ColorSpace.EGeometry.Geometry045:
                         return "45";
-                    case ColorSpace.EGeometry.INEX_EXCLUDED:
+                    case ColorSpace.EGeometry.GeometrySphereIncluded:
                         return "In";
-                    case ColorSpace.EGeometry.Nimbus:
+                    case ColorSpace.EGeometry.GeometryDataColor:
                         return "In";
                     default:
                         return "";
@@ -132,11 +132,11 @@ namespace EvreRo.Mif
             {
                 switch (_geometry)
                 {
-                    case ColorSpace.EGeometry.D45a_0:
+                    case ColorSpace.EGeometry.Geometry045:
                         return "968";
-                    case ColorSpace.EGeometry.INEX_EXCLUDED:
+                    case ColorSpace.EGeometry.GeometrySphereIncluded:
                         return "SP68";
-                    case ColorSpace.EGeometry.Nimbus:
+                    case ColorSpace.EGeometry.GeometryDataColor:
                         return "SP68";
                     default:
                         return "";

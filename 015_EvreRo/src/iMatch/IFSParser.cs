@@ -328,15 +328,16 @@ namespace EvreRo.iMatch {
             var filterWheel = StringUtils.ToInt(fileContents
                 .First(line => line.Contains("Filterwheel")).Trim().Split('=')[1].Trim());
             EGeometry geometry;
-            // Filterwheel 1 maps to D65 and 7, 8 or 9 map to A. Any other value rejects the file.
+            // Filterwheel 1 maps to GeometrySphereIncluded and 7, 8 or 9 map to GeometrySphereColorgen. Any
+            // other value rejects the file.
             switch (filterWheel) {
                 case 1:
-                    geometry = EGeometry.D65;
+                    geometry = EGeometry.GeometrySphereIncluded;
                     break;
                 case 7:
                 case 8:
                 case 9:
-                    geometry = EGeometry.A;
+                    geometry = EGeometry.GeometrySphereColorgen;
                     break;
                 default:
                     throw new InvalidDataException($"Filterwheel setting of [{filterWheel}] is invalid");

@@ -100,7 +100,7 @@ namespace Enterprise.Tests.Formulation
             {
                 var formulator = new Formulator703(CreateEngine(), new WorkFolderSettings { FormulationDirectory = database.WorkFolder },
                     new PaintDatabaseDao703((IProductNameGenerator)null), new ColorCombinationsSorter(), new CanSizeIniFactory(), EBaseSelectionMethod.Traditional);
-                var target = new ReflectanceSet(PaintDatabase703.Mix(2, 1.25), null, null, EGeometry.G45Component);
+                var target = new ReflectanceSet(PaintDatabase703.Mix(2, 1.25), null, null, EGeometry.Geometry045);
 
                 var results = formulator.Formulate(database.Database, target, new List<string> { "INT" }, "Interior", PaintDatabase703.ColorantFile, Gallon,
                     new BaseSelection(), new IlluminantSelection(), new List<IBase>());
@@ -148,7 +148,7 @@ namespace Enterprise.Tests.Formulation
                 var engine = new BaseRecordingEngine();
                 var formulator = new Formulator703(engine, new WorkFolderSettings { FormulationDirectory = database.WorkFolder },
                     new PaintDatabaseDao703((IProductNameGenerator)null), new ColorCombinationsSorter(), new CanSizeIniFactory(), EBaseSelectionMethod.Full);
-                var target = new ReflectanceSet(PaintDatabase703.Mix(2, 1.25), null, null, EGeometry.G45Component);
+                var target = new ReflectanceSet(PaintDatabase703.Mix(2, 1.25), null, null, EGeometry.Geometry045);
 
                 Assert.Throws<FormulationException>(() => formulator.Formulate(database.Database, target, new List<string> { "INT" }, "Interior",
                     PaintDatabase703.ColorantFile, Gallon, new BaseSelection(), new IlluminantSelection(), new List<IBase> { new Base("Base 2", "Base 2", 2) }));

@@ -92,7 +92,7 @@ namespace Enterprise.Tests.Formulation
             var total = 112 + blueOunces + yellowOunces;
             return new ReflectanceSet(Enumerable.Range(0, 31).Select(i =>
                 Reflectance((112 * KubelkaMunk(White[i]) + blueOunces * KubelkaMunk(Blue[i]) + yellowOunces * KubelkaMunk(Yellow[i])) / total)).ToArray(),
-                null, null, EGeometry.G45Component);
+                null, null, EGeometry.Geometry045);
         }
 
         private static string List(IEnumerable<double> values) => string.Join(",", values.Select(v => v.ToString("0.000", CultureInfo.InvariantCulture)));

@@ -60,8 +60,8 @@ namespace Enterprise.Tests.Formulation
                 var recipe = new List<IPigmentQuantity> { new PigmentQuantity { PigmentName = "B", Amount = 2 }, new PigmentQuantity { PigmentName = "R", Amount = 1 } };
 
                 var rows = WriteLog(database, () => formulator.CorrectFromFormula("Ocean Blue", database.Database,
-                    new ReflectanceSet(PaintDatabase703.Mix(2, 1), null, null, EGeometry.G45Component),
-                    new ReflectanceSet(PaintDatabase703.Mix(2, 1.5), null, null, EGeometry.G45Component), new List<string> { "INT" }, "Interior",
+                    new ReflectanceSet(PaintDatabase703.Mix(2, 1), null, null, EGeometry.Geometry045),
+                    new ReflectanceSet(PaintDatabase703.Mix(2, 1.5), null, null, EGeometry.Geometry045), new List<string> { "INT" }, "Interior",
                     PaintDatabase703.ColorantFile, new CanSize("Gallon", "Gallon", 128, 1), new BaseSelection(new Base("Base 1", "Base 1", 1)),
                     new IlluminantSelectionFactory().CreateIlluminantSelection(EMelbezaIlluminant.Daylight), recipe));
 

@@ -33,8 +33,8 @@ namespace Enterprise.Tests.InstrumentDrivers
         }
 
         [Theory]
-        [InlineData(InstrumentType.CF57, new[] { (int)EGeometry.reflective_0d_45ax })]
-        [InlineData(InstrumentType.Ci4x00, new[] { (int)EGeometry.reflective_di_8, (int)EGeometry.reflective_de_8 })]
+        [InlineData(InstrumentType.CF57, new[] { (int)EGeometry.Geometry045 })]
+        [InlineData(InstrumentType.Ci4x00, new[] { (int)EGeometry.GeometrySphereIncluded, (int)EGeometry.GeometrySphereExcluded })]
         [InlineData(InstrumentType.None, new int[0])]
         public void SupportedGeometriesForDevice(InstrumentType device, int[] expected)
         {
@@ -118,9 +118,9 @@ namespace Enterprise.Tests.InstrumentDrivers
         }
 
         [Theory]
-        [InlineData(SpectralGeometry.Zero45, EGeometry.eGeo045)]
-        [InlineData(SpectralGeometry.Included, EGeometry.eGeoSciSpin)]
-        [InlineData(SpectralGeometry.Excluded, EGeometry.eGeoSciSPEX)]
+        [InlineData(SpectralGeometry.Zero45, EGeometry.Geometry045)]
+        [InlineData(SpectralGeometry.Included, EGeometry.GeometrySphereIncluded)]
+        [InlineData(SpectralGeometry.Excluded, EGeometry.GeometrySphereExcluded)]
         public void SpectralGeometryOfALoggedCurve(SpectralGeometry geometry, EGeometry expected)
         {
             Assert.Equal(expected, geometry.ToEGeometry());

@@ -17,7 +17,7 @@ namespace Enterprise.Tests.InstrumentDrivers
     [Collection("ColorDesigner machine state")]
     public class VirtualInstrumentTests : IDisposable
     {
-        private readonly string _installed = new VirtualInstrumentUtility().VirtualMeasurementsFile(EGeometry.reflective_0d_45ax);
+        private readonly string _installed = new VirtualInstrumentUtility().VirtualMeasurementsFile(EGeometry.Geometry045);
         private readonly string _shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Virtual", "Measurement045.txt");
         private readonly string _backup;
 

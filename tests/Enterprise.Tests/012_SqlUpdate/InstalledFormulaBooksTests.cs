@@ -142,7 +142,7 @@ namespace Enterprise.Tests.SqlUpdate
             book.IncludeFormulasForLookup = true;
             var reflectances = Enumerable.Repeat(0.5f, 16).ToArray();
             var lake = new FandeckColorFactory(new ColorLib(), new ColorMath(), EColorMath16Illuminant.Daylight)
-                .CreateFandeckColor("Lake", "S-1", 0, EGeometry.e0_45, reflectances, reflectances, reflectances);
+                .CreateFandeckColor("Lake", "S-1", 0, EGeometry.Geometry045, reflectances, reflectances, reflectances);
             Zip(bookFolder, "fb.json.zip", book);
             Zip(fandeckFolder, "fd.json.zip", new List<FandeckColor> { lake });
             File.WriteAllLines(Path.Combine(fandeckFolder, "name.dat"), new[] { fandeckPart, "1.0", "Json Fandeck" });

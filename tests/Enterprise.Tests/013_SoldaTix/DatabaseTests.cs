@@ -36,8 +36,8 @@ namespace Enterprise.Tests.SoldaTix
 
         [Theory]
         [InlineData("CF703-0001", EGeometry.Geometry045, true, false, false)]
-        [InlineData("CFH903-0001", EGeometry.Geometry45_0, false, true, false)]
-        [InlineData("cfl903-0001", EGeometry.Geometry45_0OPS, false, false, true)]
+        [InlineData("CFH903-0001", EGeometry.GeometrySphereIncluded, false, true, false)]
+        [InlineData("cfl903-0001", EGeometry.GeometrySphereColorgen, false, false, true)]
         public void ThePartNumberNamesTheMeasuringGeometry(string part, EGeometry geometry, bool is045, bool isSphere, bool isColorgen)
         {
             var database = DatabaseFactory.CreateDatabase("Paint", _folder.Path, part, "1.0", EDatabaseType.PaintLine);

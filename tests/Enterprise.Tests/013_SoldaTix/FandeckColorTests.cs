@@ -41,7 +41,7 @@ namespace Enterprise.Tests.SoldaTix
         [Fact]
         public void AColourWithoutANativeGeometryIsComputedFromItsFirstGeometry()
         {
-            var grey = DaylightFactory().CreateFandeckColor("Grey", "G1", 0, EGeometry.NoGeometry, null, Flat(31, 0.2f), Flat(31, 0.9f));
+            var grey = DaylightFactory().CreateFandeckColor("Grey", "G1", 0, EGeometry.None, null, Flat(31, 0.2f), Flat(31, 0.9f));
 
             Assert.Equal(51.8, grey.LCh.L, 0);
             Assert.Equal(0.2f, grey.GetNativeReflectances()[10], 5);
@@ -49,7 +49,7 @@ namespace Enterprise.Tests.SoldaTix
         }
 
         [Theory]
-        [InlineData(EGeometry.NoGeometry, 0)]
+        [InlineData(EGeometry.None, 0)]
         [InlineData(EGeometry.Geometry045, 20)]
         public void ReflectancesMustBeThereAndHave16Or31Points(EGeometry geometry, int points)
         {
@@ -69,7 +69,7 @@ namespace Enterprise.Tests.SoldaTix
             Assert.False(set.HasReflectances(EGeometry.Geometry045));
             Assert.Equal(new double[31], set.GetReflectances(EGeometry.Geometry045));
             Assert.Equal(rising31, set.GetReflectancesWithConversion(EGeometry.Geometry045));
-            Assert.True(new ReflectanceSet(null, null, null, EGeometry.NoGeometry).IsEmpty());
+            Assert.True(new ReflectanceSet(null, null, null, EGeometry.None).IsEmpty());
         }
 
         private class ToleranceComparer : System.Collections.Generic.IEqualityComparer<double>

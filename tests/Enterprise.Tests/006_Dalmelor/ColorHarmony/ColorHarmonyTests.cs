@@ -60,8 +60,8 @@ namespace Enterprise.Tests.Dalmelor.FormulaJobs
             var factory = new FandeckColorFactory(fixture.Wombat.ColorLib, fixture.Wombat.ColorMath, EColorMath16Illuminant.Daylight);
             fixture.Wombat.DaoFactory.CreateFandeckDao().AddFandeckColors(fixture.Fandeck.Path, Tints.Select((tint, index) =>
             {
-                var color = factory.CreateFandeckColor("Tint " + (index + 1), "T-" + (index + 1), index, EGeometry.e0_45, Tint(tint), Tint(tint), Tint(tint));
-                return new FandeckColor(color.Name, color.Number, index, EGeometry.e0_45, Tint(tint), Tint(tint), Tint(tint), color.XYZ, color.LCh, color.RGBColor, TintCollection);
+                var color = factory.CreateFandeckColor("Tint " + (index + 1), "T-" + (index + 1), index, EGeometry.Geometry045, Tint(tint), Tint(tint), Tint(tint));
+                return new FandeckColor(color.Name, color.Number, index, EGeometry.Geometry045, Tint(tint), Tint(tint), Tint(tint), color.XYZ, color.LCh, color.RGBColor, TintCollection);
             }).ToList(), null);
             _settings = new SettingsChange()
                 // The formula book's collection; the fandeck linked to it gives the harmony colours.
@@ -275,7 +275,7 @@ namespace Enterprise.Tests.Dalmelor.FormulaJobs
         [Fact]
         public void AFandeckRedAcrossZeroDegreesMatchesARedTarget()
         {
-            var red = new FandeckColor("Red", "R-1", 0, EGeometry.e0_45, null, null, null, null, new global::ColorLibWrapper.ColorSpace.LCh(50, 30, 5), System.Drawing.Color.Red);
+            var red = new FandeckColor("Red", "R-1", 0, EGeometry.Geometry045, null, null, null, null, new global::ColorLibWrapper.ColorSpace.LCh(50, 30, 5), System.Drawing.Color.Red);
 
             var result = new HarmonyResultFactory().FindMatchingColors(new global::ColorLibWrapper.ColorSpace.LCh(50, 30, 355), new List<FandeckColor> { red });
 

@@ -168,8 +168,8 @@ namespace Enterprise.Tests.Dalmelor.Expert
         {
             var w = _screens.Fixture.Wombat;
             var utility = new VirtualInstrumentUtility();
-            var portableFile = utility.VirtualPortableMeasurementsFile(EGeometry.reflective_0d_45ax);
-            File.Copy(utility.VirtualMeasurementsFile(EGeometry.reflective_0d_45ax), portableFile, true);
+            var portableFile = utility.VirtualPortableMeasurementsFile(EGeometry.Geometry045);
+            File.Copy(utility.VirtualMeasurementsFile(EGeometry.Geometry045), portableFile, true);
             try
             {
                 w.SettingsWrapper.CurrentlySelectedPortableInstrument = InstrumentType.Virtual;

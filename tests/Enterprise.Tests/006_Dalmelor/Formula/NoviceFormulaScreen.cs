@@ -154,7 +154,7 @@ namespace Enterprise.Tests.Dalmelor.FormulaJobs
     {
         public static void Measure(MeasurementModel measurement, Func<int, double> percentAt)
         {
-            var file = new VirtualInstrumentUtility().VirtualMeasurementsFile(EGeometry.reflective_0d_45ax);
+            var file = new VirtualInstrumentUtility().VirtualMeasurementsFile(EGeometry.Geometry045);
             var readings = System.IO.File.ReadAllText(file);
             var completed = new ManualResetEvent(false);
             MeasurementDelegate onCompleted = m => completed.Set();

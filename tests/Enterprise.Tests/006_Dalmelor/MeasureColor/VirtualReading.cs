@@ -19,7 +19,7 @@ namespace Enterprise.Tests.Dalmelor
     {
         public static void Measure(MeasurementModel measurement, double reflectancePercent)
         {
-            var file = new VirtualInstrumentUtility().VirtualMeasurementsFile(EGeometry.reflective_0d_45ax);
+            var file = new VirtualInstrumentUtility().VirtualMeasurementsFile(EGeometry.Geometry045);
             var readings = File.ReadAllText(file);
             var completed = new ManualResetEvent(false);
             MeasurementDelegate onCompleted = m => completed.Set();

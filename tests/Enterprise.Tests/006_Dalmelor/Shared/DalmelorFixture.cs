@@ -58,7 +58,7 @@ namespace Enterprise.Tests.Dalmelor
 
         private readonly SqlServerFixture _sqlServer = new SqlServerFixture();
         private readonly Dictionary<string, object> _savedSettings = new Dictionary<string, object>();
-        private readonly string _virtualFile = new VirtualInstrumentUtility().VirtualMeasurementsFile(EGeometry.reflective_0d_45ax);
+        private readonly string _virtualFile = new VirtualInstrumentUtility().VirtualMeasurementsFile(EGeometry.Geometry045);
         private readonly string _virtualBackup;
         private readonly object _savedInstallPath;
         private readonly byte[] _savedCdDat = File.Exists(CdDat) ? File.ReadAllBytes(CdDat) : null;
@@ -287,7 +287,7 @@ namespace Enterprise.Tests.Dalmelor
         {
             var fandeckColorFactory = new FandeckColorFactory(new ColorLib(), new ColorMath(), EColorMath16Illuminant.Daylight);
             var colors = Colors.Select((c, index) => fandeckColorFactory.CreateFandeckColor(c.Name, c.Number, index,
-                EGeometry.e0_45, Flat(c.Reflectance), Flat(c.Reflectance), Flat(c.Reflectance))).ToList();
+                EGeometry.Geometry045, Flat(c.Reflectance), Flat(c.Reflectance), Flat(c.Reflectance))).ToList();
             var fandeckDao = new FandeckDao(new RaimaDao(new Linker(), new MRConfigDao()), fandeckColorFactory);
             fandeckDao.CreateFandeck(folder, FandeckName, part, "1.0");
             // Written as NAME.DAT and read as name.dat, which differ here (Windows ignores the case).
