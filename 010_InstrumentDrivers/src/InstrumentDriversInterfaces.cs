@@ -113,7 +113,7 @@ namespace InstrumentDrivers
     /// </summary>
     public enum ESliderPosition { Measure, Calibrate, Other }
 
-    public enum ESpotSize { Large, Small, LARGE = Large, SMALL = Small, eLargeSpot = Large, eSmallSpot = Small };
+    public enum ESpotSize { Large, Small };
 
     public enum EVerifyCalResult { Pass, MissingCalPlaque, DirtyCalPlaque, NotSupported, Clean = Pass, Dirty = DirtyCalPlaque }
 

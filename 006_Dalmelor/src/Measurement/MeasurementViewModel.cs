@@ -453,7 +453,7 @@ namespace Dalmelor.Measurement
         
         private void UpdateActiveSpotSize()
         {
-            if (_model.GetCurrentSpotSize() == ESpotSize.eSmallSpot)
+            if (_model.GetCurrentSpotSize() == ESpotSize.Small)
             {
                 LargeSpotSizeActive = false;
                 SmallSpotSizeActive = true;
@@ -713,7 +713,7 @@ namespace Dalmelor.Measurement
             {
                 if (_model.IsSpotSizeChangingAvailable())
                 {
-                    _model.SetSpotSize(ESpotSize.eLargeSpot);
+                    _model.SetSpotSize(ESpotSize.Large);
                 }
                 RefreshSpotSizeUI();
             }
@@ -731,7 +731,7 @@ namespace Dalmelor.Measurement
                 if (_model.IsSpotSizeChangingAvailable())
                 {
                     ConnectForMeasurementIfNecessary(_model);
-                    _model.SetSpotSize(ESpotSize.eSmallSpot);
+                    _model.SetSpotSize(ESpotSize.Small);
                 }
                 RefreshSpotSizeUI();
             }

@@ -305,7 +305,7 @@ namespace Dalmelor.Expert.Measurement
             ConnectForMeasurement();
             // The flag is read back from the device so the toggle reflects the hardware, not the
             // last value the user chose.
-            _spotSizeSmall = _model.GetCurrentSpotSize() == ESpotSize.SMALL;
+            _spotSizeSmall = _model.GetCurrentSpotSize() == ESpotSize.Small;
             OnPropertyChanged("SpotSizeSmall");
 
             _model.StartMeasurementPolling();
@@ -353,7 +353,7 @@ namespace Dalmelor.Expert.Measurement
             if (apertureAvailable)
             {
                 ConnectForMeasurement();
-                _spotSizeSmall = _model.GetCurrentSpotSize() == ESpotSize.SMALL;
+                _spotSizeSmall = _model.GetCurrentSpotSize() == ESpotSize.Small;
                 if (!ShouldMeasurementBeActive)
                 {
                     _model.DisconnectMeasurement();
@@ -627,7 +627,7 @@ namespace Dalmelor.Expert.Measurement
                 if (_model.IsSpotSizeChangingAvailable())
                 {
                     ConnectForMeasurement();
-                    _model.SetSpotSize(smallSpotSize ? ESpotSize.SMALL : ESpotSize.LARGE);
+                    _model.SetSpotSize(smallSpotSize ? ESpotSize.Small : ESpotSize.Large);
                     ResetActivationTimer();
                     InitMeasurementUI(true, Strings.Measure, true);
                 }
