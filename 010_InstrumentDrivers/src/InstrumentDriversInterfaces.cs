@@ -115,7 +115,7 @@ namespace InstrumentDrivers
 
     public enum ESpotSize { Large, Small };
 
-    public enum EVerifyCalResult { Pass, MissingCalPlaque, DirtyCalPlaque, NotSupported, Clean = Pass, Dirty = DirtyCalPlaque }
+    public enum EVerifyCalResult { Pass, MissingCalPlaque, DirtyCalPlaque, NotSupported }
 
     public interface ICalibrationWaitTimer
     {

@@ -450,14 +450,14 @@ namespace Dalmelor.Housekeeping.Instruments
             _wasDirty = false;
             switch (result)
             {
-               case EVerifyCalResult.Clean:
+               case EVerifyCalResult.Pass:
 
                   CalibrationStatusVisible = true;
 
                   StartCalibrating("White");
 
                   break;
-               case EVerifyCalResult.Dirty:
+               case EVerifyCalResult.DirtyCalPlaque:
 
                   // This is set before the dialog opens because choosing Continue starts another
                   // verify right away. OnVerifyComplete must see the flag on that second pass.
