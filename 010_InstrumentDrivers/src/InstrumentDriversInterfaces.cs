@@ -69,16 +69,12 @@ namespace InstrumentDrivers
     }
 
     /// <summary>
-    /// Software is the web-service name for Direct (the software starts the action); the e..
-    /// names are the application's spellings of the same values: the PC starts (Direct), the user
-    /// starts on the host instrument (User), either (UserOrDirect), or a portable measures and the
-    /// PC retrieves (UserAndDirect).
+    /// The PC starts (Direct), the user starts on the host instrument (User), either (UserOrDirect),
+    /// or a portable measures and the PC retrieves (UserAndDirect).
     /// </summary>
     public enum EInstrumentActivationType
     {
-        Direct, User, UserAndDirect, UserOrDirect, InstrumentDisplay,
-        Software = Direct, eDirect = Direct, eUser = User, eUserAndDirect = UserAndDirect, eUserOrDirect = UserOrDirect,
-        ePCActivation = Direct, eHostManualActivation = User, eHostPCActivation = UserOrDirect, ePortableOnlyActivation = UserAndDirect
+        Direct, User, UserAndDirect, UserOrDirect, InstrumentDisplay
     }
 
     /// <summary>

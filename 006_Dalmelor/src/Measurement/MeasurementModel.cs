@@ -474,14 +474,14 @@ namespace Dalmelor.Measurement
             _completedAveragedMeasurement = averagedMeasurement;
             switch (GetDeviceActivationType())
             {
-                case EInstrumentActivationType.ePCActivation:
+                case EInstrumentActivationType.Direct:
                         FireMeasurementCompleted(_completedAveragedMeasurement);
                     break;
-                 case EInstrumentActivationType.eHostManualActivation:
-                 case EInstrumentActivationType.eHostPCActivation:
+                 case EInstrumentActivationType.User:
+                 case EInstrumentActivationType.UserOrDirect:
 					    Instrument.CancelSpotMeasurement();
                      break;
-                case EInstrumentActivationType.ePortableOnlyActivation:
+                case EInstrumentActivationType.UserAndDirect:
                     FireMeasurementCompleted(_completedAveragedMeasurement);
                     break;
             }
@@ -531,22 +531,22 @@ namespace Dalmelor.Measurement
                 case EMeasurementMode.Mistint:
                     switch (eInstrumentActivationType)
                     {
-                        case EInstrumentActivationType.ePCActivation:
-                        case EInstrumentActivationType.eHostManualActivation:
-                        case EInstrumentActivationType.eHostPCActivation:
+                        case EInstrumentActivationType.Direct:
+                        case EInstrumentActivationType.User:
+                        case EInstrumentActivationType.UserOrDirect:
                             return Strings.MeasureMistintInstructions;
-                        case EInstrumentActivationType.ePortableOnlyActivation:
+                        case EInstrumentActivationType.UserAndDirect:
                             return Strings.RetrieveMistintInstructions;
                     }
                     break;
                 case EMeasurementMode.Target:
                     switch (eInstrumentActivationType)
                     {
-                        case EInstrumentActivationType.ePCActivation:
-                        case EInstrumentActivationType.eHostManualActivation:
-                        case EInstrumentActivationType.eHostPCActivation:
+                        case EInstrumentActivationType.Direct:
+                        case EInstrumentActivationType.User:
+                        case EInstrumentActivationType.UserOrDirect:
                             return Strings.MeasureTargetInstructions;
-                        case EInstrumentActivationType.ePortableOnlyActivation:
+                        case EInstrumentActivationType.UserAndDirect:
                             return Strings.RetrieveTargetInstructions;
                     }
                     break;
@@ -555,21 +555,21 @@ namespace Dalmelor.Measurement
                     {
                         switch (eInstrumentActivationType)
                         {
-                            case EInstrumentActivationType.ePCActivation:
-                            case EInstrumentActivationType.eHostManualActivation:
-                            case EInstrumentActivationType.eHostPCActivation:
+                            case EInstrumentActivationType.Direct:
+                            case EInstrumentActivationType.User:
+                            case EInstrumentActivationType.UserOrDirect:
                                 return Strings.ConditionalAveragingAlert;
-                            case EInstrumentActivationType.ePortableOnlyActivation:
+                            case EInstrumentActivationType.UserAndDirect:
                                 return Strings.RetrieveSampleInstructionsConditionalAveraging;
                         }
                     }
                     switch (eInstrumentActivationType)
                     {
-                        case EInstrumentActivationType.ePCActivation:
-                        case EInstrumentActivationType.eHostManualActivation:
-                        case EInstrumentActivationType.eHostPCActivation:
+                        case EInstrumentActivationType.Direct:
+                        case EInstrumentActivationType.User:
+                        case EInstrumentActivationType.UserOrDirect:
                             return Strings.MeasureInstructions;
-                        case EInstrumentActivationType.ePortableOnlyActivation:
+                        case EInstrumentActivationType.UserAndDirect:
                             return Strings.RetrieveSampleInstructions;
                     }
                     break;
@@ -588,36 +588,36 @@ namespace Dalmelor.Measurement
                 case EMeasurementMode.Mistint:
                     switch (type)
                     {
-                        case EInstrumentActivationType.ePCActivation:
-                        case EInstrumentActivationType.eHostPCActivation:
+                        case EInstrumentActivationType.Direct:
+                        case EInstrumentActivationType.UserOrDirect:
                             return Strings.MeasureMistint;
-                        case EInstrumentActivationType.eHostManualActivation:
+                        case EInstrumentActivationType.User:
                             return "";
-                        case EInstrumentActivationType.ePortableOnlyActivation:
+                        case EInstrumentActivationType.UserAndDirect:
                             return Strings.RetrieveMistint;
                     }
                     break;
                 case EMeasurementMode.Target:
                     switch (type)
                     {
-                        case EInstrumentActivationType.ePCActivation:
-                        case EInstrumentActivationType.eHostPCActivation:
+                        case EInstrumentActivationType.Direct:
+                        case EInstrumentActivationType.UserOrDirect:
                             return Strings.MeasureTarget;
-                        case EInstrumentActivationType.eHostManualActivation:
+                        case EInstrumentActivationType.User:
                             return "";
-                        case EInstrumentActivationType.ePortableOnlyActivation:
+                        case EInstrumentActivationType.UserAndDirect:
                             return Strings.RetrieveTarget;
                     }
                     break;
                 default:
                     switch (type)
                     {
-                        case EInstrumentActivationType.ePCActivation:
-                        case EInstrumentActivationType.eHostPCActivation:
+                        case EInstrumentActivationType.Direct:
+                        case EInstrumentActivationType.UserOrDirect:
                             return Strings.MeasureSample;
-                        case EInstrumentActivationType.eHostManualActivation:
+                        case EInstrumentActivationType.User:
                             return "";
-                        case EInstrumentActivationType.ePortableOnlyActivation:
+                        case EInstrumentActivationType.UserAndDirect:
                             return Strings.RetrieveSample;
                     }
                     break;

@@ -404,16 +404,16 @@ namespace Dalmelor.Measurement
                 // An activation type not listed here leaves all controls as they are.
                 switch (model.GetDeviceActivationType())
                 {
-                    case EInstrumentActivationType.eUserOrDirect:
+                    case EInstrumentActivationType.UserOrDirect:
                         InitializeUserOrDirectMeasurement(model);
                         break;
-                    case EInstrumentActivationType.eDirect:
+                    case EInstrumentActivationType.Direct:
                         InitializeDirectMeasurement(model);
                         break;
-                    case EInstrumentActivationType.eUser:
+                    case EInstrumentActivationType.User:
                         InitializeUserMeasurement(model);
                         break;
-                    case EInstrumentActivationType.eUserAndDirect:
+                    case EInstrumentActivationType.UserAndDirect:
                         InitializeUserAndDirectMeasurement(model);
                         break;
                 }
@@ -471,9 +471,9 @@ namespace Dalmelor.Measurement
 
         public void InitializeDirectMeasurement(IMeasurementModel model)
         {
-            UpdateControlsForSoftwareActivatedMeasurement(model, EInstrumentActivationType.eDirect);
+            UpdateControlsForSoftwareActivatedMeasurement(model, EInstrumentActivationType.Direct);
             ConnectForMeasurementIfNecessary(model);
-            InitializeMeasurementAveraging(EInstrumentActivationType.eDirect);
+            InitializeMeasurementAveraging(EInstrumentActivationType.Direct);
         }
 
         private void ConnectForMeasurementIfNecessary(IMeasurementModel model)
@@ -486,22 +486,22 @@ namespace Dalmelor.Measurement
 
         public void InitializeUserOrDirectMeasurement(IMeasurementModel model)
         {
-            UpdateControlsForSoftwareActivatedMeasurement(model, EInstrumentActivationType.eUserOrDirect);
-            InitializePollingMeasurement(model, EInstrumentActivationType.eUserOrDirect);
+            UpdateControlsForSoftwareActivatedMeasurement(model, EInstrumentActivationType.UserOrDirect);
+            InitializePollingMeasurement(model, EInstrumentActivationType.UserOrDirect);
         }
 
         private void InitializeUserMeasurement(IMeasurementModel model)
         {
             SetMeasurementButtonVisible(false);
             OnPropertyChanged("MeasurementButtonVisible");
-            InitializePollingMeasurement(model, EInstrumentActivationType.eUser);
+            InitializePollingMeasurement(model, EInstrumentActivationType.User);
         }
 
         private void InitializeUserAndDirectMeasurement(IMeasurementModel model)
         {
             MeasurementTitle = model.GetMeasurementTitle();
-            MeasurementInstructions = model.GetMeasurementInstructions(EInstrumentActivationType.eUserAndDirect);
-            MeasurementButtonText = model.GetMeasurementButtonInstructions(EInstrumentActivationType.eUserAndDirect);
+            MeasurementInstructions = model.GetMeasurementInstructions(EInstrumentActivationType.UserAndDirect);
+            MeasurementButtonText = model.GetMeasurementButtonInstructions(EInstrumentActivationType.UserAndDirect);
 
             SetMeasurementButtonVisible(true);
 
@@ -512,7 +512,7 @@ namespace Dalmelor.Measurement
 
             ConnectForMeasurementIfNecessary(model);
 
-            InitializeMeasurementAveraging(EInstrumentActivationType.eUserAndDirect);
+            InitializeMeasurementAveraging(EInstrumentActivationType.UserAndDirect);
         }
 
         private void UpdateControlsForSoftwareActivatedMeasurement(IMeasurementModel model, EInstrumentActivationType activationType)
@@ -611,14 +611,14 @@ namespace Dalmelor.Measurement
         {
             switch (activationType)
             {
-                case EInstrumentActivationType.eDirect:
-                case EInstrumentActivationType.eUserOrDirect:
+                case EInstrumentActivationType.Direct:
+                case EInstrumentActivationType.UserOrDirect:
                     // The button names the next measurement, so after 2 taken it reads measurement
                     // 3.
                     return string.Format(Strings.TakeMeasurementNumber, measurementsTaken + 1);
-                case EInstrumentActivationType.eUserAndDirect:
+                case EInstrumentActivationType.UserAndDirect:
                     return string.Format(Strings.RetrieveMeasurementNumber, measurementsTaken + 1);
-                case EInstrumentActivationType.eUser:
+                case EInstrumentActivationType.User:
                     return "";
                 default:
                     return "";
@@ -646,8 +646,8 @@ namespace Dalmelor.Measurement
 
                 // Only software-triggered activation types check calibration here; polling types
                 // check it in InitializePollingMeasurement.
-                if (_model.GetDeviceActivationType() == EInstrumentActivationType.eDirect ||
-                    _model.GetDeviceActivationType() == EInstrumentActivationType.eUserAndDirect)
+                if (_model.GetDeviceActivationType() == EInstrumentActivationType.Direct ||
+                    _model.GetDeviceActivationType() == EInstrumentActivationType.UserAndDirect)
                 {
                     if (_model.IsCalibrationRequired())
                     {
@@ -906,7 +906,7 @@ namespace Dalmelor.Measurement
             {
                 // Direct-only activation skips the wait for a cancel, so the disconnect is
                 // returned from straight away.
-                if (_model.GetDeviceActivationType() == EInstrumentActivationType.eDirect)
+                if (_model.GetDeviceActivationType() == EInstrumentActivationType.Direct)
                 {
                     _model.DisconnectMeasurement();
                     return;

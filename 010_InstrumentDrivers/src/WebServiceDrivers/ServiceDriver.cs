@@ -292,7 +292,7 @@ namespace InstrumentDrivers.WebServiceDrivers
                 var activationType = GetCalibrationActivationType();
                 // Software-activated devices are calibrated through PerformSpotCalibration, so
                 // polling returns without raising any event.
-                if (activationType == EInstrumentActivationType.Software)
+                if (activationType == EInstrumentActivationType.Direct)
                 {
                     return;
                 }
@@ -497,7 +497,7 @@ namespace InstrumentDrivers.WebServiceDrivers
 
                 // For software-activated devices, polling returns without taking a measurement and
                 // raises no event.
-                if (activationType == EInstrumentActivationType.Software)
+                if (activationType == EInstrumentActivationType.Direct)
                 {
                     // Return so that the next call will do the measurement
                     return;

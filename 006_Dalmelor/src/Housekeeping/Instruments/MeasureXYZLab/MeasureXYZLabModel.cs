@@ -78,7 +78,7 @@ namespace Dalmelor.Housekeeping.Instruments.MeasureXYZLab
 
                 switch (activationType)
                 {
-                    case EInstrumentActivationType.Software:
+                    case EInstrumentActivationType.Direct:
                     case EInstrumentActivationType.UserAndDirect:
                     case EInstrumentActivationType.UserOrDirect:
                     {
