@@ -30,15 +30,15 @@ namespace Dalmelor
 
         public bool IsPaintDatabaseValid(IDatabase database, EInstrumentSupportedGeometry deviceGeometry)
         {
-            // None places no geometry limit, so any formulation-capable database qualifies.
+            // All places no geometry limit, so any formulation-capable database qualifies.
             switch (deviceGeometry)
             {
-                case EInstrumentSupportedGeometry.None:
+                case EInstrumentSupportedGeometry.All:
                     return IsFormulationCapableDatabase(database);
-                case EInstrumentSupportedGeometry.XRiteSphereAndColorgenSphere:
+                case EInstrumentSupportedGeometry.AllSphere:
                     // The combined geometry accepts a database flagged for either sphere type.
                     return IsFormulationCapableDatabase(database) && (database.IsAlraLioSphereDatabase || database.IsColorgenSphereDatabase);
-                case EInstrumentSupportedGeometry.XRite045:
+                case EInstrumentSupportedGeometry.Zero45:
                     return IsFormulationCapableDatabase(database) && database.IsAlraLio045Database;
                 case EInstrumentSupportedGeometry.XRiteSphere:
                     return IsFormulationCapableDatabase(database) && database.IsAlraLioSphereDatabase;
@@ -55,7 +55,7 @@ namespace Dalmelor
         public bool IsPaintDatabaseValid(IDatabase database, EInstrumentSupportedGeometry deviceGeometry, EInstrumentSupportedGeometry portableDeviceGeometry)
         {
             // Valid if either the fixed or the portable geometry accepts the database. A portable
-            // geometry of None therefore admits every formulation-capable database.
+            // geometry of All therefore admits every formulation-capable database.
             return IsPaintDatabaseValid(database, deviceGeometry) || IsPaintDatabaseValid(database, portableDeviceGeometry);
         }
 
@@ -126,13 +126,13 @@ namespace Dalmelor
         {
             switch (deviceGeometry)
             {
-                case EInstrumentSupportedGeometry.None:
+                case EInstrumentSupportedGeometry.All:
                     // Where is lazy, so the filter, including the paint line query, runs again
                     // each time the result is enumerated.
                     return databases.Where(IsFormulationCapableDatabase);
-                case EInstrumentSupportedGeometry.XRiteSphereAndColorgenSphere:
+                case EInstrumentSupportedGeometry.AllSphere:
                     return databases.Where(database => IsFormulationCapableDatabase(database) && (database.IsAlraLioSphereDatabase || database.IsColorgenSphereDatabase));
-                case EInstrumentSupportedGeometry.XRite045:
+                case EInstrumentSupportedGeometry.Zero45:
                     return databases.Where(database => IsFormulationCapableDatabase(database) && database.IsAlraLio045Database);
                 case EInstrumentSupportedGeometry.XRiteSphere:
                     return databases.Where(database => IsFormulationCapableDatabase(database) && database.IsAlraLioSphereDatabase);
@@ -152,13 +152,13 @@ namespace Dalmelor
         {
             switch (deviceGeometry)
             {
-                case EInstrumentSupportedGeometry.None:
+                case EInstrumentSupportedGeometry.All:
                     // Formula books and paint lines pass for every geometry. Only the remaining
                     // formulation-capable databases are checked against geometry.
                     return IsFormulaBook(database) || IsPaintLine(database) || IsFormulationCapableDatabase(database);
-                case EInstrumentSupportedGeometry.XRiteSphereAndColorgenSphere:
+                case EInstrumentSupportedGeometry.AllSphere:
                     return IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && (database.IsAlraLioSphereDatabase || database.IsColorgenSphereDatabase));
-                case EInstrumentSupportedGeometry.XRite045:
+                case EInstrumentSupportedGeometry.Zero45:
                     return IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && database.IsAlraLio045Database);
                 case EInstrumentSupportedGeometry.XRiteSphere:
                     return IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && database.IsAlraLioSphereDatabase);
@@ -173,11 +173,11 @@ namespace Dalmelor
         {
             switch (deviceGeometry)
             {
-                case EInstrumentSupportedGeometry.None:
+                case EInstrumentSupportedGeometry.All:
                     return databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || IsFormulationCapableDatabase(database));
-                case EInstrumentSupportedGeometry.XRiteSphereAndColorgenSphere:
+                case EInstrumentSupportedGeometry.AllSphere:
                     return databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && (database.IsAlraLioSphereDatabase || database.IsColorgenSphereDatabase)));
-                case EInstrumentSupportedGeometry.XRite045:
+                case EInstrumentSupportedGeometry.Zero45:
                     return databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && database.IsAlraLio045Database));
                 case EInstrumentSupportedGeometry.XRiteSphere:
                     return databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && database.IsAlraLioSphereDatabase));
@@ -197,13 +197,13 @@ namespace Dalmelor
 
             switch (deviceGeometry)
             {
-                case EInstrumentSupportedGeometry.None:
+                case EInstrumentSupportedGeometry.All:
                     filteredDatabases = databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || IsFormulationCapableDatabase(database));
                     break;
-                case EInstrumentSupportedGeometry.XRiteSphereAndColorgenSphere:
+                case EInstrumentSupportedGeometry.AllSphere:
                     filteredDatabases = databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && (database.IsAlraLioSphereDatabase || database.IsColorgenSphereDatabase)));
                     break;
-                case EInstrumentSupportedGeometry.XRite045:
+                case EInstrumentSupportedGeometry.Zero45:
                     filteredDatabases = databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && database.IsAlraLio045Database));
                     break;
                 case EInstrumentSupportedGeometry.XRiteSphere:
@@ -243,11 +243,11 @@ namespace Dalmelor
 
             switch (deviceGeometry)
             {
-                case EInstrumentSupportedGeometry.None:
+                case EInstrumentSupportedGeometry.All:
                     return databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || IsFormulationCapableDatabase(database));
-                case EInstrumentSupportedGeometry.XRiteSphereAndColorgenSphere:
+                case EInstrumentSupportedGeometry.AllSphere:
                     return databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && (database.IsAlraLioSphereDatabase || database.IsColorgenSphereDatabase)));
-                case EInstrumentSupportedGeometry.XRite045:
+                case EInstrumentSupportedGeometry.Zero45:
                     return databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && database.IsAlraLio045Database));
                 case EInstrumentSupportedGeometry.XRiteSphere:
                     return databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && database.IsAlraLioSphereDatabase));

@@ -78,13 +78,12 @@ namespace InstrumentDrivers
     }
 
     /// <summary>
-    /// AlraLioSphere is another name for XRiteSphere; None (no limit), XRite045 and
-    /// XRiteSphereAndColorgenSphere are the application's names for All, Zero45 and AllSphere.
+    /// AlraLioSphere is another name for XRiteSphere.
     /// </summary>
     public enum EInstrumentSupportedGeometry
     {
         All, Zero45, XRiteSphere, ColorgenSphere, AllSphere,
-        AlraLioSphere = XRiteSphere, None = All, XRite045 = Zero45, XRiteSphereAndColorgenSphere = AllSphere
+        AlraLioSphere = XRiteSphere
     }
 
     /// <summary>
