@@ -112,14 +112,7 @@ namespace SoldaTix
 	public enum EUnitOfMeasurement
 	{
 		Ounces,
-		Milliliters,
-		FluidOunce = Ounces,
-		US_Oz = Ounces,
-		USCustomary = Ounces,
-		USQuart = Ounces,
-		Milliliter = Milliliters,
-		Metric_Ml = Milliliters,
-		Metric = Milliliters
+		Milliliters
 	}
 
 	/// <summary>

@@ -36,7 +36,7 @@ namespace Dalmelor.Formula
 		{
 			switch (originalFormulaAmountUnits)
 			{
-				case SoldaTix.EUnitOfMeasurement.US_Oz:
+				case SoldaTix.EUnitOfMeasurement.Ounces:
 					switch (customCanUnits)
 					{
 						case ECustomCanSizeUnit.Gallons:
@@ -49,7 +49,7 @@ namespace Dalmelor.Formula
 							throw new ApplicationException(string.Format("The volume unit {0} is not a supported unit", customCanUnits));
 					}
 
-				case SoldaTix.EUnitOfMeasurement.Metric_Ml:
+				case SoldaTix.EUnitOfMeasurement.Milliliters:
 					switch (customCanUnits)
 					{
 						case ECustomCanSizeUnit.Gallons:

@@ -517,8 +517,8 @@ namespace EvreRo.iMatch {
         /// </summary>
         private static EUnitOfMeasurement DetermineUnitOfMeasurement(float majorValue) {
             if (Math.Abs(majorValue - 1) < 0.000001)
-                return EUnitOfMeasurement.USQuart;
-            return EUnitOfMeasurement.Metric;
+                return EUnitOfMeasurement.Ounces;
+            return EUnitOfMeasurement.Milliliters;
         }
 
         /// <summary>

@@ -50,10 +50,10 @@ namespace EvreRo.iMatch
                 var unitOfMeasurement = _ifsFiles.First().UnitOfMeasurement;
                 switch (unitOfMeasurement)
                 {
-                    case EUnitOfMeasurement.USCustomary:
-                        return new UnitOfMeasurement(EUnitOfMeasurement.USCustomary);
-                    case EUnitOfMeasurement.Metric:
-                        return new UnitOfMeasurement(EUnitOfMeasurement.Metric);
+                    case EUnitOfMeasurement.Ounces:
+                        return new UnitOfMeasurement(EUnitOfMeasurement.Ounces);
+                    case EUnitOfMeasurement.Milliliters:
+                        return new UnitOfMeasurement(EUnitOfMeasurement.Milliliters);
                     default:
                         throw new ApplicationException(string.Format("The IFS Unit Of Measurement {0} is not supported by this software", unitOfMeasurement));
                 }

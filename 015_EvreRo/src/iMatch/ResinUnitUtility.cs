@@ -35,10 +35,10 @@ namespace EvreRo.iMatch
         {
             switch (unitOfMeasurement)
             {
-                case EUnitOfMeasurement.FluidOunce:
+                case EUnitOfMeasurement.Ounces:
                     return amount;
 
-                case EUnitOfMeasurement.Milliliter:
+                case EUnitOfMeasurement.Milliliters:
                     return amount / LITERS_IN_OUNCE;
 
                 default:
