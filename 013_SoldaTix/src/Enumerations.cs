@@ -129,19 +129,8 @@ namespace SoldaTix
 		Correction,
 
 		// Other names the callers use for the same kinds.
-		NotAssigned = Lookup,
-		FormulaBook = Lookup,
-		BookFormula = Lookup,
-		iMatch = Lookup,
-		Match = Formulation,
-		FandeckOrPaintLine = Formulation,
-		BaseSearchBasedFormulation = Formulation,
-		EGeneratedFormulaType_New = Formulation,
 		ManualEntry = Edited,
 		Manual = Edited,
-		Adjusted = Edited,
-		CustomFormula = Edited,
-		CorrectMatch = Correction,
-		EGeneratedFormulaType_Correction = Correction
+		CustomFormula = Edited
 	}
 }

@@ -490,8 +490,8 @@ namespace Dalmelor.Expert
                 Correct(item, paintDatabase, productSelections, colorantFile, canSize, selectedBase, reflectanceTarget) :
                 Formulate(item, paintDatabase, productSelections, colorantFile, canSize, selectedBase, reflectanceTarget);
             var generatedFormulaType = HasCorrectionInformation ?
-                EGeneratedFormulaType.CorrectMatch :
-                EGeneratedFormulaType.FandeckOrPaintLine;
+                EGeneratedFormulaType.Correction :
+                EGeneratedFormulaType.Formulation;
 
             // The previous computed results and the lookup result are dropped before new results
             // are added. An exception thrown above leaves the old results in place.
@@ -772,7 +772,7 @@ namespace Dalmelor.Expert
                 DeltaE = 0,
                 IsCustomBase = false,
                 FormulaFormulationInfo = baseSelectionItem,
-                GeneratedFormulaType = EGeneratedFormulaType.FormulaBook
+                GeneratedFormulaType = EGeneratedFormulaType.Lookup
             };
 
             // Can sizes whose number is disallowed by this formula's flags are marked unavailable

@@ -160,9 +160,9 @@ namespace Dalmelor.FormulaResults
             if (SelectedFormulaColorItem == null)
                 throw new NullReferenceException("SelectedFormulaColorItem");
             // Custom and book formulas are rejected here. IsCorrectableFormulaType separately
-            // limits the allowed types to BaseSearchBasedFormulation and Correction.
+            // limits the allowed types to Formulation and Correction.
             if (SelectedFormulaColorItem.GeneratedFormulaType == EGeneratedFormulaType.CustomFormula ||
-                SelectedFormulaColorItem.GeneratedFormulaType == EGeneratedFormulaType.BookFormula)
+                SelectedFormulaColorItem.GeneratedFormulaType == EGeneratedFormulaType.Lookup)
                 throw new ApplicationException(Strings.YouCantCorrectFormulaBookFormula);
             if (SelectedFormulaColorItem.FormulaFormulationInfo == null)
                 throw new ApplicationException(Strings.YouNeedFormulationInformationToCorrect);
@@ -458,7 +458,7 @@ namespace Dalmelor.FormulaResults
             {
                 switch (SelectedFormulaColorItem.GeneratedFormulaType)
                 {
-                    case EGeneratedFormulaType.BookFormula:
+                    case EGeneratedFormulaType.Lookup:
                         return Strings.FormulaBookFormulaResults;
                     default:
                         return Strings.FormulationFormulaResultsInstructions;
@@ -556,7 +556,7 @@ namespace Dalmelor.FormulaResults
             // its DeltaE. Items that fail the filter are dropped and get no original either.
             foreach (IFormulaColorItem availableFormula in availableFormulas.Where(
                 f => f.DeltaE < DalmelorConstants.FormulationDECuttoff ||
-                     f.GeneratedFormulaType == EGeneratedFormulaType.BookFormula))
+                     f.GeneratedFormulaType == EGeneratedFormulaType.Lookup))
             {
                 // The same double-clone scheme is used as for the optional formula: the original
                 // is kept unmodified for comparison, and the second copy is the one that gets
@@ -652,7 +652,7 @@ namespace Dalmelor.FormulaResults
             foreach (IFormulaColorItem availableFormula in _formulaColorItems)
             {
                 if (availableFormula.DeltaE < DalmelorConstants.FormulationDECuttoff ||
-                    availableFormula.GeneratedFormulaType == EGeneratedFormulaType.BookFormula)
+                    availableFormula.GeneratedFormulaType == EGeneratedFormulaType.Lookup)
                 {
                     IDatabase paintLine = GetDisplayedPaintLine(availableFormula.ColorCollectionItem.PaintDatabasePartNumber);
                     IList<IPigmentQuantity> pigmentQuantityList = availableFormula.PigmentQuantityList;
@@ -674,7 +674,7 @@ namespace Dalmelor.FormulaResults
             if (SelectedFormulaColorItem == null)
                 return false;
             EGeneratedFormulaType formulaType = SelectedFormulaColorItem.GeneratedFormulaType;
-            return formulaType == EGeneratedFormulaType.BaseSearchBasedFormulation || formulaType == EGeneratedFormulaType.Correction;
+            return formulaType == EGeneratedFormulaType.Formulation || formulaType == EGeneratedFormulaType.Correction;
         }
 
         private bool IsHarmonizableFormula()

@@ -2060,11 +2060,11 @@ namespace Dalmelor.LookupColor
         {
             if (!IsCorrection())
             {
-                return EGeneratedFormulaType.EGeneratedFormulaType_New;
+                return EGeneratedFormulaType.Formulation;
             }
             else
             {
-                return EGeneratedFormulaType.EGeneratedFormulaType_Correction;
+                return EGeneratedFormulaType.Correction;
             }
         }
 

@@ -281,13 +281,13 @@ namespace Dalmelor.Tinter
                     return "Correction";
                 case EGeneratedFormulaType.ManualEntry:
                     return "ManualEntry";
-                case EGeneratedFormulaType.Match:
+                case EGeneratedFormulaType.Formulation:
                     {
                         // A match counts as "Fandeck" only when the colour collection part number
                         // has the CF706 prefix.
                         return IsFandeckColorCollection() ? "Fandeck" : "ColorMatch";
                     }
-                case EGeneratedFormulaType.NotAssigned:
+                case EGeneratedFormulaType.Lookup:
                     return "FormulaBook";
                 default:
                     // Any other formula type sends an empty mode string.

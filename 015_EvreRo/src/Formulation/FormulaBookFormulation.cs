@@ -81,7 +81,7 @@ namespace EvreRo.Formulation
                         }
                         break;
                 }
-                if (_formulaColorItem.GeneratedFormulaType == SoldaTix.EGeneratedFormulaType.Adjusted)
+                if (_formulaColorItem.GeneratedFormulaType == SoldaTix.EGeneratedFormulaType.Edited)
                 {
                     type += "-Adjusted";
                 }

@@ -570,7 +570,7 @@ namespace EvreRo.iMatch
             {
                 ColorCollectionItem = BuildColorCollectionItem(colorItem, recipe, colorSpec),
                 PigmentQuantityList = BuildPigmentQuantityList(recipe, delimiters, smallestPrefillVolume,  colorants),
-                GeneratedFormulaType = EGeneratedFormulaType.iMatch,
+                GeneratedFormulaType = EGeneratedFormulaType.Lookup,
                 CanSize = smallestCan.Name,
                 CanVolume = (float)smallestCan.Volume,
                 DefaultCanSize = smallestCan.Name,

@@ -121,7 +121,7 @@ namespace Enterprise.Tests.Dalmelor.Expert
 
             Assert.Equal(DalmelorFixture.PaintName, item.PaintDatabase);
             var formula = _screens.FormulaModel.DisplayedFormulaColorItem;
-            Assert.Equal(EGeneratedFormulaType.FandeckOrPaintLine, formula.GeneratedFormulaType);
+            Assert.Equal(EGeneratedFormulaType.Formulation, formula.GeneratedFormulaType);
             Assert.NotEmpty(formula.PigmentQuantityList);
             Assert.All(formula.PigmentQuantityList, p => Assert.Contains(p.PigmentName, new[] { "B", "R" }));
         }

@@ -116,10 +116,10 @@ namespace Enterprise.Tests.Dalmelor.FormulaJobs
         {
             EnterQuartFormula();
             var book = (IFormulaColorItem)((ICloneable)_screen.FormulaModel.DisplayedFormulaColorItem).Clone();
-            book.GeneratedFormulaType = EGeneratedFormulaType.BookFormula;
+            book.GeneratedFormulaType = EGeneratedFormulaType.Lookup;
             book.DeltaE = 6;
             var matched = (IFormulaColorItem)((ICloneable)book).Clone();
-            matched.GeneratedFormulaType = EGeneratedFormulaType.BaseSearchBasedFormulation;
+            matched.GeneratedFormulaType = EGeneratedFormulaType.Formulation;
             matched.DeltaE = 0.5;
             var results = _screen.FormulaResultsModel;
             results.OnFormulaResultsUpdated(new List<IFormulaColorItem> { book, matched });
