@@ -114,7 +114,7 @@ namespace Dalmelor.Correction
                         MessageBoxResult result = PromptSelectNewColorOptions();
                         switch (result)
                         {
-                            case MessageBoxResult.None:
+                            case MessageBoxResult.Close:
                             case MessageBoxResult.No:
                                 KeepSettingsAndGoToColorStep(newSelectedIndex);
                                 break;
@@ -122,7 +122,7 @@ namespace Dalmelor.Correction
                                 DiscardSettingsAndGoToColorStep(newSelectedIndex);
                                 break;
                             case MessageBoxResult.Cancel:
-                            case MessageBoxResult.OK:
+                            case MessageBoxResult.Ok:
                                 return false;
                         }
                     }

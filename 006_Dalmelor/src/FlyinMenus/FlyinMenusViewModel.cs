@@ -616,7 +616,7 @@ namespace Dalmelor.FlyinMenus
                 var message = string.Format(Strings.LanguageChangeRestartPrompt, _selectedLanguage);
                 var result = _shower.ShowYesNoMessage(message);
                 // OK counts as agreement as well, in case the shower returns it instead of Yes.
-                if (result == MessageBoxResult.Yes || result == MessageBoxResult.OK)
+                if (result == MessageBoxResult.Yes || result == MessageBoxResult.Ok)
                 {
                     _model.RelaunchApplication();
                 }

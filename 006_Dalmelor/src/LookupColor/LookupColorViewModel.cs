@@ -278,14 +278,14 @@ namespace Dalmelor.LookupColor
                 switch (PromptSelectNewColorOptions())
                 {
                     case MessageBoxResult.Yes:
-                    case MessageBoxResult.OK:
+                    case MessageBoxResult.Ok:
                         KeepSettingsAndGoToColorStep();
                         break;
                     case MessageBoxResult.No:
                         DiscardSettingsAndGoToColorStep();
                         break;
                     case MessageBoxResult.Cancel:
-                    case MessageBoxResult.None:
+                    case MessageBoxResult.Close:
                         // Cancel or closing the prompt rejects the category change, so the view
                         // keeps the current category.
                         return false;

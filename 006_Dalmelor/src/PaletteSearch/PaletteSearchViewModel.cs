@@ -171,7 +171,7 @@ namespace Dalmelor.PaletteSearch
                 switch (PromptSelectNewColorOptions())
                 {
                     case MessageBoxResult.Yes:
-                    case MessageBoxResult.OK:
+                    case MessageBoxResult.Ok:
                         KeepSettingsAndGoToColorStep();
                         break;
                     case MessageBoxResult.No:

@@ -35,9 +35,7 @@ namespace SoldaTix.MessageBox
         Close,
 
         // Other names the callers use for the same results.
-        OK = Ok,
         Custom1 = Ok,
-        None = Close,
         Custom2 = Close,
         No_To_All = Close
     } ;
