@@ -87,9 +87,7 @@ namespace SoldaTix.MessageBox
         /// <summary>
         ///     The dialog box contains no buttons
         /// </summary>
-        None,
-
-        OK = Ok
+        None
     }
 
     #endregion
