@@ -331,7 +331,7 @@ namespace Dalmelor.Dispensers {
 			string[] messageButtonArray = buttons as string[];
 			if (messageButtonArray.Length == 0) {
 				var action = new Action(() => _messageShower.ShowMessageBoxWithCloseAction(msgtext, "", "",
-					SoldaTix.MessageDialogs.EMessageBoxType.SimpleOkMessageBox, null, out _closeMessageAction));
+					SoldaTix.MessageDialogs.EMessageBoxType.Information, null, out _closeMessageAction));
 				Invoke(action);
 				return;
 			}
@@ -357,7 +357,7 @@ namespace Dalmelor.Dispensers {
 			                                     }
                                                  _idxController.SetDialogButtonPressed(dialogID, buttonIndex);
 											 	};
-			_messageShower.ShowMessageBoxWithCloseAction(msgText, firstButton, secondButton, SoldaTix.MessageDialogs.EMessageBoxType.CancelMessageBox, action, out _closeMessageAction);
+			_messageShower.ShowMessageBoxWithCloseAction(msgText, firstButton, secondButton, SoldaTix.MessageDialogs.EMessageBoxType.Warning, action, out _closeMessageAction);
 		}
 
 		/// <summary>

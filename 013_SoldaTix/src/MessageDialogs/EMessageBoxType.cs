@@ -11,11 +11,6 @@ namespace SoldaTix.MessageDialogs
         Information,
         Question,
         Error,
-        Warning,
-
-        // Other names the callers use for the same graphics.
-        SimpleOkMessageBox = Information,
-        MultiButtonDialog = Question,
-        CancelMessageBox = Warning
+        Warning
     }
 }

@@ -465,7 +465,7 @@ namespace Dalmelor.Housekeeping.Instruments
 
                   // The message box result goes straight to HandleDirtyCalPlaque, so the button
                   // order given here decides which index means Continue and which means Cancel.
-                  HandleDirtyCalPlaque(ShowMessageWithButtons(_calibrationPlaqueNotPositionDirtyString, _continueString, _cancelString, EMessageBoxType.MultiButtonDialog));
+                  HandleDirtyCalPlaque(ShowMessageWithButtons(_calibrationPlaqueNotPositionDirtyString, _continueString, _cancelString, EMessageBoxType.Question));
 
                   break;
                case EVerifyCalResult.MissingCalPlaque:
@@ -484,7 +484,7 @@ namespace Dalmelor.Housekeeping.Instruments
          // The caption order here (try again, force, cancel) must stay in step with the TryAgain,
          // ForceCal and Cancel constants.
          return ShowMessageWithButtons(_calibrationPlaqueNotDetectedString, _tryAgainString, _forceCalibrationString, 
-            _cancelString, EMessageBoxType.MultiButtonDialog);
+            _cancelString, EMessageBoxType.Question);
       }
 
       /// <summary>
