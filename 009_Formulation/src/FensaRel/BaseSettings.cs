@@ -21,7 +21,7 @@ namespace Formulation.FensaRel
             // example, 8 oz prefill in 128 oz gives 6.25. A zero maximum gives infinity or NaN.
             // canSize is not used.
             MinQuantity = base903.PrefillOz / base903.MaxFormulationVolumeOz * 100.0;
-            if (base903.AddMode == EAddMode.AddMode_Automatic)
+            if (base903.AddMode == EAddMode.Minimum)
             {
                 MaxQuantity = 100.0;
             } else

@@ -7,8 +7,6 @@ namespace SoldaTix.Paint
         /// </summary>
         Minimum,
 
-        Fixed,
-
-        AddMode_Automatic = Minimum
+        Fixed
     }
 }
