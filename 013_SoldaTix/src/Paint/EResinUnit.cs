@@ -28,8 +28,6 @@ namespace SoldaTix.Paint
 
         Pints,
 
-        Milliliters,
-
-        FluidOunces = FlOz
+        Milliliters
     }
 }

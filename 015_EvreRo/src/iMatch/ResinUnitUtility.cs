@@ -19,7 +19,7 @@ namespace EvreRo.iMatch
         /// </summary>
         public static IEnumerable<EResinUnit> GetSupportedResinUnits()
         {
-            return new List<EResinUnit> { EResinUnit.FluidOunces, EResinUnit.Milliliters };
+            return new List<EResinUnit> { EResinUnit.FlOz, EResinUnit.Milliliters };
         }
 
         public static bool IsResinUnitSupported(EResinUnit resinUnit)
