@@ -15,7 +15,6 @@ namespace SoldaTix.ProductOptions
 
         Option1 = Ink,
         Option2 = Base,
-        Option3 = Color,
-        ProductName = ProductLine
+        Option3 = Color
     }
 }

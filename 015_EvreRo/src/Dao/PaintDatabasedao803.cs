@@ -177,7 +177,7 @@ namespace EvreRo.Dao
         {
             List<Category> categories = GetOptionCategoriesForDatabase(database);
             for(int i = 0; i < categories.Count; i++) {
-                if(categories[i].Type == ECategoryType.ProductName) {
+                if(categories[i].Type == ECategoryType.ProductLine) {
                     return i;
                 }
             }
@@ -264,17 +264,17 @@ namespace EvreRo.Dao
                 // becomes a category, so its option list comes from that first branch alone.
                 if (!categories.Exists(c => c.Name.Equals(categoryName)))
                 {
-                    // "Product Line" is always ProductName. Other categories take enum values 0, 1
+                    // "Product Line" is always ProductLine. Other categories take enum values 0, 1
                     // and 2 in order of appearance, and the fourth unnamed category also becomes
-                    // ProductName. A fifth one throws.
+                    // ProductLine. A fifth one throws.
                     ECategoryType type;
                     if(categoryName.Equals(ProductLineMenuOptionName)) {
-                        type = ECategoryType.ProductName;
+                        type = ECategoryType.ProductLine;
                     } else if(optionType < 3) {
                         type = (ECategoryType) optionType;
                         optionType++;
                     } else if(optionType == 3) {
-                        type = ECategoryType.ProductName;
+                        type = ECategoryType.ProductLine;
                     } else {
                         throw new NotImplementedException("Not sure what to do with Category Type");
                     }
