@@ -310,17 +310,17 @@ namespace SqlUpdate
                         if (_isBarcodeRegen)
                         {
                             BarcodeSyncResult barcodeSyncResult = sqlCreate.RegenBarcodes();
-                            if (barcodeSyncResult != BarcodeSyncResult.Success)
+                            if (barcodeSyncResult != BarcodeSyncResult.BarcodesAdded)
                             {
                                 switch (barcodeSyncResult)
                                 {
-                                    case BarcodeSyncResult.LegacySchema:
+                                    case BarcodeSyncResult.AlreadyHasUpcSet:
                                         CrawlLog($"{nameDat.PartNumber},NO BARCODES ADDED, {"Already has UPC Set records"}");
                                         break;
-                                    case BarcodeSyncResult.EmptyFile:
+                                    case BarcodeSyncResult.EmptyBaseBarcodesXml:
                                         CrawlLog($"{nameDat.PartNumber},NO BARCODES ADDED, {"BaseBarcodes.xml is empty"}");
                                         break;
-                                    case BarcodeSyncResult.FileNotFound:
+                                    case BarcodeSyncResult.NoBaseBarcodesXml:
                                         CrawlLog($"{nameDat.PartNumber},NO BARCODES ADDED, {"BaseBarcodes.xml does not exist"}");
                                         break;
                                 }

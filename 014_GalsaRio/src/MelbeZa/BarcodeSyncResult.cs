@@ -9,9 +9,5 @@ namespace GalsaRio.MelbeZa
         NoBaseBarcodesXml = 1,
         EmptyBaseBarcodesXml = 2,
         BarcodesAdded = 3,
-        Success = BarcodesAdded,
-        LegacySchema = AlreadyHasUpcSet,
-        EmptyFile = EmptyBaseBarcodesXml,
-        FileNotFound = NoBaseBarcodesXml,
     }
 }
