@@ -39,7 +39,7 @@ namespace VALNEVIK_AutoDBUpdater
             var settingsWrapper = new SettingsWrapper();
             var colorLib = new ColorLib();
             var colorMath16 = new ColorMath();
-            var eFormulaBookSchema = EFormulaBookSchema.MelbeZaAndIntelliMatch;
+            var eFormulaBookSchema = EFormulaBookSchema.Version2;
 
             _daoFactory = new DaoFactory(
                 new FandeckColorFactory(colorLib, colorMath16, EColorMath16Illuminant.E_NONE),

@@ -145,15 +145,15 @@ namespace Dalmelor
 
         /// <summary>
         /// The command line is matched as a substring, and "/raima" is checked before "/schema1".
-        /// When neither switch is present, the schema defaults to Schema2.
+        /// When neither switch is present, the schema defaults to Version2.
         /// </summary>
         private static EFormulaBookSchema GetFormulaBookSchema()
         {
             if(Environment.CommandLine.Contains("/raima"))
                 return EFormulaBookSchema.Raima;
             if(Environment.CommandLine.Contains("/schema1"))
-                return EFormulaBookSchema.Schema1;
-            return EFormulaBookSchema.Schema2;
+                return EFormulaBookSchema.Version1;
+            return EFormulaBookSchema.Version2;
         }
 
         /// <summary>
@@ -1012,8 +1012,8 @@ namespace Dalmelor
         /// <summary>
         /// Returns false, after closing the splash screen and showing an error, on the first
         /// formula book that cannot be brought to the selected schema. Returns true when there is
-        /// nothing to do, including an empty list. For Schema2, books are upgraded one at a time.
-        /// For Schema1, any book that is already on the SQL schema is rejected. For Raima, nothing
+        /// nothing to do, including an empty list. For Version2, books are upgraded one at a time.
+        /// For Version1, any book that is already on the SQL schema is rejected. For Raima, nothing
         /// is checked.
         /// </summary>
         private bool VerifyVersion2Schema(IInstalledDatabasesDao installedDatabasesDao, IProgress progressUpdater, IMessageShower shower, IDaoFactory daoFactory, TextWriter converterLogFile)
@@ -1024,12 +1024,12 @@ namespace Dalmelor
 
             ProductNameFactory productNameFactory = new ProductNameFactory(new ProductNameGenerator(currentSchema, EApplicationType.WCP));
 
-            if (currentSchema == EFormulaBookSchema.Schema2)
+            if (currentSchema == EFormulaBookSchema.Version2)
             {
                 // The progress target and the counters must be set before any update runs, because
                 // the event handlers read them to build the "X of Y" text.
                 m_progressUpdater = progressUpdater;
-                SqlSchemaUpdater updater = new SqlSchemaUpdater(new FormulaBookProductNamesIOFactory(EFormulaBookSchema.Schema2, EApplicationType.WCP), daoFactory, productNameFactory);
+                SqlSchemaUpdater updater = new SqlSchemaUpdater(new FormulaBookProductNamesIOFactory(EFormulaBookSchema.Version2, EApplicationType.WCP), daoFactory, productNameFactory);
                 updater.SaveProgressPercentChanged += OnSchemaUpdateProgressPercentChanged;
                 updater.BusyTextChanged += OnSchemaUpdateBusyTextChanged;
                 m_totalFormulaBooks = formulabooks.Count;
@@ -1076,7 +1076,7 @@ namespace Dalmelor
             else if (currentSchema != EFormulaBookSchema.Raima)
             {
                 // leave raima databases alone; fail anything other than that or schema 2
-                SqlSchemaUpdater updater = new SqlSchemaUpdater(new FormulaBookProductNamesIOFactory(EFormulaBookSchema.Schema1, EApplicationType.WCP), daoFactory, productNameFactory);
+                SqlSchemaUpdater updater = new SqlSchemaUpdater(new FormulaBookProductNamesIOFactory(EFormulaBookSchema.Version1, EApplicationType.WCP), daoFactory, productNameFactory);
                 m_totalFormulaBooks = formulabooks.Count;
                 m_currentFormulaBook = 0;
 
@@ -1084,7 +1084,7 @@ namespace Dalmelor
                 {
                     m_currentFormulaBook++;
                     // Here a book that already matches the SQL schema counts as incompatible with
-                    // the Schema1 mode selected on the command line.
+                    // the Version1 mode selected on the command line.
                     if (updater.IsSqlSchemaCurrent(db, EApplicationType.WCP))
                     {
                         Splasher.CloseSplash();
@@ -1112,7 +1112,7 @@ namespace Dalmelor
             var factory = new ProductNameFactory(new ProductNameGenerator(currentSchema, EApplicationType.WCP));
 
             m_progressUpdater = progressUpdater;
-            var updater = new SqlSchemaUpdater(new FormulaBookProductNamesIOFactory(EFormulaBookSchema.Schema2,
+            var updater = new SqlSchemaUpdater(new FormulaBookProductNamesIOFactory(EFormulaBookSchema.Version2,
                                                                                       EApplicationType.WCP),
                                                  daoFactory,factory);
             updater.SaveProgressPercentChanged += OnSchemaUpdateProgressPercentChanged;

@@ -23,7 +23,7 @@ namespace SqlUpdate
         public static void ConvertFormulabookJsonToSQL(IDatabase database)
         {
             MelbezaDatabaseConverterData deserializedData = DeserializeMRDCDataJson(System.IO.Path.Combine(database.Path, "fb.json.zip"));
-            IDaoFactory daoFactory = new DaoFactory(new FandeckColorFactory(new ColorLib(), new ColorMath(), EColorMath16Illuminant.D50), new DefaultFormulaRoundingSettings(), EApplicationType.WB, EFormulaBookSchema.Schema2, new Cancelable(), null);
+            IDaoFactory daoFactory = new DaoFactory(new FandeckColorFactory(new ColorLib(), new ColorMath(), EColorMath16Illuminant.D50), new DefaultFormulaRoundingSettings(), EApplicationType.WB, EFormulaBookSchema.Version2, new Cancelable(), null);
             SqlCreate sqlCreate = new SqlCreate(database.Path, daoFactory, false);
             sqlCreate.Create(deserializedData, false, EApplicationType.WB);
             string mdfFileName = database.Type.GetMDFFileName();
@@ -33,7 +33,7 @@ namespace SqlUpdate
         public static void ConvertFandeckJsonToSQL(IDatabase database)
         {
             var fandeck = DeserializeFandeckJson(System.IO.Path.Combine(database.Path, "fd.json.zip"));
-            var fandeckDao = new DaoFactory(new FandeckColorFactory(new ColorLib(), new ColorMath(), EColorMath16Illuminant.D50), new DefaultFormulaRoundingSettings(), EApplicationType.WB, EFormulaBookSchema.Schema2, new Cancelable(), null).CreateDualGeometryFandeckDao();
+            var fandeckDao = new DaoFactory(new FandeckColorFactory(new ColorLib(), new ColorMath(), EColorMath16Illuminant.D50), new DefaultFormulaRoundingSettings(), EApplicationType.WB, EFormulaBookSchema.Version2, new Cancelable(), null).CreateDualGeometryFandeckDao();
             fandeckDao.CreateFandeck(database.Path, database.Name, database.Part, database.Version);
             fandeckDao.AddFandeckColors(database.Path, fandeck, null);
         }

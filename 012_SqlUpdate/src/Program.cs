@@ -27,7 +27,7 @@ namespace SqlUpdate
         {
             XmlConfigurator.Configure();
             var arguments = new Arguments(args);
-            IDaoFactory daoFactory = new DaoFactory(new FandeckColorFactory(new ColorLib(), new ColorMath(), default(EColorMath16Illuminant)), new UpdateDb.DefaultFormulaRoundingSettings(), EApplicationType.MRDC, EFormulaBookSchema.Schema2, new Cancelable(), null);
+            IDaoFactory daoFactory = new DaoFactory(new FandeckColorFactory(new ColorLib(), new ColorMath(), default(EColorMath16Illuminant)), new UpdateDb.DefaultFormulaRoundingSettings(), EApplicationType.MRDC, EFormulaBookSchema.Version2, new Cancelable(), null);
             try
             {
                 if (arguments["deleteall"] != null)

@@ -32,7 +32,7 @@ namespace SqlUpdate
             _fileUtils = CreateFileUtils();
             _daofactory = daoFactory;
             _isCrawler = isCrawler;
-            _sqlSchemaUpdater = new SqlSchemaUpdater(new FormulaBookProductNamesIOFactory(EFormulaBookSchema.Schema2, EApplicationType.Server), daoFactory, new ProductNameFactory(new ProductNameGenerator(EFormulaBookSchema.Schema2, EApplicationType.Server)));
+            _sqlSchemaUpdater = new SqlSchemaUpdater(new FormulaBookProductNamesIOFactory(EFormulaBookSchema.Version2, EApplicationType.Server), daoFactory, new ProductNameFactory(new ProductNameGenerator(EFormulaBookSchema.Version2, EApplicationType.Server)));
         }
 
         public string ErrorMsg { get; set; }

@@ -8,8 +8,5 @@ namespace GalsaRio.MelbeZa
         Raima = 0,
         Version1 = 1,
         Version2 = 2,
-        Schema1 = Version1,
-        Schema2 = Version2,
-        MelbeZaAndIntelliMatch = Version2,
     }
 }

@@ -49,7 +49,7 @@ namespace Enterprise.Tests.CustomerFiles
         {
             TestDatabases.UseServer(Catalog);
             TestDatabases.Recreate(Catalog, TestDatabases.CustomerTables);
-            var dao = TestDatabases.CreateDaoFactory(EFormulaBookSchema.Schema2).CreateCustomerFilesDao(null, null);
+            var dao = TestDatabases.CreateDaoFactory(EFormulaBookSchema.Version2).CreateCustomerFilesDao(null, null);
             dao.AddNewCustomer("Before", "Restore", "555-0000");
             var zip = Path.Combine(Path.GetTempPath(), "legacy_" + Guid.NewGuid().ToString("N") + ".zip");
             try
@@ -95,7 +95,7 @@ namespace Enterprise.Tests.CustomerFiles
         {
             TestDatabases.UseServer(Catalog);
             TestDatabases.Recreate(Catalog, TestDatabases.CustomerTables);
-            var dao = TestDatabases.CreateDaoFactory(EFormulaBookSchema.Schema2).CreateCustomerFilesDao(null, null);
+            var dao = TestDatabases.CreateDaoFactory(EFormulaBookSchema.Version2).CreateCustomerFilesDao(null, null);
             var zip = Path.Combine(Path.GetTempPath(), "legacy_" + Guid.NewGuid().ToString("N") + ".zip");
             try
             {

@@ -45,7 +45,7 @@ namespace Enterprise.Tests.Formulation
         private static FormulatorFactory CreateFactory(IGMFormulationSettings settings903)
         {
             var daoFactory = new DaoFactory(new FandeckColorFactory(new ColorLib(), new ColorMath(), default(EColorMath16Illuminant)), new Rounding(),
-                Application, EFormulaBookSchema.Schema2, new Cancelable(), null);
+                Application, EFormulaBookSchema.Version2, new Cancelable(), null);
             var form32 = new Form32();
             return new FormulatorFactory(daoFactory, settings903, new global::Formulation.Formulation703.FormulationSettings(new FileUtils()),
                 new Form32Engine(form32, new Form32Factory(form32), new Form32ResultsParser()));

@@ -22,7 +22,7 @@ namespace Enterprise.Tests.GalsaRio
         {
             TestDatabases.UseServer("CUSTOMER");
             TestDatabases.Recreate("CUSTOMER", TestDatabases.CustomerTables);
-            _dao = TestDatabases.CreateDaoFactory(EFormulaBookSchema.Schema2).CreateCustomerFilesDao(null, null);
+            _dao = TestDatabases.CreateDaoFactory(EFormulaBookSchema.Version2).CreateCustomerFilesDao(null, null);
         }
 
         /// <summary>

@@ -77,7 +77,7 @@ namespace Enterprise.Tests.GalsaRio
 
         private IDatabase WriteSchema2Book()
         {
-            var database = TestDatabases.CreateFormulaBook(_folder, "Book " + _part, _part, EFormulaBookSchema.Schema2);
+            var database = TestDatabases.CreateFormulaBook(_folder, "Book " + _part, _part, EFormulaBookSchema.Version2);
             var writer = new MelbezaDatabaseWriterFactory().CreateVersion2DatabaseWriter(database.GetSqlServerConnectionString(TestDatabases.Application));
             var (colors, formulas) = BookContents(database);
             writer.AddDatabase(database);
@@ -89,7 +89,7 @@ namespace Enterprise.Tests.GalsaRio
 
         private IDatabase WriteSchema1Book()
         {
-            var database = TestDatabases.CreateFormulaBook(_folder, "Book " + _part, _part, EFormulaBookSchema.Schema1);
+            var database = TestDatabases.CreateFormulaBook(_folder, "Book " + _part, _part, EFormulaBookSchema.Version1);
             File.WriteAllText(Path.Combine(_folder, "Cansizes.ini"), "[Can Names]\r\n0=Quart\r\n1=Gallon\r\n[Can Volumes]\r\n0=32\r\n1=128\r\n[Short Can Names]\r\n0=QT\r\n1=GAL\r\n[Settings]\r\ndefault can sizes=1\r\n");
             var writer = new MelbezaDatabaseWriterFactory().CreateVersion1DatabaseWriter(database.GetSqlServerConnectionString(TestDatabases.Application));
             var (colors, formulas) = BookContents(database);
@@ -101,11 +101,11 @@ namespace Enterprise.Tests.GalsaRio
         }
 
         [Theory]
-        [InlineData(EFormulaBookSchema.Schema1)]
-        [InlineData(EFormulaBookSchema.Schema2)]
+        [InlineData(EFormulaBookSchema.Version1)]
+        [InlineData(EFormulaBookSchema.Version2)]
         public void WrittenBookReadsBackItsColorsFormulasProductsAndCanSizes(EFormulaBookSchema schema)
         {
-            var database = schema == EFormulaBookSchema.Schema1 ? WriteSchema1Book() : WriteSchema2Book();
+            var database = schema == EFormulaBookSchema.Version1 ? WriteSchema1Book() : WriteSchema2Book();
             var dao = TestDatabases.CreateDaoFactory(schema).CreateFormulaBookDao();
 
             Assert.Equal(new[] { "Ocean Blue", "Sand" }, dao.GetColorsItemsForFormulaBook(database, "").Select(c => c.Name));
@@ -130,7 +130,7 @@ namespace Enterprise.Tests.GalsaRio
             TestDatabases.Execute(database.GetSqlServerConnectionString(TestDatabases.Application),
                 "DELETE FROM COLORANTQUANTITIES WHERE FormulaId IN (SELECT FORMULAS.FormulaId FROM FORMULAS INNER JOIN COLORS ON FORMULAS.ColorId = COLORS.ColorId WHERE COLORS.ColorName = 'Sand')");
 
-            var formula = TestDatabases.CreateDaoFactory(EFormulaBookSchema.Schema1).CreateFormulaBookDao().GetFormulaFor(_part, "Sand", "SA-2", "Flat", "Gallon");
+            var formula = TestDatabases.CreateDaoFactory(EFormulaBookSchema.Version1).CreateFormulaBookDao().GetFormulaFor(_part, "Sand", "SA-2", "Flat", "Gallon");
 
             Assert.Equal(("Base A", (short)3, 0), (formula.BaseName, formula.MisFlags, formula.PigmentQuantities.Count));
         }
@@ -139,7 +139,7 @@ namespace Enterprise.Tests.GalsaRio
         public void Schema2BookAnswersTheLookupFacade()
         {
             var database = WriteSchema2Book();
-            var galsaRio = TestDatabases.CreateDaoFactory(EFormulaBookSchema.Schema2).CreateGalsaRio(false);
+            var galsaRio = TestDatabases.CreateDaoFactory(EFormulaBookSchema.Version2).CreateGalsaRio(false);
 
             Assert.Equal(new[] { "Flat", "Gloss" }, galsaRio.GetListofProductsFor(database));
             Assert.Equal(new[] { "Gloss" }, galsaRio.GetListofProductsFor(database, new[] { "Flat" }));
@@ -158,7 +158,7 @@ namespace Enterprise.Tests.GalsaRio
         {
             var database = WriteSchema2Book();
 
-            var productNames = new ProductNameFactory(new ProductNameGenerator(EFormulaBookSchema.Schema2, TestDatabases.Application)).LoadProductNames(database);
+            var productNames = new ProductNameFactory(new ProductNameGenerator(EFormulaBookSchema.Version2, TestDatabases.Application)).LoadProductNames(database);
 
             Assert.True(File.Exists(Path.Combine(_folder, ProductNamesIO.ProductNamesXML)));
             Assert.Equal("Gloss", productNames.GetProductNameFor(new[] { "Interior", "Gloss" }));
@@ -173,8 +173,8 @@ namespace Enterprise.Tests.GalsaRio
         public void Schema1BookIsConvertedToSchema2InItsDatabase()
         {
             var database = WriteSchema1Book();
-            var updater = new SqlSchemaUpdater(new FormulaBookProductNamesIOFactory(EFormulaBookSchema.Schema2, TestDatabases.Application),
-                TestDatabases.CreateDaoFactory(EFormulaBookSchema.Schema2), new ProductNameFactory(new ProductNameGenerator(EFormulaBookSchema.Schema2, TestDatabases.Application)));
+            var updater = new SqlSchemaUpdater(new FormulaBookProductNamesIOFactory(EFormulaBookSchema.Version2, TestDatabases.Application),
+                TestDatabases.CreateDaoFactory(EFormulaBookSchema.Version2), new ProductNameFactory(new ProductNameGenerator(EFormulaBookSchema.Version2, TestDatabases.Application)));
             Assert.False(updater.IsSqlSchemaCurrent(database, TestDatabases.Application));
 
             Assert.True(updater.UpdateSqlDatabase(database, TestDatabases.Application));
@@ -182,7 +182,7 @@ namespace Enterprise.Tests.GalsaRio
             Assert.True(updater.IsSqlSchemaCurrent(database, TestDatabases.Application));
             database.Attach(TestDatabases.Application);
             Assert.Equal(new[] { "Ocean Blue", "Sand" },
-                TestDatabases.CreateDaoFactory(EFormulaBookSchema.Schema2).CreateFormulaBookDao().GetColorsItemsForFormulaBook(database, "").Select(c => c.Name));
+                TestDatabases.CreateDaoFactory(EFormulaBookSchema.Version2).CreateFormulaBookDao().GetColorsItemsForFormulaBook(database, "").Select(c => c.Name));
         }
 
         /// <summary>A schema 1 formula without allowed can size rows does not stop the conversion.</summary>
@@ -192,14 +192,14 @@ namespace Enterprise.Tests.GalsaRio
             var database = WriteSchema1Book();
             TestDatabases.Execute(database.GetSqlServerConnectionString(TestDatabases.Application),
                 "DELETE FROM ALLOWEDCANSIZES WHERE FormulaId IN (SELECT FORMULAS.FormulaId FROM FORMULAS INNER JOIN COLORS ON FORMULAS.ColorId = COLORS.ColorId WHERE COLORS.ColorName = 'Sand')");
-            var updater = new SqlSchemaUpdater(new FormulaBookProductNamesIOFactory(EFormulaBookSchema.Schema2, TestDatabases.Application),
-                TestDatabases.CreateDaoFactory(EFormulaBookSchema.Schema2), new ProductNameFactory(new ProductNameGenerator(EFormulaBookSchema.Schema2, TestDatabases.Application)));
+            var updater = new SqlSchemaUpdater(new FormulaBookProductNamesIOFactory(EFormulaBookSchema.Version2, TestDatabases.Application),
+                TestDatabases.CreateDaoFactory(EFormulaBookSchema.Version2), new ProductNameFactory(new ProductNameGenerator(EFormulaBookSchema.Version2, TestDatabases.Application)));
 
             Assert.True(updater.UpdateSqlDatabase(database, TestDatabases.Application));
 
             database.Attach(TestDatabases.Application);
             Assert.Equal(new[] { "Ocean Blue", "Sand" },
-                TestDatabases.CreateDaoFactory(EFormulaBookSchema.Schema2).CreateFormulaBookDao().GetColorsItemsForFormulaBook(database, "").Select(c => c.Name));
+                TestDatabases.CreateDaoFactory(EFormulaBookSchema.Version2).CreateFormulaBookDao().GetColorsItemsForFormulaBook(database, "").Select(c => c.Name));
         }
 
         [Fact]
@@ -207,7 +207,7 @@ namespace Enterprise.Tests.GalsaRio
         {
             var database = WriteSchema2Book();
 
-            Assert.Empty(TestDatabases.CreateDaoFactory(EFormulaBookSchema.Schema2).CreateFormulaBookDao().GetFormulasForFormulaBookColorAndNumber(database, "Nope", "0"));
+            Assert.Empty(TestDatabases.CreateDaoFactory(EFormulaBookSchema.Version2).CreateFormulaBookDao().GetFormulasForFormulaBookColorAndNumber(database, "Nope", "0"));
         }
     }
 }

@@ -32,8 +32,8 @@ namespace Enterprise.Tests.GalsaRio
         }
 
         [Theory]
-        [InlineData(EFormulaBookSchema.Schema1, true, false)]
-        [InlineData(EFormulaBookSchema.Schema2, true, true)]
+        [InlineData(EFormulaBookSchema.Version1, true, false)]
+        [InlineData(EFormulaBookSchema.Version2, true, true)]
         [InlineData(EFormulaBookSchema.Raima, false, false)]
         public void SchemaUpdaterFindsWhichBooksAreAtSchema2(EFormulaBookSchema schema, bool sqlFilesExist, bool current)
         {
@@ -41,8 +41,8 @@ namespace Enterprise.Tests.GalsaRio
             var database = schema == EFormulaBookSchema.Raima
                 ? new Database("Book", _folder, part, "1.0", EDatabaseType.FormulaBook)
                 : TestDatabases.CreateFormulaBook(_folder, "Book " + part, part, schema);
-            var updater = new SqlSchemaUpdater(new FormulaBookProductNamesIOFactory(EFormulaBookSchema.Schema2, EApplicationType.LDC), TestDatabases.CreateDaoFactory(EFormulaBookSchema.Schema2),
-                new ProductNameFactory(new ProductNameGenerator(EFormulaBookSchema.Schema2, EApplicationType.LDC)));
+            var updater = new SqlSchemaUpdater(new FormulaBookProductNamesIOFactory(EFormulaBookSchema.Version2, EApplicationType.LDC), TestDatabases.CreateDaoFactory(EFormulaBookSchema.Version2),
+                new ProductNameFactory(new ProductNameGenerator(EFormulaBookSchema.Version2, EApplicationType.LDC)));
 
             Assert.Equal((sqlFilesExist, current), (updater.DoesSqlDatabaseExist(database, EApplicationType.LDC), updater.IsSqlSchemaCurrent(database, EApplicationType.LDC)));
         }

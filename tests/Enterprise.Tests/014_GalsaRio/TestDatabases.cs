@@ -90,7 +90,7 @@ namespace Enterprise.Tests.GalsaRio
             var master = SqlConnectionProvider.GetConnectionString(Application);
             Execute(master, $"IF EXISTS (SELECT name FROM sys.databases WHERE name = N'{databaseName}') DROP DATABASE [{databaseName}]");
             var writerFactory = new MelbezaDatabaseWriterFactory();
-            var scripts = schema == EFormulaBookSchema.Schema1
+            var scripts = schema == EFormulaBookSchema.Version1
                 ? new[] { writerFactory.GetCreateSqlDatabaseVersion1Script() }
                 : new[] { writerFactory.GetCreateMelbezaSqlDatabaseScript(), writerFactory.GetCreateSqlDatabaseVersion2Script() };
             foreach (var script in scripts)

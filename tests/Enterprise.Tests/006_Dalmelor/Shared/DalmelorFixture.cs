@@ -260,7 +260,7 @@ namespace Enterprise.Tests.Dalmelor
         /// </summary>
         private static void WriteFormulaBook(string folder, string part)
         {
-            var database = TestDatabases.CreateFormulaBook(folder, FormulaBookName, part, EFormulaBookSchema.Schema2);
+            var database = TestDatabases.CreateFormulaBook(folder, FormulaBookName, part, EFormulaBookSchema.Version2);
             var quart = new CanSize("Quart", "QT", 32, 0);
             var gallon = new CanSize("Gallon", "GAL", 128, 1);
             var delimiters = new Delimiters(new DelimiterUnit("oz", 1, "", "Y"), new DelimiterUnit("shot", 48, "", ""), null, null, "", "", "", "");
