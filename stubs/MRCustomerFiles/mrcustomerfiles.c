@@ -1,6 +1,6 @@
 /*
  * Stand-in for MRCustomerFiles.dll, the native reader of the legacy (Raima) customer-file store that
- * ImportLegacyColorDesigner (007_CustomerFiles/src/DatabaseUtils.cs) calls, Cdecl, ANSI path in, BSTR records out.
+ * ImportLegacyColorDesigner (CustomerFiles/src/DatabaseUtils.cs) calls, Cdecl, ANSI path in, BSTR records out.
  * The stand-in reads the store from CUSTFILE.DAT in the opened folder (found without case): one record per line,
  * "C <customer XML>" starts a customer and each following "F <formula XML>" is one of its formulas (UTF-8).
  * Return codes are the library's: 0 OK, 2 not open, 5 no more records.
