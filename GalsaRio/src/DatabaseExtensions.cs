@@ -416,5 +416,17 @@ namespace GalsaRio
                     throw new ApplicationException($"The database type {databaseType} is does not support SQL ldf file storage");
             }
         }
+
+        /// <summary>
+        /// Sets the simple recovery model on a database that a create script has just made; the
+        /// server's database list is read again first, so that it holds the new database.
+        /// </summary>
+        internal static void SetSimpleRecoveryModel(this Server server, string databaseName)
+        {
+            server.Databases.Refresh();
+            var database = server.Databases[databaseName];
+            database.RecoveryModel = RecoveryModel.Simple;
+            database.Alter();
+        }
     }
 }

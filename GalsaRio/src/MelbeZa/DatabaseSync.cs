@@ -223,10 +223,7 @@ namespace GalsaRio.MelbeZa
 
                 // The recovery model is set after the create script has run, because the database
                 // does not exist on the server until then.
-                server.Databases.Refresh();
-                var createdDb = server.Databases[dbName];
-                createdDb.RecoveryModel = RecoveryModel.Simple;
-                createdDb.Alter();
+                server.SetSimpleRecoveryModel(dbName);
             }
         }
 

@@ -311,9 +311,7 @@ namespace GalsaRio.MelbeZa
                 Log.Info("Database created.");
                 // Simple recovery keeps the transaction log from growing during the bulk inserts
                 // that follow.
-                var sqlDatabase = server.Databases[databaseName];
-                sqlDatabase.RecoveryModel = RecoveryModel.Simple;
-                sqlDatabase.Alter();
+                server.SetSimpleRecoveryModel(databaseName);
             }
         }
 
@@ -438,10 +436,7 @@ namespace GalsaRio.MelbeZa
                 Log.Info("Database created.");
                 // This assumes the create script registered the database under databaseName.
                 // Otherwise the indexer returns null and the assignment throws.
-                server.Databases.Refresh();
-                var createdDb = server.Databases[databaseName];
-                createdDb.RecoveryModel = RecoveryModel.Simple;
-                createdDb.Alter();
+                server.SetSimpleRecoveryModel(databaseName);
             }
         }
 

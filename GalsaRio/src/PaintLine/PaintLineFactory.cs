@@ -163,10 +163,7 @@ namespace GalsaRio.PaintLine
                 Log.Info("Database created.");
 
                 // Sets the simple recovery model on the new database.
-                server.Databases.Refresh();
-                var createdDb = server.Databases[databaseName];
-                createdDb.RecoveryModel = RecoveryModel.Simple;
-                createdDb.Alter();
+                server.SetSimpleRecoveryModel(databaseName);
                 sqlConnection.Close();
             }
         }
