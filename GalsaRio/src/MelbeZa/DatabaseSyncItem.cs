@@ -188,8 +188,7 @@ namespace GalsaRio.MelbeZa
             databaseWriter.AddDatabase(_databaseToAdd);
             var canSizes = new CanSizeIniFactory().CreateCanSizeIni(_databaseToAdd);
             databaseWriter.AddCansizes(canSizes.Cans, canSizes.DefaultCanSizeIndex);
-            // The cast fails at run time if the product names object does not also implement
-            // IProductNamesCollector.
+            // The product names object is passed as the IProductNamesCollector it implements.
             databaseWriter.AddFormulas(melbezaDatabaseConverterData, productOptions, _databaseToAdd);
             databaseWriter.AddDelimitersToDatabase(melbezaDatabaseConverterData.DelimiterSettings);
             databaseWriter.AddUPCs(melbezaDatabaseConverterData);

@@ -83,8 +83,8 @@ namespace GalsaRio.PaintLine
 
             if (includeFormulasForLookup)
             {
-                // The SQL product names object is cast to IProductNamesCollector, so the factory
-                // must return a type implementing it or this throws.
+                // The SQL product names object is passed as the IProductNamesCollector it
+                // implements.
                 formulaSqlAdder.AddFormulas(data, sqlProductNameIO, database);
             }
 
