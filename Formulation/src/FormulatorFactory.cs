@@ -94,8 +94,8 @@ namespace Formulation
         }
 
         /// <summary>
-        /// The settings are cast to IBaseSelectionMethod, so whatever is passed in must implement
-        /// it as well. The old formulator is cached once and is never rebuilt on a settings change.
+        /// The settings are passed on as the IBaseSelectionMethod they implement. The old
+        /// formulator is cached once and is never rebuilt on a settings change.
         /// </summary>
         public IFormulator GetOldFormulator()
         {

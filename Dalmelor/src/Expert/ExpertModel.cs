@@ -825,8 +825,7 @@ namespace Dalmelor.Expert
         private LCh GetLChValueForPaintLineResult(IColorCollectionItem item)
         {
             var paintLineDb = GetColorCollectionDatabase(item.ColorCollectionPartNumber);
-            // The paint line DAO is read through its fandeck interface. This cast throws if the
-            // DAO does not implement IFandeckDao.
+            // The paint line DAO is read through its fandeck interface.
             var colorItem = _paintLineDao.GetColorItem(paintLineDb, item.Name, item.Number);
 
             if (colorItem != null)

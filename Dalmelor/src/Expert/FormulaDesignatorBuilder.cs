@@ -489,10 +489,8 @@ namespace Dalmelor.Expert
 
         private IEnumerable<FormulaDesignator> SearchPaintLine(ColorCollectionListItem ccItem, string searchFilter, SelectedExpertOptions selections, object sender)
         {
-            // The settings wrapper is cast to IPaintLines here, so the settings object must also
-            // implement that interface or the cast throws. A paint line that is enabled in
-            // settings is read natively, with no base filter. A disabled one is only used as a
-            // colour source for other paint lines.
+            // A paint line that is enabled in settings is read natively, with no base filter. A
+            // disabled one is only used as a colour source for other paint lines.
             if (_settingsWrapper.EnabledPaintLines.Cast<string>().Contains(ccItem.Part))
             {
                 return _galsaRio.LookupFormulaDesignatorsForPaintLine(ccItem.Database, ccItem.CollectionName, ccItem.Database, searchFilter,

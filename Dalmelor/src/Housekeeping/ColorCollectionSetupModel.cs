@@ -120,9 +120,7 @@ namespace Dalmelor.Housekeeping
         {
             _enabedPaintLineList.Clear();
 
-            // EnabledPaintLines lives on IPaintLines, so the settings wrapper must implement it or
-            // the cast throws InvalidCastException. Paint lines match on part only, and every
-            // installed line with that part is added.
+            // Paint lines match on part only, and every installed line with that part is added.
             foreach (var partN in _settingsWrapper.EnabledPaintLines)
             {
                 foreach (IDatabase temp in _installedPaintLineList.Where(cc => cc.Part.Equals(partN)))

@@ -97,7 +97,7 @@ namespace Dalmelor.Tinter
 
         /// <summary>
         /// The dispenser brand is read through the IPrinterSettings view of the same settings
-        /// object, so the settings instance must implement that interface or the cast throws.
+        /// object.
         /// </summary>
         public string GetDispenserBrandAt(int tinterIndex)
         {

@@ -299,7 +299,6 @@ namespace SoldaTix.MVVM
         }
 
         /// <summary>
-        /// Needs MessageShower to also implement IFileBrowserShower, otherwise the cast throws.
         /// Returns an empty string on cancel.
         /// </summary>
         protected String PopupFolderDialog(String defaultDirectory = "")
