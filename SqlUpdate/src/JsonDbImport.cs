@@ -20,6 +20,14 @@ namespace SqlUpdate
 {
     public class JsonDbImport
     {
+        // Both JSON databases name their types (TypeNameHandling.Auto); only the project's own
+        // types and plain framework values are read.
+        private static readonly JsonSerializerSettings JsonSettings = new JsonSerializerSettings
+        {
+            TypeNameHandling = TypeNameHandling.Auto,
+            SerializationBinder = new KnownTypesBinder()
+        };
+
         public static void ConvertFormulabookJsonToSQL(IDatabase database)
         {
             MelbezaDatabaseConverterData deserializedData = DeserializeMRDCDataJson(System.IO.Path.Combine(database.Path, "fb.json.zip"));
@@ -56,11 +64,7 @@ namespace SqlUpdate
                 {
                     using (JsonTextReader jsonTextReader = new JsonTextReader(streamReader))
                     {
-                        JsonSerializer jsonSerializer = JsonSerializer.Create(new JsonSerializerSettings()
-                        {
-                            TypeNameHandling = TypeNameHandling.Auto,
-                            SerializationBinder = new KnownTypesBinder()
-                        });
+                        JsonSerializer jsonSerializer = JsonSerializer.Create(JsonSettings);
 
                         return jsonSerializer.Deserialize<MelbezaDatabaseConverterData>(jsonTextReader);
                     }
@@ -77,11 +81,7 @@ namespace SqlUpdate
                 {
                     using (JsonTextReader jsonTextReader = new JsonTextReader(streamReader))
                     {
-                        JsonSerializer jsonSerializer = JsonSerializer.Create(new JsonSerializerSettings()
-                        {
-                            TypeNameHandling = TypeNameHandling.Auto,
-                            SerializationBinder = new KnownTypesBinder()
-                        });
+                        JsonSerializer jsonSerializer = JsonSerializer.Create(JsonSettings);
 
                         return jsonSerializer.Deserialize<System.Collections.Generic.List<FandeckColor>>(jsonTextReader);
                     }
