@@ -113,7 +113,7 @@ namespace Dalmelor.PaletteSearch
             foreach (var colorCollectionListItem in colorCollectionItems)
             {
                 Log.Info(String.Format("Searching Database [{0}]", colorCollectionListItem.Database.Part));
-                results.AddRange(GetAllPaletteSearchResultsForColorCollectionItem(colorCollectionListItem, illuminantSelection, measurement, measurementGeometry));
+                results.AddRange(GetPaletteSearchResultsForColorCollectionItem(colorCollectionListItem, illuminantSelection, measurement, measurementGeometry, int.MaxValue));
             }
             // Nothing is trimmed before filtering, so a close colour without an available formula
             // does not use up one of the 3 slots.
@@ -151,11 +151,11 @@ namespace Dalmelor.PaletteSearch
         }
 
         /// <summary>
-        /// Sends each collection to the search for its database type. Any type other than
-        /// FormulaBook or PaintLine is logged and throws.
+        /// Sends each collection to the search for its database type, which keeps its closest
+        /// maxResults colours. Any type other than FormulaBook or PaintLine is logged and throws.
         /// </summary>
         IEnumerable<ColorItemDEResult> GetPaletteSearchResultsForColorCollectionItem(ColorCollectionListItem colorCollection, EPaletteSearchIllumiantSelection illuminantSelection,
-            Lab measurement, EGeometry measurementGeometry)
+            Lab measurement, EGeometry measurementGeometry, int maxResults = MaxResults)
         {
             var collectionType = colorCollection.Database.Type;
 
@@ -164,31 +164,14 @@ namespace Dalmelor.PaletteSearch
                 case EDatabaseType.FormulaBook:
                     // Formula books are searched through their linked fandecks, so they are passed
                     // the whole database rather than a named collection.
-                    return GetFormulaBookPaletteSearchResults(colorCollection.Database, illuminantSelection, measurement, measurementGeometry);
+                    return GetFormulaBookPaletteSearchResults(colorCollection.Database, illuminantSelection, measurement, measurementGeometry, maxResults);
                 case EDatabaseType.PaintLine:
-                    return GetPaintLinePaletteSearchResults(colorCollection, illuminantSelection, measurement, measurementGeometry);
+                    return GetPaintLinePaletteSearchResults(colorCollection, illuminantSelection, measurement, measurementGeometry, maxResults);
                 default:
                     string err = String.Format("The database [{0}] is a database type[{1}] and does not directly support Palette Search (Color Match Search)", colorCollection.CollectionName, colorCollection.Database.Type);
                     Log.Error(err);
                     throw new ApplicationException(err);
             }
-        }
-
-        private IEnumerable<ColorItemDEResult> GetAllPaletteSearchResultsForColorCollectionItem(ColorCollectionListItem colorCollection, EPaletteSearchIllumiantSelection illuminantSelection,
-            Lab measurement, EGeometry measurementGeometry)
-        {
-            var database = colorCollection.Database;
-            if (database.Type == EDatabaseType.FormulaBook)
-            {
-                var bookItems = new List<IColorItem>(_daoFactory.CreateFormulaBookDao().GetColorsItemsForFormulaBook(database, ""));
-                return FindMatchingFormulaBookEntriesForFandeckResults(database, GetFandeckResultsForAFormulaBook(database, illuminantSelection, measurement, measurementGeometry), bookItems);
-            }
-            if (database.Type == EDatabaseType.PaintLine)
-            {
-                var lineItems = _daoFactory.CreatePaintLineDao().GetColorItemsForColorCollection(database, colorCollection.CollectionName);
-                return ComparePaintLineColorsToMeasurement(lineItems, illuminantSelection, measurement, database, measurementGeometry);
-            }
-            return GetPaletteSearchResultsForColorCollectionItem(colorCollection, illuminantSelection, measurement, measurementGeometry);
         }
 
         static void LogPaletteSearchResults(ICollection<FormulaDesignator> results)
@@ -212,7 +195,7 @@ namespace Dalmelor.PaletteSearch
             }
         }
 
-        IEnumerable<ColorItemDEResult> GetFormulaBookPaletteSearchResults(IDatabase formulaBook, EPaletteSearchIllumiantSelection illuminantSelection, Lab measurement, EGeometry measurementGeometry)
+        IEnumerable<ColorItemDEResult> GetFormulaBookPaletteSearchResults(IDatabase formulaBook, EPaletteSearchIllumiantSelection illuminantSelection, Lab measurement, EGeometry measurementGeometry, int maxResults)
         {
             // Get all colorItems on the book - fandeck results will be filtered down to the matching items
             var colorItems = new List<IColorItem>(_daoFactory.CreateFormulaBookDao().GetColorsItemsForFormulaBook(formulaBook, ""));
@@ -221,26 +204,26 @@ namespace Dalmelor.PaletteSearch
             var fandeckResults = GetFandeckResultsForAFormulaBook(formulaBook, illuminantSelection, measurement, measurementGeometry);
             // Sort and take the top X items
             fandeckResults.Sort();
-            if (fandeckResults.Count > MaxResults)
+            if (fandeckResults.Count > maxResults)
             {
                 // Trimming happens before the formula book lookup. One fandeck colour can map to
                 // several book entries, so more than 3 results can still come back.
-                fandeckResults.RemoveRange(MaxResults, fandeckResults.Count - MaxResults);
+                fandeckResults.RemoveRange(maxResults, fandeckResults.Count - maxResults);
             }
             // Get the actual color items from the fandeck results.  Formula books need to contain the formula string.
             return FindMatchingFormulaBookEntriesForFandeckResults(formulaBook, fandeckResults, colorItems);
         }
 
         IEnumerable<ColorItemDEResult> GetPaintLinePaletteSearchResults(ColorCollectionListItem colorCollection, EPaletteSearchIllumiantSelection illuminantSelection, 
-            Lab measurement, EGeometry measurementGeometry)
+            Lab measurement, EGeometry measurementGeometry, int maxResults)
         {
             var colorItems = _daoFactory.CreatePaintLineDao().GetColorItemsForColorCollection(colorCollection.Database, colorCollection.CollectionName);
             var result = ComparePaintLineColorsToMeasurement(colorItems, illuminantSelection, measurement, colorCollection.Database, measurementGeometry);
             // Remove all but the cloest 3
             result.Sort();
-            if (result.Count > MaxResults)
+            if (result.Count > maxResults)
             {
-                result.RemoveRange(MaxResults, result.Count - MaxResults);
+                result.RemoveRange(maxResults, result.Count - maxResults);
             }
             return result;
         }
