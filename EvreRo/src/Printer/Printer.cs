@@ -593,7 +593,7 @@ namespace EvreRo.Printer
                 (printerSettings.GetDispenserEnabledAt(2) && IsDispenserBrandConfigured(2, printerSettings))
                 ||
                 (printerSettings.GetDispenserEnabledAt(3) && IsDispenserBrandConfigured(3, printerSettings));
-            return result ? "false" : "true";
+            return result ? "true" : "false";
         }
 
         private static bool IsDispenserBrandConfigured(int dispenserIndex, IPrinterSettings printerSettings)
