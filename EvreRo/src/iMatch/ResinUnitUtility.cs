@@ -28,8 +28,8 @@ namespace EvreRo.iMatch
         }
 
         /// <summary>
-        /// Fluid ounces pass through unchanged, millilitres are divided by the constant, and any
-        /// other unit throws.
+        /// Fluid ounces pass through unchanged, millilitres are taken to litres and divided by the
+        /// constant, and any other unit throws.
         /// </summary>
         public static double ConvertAmountToFluidOunces(EUnitOfMeasurement unitOfMeasurement, double amount)
         {
@@ -39,7 +39,7 @@ namespace EvreRo.iMatch
                     return amount;
 
                 case EUnitOfMeasurement.Milliliters:
-                    return amount / LITERS_IN_OUNCE;
+                    return amount / 1000 / LITERS_IN_OUNCE;
 
                 default:
                     throw new Exception($"The units of {unitOfMeasurement} is not supported.  iMatch shot formats must be either fluid ounces or milliliters.");
