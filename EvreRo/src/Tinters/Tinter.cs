@@ -694,6 +694,7 @@ namespace EvreRo.Tinters
         /// Initializes a new instance of the <see cref="Tinter"/> class.
         /// </summary>
         public Tinter()
+            : this(new TinterComWrapper(new MR_TINTERLib.XRite_MR_Tinter()))
         {
         }
 
