@@ -45,6 +45,14 @@ namespace Enterprise.Tests.EvreRo
         }
 
         [Fact]
+        public void TinterMadeWithoutAWrapperReachesTheTinterServer()
+        {
+            var tinter = new Tinter();
+            Assert.Equal(new[] { "Simulator" }, tinter.Brands);
+            Assert.Throws<ArgumentException>(() => tinter.Tint("Corob"));
+        }
+
+        [Fact]
         public void DispensesThroughTheDispenserDriver()
         {
             var config = _folder.Write("idd.ini", "Canister=1;White;2;1.5;0.3;0.1\nCanister=3;Red;1;0.9;0.2;0.05\n");
