@@ -81,8 +81,9 @@ namespace Enterprise.Tests.EvreRo
             public string CustomLabelTitle { get; set; } = "Notes";
             public string LabelPrinterLanguage => "English";
             public bool IsLabelFormatStrings() => true;
-            public bool GetDispenserEnabledAt(int index) => false;
-            public string GetDispenserBrandAt(int index) => "";
+            public string DispenserBrand { get; set; } = "";
+            public bool GetDispenserEnabledAt(int index) => index == 1;
+            public string GetDispenserBrandAt(int index) => index == 1 ? DispenserBrand : "";
         }
 
         [Fact]
@@ -97,6 +98,25 @@ namespace Enterprise.Tests.EvreRo
             Assert.Equal("Stir before use", (string)label.Element("Text"));
             Assert.Equal("HK_Wide", (string)label.Element("PrintOptions").Element("LabelSize"));
             Assert.Equal("2", (string)label.Element("PrintOptions").Element("Quantity"));
+        }
+
+        [Fact]
+        public void FormulaLabelTellsWhetherADispenserTracksTheColor()
+        {
+            var template = _folder.Write("wide.label", "<DieCutLabel><DrawCommands><RoundRectangle X=\"0\" Y=\"0\" Width=\"3960\" Height=\"3060\" /></DrawCommands></DieCutLabel>");
+            var printer = new Printer(null, new LabelTemplateUtility(), new global::SoldaTix.Utility.FileUtils());
+            var formula = new global::SoldaTix.FormulaColorItem
+            {
+                ColorCollectionItem = new global::SoldaTix.ColorCollectionItem { Name = "Sky", Number = "S-1" },
+                Delimiters = new global::EvreRo.Formulation.Delimiters { MajorTitle = "oz", MinorTitle = "shot", SubMinorTitle = "half", SubSubMinorTitle = "none" },
+                PigmentQuantityList = new global::SoldaTix.IPigmentQuantity[0],
+                CanSize = "Gallon"
+            };
+
+            printer.PrintLabel(formula, 1, new PrinterSettings { LabelTemplateDescription = template, DispenserBrand = "Simulator" });
+            Assert.Equal("true", (string)DymoEL60.Printed.Last().Root.Element("PrintOptions").Element("ColorTracking"));
+            printer.PrintLabel(formula, 1, new PrinterSettings { LabelTemplateDescription = template, DispenserBrand = "None" });
+            Assert.Equal("false", (string)DymoEL60.Printed.Last().Root.Element("PrintOptions").Element("ColorTracking"));
         }
 
         [Fact]
