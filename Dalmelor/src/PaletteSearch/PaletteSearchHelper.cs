@@ -37,11 +37,9 @@ namespace Dalmelor.PaletteSearch
 
             if (refls.Length == 16)
             {
-                // The 16-point path picks its illuminant with PaletteSearchIlluminantConverter
-                // from the selection alone, ignoring the observer set in the settings. The Lab
-                // step that follows does use the settings-based pair, so the two steps can
-                // disagree.
-                var xyz = _colorMath16.CalculateXYZfromRefls16(refls, PaletteSearchIlluminantConverter.Convert(illuminantSelection));
+                // 16-point data is interpolated to 31 points so that XYZ is computed under the
+                // same settings-based illuminant and observer as the Lab step that follows.
+                var xyz = _colorLib.ReflToXYZ(ReflectanceConversion.Interpolate16To32(refls), eILluminant);
                 return _colorLib.XYZtoCIELab(xyz, eILluminant);
             }
             // Copies the values into a fresh double array for ReflToXYZ.
@@ -65,7 +63,7 @@ namespace Dalmelor.PaletteSearch
 
             if (refls.Length == 16)
             {
-                var xyz = _colorMath16.CalculateXYZfromRefls16(refls, PaletteSearchIlluminantConverter.Convert(illuminantSelection));
+                var xyz = _colorLib.ReflToXYZ(ReflectanceConversion.Interpolate16To32(refls), eILluminant);
                 return _colorLib.XYZtoCIELab(xyz, eILluminant);
             }
             var doubles = new double[refls.Length];
