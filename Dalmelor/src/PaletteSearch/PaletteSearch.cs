@@ -413,9 +413,6 @@ namespace Dalmelor.PaletteSearch
         {
             var result = new List<ColorItemDEResult>();
             var illumObs = _paletteSearchHelper.GetPaletteSearchIllumObserver(paletteSearchIlluminantSelection);
-            // The 16-point math needs its own illuminant and observer type, so the same selection
-            // is converted for that path.
-            var illumObs16 = MelbezaIlluminantConverter.ConvertToColorMath16IllumObs(illumObs);
 
             const double maxDE = 1000.0;
             double bestMatch = maxDE;
@@ -426,12 +423,12 @@ namespace Dalmelor.PaletteSearch
                 {
                     var refls = colorItem.Reflectances.GetReflectances(measurementGeometry);
                     Lab lab;
-                    // 16-point data goes through the 16-point XYZ routine. Every other length goes
+                    // 16-point data is interpolated to 31 points first. Every other length goes
                     // straight through ColorLib. Both paths produce Lab under the same illuminant
                     // and observer.
                     if (refls.Length == 16)
                     {
-                        var xyz = _colorLib16.CalculateXYZfromRefls16(refls, illumObs16);
+                        var xyz = _colorLib.ReflToXYZ(ReflectanceConversion.Interpolate16To32(refls), illumObs);
                         lab = _colorLib.XYZtoCIELab(xyz, illumObs);
                     }
                     else
