@@ -73,8 +73,8 @@ namespace Dalmelor
 
             foreach (var geometry in availableSourceGeometries)
             {
-                // This EGeometry overload also admits formula books and paint lines. The
-                // EInstrumentSupportedGeometry overload of the same name does not.
+                // Like the EInstrumentSupportedGeometry overload of the same name, this EGeometry
+                // overload admits only formulation-capable databases.
                 foreach (var filteredDatabase in FilterAvailablePaintDatabases(databases, geometry).Where(filteredDatabase => !allFilteredDatabases.Contains(filteredDatabase)))
                 {
                     allFilteredDatabases.Add(filteredDatabase);
@@ -92,13 +92,13 @@ namespace Dalmelor
                 // GeometrySphereIncluded to the X-Rite sphere flag, GeometrySphereColorgen to the Colorgen sphere
                 // flag.
                 case EGeometry.None:
-                    return databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || IsFormulationCapableDatabase(database));
+                    return databases.Where(database => IsFormulationCapableDatabase(database));
                 case EGeometry.Geometry045:
-                    return databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && database.IsAlraLio045Database));
+                    return databases.Where(database => IsFormulationCapableDatabase(database) && database.IsAlraLio045Database);
                 case EGeometry.GeometrySphereIncluded:
-                    return databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && database.IsAlraLioSphereDatabase));
+                    return databases.Where(database => IsFormulationCapableDatabase(database) && database.IsAlraLioSphereDatabase);
                 case EGeometry.GeometrySphereColorgen:
-                    return databases.Where(database => IsFormulaBook(database) || IsPaintLine(database) || (IsFormulationCapableDatabase(database) && database.IsColorgenSphereDatabase));
+                    return databases.Where(database => IsFormulationCapableDatabase(database) && database.IsColorgenSphereDatabase);
                 default:
                     // An unmapped source geometry yields nothing rather than throwing.
                     return new List<IDatabase>();
