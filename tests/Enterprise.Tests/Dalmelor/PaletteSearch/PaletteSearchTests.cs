@@ -1,7 +1,9 @@
 using System;
 using System.Collections;
 using System.Linq;
+using ColorLibWrapper.ColorSpace;
 using Dalmelor;
+using Dalmelor.Housekeeping.ColorMatch;
 using Dalmelor.PaletteSearch;
 using Dalmelor.Sorting;
 using SoldaTix;
@@ -71,6 +73,25 @@ namespace Enterprise.Tests.Dalmelor
             {
                 Assert.Contains(Strings.ResourceManager.GetString(quality), _model.Results.Single().FormattedDE);
             }
+        }
+
+        /// <summary>
+        /// A rematched 16-point curve is read under the light and observer the settings choose for
+        /// the lighting (D50/2 for daylight, F7/10 for fluorescent): a flat 50 % grey stays neutral.
+        /// </summary>
+        [Theory]
+        [InlineData(EPaletteSearchIllumiantSelection.Daylight, "PaletteSearchDaylightIlluminantObserver", 2)]
+        [InlineData(EPaletteSearchIllumiantSelection.Florescent, "PaletteSearchFlorescentIlluminantObserver", 3)]
+        public void ASixteenPointRematchIsReadUnderTheLightAndObserverOfTheSettings(EPaletteSearchIllumiantSelection lighting, string setting, int pair)
+        {
+            _screens.Set("PaletteSearchIlluminant", (int)lighting);
+            _screens.Set(setting, pair);
+
+            _model.LoadRematch(new ReflectanceSet(Enumerable.Repeat(50.0, 16).ToArray(), null, null, EGeometry.Geometry045), System.Drawing.Color.Gray, null);
+
+            Assert.Equal(76.07, _model.MeasurementLab.L, 2);
+            Assert.Equal(0, _model.MeasurementLab.A, 2);
+            Assert.Equal(0, _model.MeasurementLab.B, 2);
         }
 
         [Fact]
