@@ -127,6 +127,19 @@ namespace Enterprise.Tests.Dalmelor.Expert
         }
 
         /// <summary>
+        /// The paint databases for a measurement's geometries are the formulation-capable ones that
+        /// suit them: of the formula book and the 0/45 paint database, only the paint database.
+        /// </summary>
+        [Fact]
+        public void OnlyFormulationCapableDatabasesArePaintDatabasesForAMeasurementsGeometries()
+        {
+            var fixture = _screens.Fixture;
+            var filter = new PaintLineGeometryFilter(fixture.Wombat.DaoFactory.CreatePaintLineDao());
+
+            Assert.Equal(new[] { fixture.Paint }, filter.FilterAvailablePaintDatabases(new[] { fixture.FormulaBook, fixture.Paint }, new[] { EGeometry.Geometry045 }));
+        }
+
+        /// <summary>
         /// With averaging on, the expert measurement's first reading opens the averaging dialog
         /// (MeasurementAveragerLauncher) seeded with it; a second reading there and Accept send the
         /// average of both to the expert screen.
