@@ -51,6 +51,14 @@ namespace Enterprise.Tests.EvreRo
         }
 
         [Fact]
+        public void MillilitreColorantFileIsReadInFluidOunces()
+        {
+            var file = _folder.Write("metric.ifs", Ifs.Replace("OUNCE=1\n", "OUNCE=1.5\n").Replace("CAN2=400,", "CAN2=946.35,"));
+            var baseInfo = new IFSParser().ParseBaseInfo(file, new global::SoldaTix.Paint.Base("Base A", "Base A", 1), new global::SoldaTix.CanSizes.CanSize("Gallon", "Gallon", 128, 1));
+            Assert.Equal(32, baseInfo.MaxFormulationVolumeOz, 2);
+        }
+
+        [Fact]
         public void LastColorantOfAFileWithoutATrailingLineIsKept()
         {
             var ifs = Ifs.Replace("UniqueID=rd01\n[NWSettings]\n", "UniqueID=rd01");
