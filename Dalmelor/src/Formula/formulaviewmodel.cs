@@ -53,11 +53,11 @@ namespace Dalmelor.Formula
             _messageShower = messageShower;
             _labelPrinterLauncher = labelPrinterLauncher;
             _formulaResultsVisiblity = formulaResultsVisiblity;
-            // This runs before _pigmentQuantityList and AvailableCanSizes are created. It uses the
-            // setter, which reads and may rescale the model's can size, so _model must already be
-            // assigned.
-            SelectedColorItem = new ColorCollectionItem();
             _pigmentQuantityList = new ObservableCollection<IPigmentQuantity>();
+            // This runs before AvailableCanSizes is created. It uses the setter, which reads and
+            // may rescale the model's can size and then refills the pigment list, so _model and
+            // _pigmentQuantityList must already be assigned.
+            SelectedColorItem = new ColorCollectionItem();
             AvailableCanSizes = new SmartObservableCollection<string>();
             AttachListeners();
             InitView();
