@@ -18,7 +18,7 @@ namespace Enterprise.Tests.Dalmelor.FormulaJobs
     /// label, for a formula entered on the manual entry screen (a quart of the fixture's formula
     /// book: KX 2 oz 24 shots, YE 1 oz). The formula screen's view model follows the formula through
     /// ViewModelBase.RunOnDispatcherThread (Dispatcher.Invoke(Action), which Mono lacks), so here it
-    /// is used before a formula is chosen, and the can size and print go through the calls it makes
+    /// is used before a formula is chosen or built over one already shown, and the can size and print go through the calls it makes
     /// on FormulaModel (SelectedCanSize, OnApplyCustomCanSize, OnPrint) and the label printer's view
     /// model that LabelPrinterLauncher opens.
     /// </summary>
@@ -82,6 +82,16 @@ namespace Enterprise.Tests.Dalmelor.FormulaJobs
             var canSize = DymoEL60.Printed.Skip(printed).Single().Root.Element("Formula").Element("CanSize");
             Assert.Equal(custom.ToString(), canSize.Element("Name").Value);
             Assert.Equal(new[] { "KX 20", "YE 8" }, canSize.Elements("Pigment").Select(p => p.Attribute("ID").Value + " " + p.Element("MajorAmount").Value));
+        }
+
+        [Fact]
+        public void TheFormulaScreenBuiltOverAShownFormulaListsItsColorants()
+        {
+            EnterQuartFormula();
+
+            var formulaView = new FormulaViewModel(_screen.FormulaModel, _screen.User, _fixture.Wombat.LabelPrinterLauncher, FormulaResultsVisiblityHolder.Instance);
+
+            Assert.Equal(new[] { "KX", "YE" }, formulaView.PigmentQuantityList.Select(p => p.PigmentName));
         }
 
         [Theory]
