@@ -527,7 +527,7 @@ namespace Dalmelor.FormulaResults
 
             // The result of GetUnitsPerCan is used as the per-can units passed into GetCostString,
             // with Quart as the reference unit.
-            var cost = _formulaCostCalc.GetUnitsPerCan(clonedFormulaColorItem.CanVolume, _settingsWrapper.SelectedPriceBandUnit, Strings.Quart);
+            var cost = _formulaCostCalc.GetUnitsPerCan((float)(clonedFormulaColorItem.CanVolume * _costScaleFactor), _settingsWrapper.SelectedPriceBandUnit, Strings.Quart);
 
             // Uses the current _costScaleFactor. A mixed update does not reset the factor, so the
             // optional item's cost follows the can size already chosen.
@@ -572,7 +572,7 @@ namespace Dalmelor.FormulaResults
                 IDatabase paintLine = GetDisplayedPaintLine(clonedFormulaColorItem.ColorCollectionItem.PaintDatabasePartNumber);
                 IList<IPigmentQuantity> pigmentQuantityList = clonedFormulaColorItem.PigmentQuantityList;
 
-                var cost = _formulaCostCalc.GetUnitsPerCan(clonedFormulaColorItem.CanVolume, _settingsWrapper.SelectedPriceBandUnit, Strings.Quart);
+                var cost = _formulaCostCalc.GetUnitsPerCan((float)(clonedFormulaColorItem.CanVolume * _costScaleFactor), _settingsWrapper.SelectedPriceBandUnit, Strings.Quart);
 
                 var costStr = _formulaCostCalc.GetCostString(paintLine, pigmentQuantityList.ToList(), cost, Strings.Quart, Strings.Cost, Strings.PriceBand, _costScaleFactor);
 
@@ -657,7 +657,7 @@ namespace Dalmelor.FormulaResults
                     IDatabase paintLine = GetDisplayedPaintLine(availableFormula.ColorCollectionItem.PaintDatabasePartNumber);
                     IList<IPigmentQuantity> pigmentQuantityList = availableFormula.PigmentQuantityList;
 
-                    var cost = _formulaCostCalc.GetUnitsPerCan(availableFormula.CanVolume, _settingsWrapper.SelectedPriceBandUnit, Strings.Quart);
+                    var cost = _formulaCostCalc.GetUnitsPerCan((float)(availableFormula.CanVolume * _costScaleFactor), _settingsWrapper.SelectedPriceBandUnit, Strings.Quart);
 
                     var costStr = _formulaCostCalc.GetCostString(paintLine, pigmentQuantityList.ToList(), cost, Strings.Quart, Strings.Cost, Strings.PriceBand, _costScaleFactor);
 
