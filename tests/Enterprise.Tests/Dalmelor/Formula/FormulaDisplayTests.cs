@@ -5,8 +5,11 @@ using System.IO;
 using System.Linq;
 using Dalmelor.Formula;
 using Dalmelor.FormulaResults;
+using Dalmelor.Housekeeping.FormulaCost;
 using Dalmelor.LabelPrinter;
+using Enterprise.Tests.GalsaRio;
 using EvreRo.Printer;
+using GalsaRio;
 using MR_PRINTERLib;
 using SoldaTix;
 using Xunit;
@@ -92,6 +95,48 @@ namespace Enterprise.Tests.Dalmelor.FormulaJobs
             var formulaView = new FormulaViewModel(_screen.FormulaModel, _screen.User, _fixture.Wombat.LabelPrinterLauncher, FormulaResultsVisiblityHolder.Instance);
 
             Assert.Equal(new[] { "KX", "YE" }, formulaView.PigmentQuantityList.Select(p => p.PigmentName));
+        }
+
+        /// <summary>
+        /// Results listed while a gallon of a quart formula is shown (the palette search's mixed
+        /// results keep the chosen can size) get the price band of the formula screen, as the list
+        /// had when the can size changed: KX 3 and YE 12.5 a unit cost 2.50 a gallon, under 1 a quart.
+        /// </summary>
+        [Fact]
+        public void ResultsListedAfterACanSizeChangeShowThePriceBandOfTheFormulaScreen()
+        {
+            var costs = new FormulaCostViewModel(_fixture.Wombat.DispenserSetupModel, _fixture.Wombat.MelbeZaDao, _screen.User, _fixture.Wombat.SettingsWrapper);
+            try
+            {
+                costs.AvailablePigments.Single(p => p.PigmentName == "KX").PigmentCost = 3;
+                costs.AvailablePigments.Single(p => p.PigmentName == "YE").PigmentCost = 12.5;
+                for (var index = 0; index < costs.PriceBands.Count; index++)
+                {
+                    costs.PriceBands[index].BandId = index < 2 ? "P" + (index + 1) : "";
+                    costs.PriceBands[index].MaximumPrice = index == 1 ? "1" : "";
+                }
+                costs.ApplyPriceBandChanges.Execute(null);
+                EnterQuartFormula();
+                var model = _screen.FormulaModel;
+                var book = (IFormulaColorItem)((ICloneable)model.DisplayedFormulaColorItem).Clone();
+                book.GeneratedFormulaType = EGeneratedFormulaType.Lookup;
+                var results = _screen.FormulaResultsModel;
+                results.OnFormulaResultsUpdated(new List<IFormulaColorItem> { book });
+                results.SelectGeneratedFormulaItem(results.GetGeneratedFormulas(true).Single());
+                model.ScaleFormulaValuesForCansize("Gallon");
+                var shown = model.FormulaCost;
+                Assert.Equal(new[] { shown }, results.GetGeneratedFormulas(true).Select(formula => formula.FormulaCost));
+
+                results.OnMixedFormulaResultsUpdated(book, new List<IFormulaColorItem> { book });
+
+                Assert.EndsWith("P2", shown);
+                Assert.Equal(new[] { shown, shown }, results.GetOptionalFormulas().Concat(results.GetGeneratedFormulas(true)).Select(formula => formula.FormulaCost));
+            }
+            finally
+            {
+                TestDatabases.Execute(SqlConnectionProvider.GetConnectionStringForDatabase(TestDatabases.Application, "MelbeZa"),
+                    "DELETE FROM COLORANTCOSTS; DELETE FROM COLORANTSETSETTINGS; DELETE FROM PRICEBANDS");
+            }
         }
 
         [Theory]
