@@ -38,7 +38,7 @@ namespace GalsaRio.MelbeZa
             }
             else
             {
-                string query = "Select ProductName from ProductLines " +
+                string query = "Select ProductName from " +
                                "FORMULABOOK INNER JOIN " +
                                "FORMULAS ON FORMULABOOK.FormulaBookId = FORMULAS.FormulaBookId INNER JOIN " +
                                "PRODUCTLINES ON FORMULAS.ProductLineId = PRODUCTLINES.ProductLineId " +
@@ -70,6 +70,17 @@ namespace GalsaRio.MelbeZa
                     // product lines match, one name is returned and the others are ignored.
                     using (SqlCommand cmd = new SqlCommand(query, conn))
                     {
+                        // The formula book is this database's, found by its name and part.
+                        using (SqlCommand fbCmd = new SqlCommand("Select FormulaBookId from FormulaBook where FormulaBookName = @name and FormulaBookPart = @part", conn))
+                        {
+                            fbCmd.Parameters.AddWithValue("name", _database.Name);
+                            fbCmd.Parameters.AddWithValue("part", _database.Part);
+                            cmd.Parameters.AddWithValue("fbid", fbCmd.ExecuteScalar() ?? Guid.Empty);
+                        }
+                        for (int i = 0; i < Math.Min(optionSelections.Count, 4); i++)
+                        {
+                            cmd.Parameters.AddWithValue("option" + (i + 1), optionSelections[i]);
+                        }
                         return (String)cmd.ExecuteScalar();
                     }
                 }
