@@ -23,12 +23,13 @@ namespace GalsaRio.MelbeZa.MelbeZaDBTableAdapters
                 "@DatabasePartNumber", databasePartNumber, "@DatabaseVersionNumber", databaseVersionNumber);
         }
 
-        public int UpdateQuery(double colorantCost, string isAvailableForFormulation, string colorantId, string colorantSetName, string databasePartNumber)
+        public int UpdateQuery(double colorantCost, string isAvailableForFormulation, string colorantId, string colorantSetName, string databasePartNumber, string databaseVersionNumber)
         {
             return Execute("UPDATE COLORANTCOSTS SET ColorantCost = @ColorantCost, IsAvailableForFormulation = @IsAvailableForFormulation" +
-                           " WHERE ColorantID = @ColorantID AND ColorantSetName = @ColorantSetName AND DatabasePartNumber = @DatabasePartNumber",
+                           " WHERE ColorantID = @ColorantID AND ColorantSetName = @ColorantSetName" +
+                           " AND (@ColorantSetName <> '' OR (DatabasePartNumber = @DatabasePartNumber AND DatabaseVersionNumber = @DatabaseVersionNumber))",
                 "@ColorantCost", colorantCost, "@IsAvailableForFormulation", isAvailableForFormulation, "@ColorantID", colorantId,
-                "@ColorantSetName", colorantSetName, "@DatabasePartNumber", databasePartNumber);
+                "@ColorantSetName", colorantSetName, "@DatabasePartNumber", databasePartNumber, "@DatabaseVersionNumber", databaseVersionNumber);
         }
 
         public int UpdateColorantSetNameQuery(string colorantSetName, string colorantId, string databasePartNumber, string databaseVersionNumber)
