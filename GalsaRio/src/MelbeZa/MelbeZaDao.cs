@@ -73,8 +73,9 @@ namespace GalsaRio.MelbeZa
 					}
 					else
 					{
-						// The update matches by ID, set name and part, but not by version.
-						cTa.UpdateQuery(colorant.PigmentCost, isAvail, colorant.PigmentName, colorant.ColorantSetName, colorant.DatabasePart);
+						// With a set name the update matches by ID and set name, as the check does;
+						// with none, by ID, part and version among rows that have no set name.
+						cTa.UpdateQuery(colorant.PigmentCost, isAvail, colorant.PigmentName, colorant.ColorantSetName, colorant.DatabasePart, colorant.DatabaseVersion);
 					}
 				}
 			}
