@@ -717,13 +717,15 @@ namespace GalsaRio.MelbeZa
         {
             // Looks up the can by name, ignoring case, among those already added. An unknown name
             // inserts a new CANSIZES row on a separate connection outside the caller's
-            // transaction. That row stays even if the caller's batch is later rolled back.
+            // transaction. That row stays even if the caller's batch is later rolled back. When its
+            // number is already taken (another can missing from the can list gets the same list
+            // length), it is numbered after the highest can added.
             var value = _canSizes.Values.FirstOrDefault(value1 => StringUtils.EqualsIgnoreCase(value1.CanName, canSize.Name));
             if (value != null)
             {
                 return value.CanId;
             }
-            return AddCanSize(canSize.Number, canSize.Name, canSize.ShortName, canSize.Volume, false);
+            return AddCanSize(_canSizes.ContainsKey(canSize.Number) ? _canSizes.Keys.Max() + 1 : canSize.Number, canSize.Name, canSize.ShortName, canSize.Volume, false);
         }
 
 
