@@ -379,8 +379,10 @@ namespace GalsaRio.MelbeZa
 
             var canSizeID = Guid.NewGuid();
             // AddCanSize opens its own connection and commits at once. The can size row therefore
-            // stays even if the current formula batch is never committed.
-            AddCanSize(canSizeID, canSize.Number, canSize.Name, canSize.ShortName, canSize.Volume, formulaBookID, false);
+            // stays even if the current formula batch is never committed. A number already taken
+            // (another can missing from the can list gets the same list length) is replaced by the
+            // one after the highest can added.
+            AddCanSize(canSizeID, _canSizes.ContainsKey(canSize.Number) ? _canSizes.Keys.Max() + 1 : canSize.Number, canSize.Name, canSize.ShortName, canSize.Volume, formulaBookID, false);
             return canSizeID;
         }
 
