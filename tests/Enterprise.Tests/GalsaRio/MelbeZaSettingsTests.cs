@@ -49,6 +49,22 @@ namespace Enterprise.Tests.GalsaRio
             Assert.Equal(new[] { "ColorHarmonySettings", "Colorant", "ColorantSetSettings", "PriceBand" }, _updates.Distinct().OrderBy(u => u, System.StringComparer.Ordinal));
         }
 
+        /// <summary>
+        /// A named set's cost is changed from another database part that uses the set; a cost with
+        /// no set is changed for its own part and version only.
+        /// </summary>
+        [Fact]
+        public void ColorantCostUpdateChangesTheRowOfItsSetOrOfItsPartAndVersion()
+        {
+            foreach (var (set, part, version, cost) in new[] { ("Set 1", "P1", "1", 2.0), ("Set 1", "P2", "1", 3.0), ("", "P3", "1", 4.0), ("", "P3", "2", 5.0), ("", "P3", "1", 6.0) })
+            {
+                _dao.UpdateColorant(new DisplayPigment { PigmentName = "KX", ColorantSetName = set, DatabasePart = part, DatabaseVersion = version, PigmentCost = cost, IsAvailableForFormulation = true });
+            }
+
+            Assert.Equal(new[] { "/P3/1 6", "/P3/2 5", "Set 1/P1/1 3" },
+                _dao.GetColorantCosts().Select(c => $"{c.ColorantSetName}/{c.DatabasePart}/{c.DatabaseVersion} {c.PigmentCost}").OrderBy(c => c, System.StringComparer.Ordinal));
+        }
+
         [Theory]
         [InlineData(false, "Cost 1.00 USD")]
         [InlineData(true, "Band B")]
