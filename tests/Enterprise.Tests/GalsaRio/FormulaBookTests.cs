@@ -136,6 +136,16 @@ namespace Enterprise.Tests.GalsaRio
         }
 
         [Fact]
+        public void Schema1BookGivesTheProductNameForItsOptions()
+        {
+            var database = WriteSchema1Book();
+
+            var productNames = TestDatabases.CreateDaoFactory(EFormulaBookSchema.Version1).CreateFormulaBookDao().GetProductLinesForFormulaBook(database);
+
+            Assert.Equal(("Flat", "Gloss"), (productNames.GetProductNameFor(new[] { "Interior", "Flat" }), productNames.GetProductNameFor(new[] { "Interior", "Gloss" })));
+        }
+
+        [Fact]
         public void Schema2BookAnswersTheLookupFacade()
         {
             var database = WriteSchema2Book();
