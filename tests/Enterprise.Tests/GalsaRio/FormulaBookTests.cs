@@ -3,14 +3,18 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using EvreRo.Dao;
 using EvreRo.Formulation;
 using GalsaRio;
 using GalsaRio.MelbeZa;
+using GalsaRio.PaintLine;
 using GalsaRio.ProductNames;
 using RaimaNet.Dao;
 using SoldaTix;
 using SoldaTix.CanSizes;
 using SoldaTix.DatabaseUtils;
+using SoldaTix.Formulation;
+using SoldaTix.MVVM;
 using SoldaTix.ProductNames;
 using SoldaTix.ProductOptions;
 using SoldaTix.Utility;
@@ -161,6 +165,32 @@ namespace Enterprise.Tests.GalsaRio
             Assert.True(galsaRio.HasProductLine(database, "Flat"));
             Assert.Equal(new[] { "Ocean Blue Gloss Quart", "Ocean Blue Gloss Gallon" },
                 galsaRio.LookupFormulaDesignatorsFor(database, null, "ocean", "Gloss", null, null, null, null, new List<string>()).Select(d => $"{d.Name} {d.ProductLine} {d.CanSize.Name}"));
+        }
+
+        /// <summary>
+        /// A schema 2 database filled as a paint line is, with colorant data whose two formulas of no
+        /// color (linking rows) are made in cans its can list lacks (Pint and Liter): each can is
+        /// added with a number of its own.
+        /// </summary>
+        [Fact]
+        public void PaintLineLinkingRowsInTwoCansMissingFromTheCanListAreBothWritten()
+        {
+            var database = TestDatabases.CreateFormulaBook(_folder, "Book " + _part, _part, EFormulaBookSchema.Version2);
+            var data = TestDatabases.SkyBook();
+            data.MelbezaDatabaseColors.Add(TestDatabases.SkyBook().MelbezaDatabaseColors[0]);
+            data.MelbezaDatabaseColors[0].FormulaColorItem.CanSize = "Pint";
+            data.MelbezaDatabaseColors[1].FormulaColorItem.CanSize = "Liter";
+            data.MelbezaDatabaseColors.ForEach(item => item.FormulaColorItem.ColorCollectionItem = null);
+            data.CanNameVolumeList = new SmartObservableCollection<CanNameVolume> { new CanNameVolume("Quart", 32), new CanNameVolume("Gallon", 128) };
+            data.CanSizesList = new List<ICanSize> { Quart, Gallon };
+            data.DefaultCanSize = 1;
+            data.ColorantValueList = new SmartObservableCollection<ColorantValue>();
+            data.IFSFiles = new List<Cxf3FormulationInfo>();
+
+            new PaintLineFactory(new NameDatBuilder(), TestDatabases.Application, new MelbezaDatabaseWriterFactory()).PopulateDatabase(database, data, true, false);
+
+            var connectionString = database.GetSqlServerConnectionString(TestDatabases.Application);
+            Assert.Equal((2, 4), ((int)TestDatabases.Scalar(connectionString, "SELECT COUNT(*) FROM FORMULAS"), (int)TestDatabases.Scalar(connectionString, "SELECT COUNT(DISTINCT CanIndex) FROM CANSIZES")));
         }
 
         [Fact]
