@@ -422,6 +422,7 @@ namespace InstrumentDrivers.MR552
 					return;
 				}
 				DisconnectCalibration();
+				CalibrateSuccess(calibrationType);
 			}
 			catch (Exception e)
 			{
