@@ -479,8 +479,8 @@ namespace InstrumentDrivers.SP52
         }
 
         /// <summary>
-        /// Failures are reported through CalibrateException instead of being thrown. On success no
-        /// event is raised here, and the port is closed on every path.
+        /// Failures are reported through CalibrateException instead of being thrown, success through
+        /// CalibrateSuccess; the port is closed on every path before either is raised.
         /// </summary>
         public void PerformSpotCalibration(ECalibrationType calibrationType)
         {
@@ -503,6 +503,7 @@ namespace InstrumentDrivers.SP52
                     return;
                 }
                 DisconnectCalibration();
+                CalibrateSuccess(calibrationType);
             }
             catch (Exception e)
             {
