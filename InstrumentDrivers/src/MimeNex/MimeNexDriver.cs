@@ -488,8 +488,8 @@ namespace InstrumentDrivers.MimeNex
 
                 ConnectForCalibration();
 
-                // On failure the connection is closed before the event is raised, so handlers see
-                // a disconnected device. Success raises no event here.
+                // The connection is closed before the event is raised, so handlers see a
+                // disconnected device.
                 if (!_currentDriver.CalibrateStep(calibrationType.ToString()))
                 {
                     CreateAndLogException(_currentDriver.GetLastErrorString(), GetErrorCodeHex(), "Calibrate");
@@ -501,6 +501,7 @@ namespace InstrumentDrivers.MimeNex
                 }
 
                 DisconnectCalibration();
+                CalibrateSuccess(calibrationType);
             }
             catch (Exception ex)
             {
