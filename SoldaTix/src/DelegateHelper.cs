@@ -69,7 +69,7 @@ namespace SoldaTix
                 return;
             }
             // The callback ends each call on the thread pool; EndInvoke brings out any exception
-            // the delegate threw, which is logged and then thrown again.
+            // the delegate threw, which is logged, as no caller waits for the call to end.
             AsyncCallback asyncCallback = ar =>
                                               {
                                                   var action = (Action)ar.AsyncState;
@@ -81,7 +81,6 @@ namespace SoldaTix
                                                   {
                                                       Log.ErrorFormat("Error ending invocation of delegate:{0}{1}",
                                                                       Environment.NewLine, ex);
-                                                      throw;
                                                   }
                                               };
             // Each subscriber of a multicast delegate is started on its own, since asynchronous
@@ -111,7 +110,6 @@ namespace SoldaTix
                                                   {
                                                       Log.ErrorFormat("Error ending invocation of delegate:{0}{1}",
                                                                       Environment.NewLine, ex);
-                                                      throw;
                                                   }
                                               };
             Delegate[] list = del.GetInvocationList();
@@ -138,7 +136,6 @@ namespace SoldaTix
                                                   {
                                                       Log.ErrorFormat("Error ending invocation of delegate:{0}{1}",
                                                                       Environment.NewLine, ex);
-                                                      throw;
                                                   }
                                               };
             Delegate[] list = del.GetInvocationList();
@@ -165,7 +162,6 @@ namespace SoldaTix
                                                   {
                                                       Log.ErrorFormat("Error ending invocation of delegate:{0}{1}",
                                                                       Environment.NewLine, ex);
-                                                      throw;
                                                   }
                                               };
             Delegate[] list = del.GetInvocationList();
@@ -192,7 +188,6 @@ namespace SoldaTix
                                                   {
                                                       Log.ErrorFormat("Error ending invocation of delegate:{0}{1}",
                                                                       Environment.NewLine, ex);
-                                                      throw;
                                                   }
                                               };
             Delegate[] list = del.GetInvocationList();
