@@ -4,6 +4,9 @@ using ColorLibWrapper;
 using InstrumentDrivers;
 using InstrumentDrivers.Cf57;
 using InstrumentDrivers.Measurement;
+using InstrumentDrivers.MimeNex;
+using InstrumentDrivers.MR552;
+using InstrumentDrivers.SP52;
 using InstrumentDrivers.Utility;
 using InstrumentDrivers.Virtual;
 using InstrumentDrivers.VS3100;
@@ -14,8 +17,8 @@ using Xunit;
 namespace Enterprise.Tests.InstrumentDrivers
 {
     /// <summary>
-    /// The error paths of a spot driver (VS3100) behind the manager, and of the CF57 driver, on a
-    /// scripted device.
+    /// The error paths of a spot driver (VS3100) behind the manager, and the calibration events of the
+    /// CF57 and on-device calibrating drivers, on a scripted device.
     /// </summary>
     public class DriverErrorPathTests
     {
@@ -85,6 +88,32 @@ namespace Enterprise.Tests.InstrumentDrivers
             cf57.PerformSpotCalibration(ECalibrationType.Gray);
 
             Assert.Equal(new[] { "MeasurementError" }, events);
+        }
+
+        [Theory]
+        [InlineData(InstrumentType.MR552)]
+        [InlineData(InstrumentType.SP52)]
+        [InlineData(InstrumentType.MimeNex)]
+        public void CalibrationStepTheDeviceCompletesRaisesCalibrateSuccess(InstrumentType instrument)
+        {
+            var settings = new TestInstrumentSettings();
+            // The version reply, whose second word the SP52 driver reads as the model on connecting.
+            _device.Replies["SV"] = "V1 " + instrument;
+            IWombatDriver driver;
+            switch (instrument)
+            {
+                case InstrumentType.MR552: driver = new MR552Driver(_device, new ColorLib(), new ThreadSleep(), settings); break;
+                case InstrumentType.SP52: driver = new SP52Driver(_device, new ColorLib(), new ThreadSleep(), settings); break;
+                default: driver = new MimeNexDriver(_device, _device, new ColorLib(), new ThreadSleep(), settings); break;
+            }
+            driver.CreateAutoConnection(instrument);
+            var events = new List<string>();
+            driver.CalibrateSuccess += type => events.Add("CalibrateSuccess " + type);
+            driver.CalibrateException += (type, exception) => events.Add("CalibrateException " + exception.Message);
+
+            driver.PerformSpotCalibration(ECalibrationType.White);
+
+            Assert.Equal(new[] { "CalibrateSuccess White" }, events);
         }
 
         [Fact]
