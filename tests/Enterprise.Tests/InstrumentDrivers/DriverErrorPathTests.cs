@@ -1,5 +1,8 @@
 using System;
+using System.CodeDom.Compiler;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
 using ColorLibWrapper;
 using InstrumentDrivers;
 using InstrumentDrivers.Cf57;
@@ -10,6 +13,7 @@ using InstrumentDrivers.SP52;
 using InstrumentDrivers.Utility;
 using InstrumentDrivers.Virtual;
 using InstrumentDrivers.VS3100;
+using Microsoft.CSharp;
 using SoldaTix;
 using SoldaTix.Utility;
 using Xunit;
@@ -18,7 +22,7 @@ namespace Enterprise.Tests.InstrumentDrivers
 {
     /// <summary>
     /// The error paths of a spot driver (VS3100) behind the manager, and the calibration events of the
-    /// CF57 and on-device calibrating drivers, on a scripted device.
+    /// CF57 and on-device calibrating drivers, on a scripted device; a queued call that throws.
     /// </summary>
     public class DriverErrorPathTests
     {
@@ -74,6 +78,37 @@ namespace Enterprise.Tests.InstrumentDrivers
             manager.PerformSpotCalibration(ECalibrationType.Gray);
 
             Assert.Equal("Calibration type [Gray] not supported", error.Wait().Message);
+        }
+
+        [Fact]
+        public void QueuedCallThatThrowsDoesNotEndTheProgram()
+        {
+            // The test host ignores an exception that ends a pool thread (its legacy policy), so the call
+            // is queued in a program of its own, under the default policy.
+            var folder = Path.Combine(Path.GetTempPath(), "queuedcall_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                var program = Path.Combine(folder, "QueuedCall.exe");
+                var soldaTix = typeof(DelegateHelper).Assembly.Location;
+                var compiled = new CSharpCodeProvider().CompileAssemblyFromSource(
+                    new CompilerParameters(new[] { soldaTix }, program) { GenerateExecutable = true },
+                    "class QueuedCall { static void Main() { new SoldaTix.DelegateHelper().BeginInvoke(() => { " +
+                    "throw new System.InvalidOperationException(\"The screen could not show the result\"); }); " +
+                    "System.Threading.Thread.Sleep(2000); } }");
+                Assert.Empty(compiled.Errors);
+                var start = new ProcessStartInfo("mono", "\"" + program + "\"") { UseShellExecute = false };
+                start.EnvironmentVariables["MONO_PATH"] = Path.GetDirectoryName(soldaTix);
+                using (var process = Process.Start(start))
+                {
+                    Assert.True(process.WaitForExit(60000));
+                    Assert.Equal(0, process.ExitCode);
+                }
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
         }
 
         [Fact]
