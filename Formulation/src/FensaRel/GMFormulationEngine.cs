@@ -101,15 +101,15 @@ namespace Formulation.FensaRel
             double dMaxQuantity = 0;
             short bUseInEveryMatch = 0;
 
-            // Here colorants are capped before the settings and assortment are loaded, the reverse
-            // of the order in Formulate.
+            // As in Formulate, colorants are capped after the settings and assortment are loaded,
+            // so the reload cannot bring back their old limits.
+            ApplyGMMathEngineSettings(ifsFilePath, baseSettings, fullCombinatorial, opacitySettings);
             foreach (int nId in outOfStockColorants)
             {
                 _wrapper.GetColorant(nId, ref isInSelection, ref dMinQuantity, ref dMaxQuantity, ref bUseInEveryMatch);
                 _wrapper.SetColorant(nId, isInSelection, dMinQuantity, 0, bUseInEveryMatch);
             }
 
-            ApplyGMMathEngineSettings(ifsFilePath, baseSettings, fullCombinatorial, opacitySettings);
             _wrapper.SetReflectances(targetReflectances);
             // Density is fixed at 1, and the addition limit is whatever share is left above the
             // base minimum, e.g. a minimum of 80 allows 20.
@@ -141,13 +141,13 @@ namespace Formulation.FensaRel
             double dMaxQuantity = 0;
             short bUseInEveryMatch = 0;
 
+            ApplyGMMathEngineSettings(ifsFilePath, baseSettings, fullCombinatorial, opacitySettings);
             foreach (int nId in outOfStockColorants)
             {
                 _wrapper.GetColorant(nId, ref isInSelection, ref dMinQuantity, ref dMaxQuantity, ref bUseInEveryMatch);
                 _wrapper.SetColorant(nId, isInSelection, dMinQuantity, 0, bUseInEveryMatch);
             }
 
-            ApplyGMMathEngineSettings(ifsFilePath, baseSettings, fullCombinatorial, opacitySettings);
             _wrapper.SetReflectances(targetReflectances);
 
             // Describes the mistinted batch with its known recipe, so the engine corrects from the
