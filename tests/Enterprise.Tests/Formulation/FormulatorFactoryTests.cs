@@ -101,7 +101,7 @@ namespace Enterprise.Tests.Formulation
         /// The paint line database: delimiters, colorants and its IFS file (in the engine
         /// stand-in's form: each colorant's masstone reflectances).
         /// </summary>
-        private static IDatabase CreatePaintLine(string folder)
+        private static IDatabase CreatePaintLine(string folder, bool yellowInStock = true)
         {
             var ifs = "[Info]\nszProductName=Interior Flat\nnShotDisplayType=0\nOunceName=oz\nShotName=shot\nFractionName=half\n" +
                       "OUNCE=1\nSHOT=48\nFRACTION=2\nbFullCombinatorial=1\neOpacityControl=0\nfContrastRatio=0\nfFileGloss=5\nFilterwheel=1\nSortedResinIDs=1\n" +
@@ -111,7 +111,7 @@ namespace Enterprise.Tests.Formulation
                       $"[Colorant]\nID=Yellow\nIDNumber=4\nUniqueID=ye01\nReflectance={List(Yellow)}\n[NWSettings]\n";
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, "FormulaDisplay.xml"), "<FormulaDisplay><AvailablePigments>" +
-                "<Pigment ID=\"Blue\"><InStock>true</InStock></Pigment><Pigment ID=\"Yellow\"><InStock>true</InStock></Pigment></AvailablePigments></FormulaDisplay>");
+                "<Pigment ID=\"Blue\"><InStock>true</InStock></Pigment><Pigment ID=\"Yellow\"><InStock>" + (yellowInStock ? "true" : "false") + "</InStock></Pigment></AvailablePigments></FormulaDisplay>");
             var databaseName = DatabaseUtility.GetDatabaseNameFromPartNumber(Part);
             var master = SqlConnectionProvider.GetConnectionString(Application);
             var writerFactory = new MelbezaDatabaseWriterFactory();
@@ -159,6 +159,28 @@ namespace Enterprise.Tests.Formulation
                 Assert.Equal(new[] { "Blue=3", "Yellow=2" }, formula.FormulaCanResults.Single().PigmentQuantityList.Select(p => $"{p.PigmentName}={p.Amount}"));
                 Assert.Equal(new[] { "Yellow" }, correction.FormulaCanResults.Single().PigmentQuantityList.Select(p => p.PigmentName));
                 Assert.Equal(EvreRoStrings.CorrectionFailedColorsTooClose, tooClose.Message);
+            }
+            finally
+            {
+                if (Directory.Exists(folder)) Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void The903EngineCorrectsWithoutAnOutOfStockColorant()
+        {
+            Enterprise.Tests.GalsaRio.TestDatabases.UseServer();
+            var folder = Path.Combine(Path.GetTempPath(), "formulation903_" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                var paintLine = CreatePaintLine(folder, yellowInStock: false);
+                var formulator = CreateFactory(new global::Formulation.FormulationSettings()).GetFormulatorForDatabase(paintLine);
+                var gallon = new CanSize("Gallon", "Gallon", 128, 1);
+                var baseA = new BaseSelection(new Base("Base A", "Base A", 1));
+
+                var corrections = formulator.Correct(paintLine, Mix(2.9, 1.9), Mix(3, 2), new List<string>(), "Interior", "flat.ifs", gallon, baseA, new IlluminantSelection());
+
+                Assert.Equal(new[] { "Blue" }, corrections.Select(c => string.Join("+", c.FormulaCanResults.Single().PigmentQuantityList.Select(p => p.PigmentName))));
             }
             finally
             {
