@@ -209,13 +209,13 @@ namespace Dalmelor.Expert
         {
             ClearMeasurementInformation();
             _measurementReflectanceSet = reflectanceSet;
-            // Lab is recomputed from the 16-point native geometry reflectances under the palette
-            // search illuminant. This call must follow the field assignment on the previous line,
-            // because it reads that field.
-            var xyzValues = _colorMath.CalculateXYZfromRefls16(_measurementReflectanceSet.GetReflectances16(_measurementReflectanceSet.NativeGeometry), PaletteSearchIlluminantConverter.Convert(GetIlluminantForPaletteSearch()));
-            // The Lab conversion names D50/10° even though the XYZ above used the palette search
-            // illuminant.
-            _measurementLab = _colorLib.XYZtoCIELab(xyzValues, EIllumObs.D50_10);
+            // Lab is recomputed from the 16-point native geometry reflectances, interpolated to 31
+            // points, under the palette search illuminant and observer the settings choose, the
+            // pair the palette search reads its colours under. These calls must follow the field
+            // assignment above, because they read that field.
+            var illumObs = new PaletteSearchHelper(_colorMath, _colorLib, _settingsWrapper).GetPaletteSearchIllumObserver(GetIlluminantForPaletteSearch());
+            var xyzValues = _colorLib.ReflToXYZ(ReflectanceConversion.Interpolate16To32(_measurementReflectanceSet.GetReflectances16(_measurementReflectanceSet.NativeGeometry)), illumObs);
+            _measurementLab = _colorLib.XYZtoCIELab(xyzValues, illumObs);
             MeasuredColor = colorSwatch;
 
             ActionHelper.FireAction(MeasurementTaken);
@@ -475,13 +475,13 @@ namespace Dalmelor.Expert
             }
 
             // LCh is filled only once per item, computed from the target reflectances.
-            // Sixteen-point data goes through ColorMath16 under D65/10°; other lengths go through
-            // ColorLib under D50/10°. Both results are then expressed as LCh under D50/10°.
+            // Sixteen-point data is interpolated to 31 points first; both go through ColorLib under
+            // D50/10° and are then expressed as LCh under D50/10°.
             if (item.LCh == null)
             {
                 double[] reflectances = reflectanceTarget.GetReflectances(targetGeometry);
                 var xyz = reflectances.Length == 16 ?
-                    _colorMath.CalculateXYZfromRefls16(reflectances, EColorMath16Illuminant.Daylight) :
+                    _colorLib.ReflToXYZ(ReflectanceConversion.Interpolate16To32(reflectances), EIllumObs.D50_10) :
                     _colorLib.ReflToXYZ(reflectances, EIllumObs.D50_10);
                 item.LCh = _colorLib.XYZtoCIELCh(xyz, EIllumObs.D50_10);
             }
