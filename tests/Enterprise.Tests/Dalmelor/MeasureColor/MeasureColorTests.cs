@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
+using System.Linq;
+using ColorLibWrapper.ColorSpace;
 using Dalmelor;
 using Dalmelor.Housekeeping.ColorMatch;
 using Dalmelor.MeasureColor;
@@ -79,6 +81,24 @@ namespace Enterprise.Tests.Dalmelor
             Assert.True(measureColor.HasMeasurementData());
             Assert.Equal(1, measureColor.CurrentCategoryIndex);
             Assert.Empty(measureColor.GetChoicesForCategory(1));
+        }
+
+        /// <summary>
+        /// A rematched 16-point curve gets its LCh under D65/2, as other curves and live readings
+        /// do: a flat 50 % grey stays neutral.
+        /// </summary>
+        [Fact]
+        public void ASixteenPointRematchGetsANeutralLChForAGrey()
+        {
+            var measureColor = _screens.NewMeasureColor();
+            measureColor.InitializeNavigationMode();
+            IFormulaColorItem shown = null;
+            measureColor.SelectedFormulaChanged += formula => shown = formula;
+
+            measureColor.LoadRematch(new ReflectanceSet(Enumerable.Repeat(50.0, 16).ToArray(), null, null, EGeometry.Geometry045), System.Drawing.Color.Gray, null);
+
+            Assert.Equal(76.07, shown.ColorCollectionItem.LCh.L, 2);
+            Assert.Equal(0, shown.ColorCollectionItem.LCh.C, 2);
         }
 
         /// <summary>
