@@ -127,6 +127,25 @@ namespace Enterprise.Tests.Dalmelor.Expert
         }
 
         /// <summary>
+        /// A rematched 16-point curve is read under the palette search's light and observer, the
+        /// pair the search reads the colours under: a flat 60 % grey finds the book's Sand (a flat
+        /// 60 %) with no colour difference.
+        /// </summary>
+        [Fact]
+        public void ASixteenPointRematchFindsTheColourOfTheSameCurveWithNoColourDifference()
+        {
+            var model = _screens.ExpertModel;
+            _screens.Fixture.Wombat.SettingsWrapper.FormulaSearchOption = EFormulaSearchOptions.SearchOnly;
+            model.InitializeNavigationMode();
+
+            model.OnRematchMeasurement(new ReflectanceSet(Enumerable.Repeat(60.0, 16).ToArray(), null, null, EGeometry.Geometry045), System.Drawing.Color.Gray, null);
+            Go("");
+
+            Assert.Equal(new[] { "Sand" }, model.FilteredColorCollectionItems.Select(i => i.Name).Distinct());
+            Assert.All(model.FilteredColorCollectionItems, i => Assert.Equal(0, i.DE, 2));
+        }
+
+        /// <summary>
         /// The paint databases for a measurement's geometries are the formulation-capable ones that
         /// suit them: of the formula book and the 0/45 paint database, only the paint database.
         /// </summary>
