@@ -146,6 +146,28 @@ namespace Enterprise.Tests.Dalmelor.Expert
         }
 
         /// <summary>
+        /// A rematched 16-point curve formulated with the installed paint database gets its LCh
+        /// under D50/10, as other curves do: a flat 50 % grey stays neutral.
+        /// </summary>
+        [Fact]
+        public void ASixteenPointRematchFormulatedGetsANeutralLChForAGrey()
+        {
+            var w = _screens.Fixture.Wombat;
+            var model = _screens.ExpertModel;
+            w.SettingsWrapper.EnabledPaintLines = new System.Collections.Specialized.StringCollection { _screens.Fixture.Paint.Part };
+            w.SettingsWrapper.FormulaSearchOption = EFormulaSearchOptions.FormulaOnly;
+            model.InitializeNavigationMode();
+            model.OnRematchMeasurement(new ReflectanceSet(Enumerable.Repeat(50.0, 16).ToArray(), null, null, EGeometry.Geometry045), System.Drawing.Color.Gray, null);
+
+            Go("");
+            var item = model.FilteredColorCollectionItems.First();
+            model.GenerateFormulasFor(item);
+
+            Assert.Equal(76.07, item.LCh.L, 2);
+            Assert.Equal(0, item.LCh.C, 2);
+        }
+
+        /// <summary>
         /// The paint databases for a measurement's geometries are the formulation-capable ones that
         /// suit them: of the formula book and the 0/45 paint database, only the paint database.
         /// </summary>
