@@ -480,9 +480,7 @@ namespace Dalmelor.Expert
             if (item.LCh == null)
             {
                 double[] reflectances = reflectanceTarget.GetReflectances(targetGeometry);
-                var xyz = reflectances.Length == 16 ?
-                    _colorLib.ReflToXYZ(ReflectanceConversion.Interpolate16To32(reflectances), EIllumObs.D50_10) :
-                    _colorLib.ReflToXYZ(reflectances, EIllumObs.D50_10);
+                var xyz = _colorLib.ReflToXYZ(reflectances.Length == 16 ? ReflectanceConversion.Interpolate16To32(reflectances) : reflectances, EIllumObs.D50_10);
                 item.LCh = _colorLib.XYZtoCIELCh(xyz, EIllumObs.D50_10);
             }
 

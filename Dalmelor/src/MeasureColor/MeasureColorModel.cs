@@ -443,7 +443,7 @@ namespace Dalmelor.MeasureColor
             var nativeReflectances = reflsToRematch.GetNativeReflectances();
             // A 16-point reflectance array is interpolated to 31 points first; both go through
             // ColorLib under D65/2° so the LCh matches what a live measurement would show.
-            var tempColorXYZ = nativeReflectances.Length == 16 ? _colorLib.ReflToXYZ(ReflectanceConversion.Interpolate16To32(nativeReflectances), EIllumObs.D65_2) : _colorLib.ReflToXYZ(nativeReflectances, EIllumObs.D65_2);
+            var tempColorXYZ = _colorLib.ReflToXYZ(nativeReflectances.Length == 16 ? ReflectanceConversion.Interpolate16To32(nativeReflectances) : nativeReflectances, EIllumObs.D65_2);
             LCh rematchLCh = _colorLib.XYZtoCIELCh(tempColorXYZ, EIllumObs.D65_2);
             CreateColorCollectionMeasurementItem(colorSwatch, Strings.Rematch, rematchLCh);
             Helper.SetCustomMatchMeasurementTaken(true, null, _measuredReflectanceSet.GetSupportedGeometries());

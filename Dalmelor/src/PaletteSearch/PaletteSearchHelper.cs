@@ -39,8 +39,7 @@ namespace Dalmelor.PaletteSearch
             {
                 // 16-point data is interpolated to 31 points so that XYZ is computed under the
                 // same settings-based illuminant and observer as the Lab step that follows.
-                var xyz = _colorLib.ReflToXYZ(ReflectanceConversion.Interpolate16To32(refls), eILluminant);
-                return _colorLib.XYZtoCIELab(xyz, eILluminant);
+                refls = ReflectanceConversion.Interpolate16To32(refls);
             }
             // Copies the values into a fresh double array for ReflToXYZ.
             var doubles = new double[refls.Length];
@@ -63,8 +62,7 @@ namespace Dalmelor.PaletteSearch
 
             if (refls.Length == 16)
             {
-                var xyz = _colorLib.ReflToXYZ(ReflectanceConversion.Interpolate16To32(refls), eILluminant);
-                return _colorLib.XYZtoCIELab(xyz, eILluminant);
+                refls = ReflectanceConversion.Interpolate16To32(refls);
             }
             var doubles = new double[refls.Length];
             for (int i = 0; i < doubles.Length; i++)
